@@ -1,0 +1,7 @@
+namespace ZenlaVo.Common.Net.AsyncSockets
+{
+    public interface IClient
+    {
+        IDataChannel Connect();
+    }
+}

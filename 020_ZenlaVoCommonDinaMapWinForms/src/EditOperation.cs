@@ -1,0 +1,38 @@
+namespace ZenlaVo.Common.DinaMap.WinForms
+{
+    /// <summary>
+    /// Enumerado que indica la operación a ejecutar con la capa en edición.
+    /// </summary>
+    public enum EditOperation
+    {
+        /// <summary>
+        /// Clipboard.
+        /// </summary>
+        Clipboard,
+
+        /// <summary>
+        /// Iniciar edición.
+        /// </summary>
+        BeginEditing,
+
+        /// <summary>
+        /// Aceptar los cambios efectuados.
+        /// </summary>
+        AcceptChanges,
+
+        /// <summary>
+        /// Deshacer los cambios efectuados.
+        /// </summary>
+        UndoChanges,
+
+        /// <summary>
+        /// Cancelar edición.
+        /// </summary>
+        CancelChanges,
+
+        /// <summary>
+        /// Terminar edición.
+        /// </summary>
+        EndEditing,
+    }
+}

@@ -1,0 +1,28 @@
+namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
+{
+    /// <summary>
+    /// Enumerado que define el tipo de columna.
+    /// </summary>
+    public enum ColumnType
+    {
+        /// <summary>
+        /// Columna no definida
+        /// </summary>
+        Undefined = 0,
+
+        /// <summary>
+        /// ImageGeom
+        /// </summary>
+        ImageGeom = 1,
+
+        /// <summary>
+        /// RowNumber
+        /// </summary>
+        RowNumber = 2,
+
+        /// <summary>
+        /// Bounded
+        /// </summary>
+        Bounded = 3
+    }
+}

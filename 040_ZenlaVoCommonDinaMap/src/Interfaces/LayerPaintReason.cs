@@ -1,0 +1,12 @@
+namespace ZenlaVo.Common.DinaMap.Interfaces
+{
+    public enum LayerPaintReason
+    {
+        /// <summary>
+        /// Names what triggered a layer paint.
+        /// </summary>
+        Redraw,
+        SetVector,
+        SetRaster
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZenlaVo.Common.DinaMap.Preferences
+{
+	/// <summary>
+	/// Fixes the generic manager to ApplicationPreferences and adds one runtime flag.
+	/// </summary>
+	public interface IPreferencesManager : IBasePreferencesManager<ApplicationPreferences>
+	{
+		bool FunctionalLimitation { get; set; }
+	}
+}

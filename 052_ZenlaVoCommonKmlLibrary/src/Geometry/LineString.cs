@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using System.Globalization;
+using ZenlaVo.Common.KmlLibrary.Abstract;
+using ZenlaVo.Common.Types.Geometry;
+
+namespace ZenlaVo.Common.KmlLibrary.Geometry
+{
+    public class LineString : AGeometry
+    {
+        public string coordinates { get; set; }
+
+        /// <summary>
+        /// Indica que tipo de geometria tiene este objeto.
+        /// </summary>
+        /// <returns>Id de la geometria Lineal</returns>
+        public override GeometryType GetGeometryType()
+        {
+            // A single line; several of them inside a MultiGeometry become MultiLine.
+            return GeometryType.Line;
+        }
+
+        /// <summary>
+        /// Metodo que crea la geometria de la informacion cargada
+        /// </summary>
+        /// <param name="srid">Identificador de proyeccion de las coordenadas</param>
+        /// <param name="numberFormatInfo">formato de numero utilizado</param>
+        /// <returns></returns>
+        public override List<IGeometryShape> GetShape(int srid, NumberFormatInfo numberFormatInfo)
+        {
+            // Always a single line, even when the coordinate text holds no points.
+            return new List<IGeometryShape> {KMLReader.GetLine(coordinates, srid, numberFormatInfo)};
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System.Collections.Concurrent;
+using System.Linq;
+using ZenlaVo.Common.Types.Interfaces;
+
+namespace ZenlaVo.Common.Geography
+{
+    /// <summary>
+    /// Caching decorator over a T factory: projectors built from the same pair of systems and grid
+    /// choice are created once and shared.
+    /// </summary>
+    public class CachedGeoTrfFactory<T> : IGeoTrfFactory where T : IGeoTrfFactory, new()
+    {
+        private readonly IGeoTrfFactory geoTrfFactory;
+        private readonly ConcurrentDictionary<int, IGeoTrf> Cache;
+
+        public CachedGeoTrfFactory()
+        {
+            geoTrfFactory = new T();
+            Cache = new ConcurrentDictionary<int, IGeoTrf>();
+        }
+
+        public int Count
+        {
+            get { return Cache.Count; }
+        }
+
+        public void Clear()
+        {
+            Cache.Clear();
+        }
+
+        public IGeoTrf CreateProjector()
+        {
+            return geoTrfFactory.CreateProjector();
+        }
+
+        /// <summary>
+        /// Projectors are cached by an int hash, not by the inputs, so two distinct requests that
+        /// collide in hash get the same cached projector.
+        /// </summary>
+        public IGeoTrf CreateProjector(int fromSRID, int toSRID, Mallas malla = Mallas.Malla2009)
+        {
+            var key = GetHash(fromSRID, toSRID, malla);
+            // GetOrAdd may run the factory more than once under contention, but only one result is
+            // kept and returned to every caller.
+            return Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toSRID, malla));
+        }
+
+        public IGeoTrf CreateProjector(string fromWkt, string toWkt, Mallas malla = Mallas.Malla2009)
+        {
+            var key = GetHash(fromWkt, toWkt, malla);
+            // String WKT is hashed by content, so textually different WKT for the same system
+            // produce separate cache entries.
+            return Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromWkt, toWkt, malla));
+        }
+
+        public IGeoTrf CreateProjector(string fromWkt, int toSRID, Mallas malla = Mallas.Malla2009)
+        {
+            var key = GetHash(fromWkt, toSRID, malla);
+            return Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromWkt, toSRID, malla));
+        }
+
+        public IGeoTrf CreateProjector(int fromSRID, string toWkt, Mallas malla = Mallas.Malla2009)
+        {
+            var key = GetHash(fromSRID, toWkt, malla);
+            return Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toWkt, malla));
+        }
+
+        private static int GetHash(int from, int to, Mallas malla)
+        {
+            // Combines the two codes with the usual multiply-by-397 and XOR; for example from
+            // 4230, to 4326 gives (4230*397)^4326 before the grid is mixed in.
+            return (@from*397^to)*397^malla.GetHashCode();
+        }
+
+        private static int GetHash(string fromWkt, string toWkt, Mallas malla)
+        {
+            // A null WKT hashes as 0, so a null string and SRID 0 share a key.
+            var hashFrom = fromWkt != null ? fromWkt.GetHashCode() : 0;
+            var hashTo = toWkt != null ? toWkt.GetHashCode() : 0;
+            return GetHash(hashFrom, hashTo, malla);
+        }
+
+        private static int GetHash(string fromWkt, int to, Mallas malla)
+        {
+            var hashFrom = fromWkt != null ? fromWkt.GetHashCode() : 0;
+            return GetHash(hashFrom, to, malla);
+        }
+
+        private static int GetHash(int from, string toWkt, Mallas malla)
+        {
+            var hashTo = toWkt != null ? toWkt.GetHashCode(): 0;
+            return GetHash(from, hashTo, malla);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+namespace ZenlaVo.Common.Kml
+{
+    public class GELineStyle : IKmlSerializable
+    {
+        /// <summary>
+        /// Color is an aabbggrr hex string. Width is formatted with the current culture, so a
+        /// fractional width may come out with a comma.
+        /// </summary>
+        private const string fmt = @"<GELineStyle><color>{0}</color><width>{1}</width></GELineStyle>";
+
+        public GELineStyle(string color, float width)
+        {
+            Color = color;
+            Width = width;
+        }
+
+        public string Color { get; set; }
+        public float Width { get; set; }
+
+        #region IKmlSerializable Members
+
+        public string ToKml()
+        {
+            return string.Format(fmt, Color, Width);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,50 @@
+namespace Bratetia.Geometry.Sinks
+{
+    /// <summary>
+    /// Powers of two so that options can be combined as bit flags, though the enum has no Flags
+    /// attribute.
+    /// </summary>
+    public enum EPartialSinkOption
+    {
+        OmitirSRID = 1,
+        OmitirBeginGeo = 2,
+        OmitirEndGeo = 4,
+        OmitirBeginFig = 8,
+        OmitirEndFig = 16,
+        OmitirAddLine = 32
+    }
+
+    public enum ErrorType
+    {
+        None,
+        MakeValid,
+        NotEnoughtDiferentPoints,
+        DiferentInitialAndEndPoints,
+        Others
+    }
+
+    /// <summary>
+    /// Z and M are nullable so that 2D input passes through without invented values.
+    /// </summary>
+    public delegate void TransformXYZMDelegate(double X, double Y, double? Z, double? M, out double TrX, out double TrY, out double? TrZ, out double? TrM);
+}
+
+namespace Bratetia.Geometry.Sinks.IGN
+{
+    public enum EIGNTransformation
+    {
+        ED50_2_ETRS89,
+        ETRS89_2_ED50
+    }
+}
+
+namespace Bratetia.Geometry.Sinks.Rings
+{
+    public enum ERingOrientationAction
+    {
+        DoNothing,
+        Reverse,
+        SetClockWise,
+        SetCounterClockWise
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bratetia.SimpleControls
+{
+	/// <summary>
+	/// Summary description for ResizeEvHandler.
+	/// </summary>
+	public delegate void ResizeEvHandler(object sender,ResizeEvArgs e);
+}
