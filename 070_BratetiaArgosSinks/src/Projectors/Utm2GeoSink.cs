@@ -36,7 +36,7 @@ namespace Bratetia.Argos.Sinks.Projectors
         public void AddLine(double x, double y, double? z, double? m)
         {
             double lon, lat;
-            projector.UtmToGeo(dat, x, y, (int)huso, out lon, out lat);
+            projector.UtmToGeo(dat, x, y, huso, out lon, out lat);
 
             // Geography sinks expect latitude first, so the order is swapped relative to the
             // projector's output.
@@ -54,7 +54,7 @@ namespace Bratetia.Argos.Sinks.Projectors
         public void BeginFigure(double x, double y, double? z, double? m)
         {
             double lon, lat;
-            projector.UtmToGeo(dat, x, y, (int)huso, out lon, out lat);
+            projector.UtmToGeo(dat, x, y, huso, out lon, out lat);
 
             target.BeginFigure(lat, lon, z, m);
         }

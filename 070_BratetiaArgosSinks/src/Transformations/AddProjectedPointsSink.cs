@@ -101,7 +101,7 @@ namespace Bratetia.Argos.Sinks.Transformations
                 if (Puntos.Count == 0)
                 {
                     SqlGeometry anillo = (i == 0) ? original.STExteriorRing() : original.STInteriorRingN(i);
-                    PartialGeometrySink psink = new PartialGeometrySink((EPartialSinkOption.Complete & EPartialSinkOption.OmitirSRID), builder);
+                    PartialGeometrySink psink = new PartialGeometrySink(EPartialSinkOption.OmitirSRID | EPartialSinkOption.OmitirBeginGeo | EPartialSinkOption.OmitirEndGeo, builder);
                     anillo.Populate(psink);
                 }
                 else
@@ -142,8 +142,8 @@ namespace Bratetia.Argos.Sinks.Transformations
                                     b.EndGeometry();
                                     repaS = b.ConstructedGeometry;
                                     
-                                    if ( SinkManager.SegmentOnlyTouchGeometry(repaS, allP) &&
-                                         SinkManager.SegmentOnlyTouchGeometry(repaS, original) )
+                                    if ( Dock.Relations.SegmentOnlyTouchGeometry(repaS, allP) &&
+                                         Dock.Relations.SegmentOnlyTouchGeometry(repaS, original) )
                                     {
                                         // The key is the distance from the segment's start.
                                         // Example: on (0,0)-(10,0), projections (7,0) and (2,0)

@@ -259,7 +259,7 @@ namespace Bratetia.Argos.Sinks.ValidateBuilders
             // Figure start and end are skipped so the shell and hole figures pass straight into
             // this one polygon; the shell must come first to become the exterior ring.
             PartialGeometrySink sink = new PartialGeometrySink(
-                EPartialSinkOption.OmitirSRID | EPartialSinkOption.OmitirInicioFigura | EPartialSinkOption.OmitirFinFigura,
+                EPartialSinkOption.OmitirSRID | EPartialSinkOption.OmitirBeginGeo | EPartialSinkOption.OmitirEndGeo,
                 builder);
             exterior.Populate(sink);
             foreach (SqlGeometry geo in interiores)
