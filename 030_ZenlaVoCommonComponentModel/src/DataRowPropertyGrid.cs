@@ -77,7 +77,7 @@ namespace ZenlaVo.Common.ComponentModel
 			ColumnInfo ci = ColumnInfo.GetByAlias(e.Property.Name, colInfoList);
 			if (!ci.ReadOnly)
 			{
-				object value = Parse(e.Value, ci.Format);
+				object value = Parse(e.Value, Convert.ToString(e.Value));
 				// Multiplying by DivisionFactor reverses the display scaling, e.g. 1.23 times 1000
 				// stores 1230.
 				DataRow[ci.ColumnName] = Multiply(value, ci.DivisionFactor);

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using Castle.Core;
 using Castle.MicroKernel;
+using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.Releasers;
 using Castle.Windsor;
 using Castle.Windsor.Configuration;
 using ZenlaVo.Common.Types.Interfaces;
+using IDependencyResolver = ZenlaVo.Common.Types.Interfaces.IDependencyResolver;
 
 namespace ZenlaVo.Common.WindsorDependencyResolver
 {
@@ -46,45 +48,46 @@ namespace ZenlaVo.Common.WindsorDependencyResolver
         {
             // Without an explicit key the type's full name is the key, so registering the same
             // class twice under its own name collides.
-            container.AddComponentLifeStyle(classType.FullName, classType, lifestyleTypes[lifeStyle]);
+            container.Register(Component.For(classType).Named(classType.FullName).LifeStyle.Is(lifestyleTypes[lifeStyle]));
         }
 
         public void AddComponent(string key, Type classType, Lifestyle lifeStyle)
         {
-            container.AddComponentLifeStyle(key, classType, lifestyleTypes[lifeStyle]);
+            container.Register(Component.For(classType).Named(key).LifeStyle.Is(lifestyleTypes[lifeStyle]));
         }
 
         public void AddComponent(Type serviceType, Type classType, Lifestyle lifeStyle)
         {
             // Keyed by the implementing class, not the service, so two classes can serve one
             // service without a key clash.
-            container.AddComponentLifeStyle(classType.FullName, serviceType, classType, lifestyleTypes[lifeStyle]);
+            container.Register(Component.For(serviceType).ImplementedBy(classType).Named(classType.FullName).LifeStyle.Is(lifestyleTypes[lifeStyle]));
         }
 
         public void AddComponent(string key, Type serviceType, Type classType, Lifestyle lifeStyle)
         {
-            container.AddComponentLifeStyle(key, serviceType, classType, lifestyleTypes[lifeStyle]);
+            container.Register(Component.For(serviceType).ImplementedBy(classType).Named(key).LifeStyle.Is(lifestyleTypes[lifeStyle]));
         }
 
         public void AddComponentInstance(string key, Type classType, object o)
         {
-            container.Kernel.AddComponentInstance(key, classType, o);
+            container.Register(Component.For(classType).Instance(o).Named(key));
         }
 
         public void AddComponentInstance(Type classType, object o)
         {
             // The ready-made instance is returned as is on every resolve; no lifestyle applies.
-            container.Kernel.AddComponentInstance(classType.FullName, classType, o);
+            container.Register(Component.For(classType).Instance(o).Named(classType.FullName));
         }
 
         public void AddComponentInstance(string key, Type serviceType, Type classType, object o)
         {
-            container.Kernel.AddComponentInstance(key, serviceType, classType, o);
+            // Windsor takes the implementation from the instance itself (classType is its type).
+            container.Register(Component.For(serviceType).Instance(o).Named(key));
         }
 
         public void AddComponentInstance(Type serviceType, Type classType, object o)
         {
-            container.Kernel.AddComponentInstance(classType.FullName, serviceType, classType, o);
+            container.Register(Component.For(serviceType).Instance(o).Named(classType.FullName));
         }
 
         #endregion

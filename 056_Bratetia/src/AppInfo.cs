@@ -75,7 +75,7 @@ namespace Bratetia
 				// carpeta local donde ira el log y los logs archivados
 				string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 				string dir = Path.Combine(path, Utils.AppName);
-				string file = dir + @"\" + Utils.AppName + ".log";
+				string file = Path.Combine(dir, Utils.AppName + ".log");
 				// The log file lives in the per-user application data folder, under a subfolder
 				// named after the application.
 				logger = new FileLogger(file, "{dd}/{mm}/{yyyy} {h}:{m}:{s}  [{ln:1w}]  {msg}");

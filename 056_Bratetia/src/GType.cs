@@ -9,5 +9,18 @@ namespace Bratetia
 		Point,
 		Line,
 		Area,
+		/// <summary>
+		/// The name the drawing tools and thematic maps give an area.
+		/// </summary>
+		Polygon = Area,
+		/// <summary>
+		/// Points drawn with a symbol.
+		/// </summary>
+		Symbol,
+		/// <summary>
+		/// The names the geometry library (Bratetia.Geometry) gives an area and a line.
+		/// </summary>
+		AREA = Area,
+		Liner = Line,
 	}
 }

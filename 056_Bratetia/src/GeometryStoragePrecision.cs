@@ -16,6 +16,16 @@ namespace Bratetia
 		/// <summary>
 		/// Precisión total en double
 		/// </summary>
-		FULLDOUBLEPRECISION=-1
+		FULLDOUBLEPRECISION=-1,
+		/// <summary>
+		/// The names the geometry library (Bratetia.Geometry) gives the same precisions, and a
+		/// precision not set.
+		/// </summary>
+		Normal = LOW,
+		Simple = LOW,
+		Precise = HIGH,
+		Full = HIGH,
+		Uncompressed = FULLDOUBLEPRECISION,
+		Undefined = 2
 	}
 }

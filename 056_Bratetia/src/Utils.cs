@@ -1822,9 +1822,9 @@ namespace Bratetia
                         line = line.Replace("  ", " ");
                     line = line.Trim();
                     if (line.IndexOf(lineKey) >= 0)
-                        break;
+                        return line;
                 }
-                return line;
+                return "";
             }
         }
         #endregion

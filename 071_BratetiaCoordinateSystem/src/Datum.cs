@@ -99,6 +99,13 @@ namespace Bratetia.CoordinateSystem
 
         #region Properties
 
+        /// <summary>
+        /// Names of the datums of this library, as Name returns them.
+        /// </summary>
+        public const string ED50 = "ED50";
+        public const string ETRS89 = "ETRS89";
+        public const string WGS84 = "WGS84";
+
         public string Name
         {
             get { return this.name; }

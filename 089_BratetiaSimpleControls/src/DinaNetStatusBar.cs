@@ -33,6 +33,7 @@ namespace Bratetia.SimpleControls
             ComboCapas.Size = new System.Drawing.Size(150, 18);
             ComboCapas.IntegralHeight = true;
             ComboCapas.TabStop = false;
+            sb.Controls.Add(ComboCapas);
 
             // The padded text gives each panel a visible starting width before real values are
             // set.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZenlaVo.Common.Types.Interfaces;
-using ZenlaVo.Win32.Shared.Helpers;
 
 namespace ZenlaVo.Common.Types.Geometry
 {

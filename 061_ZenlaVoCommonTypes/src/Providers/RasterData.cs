@@ -28,6 +28,19 @@ namespace ZenlaVo.Common.Types.Providers
             ImageBox = imageBox;
         }
 
+        /// <summary>
+        /// Imagen de la capa <paramref name="layerName"/>, sin url ni caja.
+        /// </summary>
+        public RasterData(
+            string layerName,
+            object userData,
+            object imageData)
+        {
+            LayerName = layerName;
+            UserData = userData;
+            ImageData = imageData;
+        }
+
         #endregion
 
         #region Properties

@@ -18,7 +18,7 @@ namespace ZenlaVo.Common.Types.Sources
         /// <summary>
         /// Returns object so the contract is not tied to one bitmap type.
         /// </summary>
-        Object GetBitmap(string imageName, int srid, DoubleBox box, int width, int height, string imageFormat);
+        Object GetBitmap(string imageName, int srid, DoubleBox box, int width, int height, string imageFormat = null);
         String[] GetLayerNames();
 
         List<GeoDataSridInfo> GetAllGeoDataSrid();

@@ -1,6 +1,5 @@
 using System;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Helpers;
 using ZenlaVo.Common.Types.Providers;
 
 namespace ZenlaVo.Common.Types.Sources

@@ -1,4 +1,3 @@
-using ZenlaVo.Common.Types.Providers.Tiled;
 
 namespace ZenlaVo.Common.Types.Sources
 {

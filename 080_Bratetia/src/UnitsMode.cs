@@ -1,0 +1,12 @@
+namespace Bratetia
+{
+	/// <summary>
+	/// Modo de dibujo del icono de un símbolo.
+	/// </summary>
+	public enum UnitsMode
+	{
+		Auto,
+		Normal,
+		Stretch
+	}
+}
