@@ -1,8 +1,8 @@
 namespace ZenlaVo.Common.Types.Geometry
 {
     /// <summary>
-    /// Caja en coordenadas enteras (píxeles del visor); XMax e YMax quedan fuera, como Right y
-    /// Bottom de un rectángulo, así que el ancho es XMax - XMin
+    /// Caja en coordenadas enteras (píxeles del visor); XMax e YMax son como Right y Bottom de un
+    /// rectángulo, así que el ancho es XMax - XMin
     /// </summary>
     public class IntBox
     {
