@@ -41,7 +41,7 @@ namespace ZenlaVo.Common.Drawing
                 case InterpolationType.NearestNeighbor:
                     color = InterpolateNearestNeighbor(fpa, tx, ty);
                     break;
-                case InterpolationType.BiLinear:
+                case InterpolationType.Bilinear:
                     color = InterpolateBilinear(fpa, tx, ty);
                     break;
             }

@@ -8,7 +8,7 @@ namespace ZenlaVo.Common.IO
 
     /// <summary>
     /// Stream layout: version, entity count, then each entity as type code, ID, SRID (absent for
-    /// NoGeometry), shape data and attributes. Readers unbox each ReadObject result with an exact
+    /// None), shape data and attributes. Readers unbox each ReadObject result with an exact
     /// cast, so the boxed types must match: the ID must be a long, counts int and coordinates
     /// double.
     /// </summary>
@@ -123,7 +123,7 @@ namespace ZenlaVo.Common.IO
             writer.WriteObject(ToByte(entity.Type));
             writer.WriteObject(entity.ID);
 
-            // The reader expects an SRID for every type except NoGeometry, so Shape must be
+            // The reader expects an SRID for every type except None, so Shape must be
             // non-null for exactly those types.
             if (entity.Shape != null)
             {
@@ -132,28 +132,28 @@ namespace ZenlaVo.Common.IO
         }
 
         /// <summary>
-        /// NoGeometry has no case, so no coordinates are written for it, and the reader reads none.
+        /// None has no case, so no coordinates are written for it, and the reader reads none.
         /// </summary>
         private static void WriteEntityGeometry(IGeometryEntity entity, SerializationWriter writer)
         {
             switch (entity.Type)
             {
-                case GeometryType.DoublePoint:
+                case GeometryType.Point:
                     Write(writer, entity.Shape as DoublePoint);
                     break;
-                case GeometryType.DoubleLine:
+                case GeometryType.Line:
                     Write(writer, entity.Shape as DoubleLine);
                     break;
-                case GeometryType.DoublePolygon:
+                case GeometryType.Polygon:
                     Write(writer, entity.Shape as DoublePolygon);
                     break;
-                case GeometryType.DoubleMultiPoint:
+                case GeometryType.MultiPoint:
                     Write(writer, entity.Shape as DoubleMultiPoint);
                     break;
-                case GeometryType.DoubleMultiLine:
+                case GeometryType.MultiLine:
                     Write(writer, entity.Shape as DoubleMultiLine);
                     break;
-                case GeometryType.DoubleMultiPolygon:
+                case GeometryType.MultiPolygon:
                     Write(writer, entity.Shape as DoubleMultiPolygon);
                     break;
             }
@@ -194,7 +194,7 @@ namespace ZenlaVo.Common.IO
             long id = (long)          reader.ReadObject();
             var srid = 0;
 
-            if (type != GeometryType.NoGeometry)
+            if (type != GeometryType.None)
             {
                 srid = (int)          reader.ReadObject();
             }
@@ -203,31 +203,31 @@ namespace ZenlaVo.Common.IO
 
             switch (type)
             {
-                case GeometryType.DoublePoint:
+                case GeometryType.Point:
                     shape = new DoublePoint(srid);
                     Read(reader, shape as DoublePoint);
                     break;
-                case GeometryType.DoubleLine:
+                case GeometryType.Line:
                     shape = new DoubleLine(srid);
                     Read(reader, shape as DoubleLine);
                     break;
-                case GeometryType.DoublePolygon:
+                case GeometryType.Polygon:
                     shape = new DoublePolygon(srid);
                     Read(reader, shape as DoublePolygon);
                     break;
-                case GeometryType.DoubleMultiPoint:
+                case GeometryType.MultiPoint:
                     shape = new DoubleMultiPoint(srid);
                     Read(reader, shape as DoubleMultiPoint);
                     break;
-                case GeometryType.DoubleMultiLine:
+                case GeometryType.MultiLine:
                     shape = new DoubleMultiLine(srid);
                     Read(reader, shape as DoubleMultiLine);
                     break;
-                case GeometryType.DoubleMultiPolygon:
+                case GeometryType.MultiPolygon:
                     shape = new DoubleMultiPolygon(srid);
                     Read(reader, shape as DoubleMultiPolygon);
                     break;
-                case GeometryType.NoGeometry:
+                case GeometryType.None:
                     break;
             }
 
@@ -263,19 +263,19 @@ namespace ZenlaVo.Common.IO
         {
             switch (type)
             {
-                case GeometryType.NoGeometry:
+                case GeometryType.None:
                     return 0;
-                case GeometryType.DoublePoint:
+                case GeometryType.Point:
                     return 1;
-                case GeometryType.DoubleLine:
+                case GeometryType.Line:
                     return 2;
-                case GeometryType.DoublePolygon:
+                case GeometryType.Polygon:
                     return 3;
-                case GeometryType.DoubleMultiPoint:
+                case GeometryType.MultiPoint:
                     return 4;
-                case GeometryType.DoubleMultiLine:
+                case GeometryType.MultiLine:
                     return 5;
-                case GeometryType.DoubleMultiPolygon:
+                case GeometryType.MultiPolygon:
                     return 6;
             }
 
@@ -287,19 +287,19 @@ namespace ZenlaVo.Common.IO
             switch (type)
             {
                 case 0:
-                    return GeometryType.NoGeometry;
+                    return GeometryType.None;
                 case 1:
-                    return GeometryType.DoublePoint;
+                    return GeometryType.Point;
                 case 2:
-                    return GeometryType.DoubleLine;
+                    return GeometryType.Line;
                 case 3:
-                    return GeometryType.DoublePolygon;
+                    return GeometryType.Polygon;
                 case 4:
-                    return GeometryType.DoubleMultiPoint;
+                    return GeometryType.MultiPoint;
                 case 5:
-                    return GeometryType.DoubleMultiLine;
+                    return GeometryType.MultiLine;
                 case 6:
-                    return GeometryType.DoubleMultiPolygon;
+                    return GeometryType.MultiPolygon;
             }
 
             throw new Exception("GeometryType {0} inválido");

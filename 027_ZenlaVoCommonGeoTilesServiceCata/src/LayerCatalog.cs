@@ -19,7 +19,7 @@ namespace ZenlaVo.Common.GeoTilesService.Catalog
         {
             SRID = new List<int>();
             Attribute = new List<AttributeCatalog>();
-            GeometryType = GeometryType.Unknown;
+            GeometryType = GeometryType.None;
         }
 
         [DataMember]

@@ -3,17 +3,17 @@ using GeoAPI.Geometries;
 using GisSharpBlog.NetTopologySuite.Geometries;
 using ZenlaVo.Common.Types.Geometry;
 
-namespace ZenlaVo.Common.NTS
+namespace ZenlaVo.Common.SpatialIndex.Quadtree
 {
     /// <summary>
     /// Spatial index over a NetTopologySuite quadtree; items are keyed by their bounding box and
     /// may be any object.
     /// </summary>
-    public class SpatialIndex : ISpatialIndex
+    public class Quadtree : ISpatialIndex
     {
         private readonly GisSharpBlog.NetTopologySuite.Index.Quadtree.Quadtree index;
 
-        public SpatialIndex()
+        public Quadtree()
         {
             index = new GisSharpBlog.NetTopologySuite.Index.Quadtree.Quadtree();
         }

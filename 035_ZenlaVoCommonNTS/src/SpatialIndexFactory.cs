@@ -1,15 +1,15 @@
 using ZenlaVo.Common.Types.Geometry;
 
-namespace ZenlaVo.Common.NTS
+namespace ZenlaVo.Common.SpatialIndex.Quadtree
 {
-    public class SpatialIndexFactory : ISpatialIndexFactory
+    public class QuadtreeFactory : ISpatialIndexFactory
     {
         /// <summary>
         /// Each call returns a new, empty index.
         /// </summary>
         public ISpatialIndex CreateSpatialIndex()
         {
-            return new SpatialIndex();
+            return new Quadtree();
         }
     }
 }

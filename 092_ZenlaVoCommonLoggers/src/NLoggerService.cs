@@ -7,6 +7,7 @@ using NLog.Config;
 using NLog.Layouts;
 using NLog.Targets;
 using LogLevels = NLog.LogLevel;
+using ILogger = ZenlaVo.Common.Types.Interfaces.ILogger;
 
 namespace ZenlaVo.Common.Loggers
 {
