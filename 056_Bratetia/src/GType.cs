@@ -22,5 +22,9 @@ namespace Bratetia
 		/// </summary>
 		AREA = Area,
 		Liner = Line,
+		/// <summary>
+		/// The name the DinaMap projects (Bratetia.DinaMap) give a polyline.
+		/// </summary>
+		Pline = Line,
 	}
 }

@@ -598,12 +598,12 @@ namespace Bratetia.Db_DataManager
         public void SaveUserRoles(DbUser u)
         {
             // Roles are removed before new ones are added, using the differences DbUser tracks.
-            ArrayList loses = u.GetLosesRoles();
+            string[] loses = u.GetLosesRoles();
             foreach (string loserol in loses)
             {
                 this.DropRoleMember(loserol,u.UserName);
             }
-            ArrayList added = u.GetAddedRoles();
+            string[] added = u.GetAddedRoles();
             foreach (string addedrole in added)
             {
                 this.AddRoleMember(addedrole,u.UserName);

@@ -243,6 +243,11 @@ namespace Bratetia.Db_DataManager
         {
             return new OracleDataAdapter((OracleCommand)cmd);
         }
+
+        public override int UpdateTableBD(DataTable dt, IDataAdapter da)
+        {
+            throw new NotSupportedException();
+        }
         /// <summary>
         /// Caracter que se indica antes del nombre del argumento del SP.
         /// Para PostgreSQL es "@"

@@ -157,7 +157,7 @@ namespace Bratetia.Db_DataManager
         /// </summary>
         /// <param name="NetType"></param>
         /// <returns></returns>
-        private DbType GetNativeTypePair(string NetType)
+        private System.Data.DbType GetNativeTypePair(string NetType)
         {
             // Maps .NET type names to DbType values; the name must match exactly, as in
             // "System.Int32", or an exception is thrown.
@@ -165,29 +165,29 @@ namespace Bratetia.Db_DataManager
             {
                 case "System.String":
                 case "System.Char":
-                    return DbType.String;
+                    return System.Data.DbType.String;
                 case "System.Byte":
-                    return DbType.Byte;
+                    return System.Data.DbType.Byte;
                 case "System.Int16":
-                    return DbType.Int16;
+                    return System.Data.DbType.Int16;
                 case "System.Int32":
-                    return DbType.Int32;
+                    return System.Data.DbType.Int32;
                 case "System.Int64":
-                    return DbType.Int64;
+                    return System.Data.DbType.Int64;
                 case "System.Decimal":
-                    return DbType.Decimal;
+                    return System.Data.DbType.Decimal;
                 case "System.Double":
-                    return DbType.Double;
+                    return System.Data.DbType.Double;
                 case "System.Single":
-                    return DbType.Single;
+                    return System.Data.DbType.Single;
                 case "System.DateTime":
-                    return DbType.DateTime;
+                    return System.Data.DbType.DateTime;
                 case "System.Byte[]":
-                    return DbType.Binary;
+                    return System.Data.DbType.Binary;
                 case "System.Boolean":
-                    return DbType.Boolean;
+                    return System.Data.DbType.Boolean;
                 case "System.Object":
-                    return DbType.Object;
+                    return System.Data.DbType.Object;
                 default:
                     throw new Exception(string.Format("Tipo de datos no soportado{0}", NetType));
             }

@@ -124,7 +124,7 @@ namespace Bratetia.Network
                         request.AllowAutoRedirect = true;
                         request.Credentials = credentials;
                         request.Timeout = timeOut;
-                        request.Method = "POST";
+                        request.Method = method;
 
 
                         WebResponse response = request.GetResponse();

@@ -186,7 +186,8 @@ namespace Bratetia.Network
             lock (cacheCredential)
             {
                 System.Net.NetworkCredential credential = cacheCredential.GetCredential(new Uri(url), "Negotiate");
-                if (credential==null)
+                // Only Windows has these credentials; Mono refuses the default credentials for every scheme.
+                if (credential==null && Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
                     cacheCredential.Add(new Uri(url), "Negotiate", System.Net.CredentialCache.DefaultNetworkCredentials);
                 }

@@ -19,7 +19,7 @@ namespace Bratetia.Preferences
 			bool noMostrarFormularioUserPwd = false;
 			if (AllowBypassPasswordForm)
 			{
-				noMostrarFormularioUserPwd = (bool) SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, "NoMostrarFormularioUserPwd:" + idStore];
+				noMostrarFormularioUserPwd = true.Equals(SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, "NoMostrarFormularioUserPwd:" + idStore]);
 				if (noMostrarFormularioUserPwd == true)
 				{
 					if (hashUbicacionClave.ContainsKey("SETNoForm" + idStore) && (hashUbicacionClave.ContainsKey(idStore) == false))

@@ -292,7 +292,7 @@ namespace Bratetia.Preferences
       if (res == System.Windows.Forms.DialogResult.OK)
       {
         user = dlgPasswd.Usuario;
-        password = dlgPasswd.Password;
+        Password = dlgPasswd.Password;
       }
       else
       {

@@ -1,0 +1,60 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Bratetia.Db_DataManager;
+using Xunit;
+
+namespace Tests.DbDataManagerTests
+{
+    public class SQLiteDataManagerTests : IDisposable
+    {
+        private readonly string file = Path.Combine(Path.GetTempPath(), "dbdm-" + Guid.NewGuid().ToString("N") + ".db");
+        private readonly DbDataManager db;
+
+        public SQLiteDataManagerTests()
+        {
+            db = DbDataManager.GetDbDataManager("Data Source=" + file, DbDataManager.DbType.SQLite);
+        }
+
+        public void Dispose()
+        {
+            db.Close();
+            File.Delete(file);
+        }
+
+        private static DataTable Cities()
+        {
+            DataTable dt = new DataTable("CIUDADES");
+            dt.Columns.Add("ID", typeof(int)).AllowDBNull = false;
+            dt.Columns.Add("NOMBRE", typeof(string)).MaxLength = 40;
+            dt.Columns.Add("ALTURA", typeof(double));
+            dt.Rows.Add(1, "Madrid", 657.0);
+            dt.Rows.Add(2, "Soria", 1063.5);
+            return dt;
+        }
+
+        [Fact]
+        public void TableIsCreatedFilledAndListed()
+        {
+            Assert.IsType<SQLiteDataManager>(db);
+            DbInfoProvider info = db.GetInfoProvider();
+            DataTable dt = Cities();
+            info.CreateTable(dt);
+            db.BulkCopy(dt);
+
+            Assert.Contains("CIUDADES", info.GetAllUserTableNames());
+            DataTable read = db.SelectInDataTable("SELECT * FROM CIUDADES ORDER BY ID");
+            Assert.Equal(new object[] { 1, "Madrid", 657.0 }, read.Rows[0].ItemArray.Select(Normalize));
+            Assert.Equal(new object[] { 2, "Soria", 1063.5 }, read.Rows[1].ItemArray.Select(Normalize));
+            DbColumn nombre = info.GetTableColumns("CIUDADES").Single(c => c.Name == "NOMBRE");
+            Assert.Equal("System.String", nombre.NetType);
+            Assert.Equal(40, nombre.Size);
+        }
+
+        private static object Normalize(object o)
+        {
+            return o is long || o is short ? Convert.ToInt32(o) : o;
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Bratetia.Network;
+using Xunit;
+
+namespace Tests.NetworkTests
+{
+    /// <summary>A small HTTP server on 127.0.0.1 that answers GET with a fixed body.</summary>
+    internal sealed class LocalServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly byte[] body;
+        private readonly string basicAuth;
+        public readonly string Url;
+
+        public LocalServer(byte[] body, string basicAuth = null)
+        {
+            this.body = body;
+            this.basicAuth = basicAuth;
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Url = "http://127.0.0.1:" + port + "/";
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = listener.GetContext(); }
+                catch (Exception) { return; }
+                if (ctx.Request.HttpMethod != "GET")
+                    ctx.Response.StatusCode = 405;
+                else if (basicAuth != null && ctx.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(basicAuth)))
+                {
+                    ctx.Response.StatusCode = 401;
+                    ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"pruebas\"");
+                }
+                else
+                {
+                    ctx.Response.ContentLength64 = body.Length;
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                }
+                ctx.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+    }
+
+    public class NetworkTests
+    {
+        [Fact]
+        public void FileIsDownloadedFromLocalServer()
+        {
+            byte[] body = new byte[5000];
+            new Random(7).NextBytes(body);
+            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
+            using (LocalServer server = new LocalServer(body))
+            {
+                Download download = new Download(server.Url + "capas/mapa.bin", file);
+                List<DownLoadFileEventArgs> events = new List<DownLoadFileEventArgs>();
+                download.OnDownloadProgress += (s, e) => events.Add(e);
+                try
+                {
+                    Assert.True(download.DownloadFile());
+                    Assert.Equal(body, File.ReadAllBytes(file));
+                    Assert.False(File.Exists(file + "_tmp"));
+                    Assert.Equal(DownloadStatus.Initialize, events[0].Status);
+                    DownLoadFileEventArgs end = events[events.Count - 1];
+                    Assert.Equal(DownloadStatus.End, end.Status);
+                    Assert.Equal("mapa.bin", end.Filename);
+                    Assert.Equal(5000, end.FileSize);
+                    Assert.Equal(5000, end.BytesDownload);
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+            }
+        }
+
+        [Fact]
+        public void UrlRequestAuthenticatesWithTheGivenCredentials()
+        {
+            using (LocalServer server = new LocalServer(Encoding.UTF8.GetBytes("hola"), "ana:s3creta"))
+            {
+                int asked = 0;
+                using (UrlRequestEx request = new UrlRequestEx(server.Url + "datos?capa=1", "GET", 5000, () => { asked++; return new NetworkCredential("ana", "s3creta"); }))
+                using (StreamReader reader = new StreamReader(request.GetResponseStream()))
+                {
+                    Assert.Equal("hola", reader.ReadToEnd());
+                }
+                Assert.Equal(1, asked);
+                Assert.Equal("ana", UrlRequestEx.GetAuthenticatedUser(server.Url + "datos?capa=1"));
+            }
+        }
+    }
+}
