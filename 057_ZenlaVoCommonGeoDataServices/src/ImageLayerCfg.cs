@@ -4,13 +4,13 @@ namespace ZenlaVo.Common.GeoDataServices
 {
 
     /// <summary>
-    /// Settings for an image layer; the interpolation defaults to none.
+    /// Settings for an image layer; the interpolation defaults to none (nearest neighbour).
     /// </summary>
     public class ImageLayerCfg
     {
         public ImageLayerCfg()
         {
-            InterpolationType = InterpolationType.NoInterpolacion;
+            InterpolationType = InterpolationType.NearestNeighbor;
         }
 
         /// <summary>

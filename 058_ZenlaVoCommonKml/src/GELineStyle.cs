@@ -6,7 +6,7 @@ namespace ZenlaVo.Common.Kml
         /// Color is an aabbggrr hex string. Width is formatted with the current culture, so a
         /// fractional width may come out with a comma.
         /// </summary>
-        private const string fmt = @"<GELineStyle><color>{0}</color><width>{1}</width></GELineStyle>";
+        private const string fmt = @"<LineStyle><color>{0}</color><width>{1}</width></LineStyle>";
 
         public GELineStyle(string color, float width)
         {

@@ -16,7 +16,7 @@ namespace ZenlaVo.Common.Kml
         /// The style id "s" is fixed, so two polygons in one document define duplicate ids.
         /// </summary>
         private const string fmtPoly =
-            @"<Style id=""s""><GELineStyle><color>{0}</color></GELineStyle><PolyStyle><color>{1}</color></PolyStyle></Style><Placemark><name>{2}</name><styleUrl>#s</styleUrl><Polygon><tessellate>1</tessellate><altitudeMode>clampToGround</altitudeMode> {3}</Polygon></Placemark>";
+            @"<Style id=""s""><LineStyle><color>{0}</color></LineStyle><PolyStyle><color>{1}</color></PolyStyle></Style><Placemark><name>{2}</name><styleUrl>#s</styleUrl><Polygon><tessellate>1</tessellate><altitudeMode>clampToGround</altitudeMode> {3}</Polygon></Placemark>";
 
         private readonly DoublePolygon polygon;
 

@@ -211,7 +211,7 @@ namespace ZenlaVo.Common.SqlSpatial {
             var utmSrid = SridInfo.GetUtmSRID(shape.SRID, shape.Box.Center, geoTrfFactory);
             if (shape.SRID != utmSrid) {
                 shape = shape.Clone();
-                var geoTrf = geoTrfFactory.CreateProjector(shape.SRID, utmSrid, Mallas.Geocéntrica);
+                var geoTrf = geoTrfFactory.CreateProjector(shape.SRID, utmSrid, Mallas.Malla2009);
                 shape.ChangeSRID(geoTrf);
             }
             return shape;
@@ -256,7 +256,7 @@ namespace ZenlaVo.Common.SqlSpatial {
         }
 
         private static bool HasPerimeter(IGeometryShape geometry) {
-            return geometry.Type != GeometryType.Point && geometry.Type != GeometryType.MultiPoint && geometry.Type != GeometryType.LineString && !geometry.IsEmpty;
+            return geometry.Type != GeometryType.Point && geometry.Type != GeometryType.MultiPoint && geometry.Type != GeometryType.Line && !geometry.IsEmpty;
         }
 
         /// <summary>
@@ -358,7 +358,7 @@ namespace ZenlaVo.Common.SqlSpatial {
 
             if (geometry.SRID != utmSrid) {
                 geometry = geometry.Clone();
-                var geoTrf = geoTrfFactory.CreateProjector(geometry.SRID, utmSrid, Mallas.Geocéntrica);
+                var geoTrf = geoTrfFactory.CreateProjector(geometry.SRID, utmSrid, Mallas.Malla2009);
                 geometry.ChangeSRID(geoTrf);
             }
 
@@ -372,7 +372,7 @@ namespace ZenlaVo.Common.SqlSpatial {
 
             // se cambia al primitivo
             if (originalSrid != utmSrid) {
-                var geoTrf = geoTrfFactory.CreateProjector(utmSrid, originalSrid, Mallas.Geocéntrica);
+                var geoTrf = geoTrfFactory.CreateProjector(utmSrid, originalSrid, Mallas.Malla2009);
                 result.ChangeSRID(geoTrf);
             }
 
@@ -395,7 +395,7 @@ namespace ZenlaVo.Common.SqlSpatial {
 
             if (geometry.SRID != utmSrid) {
                 geometry = geometry.Clone();
-                var geoTrf = geoTrfFactory.CreateProjector(geometry.SRID, utmSrid, Mallas.Geocéntrica);
+                var geoTrf = geoTrfFactory.CreateProjector(geometry.SRID, utmSrid, Mallas.Malla2009);
                 geometry.ChangeSRID(geoTrf);
             }
 
@@ -411,7 +411,7 @@ namespace ZenlaVo.Common.SqlSpatial {
 
             // se cambia al primitivo
             if (originalSrid != utmSrid) {
-                var geoTrf = geoTrfFactory.CreateProjector(utmSrid, originalSrid, Mallas.Geocéntrica);
+                var geoTrf = geoTrfFactory.CreateProjector(utmSrid, originalSrid, Mallas.Malla2009);
                 result.ChangeSRID(geoTrf);
             }
 

@@ -160,9 +160,9 @@ namespace Bratetia.CoordinateSystem
             double L_RAD = lon * Projection.F_RADIANES;
 
            
-            // In this call, fi receives the 'aa' output (cos(lat)*dLon) and c1 receives the C
-            // parameter. The formulas below rely on that order.
-            Projection.ParametersGeoUtm(fi_RAD, L_RAD, dat, zone, out c1, out fi, out t1, out n1, out m);
+            // fi receives the C parameter and c1 the 'aa' output (cos(lat)*dLon), as the formulas
+            // below use them.
+            Projection.ParametersGeoUtm(fi_RAD, L_RAD, dat, zone, out fi, out c1, out t1, out n1, out m);
 
             double T = 1 - t1 + fi;
             double Q = 5 - 18 * t1 + Math.Pow(t1, 2) + 72 * fi - 58 * dat.SecondEccentricitySqr;

@@ -41,10 +41,10 @@ namespace ZenlaVo.Common.KmlLibrary.Geometry
                 {
                     if (geometryType != Geometries[i].GetGeometryType())
                     {
-                        // At the first mismatch the result is a collection and the remaining
+                        // At the first mismatch the result has no single type (None) and the remaining
                         // children are not examined.
                         IsUnique = false;
-                        geometryType = GeometryType.GeometryCollection;
+                        geometryType = GeometryType.None;
                         return;
                     }
                 }
@@ -59,7 +59,7 @@ namespace ZenlaVo.Common.KmlLibrary.Geometry
 
                 //Si todas son poligonos le asigno id de multipoligono
                 if (geometryType == GeometryType.Polygon)
-                    geometryType = GeometryType.GeometryCollection;
+                    geometryType = GeometryType.MultiPolygon;
             }
             
             

@@ -7,7 +7,10 @@ namespace Indexing
     internal enum Mode
     {
         Primary,
-        Secondary
+        Secondary,
+        // Byte orders of EndianReader: big-endian, little-endian.
+        MSB = Primary,
+        LSB = Secondary
     }
 
     internal enum Scope

@@ -14,7 +14,7 @@ namespace Indexing
     /// Resource bytes are loaded once, in the static constructor, from a manifest resource of this
     /// assembly.
     /// </summary>
-    class EmbeddedResources
+    partial class EmbeddedResources
     {
         internal static readonly byte[] resourceBytes = null;
         static EmbeddedResources()

@@ -23,5 +23,19 @@ namespace Indexing
             exe_block = null;
             temporary_block = new object();
         }
+
+        /// <summary>
+        /// All the bytes of the stream; none when there is no stream (a resource not found).
+        /// </summary>
+        internal static byte[] ReadAll(Stream stream)
+        {
+            if (stream == null)
+                return new byte[0];
+            using (MemoryStream ms = new MemoryStream())
+            {
+                stream.CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
     }
 }

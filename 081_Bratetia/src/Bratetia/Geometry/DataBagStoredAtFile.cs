@@ -36,6 +36,32 @@ namespace Bratetia.Geometry
             }
         }
         #endregion
+        #region methods
+        /// <summary>
+        /// Appends the item at the end of the file.
+        /// </summary>
+        public void Add(T item)
+        {
+            if (_bw == null)
+                _bw = new BinaryWriter(fs);
+            fs.Seek(0, SeekOrigin.End);
+            item.ToBinaryStream(_bw);
+            _bw.Flush();
+            _Count++;
+        }
+
+        /// <summary>
+        /// Enumerates the stored items from the start of the file.
+        /// </summary>
+        public ItemsEnum<T> Items
+        {
+            get
+            {
+                _enum = new ItemsEnum<T>(fs, _Count);
+                return _enum;
+            }
+        }
+        #endregion
         #region Destructor
         /// <summary>
         /// The finalizer deletes the file only if Dispose has not already cleared the name.

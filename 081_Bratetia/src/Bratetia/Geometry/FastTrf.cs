@@ -100,7 +100,7 @@ namespace Bratetia.Geometry
 			// apply the generic transform.
 			UtmProjector projector = UtmProjector.GetInstance();
 			XPoint point = projector.GeoToUtm(p,zona);
-			return genericTrf.Transform(point);
+			return genericTrf.ToView(point);
 		}
 				
 

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Bratetia.Math;
 
 namespace Bratetia.Geometry
 {
-    public enum ToleranceUnits { Degrees, UtmMeters };
-
     public class GAreaCollectionUtilities
     {
         public GAreaCollectionUtilities()

@@ -125,7 +125,7 @@ namespace Bratetia.Geometry
 		/// <summary>
 		/// Enumerador de GRingCollection
 		/// </summary>
-		public class GRingEnumerator:IEnumerator 
+		public class GRingEnumerator:IEnumerator, IDisposable 
 		{	
 			private IEnumerator realEnumerator; //Objeto auxiliar: todo lo hace internamente con un enumerador de ArrayList
 
@@ -168,6 +168,10 @@ namespace Bratetia.Geometry
 			void IEnumerator.Reset() 
 			{
 				realEnumerator.Reset();
+			}
+			//Nada que liberar: permite usar el enumerador en un bloque using.
+			public void Dispose()
+			{
 			}
 		}
 	}

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Telrolia.Utility;
 using System.Collections;
-using Telrolia;
 
 namespace Bratetia.Geometry
 {

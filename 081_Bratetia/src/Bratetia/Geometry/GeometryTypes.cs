@@ -8,7 +8,8 @@ namespace Bratetia.Geometry
     public enum DisolveMethodEnum
     {
         ByBuffer,
-        ByExtendingNeighbourSegments
+        ByExtendingNeighbourSegments,
+        None
     }
 
     public enum ETypeSpatialOperations
@@ -20,7 +21,17 @@ namespace Bratetia.Geometry
     public enum ToleranceUnits
     {
         DinanetUnits,
-        UtmMeters
+        UtmMeters,
+        // Other names the callers give the same two units (the stored geographic units, and
+        // metres after projecting to UTM), and units named only by their callers.
+        Degrees = DinanetUnits,
+        angular = DinanetUnits,
+        GEODESIC = DinanetUnits,
+        LonLat = DinanetUnits,
+        OriginalUnits = DinanetUnits,
+        Meters = UtmMeters,
+        InMeters,
+        centimeter
     }
 
     public struct GravityCenterData

@@ -1,3 +1,4 @@
+extern alias BratetiaMath;
 using System;
 using System.Collections;
 
@@ -402,7 +403,7 @@ namespace Bratetia.Geometry
                 double xb = (mobr2.X1 + mobr2.X2) / 2;
                 double yb = (mobr2.Y1 + mobr2.Y2) / 2;
 
-                return Bratetia.Math.Math.Distance(xa, ya, xb, yb);
+                return BratetiaMath::Bratetia.Math.Math.Distance(xa, ya, xb, yb);
         }
 
 

@@ -136,7 +136,7 @@ namespace Bratetia.Geometry
 			/// <summary>
 				/// Inicia un nuevo objeto GLine
 				/// </summary>
-				public GLine(GLine l):base(l)
+				public GLine(GLine l):base((XPointCollection)l)
 				{
 				}
 			
@@ -1257,7 +1257,7 @@ namespace Bratetia.Geometry
 					this.Reverse();
 					GRing gr = new GRing(this);
 					this.Reverse();
-					gr.AddRange(this);
+					gr.AddRange((XPointCollection)this);
 					GRing[] gs = {gr};
 					GArea ga = new GArea(gs);
 					return ga;

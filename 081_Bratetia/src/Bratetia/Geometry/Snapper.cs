@@ -4,7 +4,6 @@ namespace Bratetia.Geometry
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Linq;
-	using Bratetia.Core;
 
 	/// <summary>
 	/// Snapper

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using Bratetia.TransverseMercator;
 using Bratetia.CoordinateSystem;
-using Bratetia.Geometry.Utilities;
 
 
 namespace Bratetia.Geometry

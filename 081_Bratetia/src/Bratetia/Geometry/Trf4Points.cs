@@ -1,8 +1,9 @@
+extern alias BratetiaMath;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
-using Bratetia.Math;
+using BratetiaMath::Bratetia.Math;
 
 namespace Bratetia.Geometry
 {

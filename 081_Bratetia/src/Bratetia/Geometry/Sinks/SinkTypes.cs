@@ -11,7 +11,9 @@ namespace Bratetia.Geometry.Sinks
         OmitirEndGeo = 4,
         OmitirBeginFig = 8,
         OmitirEndFig = 16,
-        OmitirAddLine = 32
+        OmitirAddLine = 32,
+        /// <summary>Omits BeginGeometry and EndGeometry, so figures join the geometry already open.</summary>
+        Ignorar = OmitirBeginGeo | OmitirEndGeo
     }
 
     public enum ErrorType

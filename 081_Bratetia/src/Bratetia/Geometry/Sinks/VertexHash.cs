@@ -134,6 +134,14 @@ namespace Bratetia.Geometry.Sinks
                 // apart.
                 return _x.GetHashCode() + _y.GetHashCode();
             }
+
+            /// <summary>
+            /// Squared distance from this vertex to (x, y).
+            /// </summary>
+            public double DistanceSquared(double x, double y)
+            {
+                return (_x - x) * (_x - x) + (_y - y) * (_y - y);
+            }
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 
 using Microsoft.SqlServer.Types;
 
-using Bratetia.MISRefSystem;
 using Bratetia.IGNTransformation;
 using Bratetia.Geometry.Sinks;
 using Bratetia.Geometry.Sinks.IGN;

@@ -29,7 +29,7 @@ namespace Bratetia.Geometry.Sinks.Projectors
 		public void AddLine(double x, double y, double? z, double? m)
 		{
 			double lat,lng;
-			this.transverseMercator.UtmGeo(x,y,zone,out lng,out lat);
+			this.transverseMercator.UtmGeo(x,y,zone,out lat,out lng);
 			// Longitude goes out as x and latitude as y, the order GeoUtmSink reads.
 			this.target.AddLine(lng,lat,z,m);
 		}
@@ -37,7 +37,7 @@ namespace Bratetia.Geometry.Sinks.Projectors
 		public void BeginFigure(double x, double y, double? z, double? m)
 		{
 			double lat,lng;
-			this.transverseMercator.UtmGeo(x,y,zone,out lng,out lat);
+			this.transverseMercator.UtmGeo(x,y,zone,out lat,out lng);
 			this.target.BeginFigure(lng,lat,z,m);
 		}
 

@@ -101,15 +101,15 @@ namespace Bratetia.Geometry.Sinks.Rings
                 bool reverse;
                 // Ring 0 is treated as the shell, every later ring as a hole.
                 ERingOrientationAction action = (_nRingForFigureCounter == 0) ? _actionShell : _actionHoles;
-                if (action == ERingOrientationAction.None)
+                if (action == ERingOrientationAction.DoNothing)
                     reverse = false;
                 else if (action == ERingOrientationAction.Reverse)
                     reverse = true;
                 else
                 {
                     bool isCw = _cManager.CheckRingOrientation(_lpuntos);
-                    reverse = (action == ERingOrientationAction.SetClockWise && isCw);
-                    reverse |= (action == ERingOrientationAction.SetCounterClockWise && !isCw);
+                    reverse = (action == ERingOrientationAction.SetClockWise && !isCw);
+                    reverse |= (action == ERingOrientationAction.SetCounterClockWise && isCw);
                 }
 
 

@@ -45,6 +45,85 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary
 
             int _pointCount;
             public int PointCount { get { return _pointCount; } }
+
+            // geometries begun and not yet ended, innermost on top; Flags bit 1: a figure is open
+            Stack<OpenGisGeometryType> _open;
+
+            static int ModeOf(OpenGisGeometryType type)
+            {
+                switch (type)
+                {
+                    case OpenGisGeometryType.Point: return PointMode;
+                    case OpenGisGeometryType.LineString: return LineMode;
+                    case OpenGisGeometryType.Polygon: return RingMode;
+                    default: return 0;
+                }
+            }
+
+            static void Fail()
+            {
+                throw new InvalidOperationException("Llamada fuera de orden al construir el WKB");
+            }
+
+            /// <summary>
+            /// A geometry begins at the top or inside a multi-geometry or collection; GeometryKind
+            /// becomes the kind of the enclosing geometry.
+            /// </summary>
+            public void CheckBeginGeometryValidity(OpenGisGeometryType type)
+            {
+                if (_open == null)
+                    _open = new Stack<OpenGisGeometryType>();
+                if (_figureMode != 0 || (_flags & 1) != 0)
+                    Fail();
+                _geometryKind = _open.Count > 0 ? (int)_open.Peek() : 0;
+                _open.Push(type);
+                _figureMode = ModeOf(type);
+                _pointCount = 0;
+            }
+
+            /// <summary>
+            /// Points and lines take one figure, polygons one per ring.
+            /// </summary>
+            public void CheckBeginFigureValidity()
+            {
+                if (_figureMode == 0 || (_flags & 1) != 0)
+                    Fail();
+                if (_figureMode != RingMode && _pointCount > 0)
+                    Fail();
+                _pointCount++;
+                _flags |= 1;
+            }
+
+            public void CheckPointValidity()
+            {
+                if ((_flags & 1) == 0 || _figureMode == PointMode)
+                    Fail();
+            }
+
+            public void CheckEndFigureValidity()
+            {
+                if ((_flags & 1) == 0)
+                    Fail();
+                _flags &= ~1;
+            }
+
+            /// <summary>
+            /// Back to the enclosing geometry, which takes no figures of its own.
+            /// </summary>
+            public void CheckEndGeometryValidity()
+            {
+                if (_open == null || _open.Count == 0 || (_flags & 1) != 0)
+                    Fail();
+                _open.Pop();
+                _figureMode = 0;
+                _geometryKind = 0;
+                if (_open.Count > 0)
+                {
+                    OpenGisGeometryType parent = _open.Pop();
+                    _geometryKind = _open.Count > 0 ? (int)_open.Peek() : 0;
+                    _open.Push(parent);
+                }
+            }
         }
 
         BuilderState _context;

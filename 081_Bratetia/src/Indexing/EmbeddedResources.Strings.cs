@@ -1,0 +1,19 @@
+namespace Indexing
+{
+    /// <summary>
+    /// The strings this assembly keeps hidden in its embedded resource. That resource is not in
+    /// the tree and its strings are not decoded here: each entry reads as its number in brackets.
+    /// </summary>
+    partial class EmbeddedResources
+    {
+        internal static string dp(int entry)
+        {
+            return "[" + entry + "]";
+        }
+
+        internal static string GetString(int entry)
+        {
+            return dp(entry);
+        }
+    }
+}

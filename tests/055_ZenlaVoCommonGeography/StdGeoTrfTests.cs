@@ -1,0 +1,56 @@
+using ZenlaVo.Common.Geography;
+using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.Types.Interfaces;
+using Xunit;
+
+namespace Tests.Geography
+{
+    public class StdGeoTrfTests
+    {
+        private readonly IGeoTrfFactory factory = new GeoTrfFactory();
+
+        [Fact]
+        public void Etrs89ToUtm30AndBack()
+        {
+            // Madrid, Puerta del Sol; the UTM values are PROJ's (cs2cs) for the same point.
+            var trf = factory.CreateProjector((int)Srid.ETRS89, (int)Srid.ETRS89_30);
+            var utm = trf.Trf(new DoublePoint(-3.7038, 40.4168));
+            Assert.Equal(25830, utm.SRID);
+            Assert.Equal(440290.4581, utm.X, 3);
+            Assert.Equal(4474257.3819, utm.Y, 3);
+
+            var geo = trf.TrfInv(utm);
+            Assert.Equal(-3.7038, geo.X, 8);
+            Assert.Equal(40.4168, geo.Y, 8);
+        }
+
+        [Fact]
+        public void WebMercatorUsesTheSphericalFormulas()
+        {
+            var trf = factory.CreateProjector((int)Srid.ETRS89, (int)Srid.GOOGLE_MERCATOR);
+            var xy = trf.Trf(new DoublePoint(-3.7038, 40.4168));
+            Assert.Equal(-412305.130, xy.X, 2);
+            Assert.Equal(4926696.670, xy.Y, 2);
+
+            var geo = trf.TrfInv(xy);
+            Assert.Equal(-3.7038, geo.X, 8);
+            Assert.Equal(40.4168, geo.Y, 8);
+        }
+
+        [Fact]
+        public void Ed50ToEtrs89ShiftsThroughTheNtv2Grid()
+        {
+            // TEST2009.gsb.zip (beside the test binaries) is one 3x3 NTv2 subgrid, lat 42.5..43,
+            // lon -1.5..-2 (0.25 degree steps); the shift at row r, column c (from the east) is
+            // dlat = -3 - 0.5r", dlon(west) = 4 + 0.25c". (-1.8, 42.8) is at r = c = 1.2.
+            var trf = factory.CreateProjector((int)Srid.ED50, (int)Srid.ETRS89, Mallas.Malla2009);
+            var et = trf.Trf(new DoublePoint(-1.8, 42.8));
+            Assert.Equal(-1.8 - 4.3 / 3600, et.X, 10);
+            Assert.Equal(42.8 - 3.6 / 3600, et.Y, 10);
+
+            var ed = trf.TrfInv(et);
+            Assert.Equal(-1.8, ed.X, 9);
+            Assert.Equal(42.8, ed.Y, 9);
+        }
+    }
+}

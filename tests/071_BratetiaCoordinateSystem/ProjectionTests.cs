@@ -1,0 +1,24 @@
+using Bratetia.CoordinateSystem;
+using Xunit;
+
+namespace Tests.CoordinateSystem
+{
+    public class ProjectionTests
+    {
+        [Fact]
+        public void GeographicToUtmAndBackMatchesKnownCoordinates()
+        {
+            Datum wgs84 = new DatumWGS84();
+            double x, y, lat, lon;
+
+            // Madrid in UTM 30N (WGS84), computed independently with the Krüger series.
+            Projection.GeoToUtm(wgs84, 40.4168, -3.7038, 30, out x, out y);
+            Assert.Equal(440290.46, x, 2);
+            Assert.Equal(4474257.38, y, 1);
+
+            Projection.UtmToGeo(wgs84, x, y, 30, out lat, out lon);
+            Assert.Equal(40.4168, lat, 6);
+            Assert.Equal(-3.7038, lon, 6);
+        }
+    }
+}
