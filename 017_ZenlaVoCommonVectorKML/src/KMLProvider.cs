@@ -196,10 +196,9 @@ namespace ZenlaVo.Common.Vector.KML
                     if (listaSchema.Count < 1)
                     {
                         var folder = new Folder { Features = kml.Features };
-                        var fileNamewithExtension = uristring.Split('\\');
-                        // The layer name is the text after the last backslash, up to the first
-                        // dot; for "c:\maps\rivers.v2.kml" it is "rivers". Paths written with
-                        // forward slashes keep their directory part in the name.
+                        var fileNamewithExtension = uristring.Split('\\', '/');
+                        // The layer name is the text after the last backslash or slash, up to
+                        // the first dot; for "c:\maps\rivers.v2.kml" it is "rivers".
                         var fileName = fileNamewithExtension[fileNamewithExtension.Length - 1].Split('.')[0];
                         msg = $"{MSG_Opening} {uristring}";
                         region.SendMessage(msg);
@@ -255,7 +254,7 @@ namespace ZenlaVo.Common.Vector.KML
                             var folder = new Folder();
                             folder.Features = new List<AFeature>();
                             folder.Features.AddRange(placemarks);
-                            var fileNamewithExtension = uristring.Split('\\');
+                            var fileNamewithExtension = uristring.Split('\\', '/');
                             var fileName = fileNamewithExtension[fileNamewithExtension.Length - 1].Split('.')[0];
                             var file = this.GetKmlFile(fileName, uristring, folder);
                             this.kmlFiles.Add(file);
@@ -580,7 +579,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // The box is reprojected only when it is non-null and its SRID differs from the
                 // requested one. A null box is returned as null.
-                IGeoTrf transformer = geoTrfFactory.CreateProjector(box.SRID, srid, Mallas.WGS_84);
+                IGeoTrf transformer = geoTrfFactory.CreateProjector(box.SRID, srid, Mallas.Malla2009);
                 box = new BoxEntity(srid, transformer.Trf(box));
             }
 
@@ -603,7 +602,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // Si el mapa está en otro sistema de referencia, proyectamos a la capa para
                 // poder consultar los objetos geográficos que caen dentro de la extensión dada.
-                extension = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.WGS_84).TrfInv(extension);
+                extension = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.Malla2009).TrfInv(extension);
             }
             return file.GetGeometries(extension, true);
         }
@@ -626,7 +625,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // Si el mapa está en otro sistema de referencia, proyectamos a la capa para
                 // poder consultar los objetos geográficos que caen dentro de la extensión dada.
-                transformer = geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.WGS_84);
+                transformer = geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.Malla2009);
                 // The same inverse transform is applied to the query extent. The forward transform
                 // below then moves the results into the requested SRID.
                 extension = transformer.TrfInv(extension);
@@ -660,7 +659,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // Si el mapa está en otro sistema de referencia, proyectamos los objetos geográficos
                 // al sistema de coordenadas solicitado.
-                var geoTrf = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.WGS_84);
+                var geoTrf = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.Malla2009);
                 // Reprojection changes the shapes returned by the layer in place through
                 // ChangeSRID.
                 Transform(geometries, geoTrf);
@@ -684,7 +683,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // Si el mapa está en otro sistema de referencia, proyectamos los objetos geográficos
                 // al sistema de coordenadas solicitado.
-                var geoTrf = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.WGS_84);
+                var geoTrf = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.Malla2009);
                 Transform(geometries, geoTrf);
             }
             return geometries;
@@ -722,7 +721,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // The projector uses the shape's own SRID rather than the layer's, and shapes with
                 // no geometry are returned as they are.
-                var geoTrf = this.geoTrfFactory.CreateProjector(geometry.Shape.SRID, srid, Mallas.WGS_84);
+                var geoTrf = this.geoTrfFactory.CreateProjector(geometry.Shape.SRID, srid, Mallas.Malla2009);
                 geometry.Shape.ChangeSRID(geoTrf);
             }
             return geometry;

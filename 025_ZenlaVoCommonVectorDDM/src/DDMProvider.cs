@@ -341,9 +341,9 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 var tableName = tema.Nombre;
                 layers.Add(tableName);
-                var type = GeometryType.Unknown;
-                // A theme's topology picks its geometry type; any other topology stays Unknown.
-                if (tema.DdmTema.Topo == Topologia.Sin_topologia)
+                var type = GeometryType.None;
+                // A theme's topology picks its geometry type; any other topology stays None.
+                if (tema.DdmTema.Topo == Topologia.Poligonos)
                 {
                     type = GeometryType.Polygon;
                 }
@@ -425,7 +425,7 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 // Layers that belong to a theme are already served through that theme.
                 if (capa.Temas.Count > 0) continue;
-                var type = GeometryType.Unknown;
+                var type = GeometryType.None;
                 foreach (var mapa in dic.Values)
                 {
                     // This indexes every map by the first map's layer ID, so each map must contain
@@ -444,7 +444,7 @@ namespace ZenlaVo.Common.Vector.DDM
                     }
                 }
                 // A layer with neither arcs nor texts in any map is not listed at all.
-                if (type == GeometryType.Unknown) continue;
+                if (type == GeometryType.None) continue;
                 var tableName = capa.Nombre;
                 layers.Add(tableName);
                 var metadata = new LayerMetadata
@@ -477,7 +477,7 @@ namespace ZenlaVo.Common.Vector.DDM
 
         /// <summary>
         /// Exposes the MDB tables and views whose names do not start with "@" as non-browsable
-        /// attribute-only layers of type Unknown. Names that already match a layer are skipped.
+        /// attribute-only layers of type None. Names that already match a layer are skipped.
         /// </summary>
         private void CreateTableMetadatas(ISqlConnection con)
         {
@@ -495,7 +495,7 @@ namespace ZenlaVo.Common.Vector.DDM
                         var metadata = new LayerMetadata
                                            {
                                                InternalName = tableInfo,
-                                               EntityType = GeometryType.Unknown,
+                                               EntityType = GeometryType.None,
                                                ReadOnly = true,
                                                Browsable = false,
                                            };
@@ -592,7 +592,7 @@ namespace ZenlaVo.Common.Vector.DDM
                          (current, entity) => DoubleBox.Union(current, entity.Shape.Box));
             if (ddmSrid != srid)
             {
-                extension = geoTrfFactory.CreateProjector(ddmSrid, srid, Mallas.UTM_ED50_Canarias).Trf(extension);
+                extension = geoTrfFactory.CreateProjector(ddmSrid, srid, Mallas.Malla2009).Trf(extension);
             }
             return extension;
         }
@@ -605,7 +605,7 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 // The geometries returned here stay in the DDM SRID; only the search box was
                 // transformed.
-                extension = geoTrfFactory.CreateProjector(srid, ddmSrid, Mallas.UTM_ED50_Canarias).Trf(extension);
+                extension = geoTrfFactory.CreateProjector(srid, ddmSrid, Mallas.Malla2009).Trf(extension);
             }
             var tableInfo = GetTableInfo(layerName);
             return FindGeometries(tableInfo, extension);
@@ -618,14 +618,14 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 // The projector runs from the caller's SRID to the DDM SRID, so it first converts
                 // the search box into file coordinates.
-                geoTrf = geoTrfFactory.CreateProjector(srid, ddmSrid, Mallas.UTM_ED50_Canarias);
+                geoTrf = geoTrfFactory.CreateProjector(srid, ddmSrid, Mallas.Malla2009);
                 extension = geoTrf.Trf(extension);
             }
             var tableInfo = GetTableInfo(layerName);
             var geometries = FindGeometries(tableInfo, extension);
             if (geoTrf != null)
             {
-                geoTrf.CreateProjector(ddmSrid, srid, Mallas.UTM_ED50_Canarias);
+                geoTrf.CreateProjector(ddmSrid, srid, Mallas.Malla2009);
                 foreach (IGeometryEntity geometryEntity in geometries)
                 {
                     geometryEntity.Shape.ChangeSRID(geoTrf);
@@ -642,7 +642,7 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 // Geometries are built in the DDM SRID and converted in place to the requested
                 // SRID.
-                var geoTrf = geoTrfFactory.CreateProjector(ddmSrid, srid, Mallas.UTM_ED50_Canarias);
+                var geoTrf = geoTrfFactory.CreateProjector(ddmSrid, srid, Mallas.Malla2009);
                 foreach (IGeometryEntity geometryEntity in geometries)
                 {
                     geometryEntity.Shape.ChangeSRID(geoTrf);
@@ -669,7 +669,7 @@ namespace ZenlaVo.Common.Vector.DDM
         {
             var tableInfo = GetTableInfo(layerName);
             // Attribute-only tables have no geometry to return.
-            if (tableInfo.Metadata.EntityType == GeometryType.Unknown) return null;
+            if (tableInfo.Metadata.EntityType == GeometryType.None) return null;
             return FindGeometry(tableInfo, geometryID);
         }
 
@@ -678,7 +678,7 @@ namespace ZenlaVo.Common.Vector.DDM
             var tableInfo = GetTableInfo(layerName);
             // Geometry layers are filtered in memory; only attribute-only tables are queried with
             // SQL.
-            if (tableInfo.Metadata.EntityType != GeometryType.Unknown)
+            if (tableInfo.Metadata.EntityType != GeometryType.None)
             {
                 return FindGeometries(tableInfo, criteria);
             }
@@ -798,7 +798,7 @@ namespace ZenlaVo.Common.Vector.DDM
                     var tema = FindTema(mapa, tableInfo.Metadata.InternalName);
                     if (tema != null)
                     {
-                        if (tema.DdmTema.Topo == Topologia.Sin_topologia)
+                        if (tema.DdmTema.Topo == Topologia.Poligonos)
                         {
                             // The index query is by bounding box, so each result is checked again
                             // against its own shape box.
@@ -875,7 +875,7 @@ namespace ZenlaVo.Common.Vector.DDM
                     var tema = FindTema(mapa, tableInfo.Metadata.InternalName);
                     if (tema != null)
                     {
-                        if (tema.DdmTema.Topo == Topologia.Sin_topologia)
+                        if (tema.DdmTema.Topo == Topologia.Poligonos)
                         {
                             var entities =
                                 tema.IxR.QueryAll().Cast<XRecin>().Select(recin => Match(recin, tableInfo, criteria)).
@@ -939,7 +939,7 @@ namespace ZenlaVo.Common.Vector.DDM
                 var tema = FindTema(mapa, tableInfo.Metadata.InternalName);
                 if (tema != null)
                 {
-                    if (tema.DdmTema.Topo == Topologia.Sin_topologia)
+                    if (tema.DdmTema.Topo == Topologia.Poligonos)
                     {
                         return tema.IxR.QueryAll().
                             Cast<XRecin>().Where(recin => recin.ID == entID).
@@ -1176,7 +1176,7 @@ namespace ZenlaVo.Common.Vector.DDM
         {
             if (fromSrid != toSrid)
             {
-                box = geoTrfFactory.CreateProjector(fromSrid, toSrid, Mallas.UTM_ED50_Canarias).Trf(box);
+                box = geoTrfFactory.CreateProjector(fromSrid, toSrid, Mallas.Malla2009).Trf(box);
             }
             return box;
         }

@@ -123,7 +123,7 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
 				{
 					// Metadata with a known geometry type but no SRID is assumed to be in WGS84
 					// (4326), the same system the GPX coordinates are read in.
-					if (metadata.EntityType != GeometryType.Unknown && metadata.SRID == 0)
+					if (metadata.EntityType != GeometryType.None && metadata.SRID == 0)
 						metadata.SRID = 4326;
 					// Indexer assignment, so a repeated LayerName keeps the last entry instead of
 					// throwing.
@@ -299,10 +299,10 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
                 return;
             if (GpxVectorLayers == null || GpxVectorLayers.Count == 0)
 	        {
-	            // With no layers the layer is still marked DONE so it does not wait forever, but
+	            // With no layers the layer is still marked Completed so it does not wait forever, but
 	            // the callback is not called.
 	            cancelled = true;
-	            ((DinaMap.DocumentModel.VisualVectorLayer)userData).State = DinaMap.DocumentModel.LoadState.DONE;
+	            ((DinaMap.DocumentModel.VisualVectorLayer)userData).State = DinaMap.DocumentModel.LoadState.Completed;
                 return;
 	        }
 
@@ -312,9 +312,9 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
 
             var layer = (DinaMap.DocumentModel.VisualVectorLayer)userData;
             // Progress and state are set to complete before the geometries are built, so the layer
-            // shows DONE while the data is still being collected.
+            // shows Completed while the data is still being collected.
             layer.ProgressPercent = 100;
-            layer.State = DinaMap.DocumentModel.LoadState.DONE;
+            layer.State = DinaMap.DocumentModel.LoadState.Completed;
 
             if (cancelled)
                 return;

@@ -232,7 +232,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 			{
 				// The first row with a shape fixes the layer's geometry family. A later row from a
 				// different family aborts the whole load.
-				GeometryType topType = GeometryType.Unknown;
+				GeometryType topType = GeometryType.None;
 				// load geometries
 				foreach (DataRow dataRow in dataTable.Rows)
 				{
@@ -250,7 +250,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 						// Single and multi variants count as the same family, so a Polygon row and
 						// a MultiPolygon row can share one layer.
 						GeometryType type = GetMultiType(entity);
-						if (topType == GeometryType.Unknown)
+						if (topType == GeometryType.None)
 							topType = type;
 						else if (topType != type)
 							throw new Exception(MSG_DifferentGeometries);
@@ -280,7 +280,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 				}
 				// A table with rows but no shapes, or with shapes of an unlisted type, is treated
 				// as MultiPolygon.
-				Metadata.EntityType = topType == GeometryType.Unknown ? GeometryType.MultiPolygon : topType;
+				Metadata.EntityType = topType == GeometryType.None ? GeometryType.MultiPolygon : topType;
 			}
 			// Runs even when the table has no rows, so the store is initialised with an empty
 			// original set.
@@ -355,16 +355,16 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 
 		private static GeometryType GetMultiType(IGeometryEntity entity)
 		{
-			GeometryType type = GeometryType.Unknown;
+			GeometryType type = GeometryType.None;
 			switch (entity.Type)
 			{
 				case GeometryType.Polygon:
 				case GeometryType.MultiPolygon:
 					type = GeometryType.MultiPolygon;
 					break;
-				case GeometryType.LineString:
-				case GeometryType.MultiLineString:
-					type = GeometryType.MultiLineString;
+				case GeometryType.Line:
+				case GeometryType.MultiLine:
+					type = GeometryType.MultiLine;
 					break;
 				case GeometryType.Point:
 				case GeometryType.MultiPoint:
@@ -655,9 +655,9 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
                     continue;
 				}
 
-                // Metadata with an Unknown entity type marks a plain attribute table. It gets a
+                // Metadata with a None entity type marks a plain attribute table. It gets a
                 // store with SRID 0 and entities without shapes.
-                if (metadata.EntityType != GeometryType.Unknown)
+                if (metadata.EntityType != GeometryType.None)
 				{
 					// Every layer is forced to the single SRID read from METADATA.
 					metadata.SRID = Srid;

@@ -83,7 +83,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
         {
             // Tables without geometry are left out, so this list can be shorter than
             // LayerMetadatas.
-            get { return metadatas.Where(metadata => metadata.EntityType != GeometryType.ET_NOTYPE).Select(metadata => metadata.LayerName).ToArray(); }
+            get { return metadatas.Where(metadata => metadata.EntityType != GeometryType.None).Select(metadata => metadata.LayerName).ToArray(); }
         }
 
         public bool ReadOnly { get; set; }
@@ -473,10 +473,10 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
             // finds.
             if (!columns.Contains("WKT"))
             {
-                return GeometryType.ET_NOTYPE;
+                return GeometryType.None;
             }
 
-            return GeometryType.ET_POLYGON;
+            return GeometryType.Polygon;
         }
 
         /// <summary>

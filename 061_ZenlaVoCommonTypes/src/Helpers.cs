@@ -162,7 +162,7 @@ namespace ZenlaVo.Common.Types
         /// <summary>
         /// Tipo numérico (también anulable)
         /// </summary>
-        public static bool TypeIsNumeric(Type type)
+        public static bool TypeIsNumeric(this Type type)
         {
             return type != null && NumericTypes.Contains(Nullable.GetUnderlyingType(type) ?? type);
         }

@@ -523,7 +523,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
                 // enclosures, polylines.
                 foreach (var lyr in this.Capas.Values)
                 {
-                    foreach (var a in lyr.IxA.QueryAll())
+                    foreach (XArco a in lyr.IxA.QueryAll())
                     {
                         arg.CurrentItem++; OnNotification(arg);
                         a.WriteTo(bw);
@@ -532,7 +532,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
 
                 foreach (var lyr in this.Capas.Values)
                 {
-                    foreach (var t in lyr.IxT.QueryAll())
+                    foreach (XTexto t in lyr.IxT.QueryAll())
                     {
                         arg.CurrentItem++; OnNotification(arg);
                         t.WriteTo(bw);
@@ -540,7 +540,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
                 }
                 foreach (var tema in this.Temas.Values)
                 {
-                    foreach (var i in tema.IxI.QueryAll())
+                    foreach (XIsla i in tema.IxI.QueryAll())
                     {
                         arg.CurrentItem++; OnNotification(arg);
                         i.WriteTo(bw);
@@ -563,7 +563,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
 
                 foreach (var tema in this.Temas.Values)
                 {
-                    foreach (var r in tema.IxR.QueryAll())
+                    foreach (XRecin r in tema.IxR.QueryAll())
                     {
                         arg.CurrentItem++; OnNotification(arg);
                         r.WriteTo(bw);
@@ -594,7 +594,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
                 {
                     foreach (var tema in this.Temas.Values)
                     {
-                        foreach (var p in tema.IxP.QueryAll())
+                        foreach (XPoliLinea p in tema.IxP.QueryAll())
                         {
                             arg.CurrentItem++; OnNotification(arg);
                             p.WriteTo(bw);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenlaVo.Common.Types.IO.DdmProject.Tables;
 using System.IO;
 
 namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes

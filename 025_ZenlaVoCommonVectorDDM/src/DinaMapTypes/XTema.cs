@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZenlaVo.Common.SpatialIndex.Quadtree;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.IO.DdmProject.Tables;
 
 namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
 {

@@ -1,5 +1,4 @@
 using System;
-using ZenlaVo.Common.Types.IO.DdmProject.Tables;
 using System.IO;
 
 namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes

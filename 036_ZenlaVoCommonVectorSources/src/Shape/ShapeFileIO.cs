@@ -166,14 +166,13 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
                     case ShapeGeometryType.Point:
                     case ShapeGeometryType.PointM:
                     case ShapeGeometryType.PointZ:
-                        this.Metadata.EntityType = GeometryType.Symbol;
+                        this.Metadata.EntityType = GeometryType.Point;
                         break;
 
                     case ShapeGeometryType.MultiPoint:
                     case ShapeGeometryType.MultiPointM:
                     case ShapeGeometryType.MultiPointZ:
-                        // Multipoint files are shown as circles here.
-                        this.Metadata.EntityType = GeometryType.Circle;
+                        this.Metadata.EntityType = GeometryType.MultiPoint;
                         break;
 
                     case ShapeGeometryType.PolyLine:
@@ -409,11 +408,11 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
 
         private void CheckGeometryType(IGeometryShape shape)
         {
-            // The type from the header is replaced only by circle, ellipse or arc shapes; other
-            // shapes that do not match leave it unchanged.
+            // The type from the header is replaced only by multipoint shapes (there are no circle,
+            // ellipse or arc shapes); other shapes that do not match leave it unchanged.
             if (shape.Type != this.Metadata.EntityType)
             {
-                if ((shape.Type == GeometryType.Circle) || (shape.Type == GeometryType.Ellipse) || (shape.Type == GeometryType.Arc))
+                if (shape.Type == GeometryType.MultiPoint)
                 {
                     this.Metadata.EntityType = shape.Type;
                 }

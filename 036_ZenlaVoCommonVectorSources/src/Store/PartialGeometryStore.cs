@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Geometry.Extensions;
 using ZenlaVo.Common.Types.Interfaces;
 
 namespace ZenlaVo.Common.Vector.Sources.Store
@@ -402,7 +401,7 @@ namespace ZenlaVo.Common.Vector.Sources.Store
 
             if (clonedEntity.Shape != null && clonedEntity.Shape.SRID != SRID)
             {
-                var trasnformation = geoTrfFactory.CreateProjector(clonedEntity.Shape.SRID, SRID, Mallas.GRS80);
+                var trasnformation = geoTrfFactory.CreateProjector(clonedEntity.Shape.SRID, SRID, Mallas.Malla2009);
                 clonedEntity.Shape.ChangeSRID(trasnformation);
             }
 
@@ -424,7 +423,7 @@ namespace ZenlaVo.Common.Vector.Sources.Store
 
             if (entity.Shape != null && entity.Shape.SRID != SRID)
             {
-                var trasnformation = geoTrfFactory.CreateProjector(entity.Shape.SRID, SRID, Mallas.GRS80);
+                var trasnformation = geoTrfFactory.CreateProjector(entity.Shape.SRID, SRID, Mallas.Malla2009);
                 entity.Shape.ChangeSRID(trasnformation);
             }
 
@@ -549,38 +548,38 @@ namespace ZenlaVo.Common.Vector.Sources.Store
         {
             GeometryType layerType = Metadata.EntityType;
 
-            if (shape.Type == GeometryType.DoublePoint && layerType == GeometryType.DoubleMultiPoint)
+            if (shape.Type == GeometryType.Point && layerType == GeometryType.MultiPoint)
             {
                 var points = new DoubleMultiPoint(shape.SRID);
                 points.Add((DoublePoint) shape);
                 return points;
             }
 
-            if (shape.Type == GeometryType.DoubleMultiPoint && layerType == GeometryType.DoublePoint && shape.ShapeCount == 1)
+            if (shape.Type == GeometryType.MultiPoint && layerType == GeometryType.Point && shape.ShapeCount == 1)
             {
                 return new DoublePoint(shape.SRID, (DoublePoint) shape.GetShapes()[0]);
             }
 
-            if (shape.Type == GeometryType.DoubleLine && layerType == GeometryType.DoubleMultiLine)
+            if (shape.Type == GeometryType.Line && layerType == GeometryType.MultiLine)
             {
                 var lines = new DoubleMultiLine(shape.SRID);
                 lines.Add((DoubleLine) shape);
                 return lines;
             }
 
-            if (shape.Type == GeometryType.DoubleMultiLine && layerType == GeometryType.DoubleLine && shape.ShapeCount == 1)
+            if (shape.Type == GeometryType.MultiLine && layerType == GeometryType.Line && shape.ShapeCount == 1)
             {
                 return new DoubleLine(shape.SRID, (DoubleLine) shape.GetShapes()[0]);
             }
 
-            if (shape.Type == GeometryType.DoublePolygon && layerType == GeometryType.DoubleMultiPolygon)
+            if (shape.Type == GeometryType.Polygon && layerType == GeometryType.MultiPolygon)
             {
                 var polygons = new DoubleMultiPolygon(shape.SRID);
                 polygons.Add((DoublePolygon) shape);
                 return polygons;
             }
 
-            if (shape.Type == GeometryType.DoubleMultiPolygon && layerType == GeometryType.DoublePolygon && shape.ShapeCount == 1)
+            if (shape.Type == GeometryType.MultiPolygon && layerType == GeometryType.Polygon && shape.ShapeCount == 1)
             {
                 return new DoublePolygon(shape.SRID, (DoublePolygon) shape.GetShapes()[0]);
             }

@@ -8,7 +8,6 @@ using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
-using ZenlaVo.Common.Types.Serialization;
 using ZenlaVo.Common.Xml;
 
 namespace ZenlaVo.Common.DinaMap.Data

@@ -146,7 +146,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
 				var name = installedVectorProvider.Name;
 				IVectorProvider provRegistered;
 				if(installedVectorProviders.TryGetValue(name, out provRegistered))
-					Logger.Log(LoggerLevel.Advertencia, MSG_VectorProviderRegistered, name, installedVectorProvider.GetType(), provRegistered.GetType());
+					Logger.Log(LoggerLevel.Warning, MSG_VectorProviderRegistered, name, installedVectorProvider.GetType(), provRegistered.GetType());
 				else
 					installedVectorProviders.Add(name, installedVectorProvider);
 			}
@@ -156,7 +156,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
 				var name = installedRasterProvider.Name;
 				IRasterProvider provRegistered;
 				if(installedRasterProviders.TryGetValue(name, out provRegistered))
-					Logger.Log(LoggerLevel.Advertencia, MSG_RasterProviderRegistered, name, installedRasterProvider.GetType(), provRegistered.GetType());
+					Logger.Log(LoggerLevel.Warning, MSG_RasterProviderRegistered, name, installedRasterProvider.GetType(), provRegistered.GetType());
 				else
 					installedRasterProviders.Add(name, installedRasterProvider);
 			}
@@ -859,7 +859,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
         {
             // Any element that is not a layer is treated as a VisualGroup and expanded
             // recursively.
-            return visualElement.ElementType != VisualType.Layer
+            return visualElement.ElementType != VisualElement.NodeVectorLayer
                 ? ((VisualGroup)visualElement).SelectMany(GetVisualVectorLayers)
                 : new[] {(VisualVectorLayer) visualElement};
         }
@@ -1014,14 +1014,14 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                     if (!state.Result)
                     {
                         string message = MSG_CantOpenVectorProvider + " " + vectorProvider.DisplayName;
-                        Logger.Log(LoggerLevel.Advertencia, message);
+                        Logger.Log(LoggerLevel.Warning, message);
                         return;
                     }
                     AddVectorProvider(vectorProvider);
                     foreach (var layerSettings in loadData.VectorLayers)
                     {
                         var vectorLayer = CreateVectorLayer(vectorProvider, layerSettings);
-                        Logger.Log(LoggerLevel.Informativo, MSG_VectorLayerCreated + " " + vectorLayer);
+                        Logger.Log(LoggerLevel.Info, MSG_VectorLayerCreated + " " + vectorLayer);
                     }
                     NotifyLoadedVectorProvider(vectorProvider);
                     return;
@@ -1032,7 +1032,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                     if (!state.Result)
                     {
                         string message = MSG_CantOpenRasterProvider + " " + rasterProvider.Name;
-                        Logger.Log(LoggerLevel.Advertencia, message);
+                        Logger.Log(LoggerLevel.Warning, message);
                         return;
                     }
                     // Raster providers join the document only after a successful asynchronous
@@ -1042,7 +1042,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                     foreach (var layerSettings in loadData.RasterLayers)
                     {
                         var rasterLayer = CreateRasterLayer(rasterProvider, layerSettings.LayerName, layerSettings.DisplayName, layerSettings.PriorityLevel);
-                        Logger.Log(LoggerLevel.Informativo, MSG_RasterLayerCreated + " " + rasterLayer);
+                        Logger.Log(LoggerLevel.Info, MSG_RasterLayerCreated + " " + rasterLayer);
                     }
                 }
             }
@@ -2241,14 +2241,14 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                         foreach (var layerSettings in providerSettings.VectorLayers)
                         {
                             var vectorLayer = CreateVectorLayer(provider, layerSettings);
-                            Logger.Log(LoggerLevel.Informativo, MSG_VectorLayerCreated + " " + vectorLayer);
+                            Logger.Log(LoggerLevel.Info, MSG_VectorLayerCreated + " " + vectorLayer);
                         }
                         foreach (var tableSettings in providerSettings.TableLayers)
                         {
                             var tableLayer = CreateTableLayer(provider, tableSettings);
                             if (tableLayer != null)
                             {
-                                Logger.Log(LoggerLevel.Informativo, MSG_TableLayerCreated + " " + tableLayer);
+                                Logger.Log(LoggerLevel.Info, MSG_TableLayerCreated + " " + tableLayer);
                             }
                         }
                     }
@@ -2290,7 +2290,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                 return result;
             }
             string message = MSG_CantOpenVectorProvider + " " + provider.DisplayName;
-            Logger.Log(LoggerLevel.Advertencia, message);
+            Logger.Log(LoggerLevel.Warning, message);
             return result;
         }
 
@@ -2320,7 +2320,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                         foreach (var layerSettings in providerSettings.RasterLayers)
                         {
                             var rasterLayer = CreateRasterLayer(provider, layerSettings.LayerName, layerSettings.DisplayName, layerSettings.PriorityLevel);
-                            Logger.Log(LoggerLevel.Informativo, MSG_RasterLayerCreated + " " + rasterLayer);
+                            Logger.Log(LoggerLevel.Info, MSG_RasterLayerCreated + " " + rasterLayer);
                         }
 					}
 					catch (Exception ex)

@@ -2,7 +2,6 @@ using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
 using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Providers;
-using ZenlaVo.Common.Types.Presentation;
 using ZenlaVo.Common.Types;
 
 namespace ZenlaVo.Common.DinaMap.DocumentModel

@@ -111,6 +111,20 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
       }
     }
 
+    /// <summary>
+    /// Toggles each entity and always notifies, even for an empty collection.
+    /// </summary>
+    public void ReverseSelection(IEnumerable<SubGeometryEntity> collection)
+    {
+      foreach (var entity in collection)
+      {
+        if (!List.Remove(entity))
+          List.Add(entity);
+      }
+
+      OnSelectionChanged();
+    }
+
     private void OnSelectionChanged()
     {
       if (document != null)

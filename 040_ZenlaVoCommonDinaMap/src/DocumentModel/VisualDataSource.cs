@@ -1,7 +1,6 @@
 using System.IO;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Presentation;
 
 namespace ZenlaVo.Common.DinaMap.DocumentModel
 {

@@ -1,6 +1,5 @@
 using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Presentation;
 using ZenlaVo.Common.Types.Providers;
 
 namespace ZenlaVo.Common.DinaMap.DocumentModel

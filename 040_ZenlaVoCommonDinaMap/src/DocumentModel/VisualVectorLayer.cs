@@ -1,13 +1,9 @@
 using System;
 using System.Linq;
 using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
-using ZenlaVo.Common.DinaMap.Providers;
-using ZenlaVo.Common.Persistence;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Providers;
-using ZenlaVo.Common.Types.SqlExt;
-using ZenlaVo.Common.Types.Views;
 using Helpers = ZenlaVo.Common.Types.Helpers;
 
 namespace ZenlaVo.Common.DinaMap.DocumentModel

@@ -92,7 +92,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
 
       // Notifications bracket the index move, so Changing listeners still see the old current
       // extension.
-      indexExtension = Math.Max(-1, indexExtension - 1);
+      indexExtension = System.Math.Max(-1, indexExtension - 1);
 
       foreach (var view in this.Visualizations)
         this.Document.NotifyVisualizationExtensionChanged(view, prevExtension);
@@ -126,7 +126,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
       foreach (var view in this.Visualizations)
         this.Document.NotifyVisualizationExtensionChanging(view, nextExtension);
 
-      indexExtension = Math.Min(listExtensions.Count, indexExtension + 1);
+      indexExtension = System.Math.Min(listExtensions.Count, indexExtension + 1);
 
       foreach (var view in this.Visualizations)
         this.Document.NotifyVisualizationExtensionChanged(view, nextExtension);
@@ -142,7 +142,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
       {
         int count = listExtensions.Count;
         // Clamped to at least 0 so the -1 start state still reads entry 0 once entries exist.
-        int iCurext = Math.Max(0, Math.Min(count, indexExtension));
+        int iCurext = System.Math.Max(0, System.Math.Min(count, indexExtension));
         return count <= 0 ? null : new BoxEntity(listExtensions[iCurext]);
       }
       set 
@@ -197,8 +197,8 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
           // Moving forward then cutting everything after the current position drops the forward
           // history, as a browser does. Example: 5 entries at index 2 gives index 3, entries 3 and
           // 4 removed, new one appended at 3.
-          int numRem = Math.Max(0, listExtensions.Count - indexExtension);
-          int iBegin = Math.Max(0, indexExtension);
+          int numRem = System.Math.Max(0, listExtensions.Count - indexExtension);
+          int iBegin = System.Math.Max(0, indexExtension);
           listExtensions.RemoveRange(iBegin, numRem);
         }
 
@@ -263,7 +263,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
       if (originalSRID != utmSRID)
       {
         IGeoTrf projector;
-        projector = view.GeoTrfFactory.CreateProjector(originalSRID, utmSRID, Mallas._2009);
+        projector = view.GeoTrfFactory.CreateProjector(originalSRID, utmSRID, Mallas.Malla2009);
         extension = projector.Trf(extension);
       }
 

@@ -1,6 +1,5 @@
 using System;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Math;
 
 namespace ZenlaVo.Common.DinaMap.Interfaces
 {

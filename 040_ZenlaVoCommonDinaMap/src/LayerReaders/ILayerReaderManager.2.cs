@@ -3,18 +3,12 @@ using ZenlaVo.Common.DinaMap.Interfaces;
 
 namespace ZenlaVo.Common.DinaMap.LayerReaders
 {
-    public interface ILayerReaderManager
+    /// <summary>
+    /// Read reads both vector and raster data, while ReadVector and ReadRaster read only one kind.
+    /// The members are declared in ILayerReaderManager.cs.
+    /// </summary>
+    public partial interface ILayerReaderManager
     {
-        /// <summary>
-        /// Reads both vector and raster data, while ReadVector and ReadRaster read only one kind.
-        /// </summary>
-        void Read(Visualization visualization, ILayerPainter painter);
-        void ReadVector(Visualization visualization, ILayerPainter painter);
-        void ReadRaster(Visualization visualization, ILayerPainter painter);
-        /// <summary>
-        /// Cancels pending reads for the given visualization.
-        /// </summary>
-        void Cancel(Visualization visualization);
     }
 
 }

@@ -7,7 +7,7 @@ namespace ZenlaVo.Common.DinaMap.LayerReaders
     /// Reads the visible layers of a visualization in the background and hands the results to a
     /// painter.
     /// </summary>
-    public interface ILayerReaderManager
+    public partial interface ILayerReaderManager
     {
         void Read(Visualization visualization, ILayerPainter painter);
         void ReadVector(Visualization visualization, ILayerPainter painter);

@@ -1,5 +1,4 @@
 using System;
-using ZenlaVo.Common.Xml.Serialization;
 
 namespace ZenlaVo.Common.DinaMap.Preferences
 {

@@ -6,7 +6,7 @@ namespace ZenlaVo.Common.DinaMap.Preferences
 	/// T must be a class with IPreferences so the manager can cast incoming IPreferences with "as
 	/// T".
 	/// </summary>
-	public interface IBasePreferencesManager<T> where T : class, IPreferences
+	public partial interface IBasePreferencesManager<out T> where T : class, IPreferences
 	{
 		event EventHandler PreferencesChanged;
 

@@ -19,13 +19,13 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
             // centre.
             const int transformationSquareSize = 3;
 
-           geoTrf = factory.CreateProjector(fromSRID, toSRID, Mallas.MAGNA);
+           geoTrf = factory.CreateProjector(fromSRID, toSRID, Mallas.Malla2009);
 
             DoubleBox wgsBox;    
             // Extent is measured in degrees in EPSG 4326 to choose how fine the grid is.
             if (toSRID != 4326)
             {
-                wgsBox = factory.CreateProjector(toSRID, 4326, Mallas.MAGNA).Trf(toBox);
+                wgsBox = factory.CreateProjector(toSRID, 4326, Mallas.Malla2009).Trf(toBox);
             }
             else
             {
@@ -138,22 +138,22 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
             get { return geoTrf.Malla; }
         }
 
-        public void CreateProjector(int fromSRID, int toSRID)
+        public void CreateProjector(int fromSRID, int toSRID, Mallas malla = Mallas.Malla2009)
         {
             
         }
 
-        public void CreateProjector(string fromWkt, string toWkt)
+        public void CreateProjector(string fromWkt, string toWkt, Mallas malla = Mallas.Malla2009)
         {
             
         }
 
-        public void CreateProjector(string fromWkt, int toSRID)
+        public void CreateProjector(string fromWkt, int toSRID, Mallas malla = Mallas.Malla2009)
         {
             
         }
 
-        public void CreateProjector(int fromSRID, string toWkt)
+        public void CreateProjector(int fromSRID, string toWkt, Mallas malla = Mallas.Malla2009)
         {
             
         }

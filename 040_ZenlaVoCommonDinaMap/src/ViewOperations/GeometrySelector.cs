@@ -162,7 +162,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			{
 				// The polygon is cloned before ChangeSRID, so the caller's polygon keeps its own
 				// SRID.
-				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(polygon.SRID, trf.SRID, Mallas.ED50_3);
+				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(polygon.SRID, trf.SRID, Mallas.Malla2009);
 				polygon = polygon.Clone();
 				polygon.ChangeSRID(trf2);
 			}
@@ -178,7 +178,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 		{
 			if (point.SRID != trf.SRID)
 			{
-				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(point.SRID, trf.SRID, Mallas.ED50_3);
+				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(point.SRID, trf.SRID, Mallas.Malla2009);
 				point = (DoublePoint)point.Clone();
 				point.ChangeSRID(trf2);
 			}
@@ -226,7 +226,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 		{
 			if (point.SRID != trf.SRID)
 			{
-				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(point.SRID, trf.SRID, Mallas.ED50_3);
+				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(point.SRID, trf.SRID, Mallas.Malla2009);
 				point = (DoublePoint)point.Clone();
 				point.ChangeSRID(trf2);
 			}

@@ -13,7 +13,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
             // A positive multiplier zooms out and a negative one zooms in; its magnitude is the
             // number of zoom steps.
             var typeOut = multi > 0;
-            var newBoxEntity = ZoomAtPointBox(visualization, boxEntity, x, y, Math.Abs(multi), typeOut);
+            var newBoxEntity = ZoomAtPointBox(visualization, boxEntity, x, y, System.Math.Abs(multi), typeOut);
             visualization.CurrentExtension = newBoxEntity;
         }
 

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ZenlaVo.Common.Types.Data.MapProviderService;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Geometry.Drawing;
 using ZenlaVo.Common.Types.Providers;
-using ZenlaVo.Common.Types.WebMap;
 
 namespace ZenlaVo.Common.DinaMap.DocumentModel.EventArguments
 {

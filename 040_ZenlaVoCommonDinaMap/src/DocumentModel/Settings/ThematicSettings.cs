@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using ZenlaVo.Common.Persistence;
 
 namespace ZenlaVo.Common.DinaMap.DocumentModel.Settings
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Providers;
 using System.Xml.Serialization;
-using ZenlaVo.Common.Types.Dynamic;
 
 namespace ZenlaVo.Common.DinaMap.DocumentModel.Settings
 {

@@ -7,7 +7,6 @@ using ZenlaVo.Common.Types.Providers.Wms;
 using System.Xml.Serialization;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Providers;
-using ZenlaVo.Common.Types.Dynamic;
 
 namespace ZenlaVo.Common.DinaMap.DocumentModel.Settings
 {

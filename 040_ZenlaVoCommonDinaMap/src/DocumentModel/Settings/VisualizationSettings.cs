@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using ZenlaVo.Common.Persistence;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
 

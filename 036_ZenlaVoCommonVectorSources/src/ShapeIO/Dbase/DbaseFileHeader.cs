@@ -1,0 +1,70 @@
+// Stand-in for the old NetTopologySuite DbaseFileHeader and DbaseFieldDescriptor (not served):
+// the .dbf columns, handed on to the fields of NetTopologySuite.IO.Esri.Shapefile.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NetTopologySuite.IO.Esri.Dbf.Fields;
+
+namespace ZenlaVo.Common.ShapeIO.Dbase
+{
+    public class DbaseFieldDescriptor
+    {
+        public string Name { get; set; }
+
+        public Type Type { get; set; }
+
+        public int Length { get; set; }
+
+        /// <summary>
+        /// The package takes names of at most 10 characters and no decimal type; a type it has no
+        /// field for is written as text.
+        /// </summary>
+        internal DbfField ToDbfField()
+        {
+            string name = Name.Length > 10 ? Name.Substring(0, 10) : Name;
+            if (Type == typeof(decimal))
+                return new DbfNumericDoubleField(name);
+            try
+            {
+                return DbfField.Create(name, Type);
+            }
+            catch (ArgumentException)
+            {
+                return new DbfCharacterField(name, 254);
+            }
+        }
+
+        internal static Type GetType(DbfField field)
+        {
+            if (field is DbfLogicalField) return typeof(bool);
+            if (field is DbfDateField) return typeof(DateTime);
+            if (field is DbfNumericInt32Field) return typeof(int);
+            if (field is DbfNumericInt64Field) return typeof(long);
+            if (field is DbfNumericDecimalField) return typeof(decimal);
+            if (field is DbfNumericDoubleField || field is DbfFloatField) return typeof(double);
+            return typeof(string);
+        }
+    }
+
+    public class DbaseFileHeader
+    {
+        /// <summary>
+        /// The header of a .dbf to write: one column a name, with the type of the same position.
+        /// </summary>
+        public DbaseFileHeader(IList<string> columns, IList<Type> types, int numRecords)
+        {
+            Fields = columns.Select((name, i) => new DbaseFieldDescriptor { Name = name, Type = types[i] }).ToArray();
+            NumRecords = numRecords;
+        }
+
+        internal DbaseFileHeader(DbfFieldCollection fields, int numRecords)
+        {
+            Fields = fields.Select(f => new DbaseFieldDescriptor { Name = f.Name, Type = DbaseFieldDescriptor.GetType(f), Length = f.Length }).ToArray();
+            NumRecords = numRecords;
+        }
+
+        public DbaseFieldDescriptor[] Fields { get; private set; }
+
+        public int NumRecords { get; private set; }
+    }
+}
