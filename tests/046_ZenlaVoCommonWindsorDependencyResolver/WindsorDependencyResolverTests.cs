@@ -6,7 +6,7 @@ using Xunit;
 using ZenlaVo.Common.Types.Interfaces;
 using Resolver = ZenlaVo.Common.WindsorDependencyResolver.WindsorDependencyResolver;
 
-namespace Tests.WindsorDependencyResolver
+namespace Tests.Windsor
 {
     public interface IProvider { string Name { get; } }
     public class FileProvider : IProvider { public string Name { get { return "file"; } } }

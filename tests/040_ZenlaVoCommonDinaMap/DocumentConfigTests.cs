@@ -1,0 +1,57 @@
+using System.IO;
+using System.Linq;
+using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
+using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.Xml;
+using Xunit;
+
+namespace Tests.DinaMap
+{
+    public class DocumentConfigTests
+    {
+        [Fact]
+        public void SavedDocumentAndViewConfigurationLoadBack()
+        {
+            string project, ambient;
+            using (var map = new MapFixture())
+            {
+                var layer = map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                var view = map.CreateView(new DoubleBox(0, 0, 800, 600));
+                view.Name = "Norte";
+                view.VectorLayers[0].Opacity = 40;
+                map.Document.SelectedVectorLayer = layer;
+                project = Path.Combine(Path.GetTempPath(), Path.GetFileName(map.Dir) + ".dmprj");
+                ambient = Path.ChangeExtension(project, "ambient");
+                map.Document.SaveDocument(project);
+                var ambientSettings = new DocumentAmbientSettings { PathProject = project };
+                ambientSettings.Visualizations.Add(view.GetAmbientSettings());
+                new XmlSerialization().SerializeToFile(ambientSettings, ambient);
+                Assert.False(map.Document.Modified);
+            }
+            try
+            {
+                using (var map = new MapFixture())
+                {
+                    var ambientSettings = new XmlSerialization().DeserializeFromFile<DocumentAmbientSettings>(ambient);
+                    map.Document.LoadDocument(project, ambientSettings);
+
+                    Assert.DoesNotContain(map.Logger.Messages, m => m.Contains("Exception"));
+                    Assert.Equal(project, map.Document.ProjectFileName);
+                    Assert.Equal("Parcelas", map.Document.VectorLayers.Single().LayerName);
+                    var view = map.Document.Visualizations.Single();
+                    Assert.Equal("Norte", view.Name);
+                    Assert.Same(view, map.Document.SelectedVisualization);
+                    Assert.Equal(40, view.VectorLayers[0].Opacity);
+                    Assert.Same(map.Document.VectorLayers[0], map.Document.SelectedVectorLayer);
+                    Assert.Equal(new DoubleBox(0, 0, 800, 600), (DoubleBox)view.CurrentExtension);
+                    Assert.False(map.Document.Modified);
+                }
+            }
+            finally
+            {
+                File.Delete(project);
+                File.Delete(ambient);
+            }
+        }
+    }
+}
