@@ -92,7 +92,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS
             // With no points stored, nothing is drawn and drawingSettingsUI is not used.
             if (mpoint.Count < 1)
                 return;
-            new GeometryDrawing(e.Graphics, e.Visualization.Trf, base.Framework.GeometryLibrary, base.Framework.DataSourceManager, base.Framework.PreferencesManager).DrawGeometry((IGeometryShape)mpoint, drawingSettingsUI);
+            new GeometryDrawing((System.Drawing.Graphics)e.Graphics, e.Visualization.Trf, base.Framework.GeometryLibrary, base.Framework.DataSourceManager, base.Framework.PreferencesManager).DrawGeometry((IGeometryShape)mpoint, drawingSettingsUI);
         }
 
         private void PreferencesChanged(object sender, EventArgs e)

@@ -8,13 +8,11 @@ using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.DinaMap.WinForms.DrawingProperties;
-using ZenlaVo.Common.DinaMap.HelperObject;
 using ZenlaVo.Common.DinaMap.WinForms.GPS.Gps;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.DinaMap.WinForms.GPS.Properties;
 using ZenlaVo.Common.DinaMap.Preferences;
 using DotSpatial.Positioning;
-using ZenlaVo.Common.DinaMap.Helper;
 using System.Collections.Generic;
 using ZenlaVo.Common.Vector.StdLocalGPXSource;
 using System.ComponentModel;
@@ -395,7 +393,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS
             // the caller's point out of the projection.
             if (vis.CurrentExtension.SRID != point.SRID)
             {
-                var projector = geoTrfFactory.CreateProjector(point.SRID, vis.CurrentExtension.SRID, Mallas.REGCAN95);
+                var projector = geoTrfFactory.CreateProjector(point.SRID, vis.CurrentExtension.SRID, Mallas.Malla2009);
                 point = (DoublePoint)point.Clone();
                 point = projector.Trf(point);
                 point.SRID = vis.Trf.SRID;

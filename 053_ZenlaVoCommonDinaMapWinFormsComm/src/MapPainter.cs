@@ -262,7 +262,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                 {
                     // The clip polygon is converted into the view SRID in place. Reusing the
                     // instance with another view SRID converts it again from its current SRID.
-                    var trf = _geoTrfFactory.CreateProjector(ClipRasterLayers.SRID, vis.Trf.SRID, Mallas.MGN);
+                    var trf = _geoTrfFactory.CreateProjector(ClipRasterLayers.SRID, vis.Trf.SRID, Mallas.Malla2009);
                     ClipRasterLayers.ChangeSRID(trf);
                     var regionPath = GetGraphicsPath(ClipRasterLayers, vis.Trf);
                     // Everything drawn before ResetClip is limited to the polygon's pixel region.
@@ -284,7 +284,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
 
                 if (ClipVectorLayers != null)
                 {
-                    var trf = _geoTrfFactory.CreateProjector(ClipVectorLayers.SRID, vis.Trf.SRID, Mallas.MGN);
+                    var trf = _geoTrfFactory.CreateProjector(ClipVectorLayers.SRID, vis.Trf.SRID, Mallas.Malla2009);
                     ClipVectorLayers.ChangeSRID(trf);
                     var regionPath = GetGraphicsPath(ClipVectorLayers, vis.Trf);
                     gr.Clip = new Region(regionPath);
@@ -309,7 +309,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                 // different polygon.
                 if (ClipRasterLayers != null)
                 {
-                    var trf = _geoTrfFactory.CreateProjector(ClipRasterLayers.SRID, vis.Trf.SRID, Mallas.MGN);
+                    var trf = _geoTrfFactory.CreateProjector(ClipRasterLayers.SRID, vis.Trf.SRID, Mallas.Malla2009);
                     ClipRasterLayers.ChangeSRID(trf);
                     var regionPath = GetGraphicsPath(ClipRasterLayers, vis.Trf);
                     gr.Clip = new Region(regionPath);
@@ -321,7 +321,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
 
                 if(ClipVectorLayers != null)
                 {
-                    var trf = _geoTrfFactory.CreateProjector(ClipVectorLayers.SRID, vis.Trf.SRID, Mallas.MGN);
+                    var trf = _geoTrfFactory.CreateProjector(ClipVectorLayers.SRID, vis.Trf.SRID, Mallas.Malla2009);
                     ClipVectorLayers.ChangeSRID(trf);
                     var regionPath = GetGraphicsPath(ClipVectorLayers, vis.Trf);
                     gr.Clip = new Region(regionPath);
@@ -427,7 +427,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                         if (width > 1 && height > 1)
                         {
                             ImageAttributes ia = null;
-                            RasterLayerSettings visRasterSettings = ((VisualRasterLayer) t.UserData).Settings;
+                            VisualRasterLayerSettings visRasterSettings = ((VisualRasterLayer) t.UserData).Settings;
                             // The layer's opacity is a percentage. For example, opacity 70 gives
                             // transparency 30, which becomes an alpha factor of 0.7.
                             if (visRasterSettings.Opacity < 100)
@@ -501,7 +501,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                         if (width > 1 && height > 1)
                         {
                             ImageAttributes ia = null;
-                            RasterLayerSettings visRasterSettings = ((VisualRasterLayer)t.UserData).Settings;
+                            VisualRasterLayerSettings visRasterSettings = ((VisualRasterLayer)t.UserData).Settings;
                             if (visRasterSettings.Opacity < 100)
                             {
                                 int tpc = 100 - visRasterSettings.Opacity;
@@ -620,7 +620,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                         // A projector is reused while consecutive shapes share the same source
                         // SRID, and a new one is created only when it changes.
                         if (trf == null || trf.FromSRID != geometry.Shape.SRID)
-                            trf = _geoTrfFactory.CreateProjector(geometry.Shape.SRID, vis.Trf.SRID, Mallas.MGN);
+                            trf = _geoTrfFactory.CreateProjector(geometry.Shape.SRID, vis.Trf.SRID, Mallas.Malla2009);
                         geometry.Shape.ChangeSRID(trf);
                     }
                     drawing.DrawGeometries(visualVectorLayer, geometryCollection.Geometries);
@@ -677,7 +677,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
             // Obtenemos un srid para el calculo de la escala
             if (!new SridInfo(srid).IsUtmProjected)
             {
-                IGeoTrf geoTrf = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.MGN);
+                IGeoTrf geoTrf = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.Malla2009);
                 srid = SridInfo.GetUtmSRID(srid, geoTrf.Trf(area.Center), _geoTrfFactory);
             }
             // Create a visualization
@@ -730,7 +730,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
             // Obtenemos un srid para el calculo de la escala
             if (!new SridInfo(srid).IsUtmProjected)
             {
-                IGeoTrf geoTrf = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.MGN);
+                IGeoTrf geoTrf = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.Malla2009);
                 srid = SridInfo.GetUtmSRID(srid, geoTrf.Trf(area.Center), _geoTrfFactory);
             }
             // The input area is replaced by a square scaleFix wide around its centre, so only the
@@ -753,7 +753,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
             if (srid != area.SRID)
             {
                 // convert area to srid
-                var projToUtm = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.MGN);
+                var projToUtm = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.Malla2009);
                 area = new BoxEntity(srid, projToUtm.Trf(area));
             }
             nb.CenterAt(area.Center);

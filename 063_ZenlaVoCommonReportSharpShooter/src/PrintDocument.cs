@@ -253,7 +253,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
             Canvas cvs = rstGenerator.Template.ControlByName(view) as Canvas;
             if (cvs != null)
             {
-                return cvs.Datum;                                
+                return (int)cvs.Datum;                                
             }
 
             // Zero means the canvas is missing or has no datum.
@@ -323,7 +323,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
             // 0.
             if (srid == 0 && cvs.Datum != 0)
             {
-                srid = cvs.Datum;
+                srid = (int)cvs.Datum;
             }
 
             // The area actually shown is widened from the requested one to fit the canvas
@@ -392,7 +392,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
 
             if (srid == 0 && cvs.Datum != 0)
             {
-                srid = cvs.Datum;
+                srid = (int)cvs.Datum;
             }
             
 
@@ -467,6 +467,15 @@ namespace ZenlaVo.Common.ReportSharpShooter
             pdfDocument.Close();
         }
 
+        /// <summary>
+        /// Como Close, pero sin las imágenes de los mapas (sí con sus mallas)
+        /// </summary>
+        public void CloseWithoutImages()
+        {
+            RenderTemplate(false);
+            pdfDocument.Close();
+        }
+
         #region Protected methods
 
         protected void InsertScales()
@@ -515,7 +524,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
         /// positions are read from the rendered document after it, and the PDF is exported only
         /// once those are known.
         /// </summary>
-        private void RenderTemplate()
+        private void RenderTemplate(bool withImages = true)
         {
             InsertScales();
 
@@ -602,7 +611,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
                                 
                             _mapPainter.ReadVisualizationGeometries(mapView.Area, mapView.View);
 
-                            foreach (AreaViewPair areaViewPair in areaVP)
+                            foreach (AreaViewPair areaViewPair in withImages ? areaVP : new List<AreaViewPair>())
                             {
                                 // Each tile is rasterised at 5 pixels per millimetre of the
                                 // canvas, for example a 40 x 30 mm tile becomes a 200 x 150 pixel
@@ -612,13 +621,21 @@ namespace ZenlaVo.Common.ReportSharpShooter
                                     using (MemoryStream imageStr = new MemoryStream())
                                     {
                                         //Guardamos la images comprimida mejor que en png
-                                        image.Save(imageStr, ImageFormat.Jpeg);
+                                        // JPEG has no transparency: the tile is laid on white first,
+                                        // so the parts no layer covers print white, not black.
+                                        using (Bitmap paper = new Bitmap(image.Width, image.Height))
+                                        using (Graphics g = Graphics.FromImage(paper))
+                                        {
+                                            g.Clear(Color.White);
+                                            g.DrawImage(image, 0, 0, image.Width, image.Height);
+                                            paper.Save(imageStr, ImageFormat.Jpeg);
+                                        }
 
                                         PdfSharp.Drawing.XImage xImage = PdfSharp.Drawing.XImage.FromStream(imageStr);
 
                                         // The tile is placed at the canvas origin plus the tile
                                         // offset, both in page millimetres.
-                                        xg.DrawImage(xImage, new RectangleF(point.X + areaViewPair.View.XMin, point.Y + areaViewPair.View.YMin, areaViewPair.View.Width, areaViewPair.View.Height));
+                                        xg.DrawImage(xImage, new XRect(point.X + areaViewPair.View.XMin, point.Y + areaViewPair.View.YMin, areaViewPair.View.Width, areaViewPair.View.Height));
                                     }
                                 }
                             }
@@ -656,8 +673,8 @@ namespace ZenlaVo.Common.ReportSharpShooter
             // World units, with Unicode encoding so the degree sign can be drawn.
             float size = GraphicsUnitConversion(mapView.GridFont.Size, mapView.GridFont.Unit, GraphicsUnit.World);
 
-            PdfSharp.Drawing.XFont font = new PdfSharp.Drawing.XFont(new System.Drawing.Font(mapView.GridFont.Name, size, 
-            mapView.GridFont.Style, GraphicsUnit.World, mapView.GridFont.GdiCharSet, mapView.GridFont.GdiVerticalFont), new PdfSharp.Drawing.XPdfFontOptions(PdfSharp.Pdf.PdfFontEncoding.Unicode));
+            PdfSharp.Drawing.XFont font = new PdfSharp.Drawing.XFont(mapView.GridFont.Name, size, 
+            (XFontStyleEx)mapView.GridFont.Style, new PdfSharp.Drawing.XPdfFontOptions(PdfSharp.Pdf.PdfFontEncoding.Unicode));
 
             RectangleF thisView = new RectangleF(mapView.View.XMin, mapView.View.YMin, mapView.View.Width, mapView.View.Height);
 
@@ -736,7 +753,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
                 // mm tick.
                 XRect xrLabelBottom = new XRect(new PdfSharp.Drawing.XPoint(point.X - size2.Width / 2, point.Y - size2.Height - 2), size2);
                 tf.DrawString(text, font, PdfSharp.Drawing.XBrushes.Black, xrLabelBottom);
-                xg.DrawLine(new PdfSharp.Drawing.XPen(System.Drawing.Color.Black, 0.2), point.X, point.Y, point.X, point.Y - 2);
+                xg.DrawLine(new PdfSharp.Drawing.XPen(XColors.Black, 0.2), point.X, point.Y, point.X, point.Y - 2);
 
                 text = gridLabelX.Text;
                 if (mapView.GridShowLonLat)
@@ -747,15 +764,15 @@ namespace ZenlaVo.Common.ReportSharpShooter
                 PointF point2 = new PointF(thisView.X + gridLabelX.Point.X, thisView.Y + thisView.Height);
                 xrLabelBottom = new XRect(new PdfSharp.Drawing.XPoint(point2.X - size2.Width / 2, point2.Y + 2.5), size2);
                 tf.DrawString(text, font, PdfSharp.Drawing.XBrushes.Black, xrLabelBottom);
-                xg.DrawLine(new PdfSharp.Drawing.XPen(System.Drawing.Color.Black, 0.2), point2.X, point2.Y, point2.X, point2.Y + 2);
+                xg.DrawLine(new PdfSharp.Drawing.XPen(XColors.Black, 0.2), point2.X, point2.Y, point2.X, point2.Y + 2);
                 if (mapView.GridLine.Width > 0)
                 {
                     // The line is drawn twice, a wider back colour first and the line colour on
                     // top, giving a halo 0.2 wider than the line, whose width is the configured
                     // width divided by 5.
-                    xg.DrawLine( new PdfSharp.Drawing.XPen(mapView.GridLine.BackColor, mapView.GridLine.Width / 5.0f + 0.2), point.X,
+                    xg.DrawLine( new PdfSharp.Drawing.XPen(XColor.FromArgb(mapView.GridLine.BackColor.ToArgb()), mapView.GridLine.Width / 5.0f + 0.2), point.X,
                                 point.Y, point2.X, point2.Y);
-                    xg.DrawLine( new PdfSharp.Drawing.XPen(mapView.GridLine.Color, mapView.GridLine.Width / 5.0f), point.X,
+                    xg.DrawLine( new PdfSharp.Drawing.XPen(XColor.FromArgb(mapView.GridLine.Color.ToArgb()), mapView.GridLine.Width / 5.0f), point.X,
                                 point.Y, point2.X, point2.Y);
                 }
                 pointCounter++;
@@ -780,7 +797,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
                 xg.RotateTransform(90);
                 tf.DrawString(text1, font, PdfSharp.Drawing.XBrushes.Black, xrLabelLeft);
                 xg.Restore(_state);
-                xg.DrawLine(new PdfSharp.Drawing.XPen(System.Drawing.Color.Black, 0.2), point1.X - 2f, point1.Y, point1.X, point1.Y);
+                xg.DrawLine(new PdfSharp.Drawing.XPen(XColors.Black, 0.2), point1.X - 2f, point1.Y, point1.X, point1.Y);
                 text1 = gridLabelY.Text;
                 if (mapView.GridShowLonLat)
                 {
@@ -794,12 +811,12 @@ namespace ZenlaVo.Common.ReportSharpShooter
                 xg.RotateTransform(90);
                 tf.DrawString(text1, font, PdfSharp.Drawing.XBrushes.Black, xrLabelLeft);
                 xg.Restore(_state);
-                xg.DrawLine(new PdfSharp.Drawing.XPen(System.Drawing.Color.Black, 0.2), point2.X, point2.Y, point2.X + 2, point2.Y);
+                xg.DrawLine(new PdfSharp.Drawing.XPen(XColors.Black, 0.2), point2.X, point2.Y, point2.X + 2, point2.Y);
                 if (mapView.GridLine.Width > 0)
                 {
-                    xg.DrawLine(new PdfSharp.Drawing.XPen(mapView.GridLine.BackColor, mapView.GridLine.Width / 5.0f + 0.2), point1.X,
+                    xg.DrawLine(new PdfSharp.Drawing.XPen(XColor.FromArgb(mapView.GridLine.BackColor.ToArgb()), mapView.GridLine.Width / 5.0f + 0.2), point1.X,
                                 point1.Y, point2.X, point2.Y);
-                    xg.DrawLine(new PdfSharp.Drawing.XPen(mapView.GridLine.Color, mapView.GridLine.Width / 5.0f), point1.X,
+                    xg.DrawLine(new PdfSharp.Drawing.XPen(XColor.FromArgb(mapView.GridLine.Color.ToArgb()), mapView.GridLine.Width / 5.0f), point1.X,
                              point1.Y, point2.X, point2.Y);
                 }
                 pointCounter++;

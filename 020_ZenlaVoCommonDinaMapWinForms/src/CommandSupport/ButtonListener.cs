@@ -1,7 +1,6 @@
 namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
 {
   using System.Windows.Forms;
-  using IO;
   using log4net;
   using ZenlaVo.Common.DinaMap.CommandSupport;
 

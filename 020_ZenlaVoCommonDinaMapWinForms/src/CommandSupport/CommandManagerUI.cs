@@ -374,15 +374,15 @@ namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
             List<CommandUI> uiCommands = new List<CommandUI>();
             foreach (ICommand item in registeredCommands)
             {
-                if (item.Enabled && item.CommandType == CommandType.Normal && item is CommandUI)
+                if (item.Enabled && item.CommandType == CommandType.Observer && item is CommandUI)
                 {
                     CommandUI cmd = (CommandUI)item;
                     PrepareCmd(cmd);
                     uiCommands.Add(cmd);
                 }
             }
-            // The active command is appended after the enabled Normal commands, so it receives
-            // each input event last; it is added even when its CommandType is not Normal, as long
+            // The active command is appended after the enabled Observer commands, so it receives
+            // each input event last; it is added even when its CommandType is not Observer, as long
             // as it is enabled.
             if (ActiveCommand is CommandUI)
             {

@@ -4,7 +4,6 @@ namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
     using System.Windows.Forms;
     using Viewer;
     using ZenlaVo.Common.DinaMap.CommandSupport;
-    using WinControls.Forms.ExtendedCanvas;
     using Interfaces;
 
     /// <summary>

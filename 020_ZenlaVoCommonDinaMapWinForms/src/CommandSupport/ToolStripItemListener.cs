@@ -54,10 +54,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
     public override void StateChanged(ICommand cmd)
     {
       base.StateChanged(cmd);
-      // Only ToolStripButton gets its pressed state mirrored from activation, so it stays checked
-      // while the tool is active. CheckedChanged also writes Checked, and whichever call comes
-      // last wins.
-      if (ToolStripItem is ToolStripButton)
+      // Buttons and menu items get their checked state mirrored from activation, so they stay
+      // checked while the tool is active. CheckedChanged also writes Checked, and whichever call
+      // comes last wins.
+      if (ToolStripItem is ToolStripButton || ToolStripItem is ToolStripMenuItem)
       {
         //type testing  is not supported by the ToolStripItem class
         ChangeChecked(cmd.State == CommandState.Active);

@@ -163,14 +163,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
 
             dataGridView.ClearSelection();
 
-            // Message and Future entries stay out of the status bar; every other level is also
+            // Info and Verbose entries stay out of the status bar; every other level is also
             // sent there.
-            if (level != LoggerLevel.Message && level != LoggerLevel.Future)
+            if (level != LoggerLevel.Info && level != LoggerLevel.Verbose)
             {
                 statusMessage.SendMessage(msg);
             }
 
-            if (level == LoggerLevel.Exception)
+            if (level == LoggerLevel.Error)
             {
                 ProcessAnotherError();
             }
@@ -189,7 +189,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
             // Only exception rows get an icon and the exception object, which is what enables the
             // view-error button for them.
             row[colImagen] = buttonViewException.Image;
-            row[colLevel] = LoggerLevel.Exception.ToString();
+            row[colLevel] = LoggerLevel.Error.ToString();
             row[colHora] = DateTime.Now;
             row[colMessage] = exception.Message;
             row[colException] = exception;
@@ -325,7 +325,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
         /// <param name="msg"></param>
         public void Log(string msg)
         {
-            Log(LoggerLevel.Message, msg);
+            Log(LoggerLevel.Info, msg);
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
             // exception.
             if ((logger != null) && !(exc is SilentException))
             {
-                LoggerLevel level = LoggerLevel.Exception;
+                LoggerLevel level = LoggerLevel.Error;
                 string message = String.Format("{0}: {1}", msg, exc.Message);
                 SendToLog(level, exc);
                 AddRow(level, message);
@@ -391,7 +391,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
         {
             if ((logger != null) && !(exc is SilentException))
             {
-                SendToLog(LoggerLevel.Exception, exc);
+                SendToLog(LoggerLevel.Error, exc);
                 AddRow(exc);
             }
         }
@@ -400,11 +400,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
         {
             switch (level)
             {
-                // Critical goes to the file at Info level, not at a higher level; any level not
+                // Config goes to the file at Info level, not at a higher level; any level not
                 // listed here is never written to the file.
-                case LoggerLevel.Critical:
-                case LoggerLevel.Future:
-                case LoggerLevel.Message:
+                case LoggerLevel.Config:
+                case LoggerLevel.Verbose:
+                case LoggerLevel.Info:
                     logger.Info(msg);
                     break;
 
@@ -416,7 +416,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
                     logger.Warn(msg);
                     break;
 
-                case LoggerLevel.Exception:
+                case LoggerLevel.Error:
                     logger.Error(msg);
                     break;
             }

@@ -83,6 +83,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
 			return result == DialogResult.OK;
 		}
 
+		public void OpenAsync(IProvider provider, string caption, Action<bool, IProvider> callback)
+		{
+			callback(Open(provider, caption), provider);
+		}
+
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
 			// The FormClosing event is raised first, then the closing is checked. Setting e.Cancel

@@ -44,9 +44,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
                 }
             }
 
-            // A cancelled or closed dialog falls back to ESRIShapefile, so callers always receive
+            // A cancelled or closed dialog falls back to None, so callers always receive
             // a value and cannot tell a cancel from that choice.
-            return GeometryType.ESRIShapefile;
+            return GeometryType.None;
         }
     }
 }

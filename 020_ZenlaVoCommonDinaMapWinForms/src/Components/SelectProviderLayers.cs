@@ -41,5 +41,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
             // Cancel gives an empty array, never null.
             return result.ToArray();
         }
+
+        public void SelectLayersAsync(string[] layers, object userData, System.Action<string[], object> callback)
+        {
+            callback(SelectLayers(layers), userData);
+        }
     }
 }

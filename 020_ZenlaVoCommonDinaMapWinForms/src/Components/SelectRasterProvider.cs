@@ -40,7 +40,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
 				form.Label = MSG_SelectRasterProvider;
 				form.DisplayMember = "DisplayName";
 				form.ValueMember = "Type";
-				form.Icon = app.Icon;
+				form.Icon = app.Icon as System.Drawing.Icon;
 				form.SetList(rasterProviders);
 
 				DialogResult result = form.ShowDialog();

@@ -64,7 +64,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
                 form.Label = MSG_SelectVectorProvider;
                 form.DisplayMember = "DisplayName";
                 form.ValueMember = "Type";
-                form.Icon = app.Icon;
+                form.Icon = app.Icon as System.Drawing.Icon;
                 form.SetList(list);
 
                 DialogResult result = form.ShowDialog();

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Drawing.Imaging;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
-using ZenlaVo.Common.Types.Exceptions;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
 {
@@ -321,7 +320,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
             //
             // Fill Properties
             //
-            FillStyle = BrushStyle.SolidBrush;
+            FillStyle = BrushStyle.Sólido;
             SolidBrush = new SolidBrushFillSettingsUI(FillSettings) { Color = GetRandomUsefulColor() };
             HatchBrush = new HatchBrushFillSettingsUI(FillSettings);
             TextureBrush = new TextureBrushFillSettingsUI(FillSettings);
@@ -688,10 +687,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
                 // Any style other than hatch or texture falls back to the solid brush.
                 switch (FillStyle)
                 {
-                    case BrushStyle.HatchBrush:
+                    case BrushStyle.Tramado:
                         return HatchBrush.Brush;
 
-                    case BrushStyle.TextureBrush:
+                    case BrushStyle.Textura:
                         return TextureBrush.Brush;
 
                     default:

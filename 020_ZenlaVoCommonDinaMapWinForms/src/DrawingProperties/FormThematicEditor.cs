@@ -7,7 +7,6 @@ using ZenlaVo.Common.Xml;
 using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.WinForms.Properties;
-using ZenlaVo.Common.DinaMap.Visualization;
 using ZenlaVo.Common.Types.Geometry;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
@@ -272,8 +271,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
 				if (this.thematic.VisualLayer != null)
 				{
 					var geomType = this.thematic.VisualLayer.Layer.Metadata.EntityType;
-					// Points and texts are drawn by symbol, so show it by default for them.
-					if (geomType == GeometryType.GeoPoint || geomType == GeometryType.GeoText)
+					// Points are drawn by symbol, so show it by default for them.
+					if (geomType.IsPuntual())
 					{
 						condition.SymbolVisible = true;
 					}

@@ -7,7 +7,6 @@ using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
 using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Types.Providers.Wms;
-using ZenlaVo.Common.Types.Exceptions;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
 {

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Drawing;
+using ZenlaVo.Common.Types;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
 {

@@ -588,7 +588,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 		{
 			var tableName = codeListInfo.TableName;
 			var mt = codeListProvider.GetMetadata(tableName);
-			var l = codeListProvider.GetAttributes(tableName, new Dictionary<string, string>()).Select(a => (object)mt.GetValue(a, codeListInfo.CodeName)).ToList();
+			var l = codeListProvider.GetAttributes(tableName, new Dictionary<string, string>(), mt.Date).Select(a => (object)mt.GetValue(a, codeListInfo.CodeName)).ToList();
 			((DataGridViewComboBoxColumn)column).DataSource = l;
 		}
 
@@ -729,8 +729,6 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 				dataTable.Columns.Add(dataColumn);
 				colInfo.Column = dataColumn;
 
-				var codeListProvider = colInfo.CodeListProvider;
-
 				// Code lists are looked up only for editable, non-duplicate columns of a layer or
 				// table. A vector layer with the column's table name is tried before a table
 				// provider.
@@ -746,8 +744,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 					else
 					{
 						colInfo.CodeListProvider = Document.SearchTableProvider(property.TableName);
-						if (codeListProvider != null)
-							codeListMetadata = codeListProvider.GetMetadata(property.TableName);
+						if (colInfo.CodeListProvider != null)
+							codeListMetadata = colInfo.CodeListProvider.GetMetadata(property.TableName);
 					}
 
 					if (codeListMetadata != null)
@@ -867,7 +865,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 		private void CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
 		{
 			var colInfo = dataGridView.Columns[e.ColumnIndex].Tag as ColumnInfo;
-			if (colInfo == null || colInfo.ColumnType == ColumnType.None)
+			if (colInfo == null || colInfo.ColumnType == ColumnType.Undefined)
 				return;
 
 
@@ -1110,7 +1108,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			if (totalSteps == 0)
 				return false;
 
-			using (var oop = notification.Begin())
+			using (var oop = notification.Begin(string.Empty))
 			{
 				int step = 0;
 				foreach (var e in geo.Updated)

@@ -435,6 +435,30 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer {
             DoDrawPolygon((DoublePolygon) geometry, geometry.SRID, drawingTool);
         }
 
+        private void DrawMultiPoint(IGeometryShape geometry, DrawingTool drawingTool) {
+            if(!drawingTool.SymbolVisible && !drawingTool.FillVisible)
+                return;
+
+            foreach(DoublePoint point in (DoubleMultiPoint) geometry)
+                DoDrawPoint(point, geometry.SRID, drawingTool);
+        }
+
+        private void DrawMultiLine(IGeometryShape geometry, DrawingTool drawingTool) {
+            if(!drawingTool.LineVisible)
+                return;
+
+            foreach(DoubleLine line in (DoubleMultiLine) geometry)
+                DoDrawLine(line, geometry.SRID, drawingTool);
+        }
+
+        private void DrawMultiPolygon(IGeometryShape geometry, DrawingTool drawingTool) {
+            if(!drawingTool.FillVisible && !drawingTool.LineVisible)
+                return;
+
+            foreach(DoublePolygon polygon in (DoubleMultiPolygon) geometry)
+                DoDrawPolygon(polygon, geometry.SRID, drawingTool);
+        }
+
         /// <summary>
         /// The symbol image, the fill and the vertex mark share the centre p. The image and fill
         /// use the symbol-size rectangle, while the mark is a fixed 8x8 ellipse from pointRadius.
@@ -701,7 +725,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer {
         private RectangleF GetImageRectangle(IntPoint p, DrawingTool properties) {
             float width = properties.SymbolSize.Width;
             float heigth = properties.SymbolSize.Height;
-            if(properties.SymbolUnitMode == SymbolUnitMode.Paper) {
+            if(properties.SymbolUnitMode == UnitMode.Puntos) {
                 width *= PaperFactor;
                 heigth *= PaperFactor;
             } else {

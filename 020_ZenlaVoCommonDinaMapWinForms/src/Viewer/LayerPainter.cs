@@ -402,7 +402,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			if (this.canvas.IsDisposed || this.canvas.ClientRectangle.Width == 0 || this.canvas.ClientRectangle.Height == 0)
 				return;
 
-			this.Redraw(LayerPaintReason.None);
+			this.Redraw(LayerPaintReason.Redraw);
 		}
 
 		#endregion
@@ -491,7 +491,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 				{
 					// Borramos
 					this.PaintBackground(grp);
-					this.FireBeginPaint(grp, LayerPaintReason.None);
+					this.FireBeginPaint(grp, LayerPaintReason.Redraw);
 					try
 					{
 						foreach (Bitmap bitmap in this.currentState.RasterBitmaps.Values)
@@ -505,7 +505,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 					}
 					finally
 					{
-						this.FireEndPaint(grp, LayerPaintReason.None);
+						this.FireEndPaint(grp, LayerPaintReason.Redraw);
 					}
 
 					grp.Flush(FlushIntention.Flush);
@@ -577,7 +577,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 				return;
 
 			this.currentState.VectorBitmap = ((LayerPainterTaskVector)task).Bitmap;
-			this.Redraw(LayerPaintReason.VectorLayerDataAvailable);
+			this.Redraw(LayerPaintReason.SetVector);
 		}
 
 		#endregion
@@ -594,7 +594,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 
 			if (pars.VisualLayer == null)
 			{
-				this.Redraw(LayerPaintReason.RasterLayerDataAvailable);
+				this.Redraw(LayerPaintReason.SetRaster);
 				return;
 			}
 
@@ -674,7 +674,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 				grp.Flush(FlushIntention.Flush);
 			}
 
-			this.Redraw(LayerPaintReason.RasterLayerDataAvailable);
+			this.Redraw(LayerPaintReason.SetRaster);
 		}
 
 		#endregion

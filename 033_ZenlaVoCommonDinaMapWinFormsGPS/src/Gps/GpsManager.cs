@@ -16,7 +16,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps {
         private static string MSG_DisconnectingGPS = "Desconectando el dispositivo GPS...";
         private static string MSG_POSITION = "{0}   {1}   {2}   UTM Zona {3}   X {4}   Y {5}   Precisión {6}";
 
-        private const Srid SUPPORTED_SRID = Types.Geometry.Srid.Wgs84;
+        private const Srid SUPPORTED_SRID = Types.Geometry.Srid.WGS84;
         private const FixMethod INVALID_FIX_METHOD = FixMethod.Invalid;
 
         private Position lastGpsPosition;
@@ -270,7 +270,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps {
         }
 
         private static DoublePoint GetPoint(Position gpsPosition) {
-            return new DoublePoint((int)Srid.Wgs84, gpsPosition.Longitude.DecimalDegrees, gpsPosition.Latitude.DecimalDegrees);
+            return new DoublePoint((int)Srid.WGS84, gpsPosition.Longitude.DecimalDegrees, gpsPosition.Latitude.DecimalDegrees);
         }
 
         private void PointRequested() {
@@ -308,7 +308,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps {
         private void SendPoint(DoublePoint point) {
             // Points from GPX are always tagged as WGS84 before the tolerance check, whatever SRID
             // they arrived with.
-            point.SRID = (int)Srid.Wgs84;
+            point.SRID = (int)Srid.WGS84;
 
             if (!IsTolerated(point)) return;
 
@@ -348,7 +348,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps {
                 // Otherwise the tolerance is converted by projecting two points and taking their X
                 // difference, e.g. a tolerance of 10 projects 10 and 20 and uses the span between
                 // the results.
-                IGeoTrf trf = geoTrfFactory.CreateProjector(centerUtmSrid, point.SRID, Mallas.Posgar2009);
+                IGeoTrf trf = geoTrfFactory.CreateProjector(centerUtmSrid, point.SRID, Mallas.Malla2009);
                 DoublePoint tolPoint = trf.Trf(new DoublePoint((double)Tolerance, 0d));
                 DoublePoint tol2Point = trf.Trf(new DoublePoint((double)(2 * Tolerance), 0d));
                 defaultTolerance = tol2Point.X - tolPoint.X;

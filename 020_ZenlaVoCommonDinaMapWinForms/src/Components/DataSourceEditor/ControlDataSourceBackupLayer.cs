@@ -7,10 +7,8 @@ using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
 using ZenlaVo.Common.Types;
-using ZenlaVo.Common.Types.Attributes;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
-using ZenlaVo.Common.Types.Properties;
 using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.WinControls;
 

@@ -1,0 +1,24 @@
+using System.ComponentModel;
+using System.Drawing.Design;
+
+namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
+{
+	/// <summary>
+	/// Shows a sample of the solid fill in the property grid; the fill itself is edited through
+	/// the expanded properties of <see cref="SolidBrushFillSettingsUI"/>.
+	/// </summary>
+	public class SolidBrushEditor : UITypeEditor
+	{
+		public override bool GetPaintValueSupported(ITypeDescriptorContext context)
+		{
+			return true;
+		}
+
+		public override void PaintValue(PaintValueEventArgs e)
+		{
+			var settings = e.Value as SolidBrushFillSettingsUI;
+			if (settings != null && settings.Brush != null)
+				e.Graphics.FillRectangle(settings.Brush, e.Bounds);
+		}
+	}
+}

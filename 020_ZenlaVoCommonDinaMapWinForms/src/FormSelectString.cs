@@ -1,0 +1,161 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
+using ZenlaVo.Common.Types;
+
+namespace ZenlaVo.Common.DinaMap.WinForms
+{
+    /// <summary>
+    /// Dialog that picks one item of a list. Items are shown by their DisplayMember property, and
+    /// SelectedValue gives their ValueMember property; an item without that property stands for
+    /// itself in both.
+    /// </summary>
+    public class FormSelectString : Form, ISelectItem
+    {
+        private readonly Label label;
+        private readonly ListBox listBox;
+        private readonly List<object> items = new List<object>();
+        private object dataSource;
+
+        public FormSelectString()
+        {
+            label = new Label { Dock = DockStyle.Top, Height = 24, TextAlign = ContentAlignment.MiddleLeft };
+            listBox = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false, FormattingEnabled = true };
+            var buttonOK = new Button { Text = "Aceptar", DialogResult = DialogResult.OK, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
+            var buttonCancel = new Button { Text = "Cancelar", DialogResult = DialogResult.Cancel, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
+            var panel = new Panel { Dock = DockStyle.Bottom, Height = 36 };
+            buttonOK.Location = new Point(panel.Width - 190, 5);
+            buttonCancel.Location = new Point(panel.Width - 95, 5);
+            panel.Controls.Add(buttonOK);
+            panel.Controls.Add(buttonCancel);
+
+            Controls.Add(listBox);
+            Controls.Add(label);
+            Controls.Add(panel);
+            Padding = new Padding(5);
+            ClientSize = new Size(320, 300);
+            StartPosition = FormStartPosition.CenterParent;
+            ShowInTaskbar = false;
+            MinimizeBox = false;
+            MaximizeBox = false;
+            AcceptButton = buttonOK;
+            CancelButton = buttonCancel;
+
+            listBox.Format += (s, e) => e.Value = GetMember(e.ListItem, DisplayMember, true);
+            listBox.DoubleClick += (s, e) => { if (listBox.SelectedIndex >= 0) { DialogResult = DialogResult.OK; } };
+            Helpers.Translate(this);
+        }
+
+        public string Label
+        {
+            get { return label.Text; }
+            set { label.Text = value; }
+        }
+
+        public string DisplayMember { get; set; }
+
+        public string ValueMember { get; set; }
+
+        /// <summary>
+        /// The list to choose from: any IEnumerable (a list, an array, Enum.GetValues...).
+        /// </summary>
+        public object DataSource
+        {
+            get { return dataSource; }
+            set
+            {
+                dataSource = value;
+                SetList(value as IEnumerable);
+            }
+        }
+
+        public void SetList(IEnumerable list)
+        {
+            items.Clear();
+            if (list != null)
+                foreach (object item in list)
+                    items.Add(item);
+
+            listBox.BeginUpdate();
+            listBox.Items.Clear();
+            listBox.Items.AddRange(items.ToArray());
+            listBox.EndUpdate();
+            if (listBox.Items.Count > 0)
+                listBox.SelectedIndex = 0;
+        }
+
+        public object SelectedItem
+        {
+            get { return listBox.SelectedItem; }
+            set
+            {
+                int index = items.IndexOf(value);
+                if (index >= 0)
+                    listBox.SelectedIndex = index;
+            }
+        }
+
+        public object SelectedValue
+        {
+            get
+            {
+                object item = SelectedItem;
+                return item == null ? null : GetMember(item, ValueMember, false);
+            }
+        }
+
+        /// <summary>
+        /// Selects the first item shown with this text (case-insensitive); other text changes nothing.
+        /// </summary>
+        public string SelectedText
+        {
+            get { return SelectedItem == null ? null : (string)GetMember(SelectedItem, DisplayMember, true); }
+            set
+            {
+                int index = items.FindIndex(item => string.Equals((string)GetMember(item, DisplayMember, true), value, StringComparison.OrdinalIgnoreCase));
+                if (index >= 0)
+                    listBox.SelectedIndex = index;
+            }
+        }
+
+        private static object GetMember(object item, string member, bool asText)
+        {
+            object result = item;
+            if (item != null && !string.IsNullOrEmpty(member))
+            {
+                var property = item.GetType().GetProperty(member);
+                if (property != null)
+                    result = property.GetValue(item, null);
+            }
+            return asText ? Convert.ToString(result) : result;
+        }
+
+        /// <summary>
+        /// Shows the list with selectedItem preselected and returns the chosen item, or null when
+        /// the dialog is cancelled.
+        /// </summary>
+        public static object Select(string title, string description, IList list, object selectedItem)
+        {
+            using (var form = new FormSelectString())
+            {
+                form.Text = title;
+                form.Label = description;
+                form.SetList(list);
+                if (selectedItem != null)
+                    form.SelectedItem = selectedItem;
+
+                DialogResult result = form.ShowDialog();
+                Application.DoEvents();
+                return result == DialogResult.OK ? form.SelectedItem : null;
+            }
+        }
+
+        object ISelectItem.Select(string title, string description, IList list, object selectedItem)
+        {
+            return Select(title, description, list, selectedItem);
+        }
+    }
+}
