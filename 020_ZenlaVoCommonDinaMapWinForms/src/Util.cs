@@ -120,7 +120,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms
         /// <summary>
         /// Sets a property by name, on the control's thread when called from another one.
         /// </summary>
-        public static void SetControlProperty(Control control, string propertyName, object value)
+        public static void SetControlProperty(this Control control, string propertyName, object value)
         {
             if (control.InvokeRequired)
             {
@@ -156,7 +156,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms
             SetControlProperty(control, "Enabled", enabled);
         }
 
-        public static void SetEnabled(ToolStripItem item, bool enabled)
+        public static void SetEnabled(this ToolStripItem item, bool enabled)
         {
             SetToolStripItemProperty(item, "Enabled", enabled);
         }
@@ -166,7 +166,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms
             SetControlProperty(control, "Visible", visible);
         }
 
-        public static void SetVisible(ToolStripItem item, bool visible)
+        public static void SetVisible(this ToolStripItem item, bool visible)
         {
             SetToolStripItemProperty(item, "Visible", visible);
         }
@@ -176,7 +176,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms
             SetControlProperty(control, "Text", text);
         }
 
-        public static void SetText(ToolStripItem item, string text)
+        public static void SetText(this ToolStripItem item, string text)
         {
             SetToolStripItemProperty(item, "Text", text);
         }
