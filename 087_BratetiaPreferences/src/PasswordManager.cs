@@ -6,7 +6,7 @@ namespace Bratetia.Preferences
 {
 	public class PasswordManager
 	{
-		private PasswordManager()
+		public PasswordManager()
 		{
 		}
 

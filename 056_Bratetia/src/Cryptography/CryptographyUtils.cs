@@ -18,5 +18,14 @@ namespace Bratetia.Cryptography
 		{
 			return Encoding.UTF8.GetString(Bratetia.Criptografia.Decrypt(key, Convert.FromBase64String(value)));
 		}
+
+		/// <summary>A random positive 64-bit number, from the cryptographic generator.</summary>
+		public static long GetPositiveRandomNumber()
+		{
+			byte[] bytes = new byte[8];
+			using (System.Security.Cryptography.RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create())
+				rng.GetBytes(bytes);
+			return BitConverter.ToInt64(bytes, 0) & long.MaxValue;
+		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Internals {
   }
 
   /// <summary>auxiliar para estructuras</summary>
-  class TableState {
+  partial class TableState {
     /// <summary>
     /// Id holds the row position passed to the constructor, and 0 means none was given.
     /// </summary>
@@ -75,7 +75,7 @@ namespace Internals {
   }
 
   /// <summary>auxiliar para estructuras</summary>
-  class RangeEntry {
+  partial class RangeEntry {
     internal long Index = 0;
     internal Bratetia.Data.Rangee Range = new Bratetia.Data.Rangee();
 
@@ -92,7 +92,7 @@ namespace Internals {
     }
   }
 
-  class LongPair {
+  partial class LongPair {
     internal long Start;
     internal long End;
 
@@ -108,7 +108,7 @@ namespace Internals {
   /// <summary>
   /// Ranges holds at most MaxDepth (10) LongPair entries, and its slots start null until assigned.
   /// </summary>
-  class TableGroup {
+  partial class TableGroup {
     public const int MaxDepth = 10;
     internal int Level;
     internal uint Generation;

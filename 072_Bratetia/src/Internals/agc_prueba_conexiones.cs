@@ -122,7 +122,7 @@ namespace Internals {
     /// translated labels are not overwritten.
     /// </summary>
     internal SqlConnectionForm(Bratetia.Data.SQLDataBase dataBase) {
-      bac();
+      InitializeComponent();
       Bratetia.Globalization.Translator.T(this);
       this.dataBase = dataBase;
       integratedSecurityCheckBox.Checked = dataBase.UseIntegratedSecurity;
@@ -248,7 +248,7 @@ namespace Bratetia.Data {
       GetCatalog();
       return true;
     }
-    internal override void OpenConnection() {
+    internal override void VerifyConnection() {
       if (Connection == null) {
         string connectionString = GetConnectionString;
         // With no stored password and no integrated security, the prompted user and password are
@@ -298,7 +298,7 @@ namespace Bratetia.Data {
         Connection.Open();
         ExecuteSql(Internals.EmbeddedDataLoader.di(79013));
       }
-      base.OpenConnection();
+      base.VerifyConnection();
     }
     /// <summary>
     /// Checks that the credentials work by opening and closing a throwaway connection. Nothing is
@@ -307,7 +307,7 @@ namespace Bratetia.Data {
     internal override void SetCredentials(string userName, string password) {
       string connectionString = GetConnectionString;
       if (!storePassword) {
-        Internals.ProxyCredentials credentials = PasswordManager.GetProxyCredentials(this, userName, password);
+        Internals.ProxyCredentials credentials = Internals.ProxyCredentials.GetProxyCredentials(this, userName, password);
         connectionString = connectionString + Internals.EmbeddedDataLoader.di(78994) + credentials.UserName + Internals.EmbeddedDataLoader.di(11111) + credentials.Password;
       }
       using (System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(connectionString)) {
@@ -399,7 +399,7 @@ namespace Bratetia.Data {
         Connection.Close();
       } catch {}
     }
-    internal override void EnsureConnectionOpen() {
+    internal override void ResetCommandState() {
       if (Connection.State != System.Data.ConnectionState.Open) {
         Connection.Open();
       }
@@ -875,7 +875,7 @@ namespace Bratetia.Data {
       Bratetia.Preferences.PasswordManager.ClearPasswordAtHash(ServerBD + Internals.EmbeddedDataLoader.di(13064) + DB);
       try {
         Connection = null;
-        OpenConnection();
+        VerifyConnection();
       } catch (System.Data.SqlClient.SqlException sqlException) {
         System.Windows.Forms.MessageBox.Show(Internals.EmbeddedDataLoader.di(79915) + serverBD + Internals.EmbeddedDataLoader.di(79960) + sqlException.Message, Internals.EmbeddedDataLoader.di(74579));
         return false;

@@ -34,7 +34,7 @@ namespace Internals
     /// <summary>
     /// Groups up to SlotCount pages with their keys, indexed in parallel.
     /// </summary>
-    internal class EntryBatch
+    internal partial class EntryBatch
     {
         internal short Depth;
         /// <summary>

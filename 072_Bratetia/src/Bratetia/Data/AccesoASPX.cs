@@ -126,7 +126,7 @@ namespace Bratetia.Data
         /// </summary>
         public override DataSet GetCodelistVersion(long[] idLayers)
         {
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
             try
             {
                 using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
@@ -167,7 +167,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
                         // Cabecera especifica del método
@@ -541,7 +541,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
                         // Cabecera especifica del método
@@ -647,7 +647,7 @@ namespace Bratetia.Data
         /// use. Almost every request method calls it first, and inside retry loops it runs again on
         /// each attempt.
         /// </summary>
-        internal override void __ne7cf46a078fed4fafd0b5e3a()
+        internal override void VerifyConnection()
         {
             inicializarUrlRequest();
             if (!ExisteCatalogoCacheAlmacenado(this.URL))
@@ -697,7 +697,7 @@ namespace Bratetia.Data
 
         internal override void SetCredentials(string pdbUser, string pdbPassword)
         {
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
         }
 
 
@@ -716,7 +716,7 @@ namespace Bratetia.Data
             // URL's, and then reloads.
             this.ReleaseLocks();
             if (sCatalogos != null) sCatalogos.Clear();
-            this.__ne7cf46a078fed4fafd0b5e3a();
+            this.VerifyConnection();
         }
 
         public override object GetAttributeLayer(long nLayer, string campoBusqueda, object clave, string nombreColumna)
@@ -736,7 +736,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     CheckServerInformation();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
@@ -801,7 +801,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     CheckServerInformation();
 
                     // The request is kept in currentRequest so that CancelCurrentRequest can abort
@@ -900,7 +900,7 @@ namespace Bratetia.Data
                 lengthPackage = 20000; 
             } 
 
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
             long transaction = DataUtils.Utilidad.DameNumeroAleatorio();
 
             int nIntentosTotales = 5;
@@ -909,7 +909,7 @@ namespace Bratetia.Data
                 UrlRequestEx urlPeticion = null;
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider);
                     SendCommand sc = new SendCommand(urlPeticion.GetRequestStream(), StringTable.di(66335), 1, byteTypeCompressionEnviada, serverCommServerVersion);
                     sc.Send(SecurityUtilities.getCampoNConexion(), transaction);
@@ -976,7 +976,7 @@ namespace Bratetia.Data
                 UrlRequestEx urlPeticion = null;
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider);
                     SendCommand sc = new SendCommand(urlPeticion.GetRequestStream(), SecurityUtilities.DameCabeceraGetDataReaderStageFinalDataTableFromPks(), 1, byteTypeCompressionEnviada, serverCommServerVersion);
                     sc.Send(SecurityUtilities.getCampoNConexion(), layerId);
@@ -1028,7 +1028,7 @@ namespace Bratetia.Data
                 UrlRequestEx urlPeticion = null;
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider);
                     SendCommand sc = new SendCommand(urlPeticion.GetRequestStream(), SecurityUtilities.DameCabeceraMasiveInsert(), 1, byteTypeCompressionEnviada, serverCommServerVersion);
                     sc.Send(SecurityUtilities.getCampoNConexion(), layerId);
@@ -1074,7 +1074,7 @@ namespace Bratetia.Data
             DataTable dtVersiones = null;
             int lengthPackage = 5000;
 
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
             long transaction = DataUtils.Utilidad.DameNumeroAleatorio();
 
             int nIntentosTotales = 5;
@@ -1083,7 +1083,7 @@ namespace Bratetia.Data
                 UrlRequestEx urlPeticion = null;
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     // Cabecera especifica del método
                     urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider);
                     SendCommand sc = new SendCommand(urlPeticion.GetRequestStream(), SecurityUtilities.DameCabeceraGetDataReaderStageFinal(), 1, byteTypeCompressionEnviada, serverCommServerVersion);
@@ -1150,7 +1150,7 @@ namespace Bratetia.Data
                     DataSet ds = new DataSet();
                     DataSet dsCacheInformation = new DataSet();
 
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     // Layers are split in two: those the catalog marks as cacheable go to the
                     // codelist manager when the request has no filters, and the rest go to the
@@ -1161,7 +1161,7 @@ namespace Bratetia.Data
                     {
                         foreach (long project in idLayer)
                         {
-                            if (_UtilBD.bau(project, dsCatalogos))
+                            if (_UtilBD.IsActiveRecord(project, dsCatalogos))
                             {
                                 if (checkCodelistCachedNotNecessaryNextQuery(workingUnits, operation, seleccionado, numMaxRows))
                                 {
@@ -1282,7 +1282,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     CheckServerInformation();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
@@ -1461,9 +1461,9 @@ namespace Bratetia.Data
             return (vs);
         }
 
-        internal override DataSet __nbeead77994cf573341ec17b5(long[] layerId, int[] processId, int[] beginningHashChanges, long[] lastVersion, int[] processOutHashChanges)
+        internal override DataSet GetDataByVersions(long[] layerId, int[] processId, int[] beginningHashChanges, long[] lastVersion, int[] processOutHashChanges)
         {
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
             CheckServerInformation();
 
             DataSet ds = new DataSet();
@@ -1486,7 +1486,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     CheckServerInformation();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
@@ -1557,7 +1557,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     long[] layers = new long[lstLayers.Count];
                     for (int i = 0; i < lstLayers.Count; i++)
                     {
@@ -1651,7 +1651,7 @@ namespace Bratetia.Data
             CheckServerInformation();
             versionesServidor = new int[lstLayers.Count];
             dtCodelist = new DataTable();
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
             DataSet ds = new DataSet();
             long[] layers = new long[lstLayers.Count];
             for (int i = 0; i < lstLayers.Count; i++)
@@ -1743,7 +1743,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -1783,7 +1783,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -1830,7 +1830,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -1881,7 +1881,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     UrlRequestEx urlPeticion = currentRequest = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider);
                     using (urlPeticion)
                     {
@@ -1999,7 +1999,7 @@ namespace Bratetia.Data
                         // This runs after the request object is created and before its stream is
                         // used. Its own recursion guard keeps it from calling back into this
                         // method indefinitely.
-                        __ne7cf46a078fed4fafd0b5e3a();
+                        VerifyConnection();
                         SendCommand sc = new SendCommand(urlPeticion.GetRequestStream(), StringTable.di(68842), 1, byteTypeCompressionEnviada, serverCommServerVersion);
                         sc.Close();
                         XmlTextReader reader = new XmlTextReader(urlPeticion.GetResponseStream());
@@ -2127,7 +2127,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
                         SendCommand sc = new SendCommand(urlPeticion.GetRequestStream(), SecurityUtilities.getExecuteQueryKey(), 1, byteTypeCompressionEnviada, serverCommServerVersion);
@@ -2182,7 +2182,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2222,7 +2222,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2277,7 +2277,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2331,7 +2331,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2373,7 +2373,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2434,7 +2434,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2488,7 +2488,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2535,7 +2535,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2584,7 +2584,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2634,7 +2634,7 @@ namespace Bratetia.Data
             {
                 try
                 {
-                    __ne7cf46a078fed4fafd0b5e3a();
+                    VerifyConnection();
 
                     using (UrlRequestEx urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider))
                     {
@@ -2712,7 +2712,7 @@ namespace Bratetia.Data
             // This random number ties every packet and the final result query to the same
             // server-side transaction, so it must stay the same for the whole save.
             long transaction = DataUtils.Utilidad.DameNumeroAleatorio();
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
             // The whole change set is serialised into this stream first, so memory use grows with
             // the size of the edits.
             MemoryStream msDatos = new MemoryStream();
@@ -3016,7 +3016,7 @@ namespace Bratetia.Data
                 {
                     lstDT.Add((DataTable)lstLayersChanges[i]);
                 }
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
                 SendCommand sc = null;
                 if (upload)
                 {

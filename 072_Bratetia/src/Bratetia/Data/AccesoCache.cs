@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Data;
 using System.Text.RegularExpressions;
-using ValteBex.Utils;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Bratetia.SimpleControls.Utils;
 using Bratetia.Globalization;
 using Bratetia.Data.Server;
 using System.Windows.Forms.Design;
@@ -184,7 +182,7 @@ namespace Bratetia.Data
 
         private long[] GetLayerIds()
         {
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
 
             List<long> foundOids = new List<long>();
 
@@ -219,7 +217,7 @@ namespace Bratetia.Data
                 // Every Begin raised here is matched by an End in the finally block, including
                 // when the call throws.
                 TrackRequest(true);
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
                 return cacheManager.Box(idLayer, fields, values, date);
             }
             catch (Exception ex)
@@ -260,7 +258,7 @@ namespace Bratetia.Data
             try
             {
                 TrackRequest(true);
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
                 dsResultado = cacheManager.Data(idLayers, idFeatures, date, callBack, customData);
                 for (int i = 0; i < dsResultado.Tables.Count; i++)
                 {
@@ -302,7 +300,7 @@ namespace Bratetia.Data
             try
             {
                 TrackRequest(true);
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
                 DataSet data = cacheManager.DataByAttributes(idLayers, values, fields, date, null, null);
                 for (int i = 0; i < data.Tables.Count; i++)
                 {
@@ -427,10 +425,10 @@ namespace Bratetia.Data
             // Rows are produced as the reader pulls them, through the attribute query, using the
             // projected structure and alias mapping when a select was given.
             DataRequestPump generator = new DataRequestPump(new AttributesExtractionHandler(cacheManager.DataByAttributes));
-            IEnumerable<System.Collections.IList> oEnumData= generator.asv(new long[1] { idLayer }, 
+            IEnumerable<System.Collections.IList> oEnumData= generator.GetRows(new long[1] { idLayer }, 
                 fields, values, date, 
                 tableStruct, colToAliasMapping, whereClause);
-            return new Bratetia.Data.Server.AccesoCache.CustomDataReader(oEnumData, tableStruct);
+            return new Bratetia.Data.CustomDataReader(oEnumData, tableStruct);
         }
 
         internal override IDataReader OpenVersionReader(long idLayer, int[] idFeatures, DateTime date, string whereClause)
@@ -438,9 +436,9 @@ namespace Bratetia.Data
             DataTable tableStruct = cacheManager.GetTableStructure(idLayer);
 
             SecondaryRequestPump generator = new SecondaryRequestPump(new BoxExtractionHandler(cacheManager.Data));
-            IEnumerable<System.Collections.IList> oEnumData = generator.atc(new long[1] { idLayer },
+            IEnumerable<System.Collections.IList> oEnumData = generator.GetRows(new long[1] { idLayer },
                 idFeatures, date, whereClause);
-            return new Bratetia.Data.Server.AccesoCache.CustomDataReader(oEnumData, tableStruct);
+            return new Bratetia.Data.CustomDataReader(oEnumData, tableStruct);
         }
 
         /// <summary>
@@ -541,7 +539,7 @@ namespace Bratetia.Data
             try
             {
                 TrackRequest(true);
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
                 cacheManager.DataByAttributes(idLayers, values, fields, date, callBack, customData);
             }
             finally
@@ -555,7 +553,7 @@ namespace Bratetia.Data
             try
             {
                 TrackRequest(true);
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
                 DataSet data = cacheManager.DataByOid(idLayers, oids, date);
                 for (int i = 0; i < data.Tables.Count; i++)
                 {
@@ -569,7 +567,7 @@ namespace Bratetia.Data
             }
         }
 
-        internal override System.Data.DataSet __nbeead77994cf573341ec17b5(long[] idLayers, int[] discards, int[] syncFrom, long[] oids, int[] syncTo)
+        internal override System.Data.DataSet GetDataByVersions(long[] idLayers, int[] discards, int[] syncFrom, long[] oids, int[] syncTo)
         {
             DataSet result = new DataSet();
             return result;
@@ -581,15 +579,15 @@ namespace Bratetia.Data
             // updated, so the next call reuses the cached catalog.
             if (CatalogNeedsRefresh())
             {
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
                 DataSet catalog = cacheManager.GetCatalog();
                 catalogNotLoaded = false;
                 cachedCatalogHash = catalogHash;
                 // The catalog is registered under a key built from the local source id in the
                 // first Tabla row. An empty Tabla table makes this line throw.
                 long idSource = Convert.ToInt64(catalog.Tables["Tabla"].Rows[0]["IdFuenteLocal"]);
-                ObjectCache.adc("CatalogoCache_" + idSource.ToString(), catalog);
-                dsCatalogos = (DataSet)ObjectCache.adc("CatalogoCache_" + idSource.ToString());
+                ObjectCache.Set("CatalogoCache_" + idSource.ToString(), catalog);
+                dsCatalogos = (DataSet)ObjectCache.Get("CatalogoCache_" + idSource.ToString());
                 SaveCatalogCache();
                 ValidateLayerRows(catalog);
                 UtilidadesBD.AddCampoDc_Type(catalog);
@@ -660,7 +658,7 @@ namespace Bratetia.Data
             try
             {
                 TrackRequest(true);
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
                 result = cacheManager.DataBySelect(idLayer, fields, values, date, new string[] { selectClause });
             }
             finally
@@ -715,7 +713,7 @@ namespace Bratetia.Data
             #region Tratamiento del resto de catálogos 
 
             int defaultSyncTo = int.MaxValue;
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
 
 
             long[] currentLayer = new long[1];
@@ -947,7 +945,7 @@ namespace Bratetia.Data
                 // The catalog is cleared first, so opening it is tested again. A failure is shown
                 // to the user instead of being thrown.
                 dsCatalogos = null;
-                __ne7cf46a078fed4fafd0b5e3a();
+                VerifyConnection();
             }
 
             catch (Exception ex)
@@ -983,7 +981,7 @@ namespace Bratetia.Data
         /// The manager is created only once, with the current row limits. Later changes to the
         /// limits do not reach it until ReleaseLocks clears the manager.
         /// </summary>
-        internal override void __ne7cf46a078fed4fafd0b5e3a()
+        internal override void VerifyConnection()
         {
             try
             {
@@ -1007,7 +1005,7 @@ namespace Bratetia.Data
 
         internal override void SetCredentials(string path, string pwd)
         {
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
         }
 
         /// <summary>
@@ -1026,7 +1024,7 @@ namespace Bratetia.Data
         internal override void ClearPendingState()
         {
             ReleaseLocks();
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
         }
 
         public override int Priority()
@@ -1048,7 +1046,7 @@ namespace Bratetia.Data
         public bool[] TryLayerBox(long[] capas, int[] caja)
         {
             bool[] resultado = new bool[capas.Length];
-            __ne7cf46a078fed4fafd0b5e3a();
+            VerifyConnection();
             this.cacheManager.tryLayerBox(capas, caja, resultado);
             return resultado;
         }

@@ -4,9 +4,9 @@ using System.Collections;
 using System.Data.Common;
 using System.Security.Cryptography;
 using Bratetia.Globalization;
-using Bratetia.DbDataManagerEx;
 using Bratetia.Geometry;
 using Bratetia.Spatial;
+using Bratetia.Data.DataUtils;
 
 namespace Bratetia.Data
 {

@@ -6,7 +6,6 @@ using Bratetia.Data.DataUtils;
 using Microsoft.Win32;
 using System.Windows.Forms;
 using Bratetia.Geometry;
-using System.Web.Services.Protocols;
 using Bratetia.Globalization;
 using Bratetia.Spatial;
 using Bratetia.Preferences;
@@ -507,7 +506,7 @@ namespace Bratetia.Data
                         // always take part when enabled.
                         if (server.Enabled && (cacheEnabled || server.IsLocal))
                         {
-                            server.EnsureCatalogLoaded();
+                            server.VerifyConnection();
                             catalogs.Add(server.GetCatalog());
                         }
                     }
@@ -768,7 +767,7 @@ namespace Bratetia.Data
                 }
                 // The catalog is loaded first, because dsCatalogos may still be null before this.
                 // A server without a catalog is skipped.
-                server.EnsureCatalogLoaded();
+                server.VerifyConnection();
                 DataSet serverCatalog = server.dsCatalogos;
                 if (serverCatalog == null)
                 {
@@ -907,9 +906,9 @@ namespace Bratetia.Data
                 foreach (ProxyServer server in configuration.ServerList)
                 {
                     string key = StringTable.GetString(16386) + server.IdUbicacion.ToString();
-                    if (SettingsUsr.PreferencesTable[Settings.Scope.User, key] != null)
+                    if (SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, key] != null)
                     {
-                        byte[] data = (byte[])SettingsUsr.PreferencesTable[Settings.Scope.User, key];
+                        byte[] data = (byte[])SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, key];
                         DataSet savedCatalog = DataTableStream.ReadDataSet(data);
                         server.SetCatalog(savedCatalog);
                     }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using Bratetia.Data.DataUtils;
 using Bratetia.Preferences;
-using SOAPClient = Bratetia.Data.ws.codelist.codelist;
 
 namespace Bratetia.Data
 {
@@ -303,8 +302,8 @@ namespace Bratetia.Data
             ds.Merge(dtCodlist);
 
             //**LO GUARDA
-            SettingsUsr.PreferencesTable[Settings.Scope.USUARIO, Internal.StringTable.di(10265) + idLayer] = version;
-            SettingsUsr.PreferencesTable[Settings.Scope.USUARIO, Internal.StringTable.di(10272) + idLayer] = DataTableStream.WriteDataSet(ds);
+            SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, Internal.StringTable.di(10265) + idLayer] = version;
+            SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, Internal.StringTable.di(10272) + idLayer] = DataTableStream.WriteDataSet(ds);
         }
         /// <summary>Returns the version of the codelist cached in the user configuration file.</summary>
         /// <param name="layer">The codelist to be chacked.</param>
@@ -313,14 +312,14 @@ namespace Bratetia.Data
         {
             // Both the version and the data are stored under the same key prefix plus the layer
             // id.
-            object version = SettingsUsr.PreferencesTable[Settings.Scope.USUARIO, Internal.StringTable.di(10265) + layer];
+            object version = SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, Internal.StringTable.di(10265) + layer];
 
             if (version == null) return 0;
             else return (int)version;
         }
         DataTable GetCacheTable(Int64 idLayer)
         {
-            byte[] bData = (byte[])SettingsUsr.PreferencesTable[Settings.Scope.USUARIO, Internal.StringTable.di(10272) + idLayer];
+            byte[] bData = (byte[])SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, Internal.StringTable.di(10272) + idLayer];
 
             if (bData == null) return null;
 
@@ -335,7 +334,7 @@ namespace Bratetia.Data
         }
         DataSet GetCache(Int64 idLayer)
         {
-            byte[] bData = (byte[])SettingsUsr.PreferencesTable[Settings.Scope.USUARIO, Internal.StringTable.di(10272) + idLayer];
+            byte[] bData = (byte[])SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, Internal.StringTable.di(10272) + idLayer];
             if (bData == null) return null;
 
             DataSet ds = DataTableStream.ReadDataSet(bData);

@@ -21,6 +21,9 @@ namespace Bratetia.Data
 {
     public class DataConfiguration : GlobalizedObject
     {
+        /// <summary>Names of the errors and parameters tables a save answers with (see UtilidadesBD).</summary>
+        public const string TABLA_ERRORS = "errors";
+        public const string TABLA_PARAMETROS = "TableData";
 
         #region Variables
         string misObjectType = String.Empty;

@@ -809,7 +809,7 @@ namespace Bratetia.Data {
 					try {
 						// Any exception counts as a failed source and is stored instead of
 						// propagating.
-						server.__ne7cf46a078fed4fafd0b5e3a();
+						server.VerifyConnection();
 					} catch (Exception ex) {
 						message=ex.Message;
 						ok=false;

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using XBOX = Bratetia.Geometry.XBox;
-using ESRIFactory = Bratetia.Geometry.FactoryESRIGeometry;
 using System.Web;
-using Bratetia.DbDataManagerEx;
 using Bratetia.Geometry;
 using Bratetia.AliasManager;
 using Bratetia.Network;
@@ -761,7 +759,7 @@ namespace Bratetia.Data
                     }
 
                     // Hay que agregar un Id
-                    arrAux.add(idLayerAux);
+                    arrAux.Items.Add(idLayerAux);
                 }
 
                 // Recorremos la hashtable y hacemos la llamadas a métodos

@@ -9,11 +9,7 @@ using System.Windows.Forms;
 using System.Security.Principal;
 using Bratetia.Globalization;
 using Bratetia.Network;
-using Bratetia.Security;
-using Bratetia.Security.Licenses.Auxiliares;
 
-using ValteBex.Utils;
-using ValteBex.Utils.LikeSql;
 using Bratetia.Preferences;
 using NSpring.Logging;
 
@@ -124,7 +120,7 @@ namespace Bratetia.Data
                                     oidsTmp[iOid] = Convert.ToInt64(datosOids[1][iOid]);
                                 }
                                 DataSet dsTmp = this.DataByOid(layers, oidsTmp, date);
-                                this.MergeAllTables(dsOut, dsTmp);
+                                DataDispatcher.MergeAllTables(dsOut, dsTmp);
                             }
                         }
                     }
@@ -359,7 +355,7 @@ namespace Bratetia.Data
 					group.Server = myProxyServer;
 					htRecorrer.Add(myProxyServer.IdUbicacion, group);
 				}
-				group.AddTable(dsChanges.Tables[i]);
+				group.Items.Add(dsChanges.Tables[i]);
 			}
 			IDictionaryEnumerator enumerator = htRecorrer.GetEnumerator();
 			while (enumerator.MoveNext()) 
@@ -515,7 +511,7 @@ namespace Bratetia.Data
 								}
 								catch (Exception er)
 								{
-									this.ErrorLogin(er);
+									DataDispatcher.ErrorLogin(er);
 									throw;
 								}
 							}
@@ -572,7 +568,7 @@ namespace Bratetia.Data
 			}
 			catch (Exception er)
 			{
-				this.ErrorLogin(er);
+				DataDispatcher.ErrorLogin(er);
 				throw;
 			}
 			finally
@@ -780,7 +776,7 @@ namespace Bratetia.Data
 						group.Server = myProxyServer;
 						htPlaces.Add(myProxyServer.IdUbicacion, group);
 					}
-					group.AddTable(dsOrigin.Tables[i]);
+					group.Items.Add(dsOrigin.Tables[i]);
 					i++;
 				}
 				// If no table maps to a location, there is nothing to save and the empty result is
@@ -892,7 +888,7 @@ namespace Bratetia.Data
 			}
 			catch(Exception e)
 			{
-				this.ErrorLogin(e);
+				DataDispatcher.ErrorLogin(e);
 				dtLocalErrors.Rows.Add (new object[]{-1,-1,2,e.Message});
 				return dsOut;
 			}
@@ -950,7 +946,7 @@ namespace Bratetia.Data
             foreach (long idUbicacion in htPlaces.Keys)
             {
                 ProxyGroup group = (ProxyGroup)htPlaces[idUbicacion];
-                ((ProxyServerSql)group.Server).BeginTransaction();
+                ((ProxyServerSql)group.Server).OpenTransaction();
             }
         }
 

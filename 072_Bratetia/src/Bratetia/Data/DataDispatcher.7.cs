@@ -4,13 +4,11 @@ using System.Collections;
 using System.Text;
 using System.Data;
 using System.Net;
-using NSpring.Logging.Appenders;
 
 using Bratetia.Globalization;
 using Bratetia.Geometry;
 
 using Bratetia.Data;
-using Bratetia.Data.SMSecurityService;
 
 namespace Bratetia.Data
 {
@@ -49,7 +47,7 @@ namespace Bratetia.Data
 			}
 		}
 
-		private class CatalogTableEntry
+		private partial class CatalogTableEntry
 		{
 			private DataTable table;
 			private Hashtable lookup;

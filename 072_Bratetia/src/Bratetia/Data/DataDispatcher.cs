@@ -13,7 +13,6 @@ using Bratetia.SimpleControls;
 using Bratetia.Cryptography;
 using Bratetia.Globalization;
 using Bratetia.Data.Internal;
-using ValteBex.Utils;
 
 namespace Bratetia.Data
 {
@@ -81,7 +80,7 @@ namespace Bratetia.Data
         internal DataConfiguration configuration = null;
 
         // Gestor de passwords.
-        internal PasswordManager passwordManager = new PasswordManager();
+        internal Bratetia.Preferences.PasswordManager passwordManager = new Bratetia.Preferences.PasswordManager();
 
         // gestor de seguridad
         private SecurityManager securityManager = null;
@@ -543,7 +542,7 @@ namespace Bratetia.Data
                     result = GType.Polygon;
                     break;
                 case 3:
-                    result = GType.Alphanumeric;
+                    result = GType.None;
                     break;
             }
             return result;
@@ -599,7 +598,7 @@ namespace Bratetia.Data
             DataInfo[] layers = GetAllLayerInfo();
             foreach (DataInfo info in layers)
             {
-                if (info.Type != GType.Alphanumeric)
+                if (info.Type != GType.None)
                     continue;
 
                 long id = info.Id;

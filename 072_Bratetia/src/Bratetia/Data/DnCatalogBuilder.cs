@@ -6,6 +6,7 @@ using System.Data;
 
 namespace Bratetia.Data
 {
+    using Utils = Bratetia.Db_DataManager.Utils;
     /// <summary>
     /// La clase encargada de rellenar un catálogo con la info de conexión que se haya establecido
     /// </summary>

@@ -130,7 +130,7 @@ namespace Bratetia.Data
 			GC.Collect();
 		}
 
-		internal override void RefreshCatalog()
+		internal override void VerifyConnection()
 		{
 			GetCatalog();
 		}
@@ -168,7 +168,7 @@ namespace Bratetia.Data
 		internal override void ClearPendingState()
 		{
 			ReleaseLocks();
-			RefreshCatalog();
+			VerifyConnection();
 		}
 
 		public override bool PendingChanges(long idLayerGeographicCodelist, long oidGeographicCodelist)
@@ -438,7 +438,7 @@ namespace Bratetia.Data
 			// first box are served. Version and filter arguments are ignored.
 			versions = arrayVersion.createArray(1);
 			dtDeleted = new DataTable();
-			RefreshCatalog();
+			VerifyConnection();
 			long[] idLayers = new long[] { (long)layers[0] };
 			int[] caja = (int[])boxes[0];
 			dataSet = GetDataWithCallback(idLayers, caja, DateTime.Now, null, null);
@@ -1028,7 +1028,7 @@ namespace Bratetia.Data
 			throw new Exception(Internal.StringTable.di(38365));
 		}
 
-		internal override DataSet GetVersionedData(long[] idLayers, int[] caja, int[] versions, long[] oids, int[] flags)
+		internal override DataSet GetDataByVersions(long[] idLayers, int[] caja, int[] versions, long[] oids, int[] flags)
 		{
 			throw new Exception(Internal.StringTable.di(38509));
 		}

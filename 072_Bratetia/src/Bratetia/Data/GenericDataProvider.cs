@@ -1,4 +1,3 @@
-using ZipCompression;
 using System.Data.OleDb;
 using Bratetia.Globalization;
 

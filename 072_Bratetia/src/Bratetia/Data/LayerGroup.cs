@@ -1,8 +1,6 @@
 using System.Collections;
 using Bratetia.Globalization;
-using Bratetia.Xml;
 using System.ComponentModel;
-using Bratetia.Globalization.UndoRedo;
 using System.Drawing.Design;
 
 namespace Bratetia.Data

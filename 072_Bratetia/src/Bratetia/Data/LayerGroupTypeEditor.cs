@@ -5,7 +5,6 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using NSpring.Logging;
-using Bratetia.Tools;
 
 namespace Bratetia.Data
 {

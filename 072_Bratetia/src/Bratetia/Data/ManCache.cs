@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Reflection;
 using Bratetia.Data.Internal;
+using Internals;
 using Bratetia.Globalization;
 
 
@@ -778,7 +779,7 @@ namespace Bratetia.Data
                         e.forDelete = 0;
                         foreach (fIndex fi in e.groupIndex)
                         {
-                            if (fi.IndexRef != null) fi.IndexRef.rs.IsDirty = false;
+                            if (fi.IndexRef != null) fi.IndexRef.OwnerPage.IsDirty = false;
                         }
                         // When extraction ends, elements that need reloading get the
                         // point-selection limit and the rest get the general limit; otherwise the
@@ -1090,7 +1091,7 @@ namespace Bratetia.Data
                         rangeIndex = fi;
                         typeIndex = 3;
                         keyValue = new ValuesDat(field, key, 0);
-                        e.SetKeyFromString(key, fi, field, fi.IndexRef.rs.HashIndex.maxHat);
+                        e.SetKeyFromString(key, fi, field, fi.IndexRef.OwnerPage.HashIndex.maxHat);
                     }
                     else
                     {
@@ -1164,18 +1165,18 @@ namespace Bratetia.Data
                     {
                         // A range index is walked only once per extraction; IsDirty stays set
                         // until DataExtractOthers clears it on the next reset.
-                        if (!rangeIndex.IndexRef.rs.IsDirty)
+                        if (!rangeIndex.IndexRef.OwnerPage.IsDirty)
                         {
-                            uint maxHat = rangeIndex.IndexRef.rs.HashIndex.maxHat;
+                            uint maxHat = rangeIndex.IndexRef.OwnerPage.HashIndex.maxHat;
                             foreach (object oid in oids)
                             {
                                 selected[0] = new ValuesDat(keyValue.Column, (string)oid, 1);
                                 selected[0].Column.keyGetChar((string)oid, maxHat);
                                 e.SetKeyFromString(oid.ToString(), rangeIndex, keyValue.Column, maxHat);
-                                short ret = rangeIndex.IndexRef.rs.HashIndex.ge(selected[0].Column.key, selected[0].Column.KeyBytes, e, man, typeIndex, pos, rangeIndex.IndexRef.rs);
+                                short ret = rangeIndex.IndexRef.OwnerPage.HashIndex.ge(selected[0].Column.key, selected[0].Column.KeyBytes, e, man, typeIndex, pos, rangeIndex.IndexRef.OwnerPage);
                             }
                         }
-                        rangeIndex.IndexRef.rs.IsDirty = true;
+                        rangeIndex.IndexRef.OwnerPage.IsDirty = true;
                     }
                     else
                     {
@@ -1268,10 +1269,10 @@ namespace Bratetia.Data
                             short ret;
                             if (rangeIndex != null)
                             {
-                                if (!rangeIndex.IndexRef.rs.IsDirty)
+                                if (!rangeIndex.IndexRef.OwnerPage.IsDirty)
                                 {
-                                    ret = rangeIndex.IndexRef.rs.HashIndex.ge(keyValue.Column.key, keyValue.Column.KeyBytes, e, man, typeIndex, pos, rangeIndex.IndexRef.rs);
-                                    rangeIndex.IndexRef.rs.IsDirty = true;
+                                    ret = rangeIndex.IndexRef.OwnerPage.HashIndex.ge(keyValue.Column.key, keyValue.Column.KeyBytes, e, man, typeIndex, pos, rangeIndex.IndexRef.OwnerPage);
+                                    rangeIndex.IndexRef.OwnerPage.IsDirty = true;
                                 }
                             }
                             else if (typeIndex == 3)
@@ -1727,8 +1728,8 @@ namespace Bratetia.Data
                 {
                     // A unit whose total range has MinX equal to MaxY is always searched;
                     // otherwise it is searched only when it intersects the requested range.
-                    if (matCache[i].head.ranTot.MinX == matCache[i].head.ranTot.MaxY ||
-					    ran.Intersec(matCache[i].head.ranTot))
+                    if (matCache[i].head.TotalRange.MinX == matCache[i].head.TotalRange.MaxY ||
+					    ran.Intersec(matCache[i].head.TotalRange))
                     {
                         int npos = matCache[i].iCuad.eg(ran, matCache[i]);
                     }
@@ -1871,8 +1872,8 @@ namespace Bratetia.Data
                     }
                     if (matCache[i].use != 0)
                     {
-                        if (matCache[i].head.ranTot.MinX == matCache[i].head.ranTot.MaxY ||
-						r1.Intersec(matCache[i].head.ranTot))
+                        if (matCache[i].head.TotalRange.MinX == matCache[i].head.TotalRange.MaxY ||
+						r1.Intersec(matCache[i].head.TotalRange))
                         {
                             int npos = matCache[i].iCuad.eg(r1, matCache[i]);
                         }
@@ -2662,7 +2663,7 @@ namespace Bratetia.Data
                 }
             }
 
-            IndexWriter y;
+            EntryBatch y;
             long val;
 
             foreach (DictionaryEntry de in tablas)
@@ -2677,7 +2678,7 @@ namespace Bratetia.Data
                     return;
                 }
                 
-                y = new IndexWriter(this, sp);
+                y = new EntryBatch(this, sp);
 
                 if (lb != null)
                 {
@@ -2686,7 +2687,7 @@ namespace Bratetia.Data
 
                 DataCallBack ss = new DataCallBack (y.sd);
 
-                ulong pini = sp.reserve((uint) IndexWriter.sd(), 0);
+                ulong pini = sp.reserve((uint) EntryBatch.sd(), 0);
 
                 y.Generation = 0;
                 int n = y.sd(val, this.matCache, (short)nunit, maxElem, sp);
@@ -2753,17 +2754,17 @@ namespace Bratetia.Data
                         else
                             r1.addRan(r2);
                     }
-                    int pid2 = ar.Add (new RangeIndexEntry(r1, man.head.creationDate.Ticks));
+                    int pid2 = ar.Add (new RangeEntry(r1, man.head.creationDate.Ticks));
                 }
             }
 
             // A count is written at offset 0, and the fixed-size entries follow from offset 2.
-            RangeIndexEntry.jz(sp, (short) ar.Count);
+            RangeEntry.jz(sp, (short) ar.Count);
             uint nn = 2;
-            foreach (RangeIndexEntry entry in ar)
+            foreach (RangeEntry entry in ar)
             {
                 entry.ka(nn, sp);
-                nn += (uint) RangeIndexEntry.jz();
+                nn += (uint) RangeEntry.jz();
             }
             int nxx = sp.close(1);
         }
@@ -2786,7 +2787,7 @@ namespace Bratetia.Data
                         {
                             return;
                         }
-                        IndexWriter cc = new IndexWriter(this, sp);
+                        EntryBatch cc = new EntryBatch(this, sp);
                         cc.sd (sp);
                         cc.sd(matCache, (short)nunit);
                     }
@@ -2809,13 +2810,13 @@ namespace Bratetia.Data
                         {
                             return;
                         }
-                        RangeIndexEntry r1 = new RangeIndexEntry();
+                        RangeEntry r1 = new RangeEntry();
                         short cantCache = r1.jz(sp);
                         uint pini = 2;
                         for (short k = 0; k < cantCache; k++)
                         {
                             r1.jz(pini, sp);
-                            pini += (uint) RangeIndexEntry.jz();
+                            pini += (uint) RangeEntry.jz();
                             
                             for (short j = 0; j < nunit; j++)
                             {
@@ -2824,9 +2825,9 @@ namespace Bratetia.Data
                                 {
                                     // A stored range is applied only to units whose own range is
                                     // empty.
-                                    if (man.head.ranTot.MinX == 0 && man.head.ranTot.MaxX == 0)
+                                    if (man.head.TotalRange.MinX == 0 && man.head.TotalRange.MaxX == 0)
                                     {
-                                        man.head.ranTot.SetR(r1.Range);
+                                        man.head.TotalRange.SetR(r1.Range);
                                     }
                                 }
                             }

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Windows.Forms;
 using Bratetia.Spatial;
-using Bratetia.Spatial.Tables;
 using Bratetia.Data;
 using Bratetia.Data.Internal;
 using Internals;
@@ -40,7 +39,7 @@ namespace Bratetia.Data
         /// Returns today's date with the time cut to midnight, e.g. 14:35 on a given day becomes
         /// 00:00 of that same day.
         /// </summary>
-        internal override System.DateTime __n452ba1ddef80246c48be7690()
+        internal override System.DateTime GetServerDate()
         {
             DateTime Today = System.DateTime.Now;
             DateTime itm = new DateTime(Today.Year, Today.Month, Today.Day);
@@ -58,7 +57,7 @@ namespace Bratetia.Data
         /// <summary>
         /// Hace efectiva la conexión
         /// </summary>
-        internal override void __ne7cf46a078fed4fafd0b5e3a()
+        internal override void VerifyConnection()
         {
             #region Conexión
             // The first call builds and opens the connection and loads catalog, permissions and
@@ -100,7 +99,7 @@ namespace Bratetia.Data
 
             }
             #endregion
-            base.__ne7cf46a078fed4fafd0b5e3a();
+            base.VerifyConnection();
         }
 
         internal override void SetCredentials(string sConnection, string sSql)
@@ -113,7 +112,7 @@ namespace Bratetia.Data
         {
             Connection.Close();
         }
-        internal override void __nf94d7226f46fe9ddfec9f135()
+        internal override void ResetCommandState()
         {
             Connection.Open();
         }
@@ -186,7 +185,7 @@ namespace Bratetia.Data
             odc.CommandTimeout = commandTimeout;
             return odc;
         }
-        internal override IDataParameter __nffe679bb831c95b67dc17819()
+        internal override IDataParameter CreateParameter()
         {
             return new OleDbParameter();
         }
@@ -219,7 +218,7 @@ namespace Bratetia.Data
                 da.SelectCommand.Transaction = (OleDbTransaction)Transaction;
             return da;
         }
-        internal override int __n7a53cc5deb60512f3dacacc7(DataTable dt, IDataAdapter ida)
+        internal override int UpdateTable(DataTable dt, IDataAdapter ida)
         {
             OleDbDataAdapter da = ida as OleDbDataAdapter;
             OleDbCommandBuilder cb = new OleDbCommandBuilder(da);
@@ -248,7 +247,7 @@ namespace Bratetia.Data
 
         internal override int InsertTable(DataTable dt, IDataAdapter ida)
         {
-            return __n7a53cc5deb60512f3dacacc7(dt, ida);
+            return UpdateTable(dt, ida);
 
         }
         internal override string FormatIdentifier(string idbpNom)

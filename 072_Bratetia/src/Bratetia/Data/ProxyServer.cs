@@ -4,21 +4,21 @@ using Bratetia.Preferences;
 using System.Collections;
 using Bratetia.Geometry;
 using Bratetia.SimpleControls;
-using Bratetia.DbDataManagerEx;
 using System.Data.Common;
 using Bratetia.Network;
 using Bratetia.Data.DataUtils;
-using Bratetia.Data.Security;
 using System.ComponentModel;
 using Bratetia.Globalization;
 using System.Windows.Forms;
 using Bratetia.Spatial;
-using ValteBex.Utils;
 
 namespace Bratetia.Data
 {
     public abstract class ProxyServer : GlobalizedObject
     {
+        /// <summary>Catalogue tables geometry locking reads: no file holds their names, each stands for itself.</summary>
+        public const string CAP_CATALOG = "CAP_CATALOG";
+        public const string CAP_ORDERBYREFERENCELAYER = "CAP_ORDERBYREFERENCELAYER";
         //Desde esta clase se implementan todas las funciones del 
         //sistema de capas SIU que puede ser invocado externamente a la aplicación
 
@@ -28,7 +28,7 @@ namespace Bratetia.Data
         internal bool catalogChanged;
         internal long catalogHash;
         internal CodelistManager codelistManager;
-        private StoragePrecision storagePrecision;
+        private GeometryStoragePrecision storagePrecision;
         private bool enabled = true;
         public UtilidadesBD _UtilBD = new UtilidadesBD();
         internal long cachedCatalogHash = -99L;
@@ -369,7 +369,7 @@ namespace Bratetia.Data
         }
 
         [Browsable(false)]
-        public StoragePrecision DbStoragePrecision
+        public GeometryStoragePrecision DbStoragePrecision
         {
             get { return storagePrecision; }
         }
@@ -422,9 +422,9 @@ namespace Bratetia.Data
                 // The comparison is on the upper-cased text, so the stored value matches
                 // regardless of letter case.
                 if (rows[0][Internal.StringTable.di(13629)].ToString().ToUpper() == Internal.StringTable.di(30554))
-                    storagePrecision = StoragePrecision.High;
+                    storagePrecision = GeometryStoragePrecision.HIGH;
                 else
-                    storagePrecision = StoragePrecision.Low;
+                    storagePrecision = GeometryStoragePrecision.LOW;
             }
             catch (Exception ex)
             {
@@ -454,8 +454,8 @@ namespace Bratetia.Data
                 // the stored hash is only found again if IdUbicacion is restored to the same
                 // value.
                 string key = Internal.StringTable.di(30715) + IdUbicacion.ToString();
-                if (SettingsUsr.PreferencesTable[Settings.Scope.User, key] != null)
-                    hash = (long)SettingsUsr.PreferencesTable[Settings.Scope.User, key];
+                if (SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, key] != null)
+                    hash = (long)SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, key];
             }
             catch
             {
@@ -471,7 +471,7 @@ namespace Bratetia.Data
         {
             try
             {
-                SettingsUsr.PreferencesTable[Settings.Scope.User, Internal.StringTable.di(30715) + IdUbicacion.ToString()] = cachedCatalogHash;
+                SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, Internal.StringTable.di(30715) + IdUbicacion.ToString()] = cachedCatalogHash;
                 SettingsUsr.Save();
             }
             catch
@@ -488,7 +488,7 @@ namespace Bratetia.Data
             try
             {
                 byte[] data = DataTableStream.WriteDataSet(dsCatalogos);
-                SettingsUsr.PreferencesTable[Settings.Scope.User, Internal.StringTable.di(16386) + IdUbicacion.ToString()] = data;
+                SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, Internal.StringTable.di(16386) + IdUbicacion.ToString()] = data;
                 SettingsUsr.Save();
             }
             catch

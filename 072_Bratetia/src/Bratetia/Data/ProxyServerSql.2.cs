@@ -34,8 +34,8 @@ namespace Bratetia.Data
             try
             {
                 System.Security.Cryptography.HMACSHA512 myhmacsha1 = new System.Security.Cryptography.HMACSHA512(key);
-                byte[] stream = myhmacsha1.ComputeHash(StringToBytes(secretUserKey));
-                if (!secretCompare(clave, stream))
+                byte[] stream = myhmacsha1.ComputeHash(ToUnicodeBytes(secretUserKey));
+                if (!BytesEqual(clave, stream))
                 {
                     throw new Exception(DictEsp._46548);
                 }
@@ -66,7 +66,7 @@ namespace Bratetia.Data
         }
         internal override DataSet GetChangesDataSet(long[] idCapas, string[] attributes, string[] arrPrefs, DateTime dtFecha, string idSQL, string idXS, int expAtributes, bool accumelativeMode)
         {
-            Catreload();
+            VerifyConnection();
 
             int permi = 0;
             DataSet ds = new DataSet();
@@ -90,7 +90,7 @@ namespace Bratetia.Data
             {
                 if (fromspring.Count > 0)
                 {
-                    DataSet tmp = codelistManager.DevuelveNSpring(fromspring.ToArray(), dtFecha);
+                    DataSet tmp = codelistManager.GetCodelistAsOf(fromspring.ToArray(), dtFecha);
 
                     foreach (long id_capa in fromspring)
                     {
@@ -176,7 +176,7 @@ namespace Bratetia.Data
             int permi = 0;
             DataSet ds = new DataSet();
 
-            Catreload();
+            VerifyConnection();
 
             foreach (long capa in idCapas)
             {
@@ -247,7 +247,7 @@ namespace Bratetia.Data
         internal override DataSet GetDataSetByLayers(long[] idCapas, long[] Oids, DateTime dtFecha)
         {
             int permi = 0;
-            Catreload();
+            VerifyConnection();
 
             DataSet ds = new DataSet();
             long[] Oids4Query = UtilidadesBD.SortAndDropDuplicatesInt64(Oids);
@@ -289,14 +289,14 @@ namespace Bratetia.Data
         /// entre el rango de versiones que le demos
         /// </summary>
         /// <returns></returns>
-        internal override DataSet getChanges(long[] capas, int[] iver,
+        internal override DataSet GetDataByVersions(long[] capas, int[] iver,
             int[] Fver, long[] bounds, int[] totchang)
         {
             string strSql;
             DataSet dsRet = new DataSet();
             DataTable dtRetTmp = new DataTable();
             DataTable dtRet = new DataTable();
-            Catreload();
+            VerifyConnection();
 
             for (int i = 0; i < capas.Length; i++)
             {
@@ -366,7 +366,7 @@ namespace Bratetia.Data
 
         public DataSet GetCatalog(bool copyDataSetOnReturn)
         {
-            Catreload();
+            VerifyConnection();
 
             if (CatalogNeedsRefresh())
             {
@@ -398,10 +398,10 @@ namespace Bratetia.Data
             DataSet tmpDSCatalog = CatalogBuilder.GetCatalog();
             long cachedCatalogID = Convert.ToInt64(tmpDSCatalog.Tables[DictEsp._6561].Rows[0][DictEsp._16070]);
             
-            ObjectCache.Item(DictEsp._46791 + cachedCatalogID.ToString(), tmpDSCatalog);
+            ObjectCache.Set(DictEsp._46791 + cachedCatalogID.ToString(), tmpDSCatalog);
 
             //Lo apanagamos en el cache para poder recogerlo a la siguiente
-            this.dsCatalogos = (DataSet)ObjectCache.Item(DictEsp._46791 + cachedCatalogID.ToString());
+            this.dsCatalogos = (DataSet)ObjectCache.Get(DictEsp._46791 + cachedCatalogID.ToString());
         }
 
         protected virtual void ConfigureCatalogBuilder()
@@ -558,7 +558,7 @@ namespace Bratetia.Data
         }
         internal override DataTable GetLayerDataTable(long id_capa, string[] arrPrefs, string[] attributes, string idSQL, DateTime dtFecha)
         {
-            Catreload();
+            VerifyConnection();
 
             DataTable dt = GetTableStructure(id_capa);
             if (!this._UtilBD.IsActiveRecord(id_capa, dsCatalogos))
@@ -607,7 +607,7 @@ namespace Bratetia.Data
             DataTable dtreturn = GetTableStructure(capa);
             byte g2dt_estemporal = Convert.ToByte(GetAttributeLayer(capa, DictEsp._715, capa, DictEsp._11550));
             int filter2 = 0;
-            string strFilterByTemporal = this.gettabla_FilterByTemporal(g2dt_estemporal, oids, ver, ref filter2);
+            string strFilterByTemporal = this.DescribePublishedVersions(g2dt_estemporal, oids, ver, ref filter2);
             bool isInnecassaryFilter = false;
 
             int numFilas = 0;
@@ -872,7 +872,7 @@ namespace Bratetia.Data
             dtt = new DataTable();
             bool isInnecassaryFilter = false;
 
-            Catreload();
+            VerifyConnection();
 
             if (idFuente == -1)
                 if (isCache)
@@ -916,7 +916,7 @@ namespace Bratetia.Data
 
             if (dsRet.Tables.Count != 0)
             {
-                int siguiente = GetNextSequence() + 1;
+                int siguiente = GetWorkingVersion() + 1;
                 for (short i = 0; i < capas.Count; i++)
                 {
                     int versionfinal = fver[i] == -1 ? versionactual : fver[i];

@@ -30,7 +30,7 @@ namespace Bratetia.Data
 
 			if (user == "khalkeion")
 			{
-				int maximo = GetNextSequence();
+				int maximo = GetWorkingVersion();
 				long capa1 = Math.Min(layers[0], maximo);
 				long capa2 = Math.Min(layers[1], maximo);
 

@@ -2,12 +2,7 @@ using System;
 using System.Collections;
 using System.Data ;
 using Bratetia.Preferences;
-using ValteBex.Utils;
-using Bratetia.Data.Exceptions;
-using Bratetia.Data.AliasManager;
 using Bratetia.Data.DataUtils;
-using Bratetia.Data.ExtractManager;
-using Bratetia.Data.ExtractManager.Wfs;
 using Bratetia.Globalization;
 using Bratetia.Geometry ;
 using Bratetia.Spatial ;
@@ -864,7 +859,7 @@ namespace Bratetia.Data
 
             if (eliminarCambiosPequennos)
             {
-                this.ApplyToAllTables(ds, true);
+                this.ResolveSmallChanges(ds, true);
             }
 
             for (int numUT = 0; numUT < ds.Tables.Count; numUT++)

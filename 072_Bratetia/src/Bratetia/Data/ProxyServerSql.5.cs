@@ -151,7 +151,7 @@ namespace Bratetia.Data
                 (PROXYBLOCKSTART > 0 && PROXYBLOCKEND > 0 && layerRowId >= PROXYBLOCKSTART && layerRowId <= PROXYBLOCKEND))
             {
               existConflicto = true;
-              System.Data.DataRow rowC = ajy.Rows.Add(new object[] { layer, id, 1, Internal.StringTable.di(53655) });
+              System.Data.DataRow rowC = dtVersiones.Rows.Add(new object[] { layer, id, 1, Internal.StringTable.di(53655) });
             }
           }
         }
@@ -572,7 +572,7 @@ namespace Bratetia.Data
         throw new System.Exception(Internal.StringTable.di(54548));
       }
       if (SaveHook != null)
-        SaveHook.PreDataSave(lstLayerChanges, Connection, ajs, ajr);
+        SaveHook.PreDataSave(lstLayerChanges, Connection, Transaction, currentDate);
     }
 		
     public override void DataSave(

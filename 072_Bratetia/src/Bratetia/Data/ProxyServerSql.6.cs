@@ -32,9 +32,9 @@ namespace Bratetia.Data
                 bool useRowVersion;
                 if (isRetry)
                 {
-                    this.ApplyToTables(tables, false);
+                    this.ResolveSmallChanges(tables, false);
                 }
-                this.countModified = this.HasPendingChanges();
+                this.countModified = this.HasAnyRow();
                 if (this.countModified && (masiveImport || upload))
                 {
                     throw new Exception(Internal.StringTable.di(54828));
@@ -63,7 +63,7 @@ namespace Bratetia.Data
                 {
                     this.BuildTableNameList(tables);
                 }
-                this.ValidateLayerVersion();
+                this.CheckVersionCompatibility();
                 if (this.saveMonitor == null)
                 {
                     this.ClearState();
@@ -92,7 +92,7 @@ namespace Bratetia.Data
                 if (hasDataTables)
                 {
                     this.CheckPendingChanges();
-                    if (!this.CheckRowLimits(tables, this.errorTable))
+                    if (!this.CheckProxyConflicts(tables, this.errorTable))
                     {
                         return;
                     }
@@ -101,7 +101,7 @@ namespace Bratetia.Data
                 {
                     DataRow cacheRow = this.errorTable.Rows.Add(new object[] { -1, -1, 2, Internal.StringTable.di(55000) });
                 }
-                this.PrepareSave();
+                this.ValidateDefaultQuery();
                 long priorityLayerId = this.GetCatalogEntryId(Internal.StringTable.di(19000));
                 if (this.MasiveImport && (priorityLayerId > 0L))
                 {
@@ -127,19 +127,19 @@ namespace Bratetia.Data
                 this.isClosed = this.HasRows();
                 this.VerifyLockedTables(tables);
                 this.RunPreSaveHook(tables);
-                this.RemapForeignKeys(tables);
-                this.AssignNewOids(tables, newOids, this.MasiveImport || upload);
+                this.AlignFeatureIds(tables);
+                this.AssignNewIds(tables, newOids, this.MasiveImport || upload);
                 this.RefreshLockState();
                 if (!userFlag)
                 {
                     this.CountPendingRows(tables);
                     transactionId = Convert.ToInt32(this.GetRelationId(1, Internal.StringTable.di(1838), -1L));
                     this.WriteAuditRecord(transactionId);
-                    base.OpenTransaction();
+                    this.OpenTransaction();
                 }
                 else
                 {
-                    base.OpenTransaction();
+                    this.OpenTransaction();
                     this.CountPendingRows(tables);
                     transactionId = Convert.ToInt32(this.GetRelationId(1, Internal.StringTable.di(1838), -1L));
                 }
@@ -316,7 +316,7 @@ namespace Bratetia.Data
                 }
                 if (this.hasErrors || (this.errorTable.Rows.Count > 0))
                 {
-                    base.RollbackTransaction();
+                    this.RollbackTransaction();
                     if (this.conflictDetected && !isRetry)
                     {
                         this.errorTable.Clear();
@@ -325,13 +325,13 @@ namespace Bratetia.Data
                 }
                 else
                 {
-                    base.CommitTransaction();
+                    this.CommitTransaction();
                 }
             }
             catch (Exception exception)
             {
                 DataDispatcher.ErrorLogin(exception);
-                base.RollbackTransaction();
+                this.RollbackTransaction();
                 DataRow exceptionRow = this.errorTable.Rows.Add(new object[] { -1, -1, 2, exception.Message });
             }
             finally
@@ -358,7 +358,7 @@ namespace Bratetia.Data
 
         private void ValidateStoredFlags(ArrayList tables)
         {
-            if (this.DbStoragePrecision == StoragePrecision.NormalPrecission)
+            if (this.DbStoragePrecision == GeometryStoragePrecision.Normal)
             {
                 int index = 0;
                 while (index < tables.Count)
@@ -758,7 +758,7 @@ namespace Bratetia.Data
         private void ExecuteTransactionSql(int transactionId)
         {
             string sql = Internal.StringTable.di(56626) + transactionId.ToString();
-            base.ExecuteSql(sql);
+            this.ExecuteSql(sql);
         }
 
         private void AppendAddedRow(DataRow source, string historyTable, long layerId, int transactionId, string userName, int layerCode, int overrideTransaction)
@@ -898,7 +898,7 @@ namespace Bratetia.Data
             bool notStored = false;
             if (this.countModified)
             {
-                notStored = !this.HasLayerRows(rowNumber, historyTable);
+                notStored = !this.IdExistsInLayer(rowNumber, historyTable);
             }
             if (notStored)
             {

@@ -30,7 +30,7 @@ namespace Bratetia.Data
 
 			if (countModified)
 			{
-				existsOperator = !HasLayerRows(operatorCurrent, p_fieldOperatorControl);
+				existsOperator = !IdExistsInLayer(operatorCurrent, p_fieldOperatorControl);
 			}
 
 			System.DateTime dateEditionRecord = (System.DateTime)p_modifiedRow[StringTable.di(6877), DataRowVersion.Original];
@@ -159,7 +159,7 @@ namespace Bratetia.Data
 			bool existsOperator = false;
 			if (countModified)
 			{
-				existsOperator = !HasLayerRows(operatorCurrent, p_fieldOperatorControl);
+				existsOperator = !IdExistsInLayer(operatorCurrent, p_fieldOperatorControl);
 			}
 			// When the operator no longer has rows in the layer, nothing is deleted; only the log
 			// entry is written.
@@ -496,7 +496,7 @@ namespace Bratetia.Data
 					// Row-by-row save whose returned count is compared with the rows staged before
 					// the call; any shortfall is treated as a concurrency conflict, reported once
 					// for the first pending row found, and stops the whole save.
-					int rowCountAfter = __n7a53cc5deb60512f3dacacc7(p_table, queryToDataTable);
+					int rowCountAfter = UpdateTable(p_table, queryToDataTable);
 					if (rowCountBefore != rowCountAfter)
 					{
 						this.conflictDetected = true;

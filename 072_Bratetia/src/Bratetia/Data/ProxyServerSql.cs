@@ -284,7 +284,7 @@ namespace Bratetia.Data
 		{
 			if (considerarVersionConsolidada)
 				if(!isCache)
-				return GetNextSequence();
+				return GetWorkingVersion();
 
 			string e = "";
 			if (isCache)
@@ -316,7 +316,7 @@ namespace Bratetia.Data
 				throw new Exception("Unknown layer ID: " + idLayer.ToString());	// No traducir-EXCEPCION
 			
 			int idSource = Convert.ToInt32(drCapaFuente[0][StringTable.di(785)]);
-			int b = GetNextSequence();
+			int b = GetWorkingVersion();
 			if (fromVersion > b)	// Si estamos en la ultima version da igual que este en la cache actualizada o no	
 				return -1;
 
@@ -557,7 +557,7 @@ namespace Bratetia.Data
 
 			if((minVersion == -1) && (maxVersion == -1))
 			{
-				if(!this.HasPendingChanges())
+				if(!this.HasAnyRow())
 					throw new Exception(StringTable.di(45119));	// No traducir-EXCEPCION
 
 				sql = StringTable.di(45238) + sDB;
@@ -728,7 +728,7 @@ namespace Bratetia.Data
 			cajaGenerada = null;
 		}
 
-		override internal void PrepareCatalog()
+		override internal void VerifyConnection()
 		{
 			this.LoadAttributeStructures();
 
@@ -770,7 +770,7 @@ namespace Bratetia.Data
 		override internal void ClearPendingState()
 		{
 			ReleaseLocks();
-			PrepareCatalog();
+			VerifyConnection();
 		}
 
 		public override bool CanUsePersonalCache
@@ -874,7 +874,7 @@ namespace Bratetia.Data
 		{
 			int[] box = null;
 			IDataReader oDataReader = null;
-			this.PrepareCatalog();
+			this.VerifyConnection();
 			IDbCommand oComm = null;
 
 			try
@@ -919,7 +919,7 @@ namespace Bratetia.Data
 
 		internal override DataSet GetDataWithCallback(long[] idLayers, int[] box, DateTime actualizarPara, DataCallBack oDcb, Object oRetorno)
 		{
-			this.PrepareCatalog();
+			this.VerifyConnection();
 
 			string sql;
 			int permiso;

@@ -4,8 +4,6 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Collections;
-using  ValteBex.BaseWare.Security;
-using  ValteBex.BaseWare.PersonalDictionary;
 using Oracle.DataAccess.Client;
 
 namespace Bratetia.Data

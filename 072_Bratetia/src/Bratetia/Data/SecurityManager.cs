@@ -493,7 +493,7 @@ namespace Bratetia.Data
 				num2 = 0;
 				while (num2 < scope.columns.Length)
 				{
-					obj = this.dameValor(scope.columns[num2].name, keys, values);
+					obj = this.dameValor(scope.columns[num2].Name, keys, values);
 					if (obj != null)
 					{
 						arrayList.Add(scope.columns[num2].scopeType);
@@ -718,7 +718,7 @@ namespace Bratetia.Data
 						while (num4 < scope.columns.Length)
 						{
 							array[num4] = scope.columns[num4].scopeType;
-							array2[num4] = this.getMaskValue(dtLayer.Rows[num], scope.columns[num4].name);
+							array2[num4] = this.getMaskValue(dtLayer.Rows[num], scope.columns[num4].Name);
 							num4++;
 						}
 						flag = true;
@@ -753,7 +753,7 @@ namespace Bratetia.Data
 							while (num6 < scope.columns.Length)
 							{
 								array[num6] = scope.columns[num6].scopeType;
-								array2[num6] = this.getMaskValue(array3[0], scope.columns[num6].name);
+								array2[num6] = this.getMaskValue(array3[0], scope.columns[num6].Name);
 								num6++;
 							}
 						}
@@ -814,7 +814,7 @@ namespace Bratetia.Data
 					for (int i = 0; i < scope.columns.Length; i++)
 					{
 						array[i] = scope.columns[i].scopeType;
-						array2[i] = this.getMaskValue(dr, scope.columns[i].name);
+						array2[i] = this.getMaskValue(dr, scope.columns[i].Name);
 					}
 					flag = true;
 				}
@@ -845,7 +845,7 @@ namespace Bratetia.Data
 						for (int i = 0; i < scope.columns.Length; i++)
 						{
 							array[i] = scope.columns[i].scopeType;
-							array2[i] = this.getMaskValue(array3[0], scope.columns[i].name);
+							array2[i] = this.getMaskValue(array3[0], scope.columns[i].Name);
 						}
 					}
 				}
@@ -1061,11 +1061,11 @@ namespace Bratetia.Data
 						for (int k = 0; k < scope.columns.Length; k++)
 						{
 							array[k] = scope.columns[k].scopeType;
-							array2[k] = this.getMaskValue(dataRow, scope.columns[k].name, version);
+							array2[k] = this.getMaskValue(dataRow, scope.columns[k].Name, version);
 							if (modificado)
 							{
 								array3[k] = scope.columns[k].scopeType;
-								array4[k] = this.getMaskValue(dataRow, scope.columns[k].name, DataRowVersion.Original);
+								array4[k] = this.getMaskValue(dataRow, scope.columns[k].Name, DataRowVersion.Original);
 							}
 						}
 						flag = true;
@@ -1103,11 +1103,11 @@ namespace Bratetia.Data
 							for (int k = 0; k < scope.columns.Length; k++)
 							{
 								array[k] = scope.columns[k].scopeType;
-								array2[k] = this.getMaskValue(parentRow, scope.columns[k].name, version);
+								array2[k] = this.getMaskValue(parentRow, scope.columns[k].Name, version);
 								if (padreModificado)
 								{
 									array3[k] = scope.columns[k].scopeType;
-									array4[k] = this.getMaskValue(parentRow, scope.columns[k].name, DataRowVersion.Original);
+									array4[k] = this.getMaskValue(parentRow, scope.columns[k].Name, DataRowVersion.Original);
 								}
 							}
 						}

@@ -82,7 +82,7 @@ namespace Bratetia.Data
 				for (short j = 0; j < nColumnCount; j++)
 				{
 					aScopes[j] = layer.scopes[nRowIndex].columns[j].scopeType;
-					if (layer.scopes[nRowIndex].columns[j].name==AccesoASPXStatic.CodigoError)
+					if (layer.scopes[nRowIndex].columns[j].Name==AccesoASPXStatic.CodigoError)
 					{
 						aScopesValues[j] = 0;
 						// una condicionante:  los codigoError valen 0
@@ -91,7 +91,7 @@ namespace Bratetia.Data
 					{
 						// I know that entity scope property names always are the name of scope column perpendicular
 						// id layer need an id environment
-						aScopesValues[j] = int.Parse(dr[layer.scopes[nRowIndex].columns[j].name].ToString());
+						aScopesValues[j] = int.Parse(dr[layer.scopes[nRowIndex].columns[j].Name].ToString());
 					}
 
 					sTheKey=sTheKey+aScopes[j].Trim().PadRight(20,'*');

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 
 using Bratetia.Globalization;
-using Bratetia.Data.Geometry;
-using Bratetia.Data.Spatial;
 
 using NetTopologySuite.Geometries;
 

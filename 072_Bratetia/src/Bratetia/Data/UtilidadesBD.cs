@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace Bratetia.Data
 {
-    public class UtilidadesBD
+    public partial class UtilidadesBD
     {
         public UtilidadesBD()
         {

@@ -4,7 +4,6 @@ using System.Web;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using Bratetia.Preferences;
-using Bratetia.DbDataManagerEx;
 using Bratetia.Geometry;
 using Bratetia.Spatial;
 

@@ -231,7 +231,7 @@ namespace Bratetia.Data.Server.SpatialLite
             get { return false; }
         }
 
-        internal override DateTime GetDbActualDate()
+        internal override DateTime GetServerDate()
         {
             return DateTime.Now;
         }
@@ -491,7 +491,7 @@ namespace Bratetia.Data.Server.SpatialLite
             // box's first corner. Bounding-box mode is used so the result encloses the whole
             // transformed box, not just its two transformed corners. The short argument is not
             // read here.
-            XBox xboxChange = Transformations.ChangeSRID(box, srid, GetSRID(box.P1, srid), Transformations.BoxProjectionMode.boundingbox);
+            XBox xboxChange = Transformations.ChangeSRID(box, srid, GetSRID(box.P1, srid), Transformations.BoxProjectionMode.Extended);
             dr["DNXMIN"] = xboxChange.X1;
             dr["DNXMAX"] = xboxChange.X2;
             dr["DNYMIN"] = xboxChange.Y1;
@@ -833,7 +833,7 @@ namespace Bratetia.Data.Server.SpatialLite
             return true;
         }
 
-        internal override void ConnectInternal()
+        internal override void VerifyConnection()
         {
             // Full initialisation happens only on the first connect. Later calls just reopen a
             // closed connection.
@@ -868,7 +868,7 @@ namespace Bratetia.Data.Server.SpatialLite
             {
                 Connection.Open();
             }
-            base.ConnectInternal();
+            base.VerifyConnection();
         }
 
         private void SetDefaultPolyBoolOpMode()
@@ -921,7 +921,7 @@ namespace Bratetia.Data.Server.SpatialLite
         {
         }
 
-        internal override void OpenConnectionInternal()
+        internal override void ResetCommandState()
         {
             Connection.Open();
         }
@@ -931,7 +931,7 @@ namespace Bratetia.Data.Server.SpatialLite
             Connection.Close();
         }
 
-        internal override int Update(DataTable table, IDataAdapter adp)
+        internal override int UpdateTable(DataTable table, IDataAdapter adp)
         {
             throw new NotSupportedException();
         }
@@ -977,7 +977,7 @@ namespace Bratetia.Data.Server.SpatialLite
         /// <returns>An SQLite Connection Object.</returns>
         private SQLiteConnection GetConnection()
         {
-            DbConnection dbCon = AdoProviderFactories.GetFactory("Bratetia.Db_DataManager.ServerNeutral.SimpleLite").CreateConnection();
+            DbConnection dbCon = AdoProviderFactories.GetFactory("System.Data.SQLite").CreateConnection();
             dbCon.ConnectionString = GetConnectionString;
             return (SQLiteConnection)dbCon;
         }
@@ -1169,7 +1169,7 @@ namespace Bratetia.Data.Server.SpatialLite
         internal override int[] GetVersionsAtDate(long iLayer, string[] keys, string[] values, DateTime date)
         {
             IDataReader dr = null;
-            ConnectInternal();
+            VerifyConnection();
             IDbCommand comando = null;
             double[] box = null;
             int[] intbox = null;

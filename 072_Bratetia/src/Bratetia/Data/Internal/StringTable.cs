@@ -1,0 +1,24 @@
+namespace Bratetia.Data.Internal
+{
+    /// <summary>
+    /// The strings this assembly keeps hidden in its embedded resource. That resource is not in
+    /// the tree and its strings are not decoded here: each entry reads as its number in brackets.
+    /// </summary>
+    internal static class StringTable
+    {
+        internal static string di(int entry)
+        {
+            return "[" + entry + "]";
+        }
+
+        internal static string Get(int entry)
+        {
+            return di(entry);
+        }
+
+        internal static string GetString(int entry)
+        {
+            return di(entry);
+        }
+    }
+}
