@@ -180,7 +180,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
                             // single projector per request.
                             if (projector == null || projector.FromSRID != sridImage)
                                 projector = geoTrfFactory
-                                    .CreateProjector(sridImage, srid, Mallas.ETRS89Longitud);
+                                    .CreateProjector(sridImage, srid, Mallas.Malla2009);
 
                             box = projector.Trf(box);
                         }
@@ -236,7 +236,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
             var imageSrc = GetImageSrc(imageInfo);
 
             return StdImageService.StdImageService.GetTransformedImage(
-                srid, box, width, height, imageSrc, geoTrfFactory, InterpolationType.Quality);
+                srid, box, width, height, imageSrc, geoTrfFactory, InterpolationType.Bilinear);
         }
 
         public object RequestTile(TileData tileData, object userData, Action<RasterData> callback)
@@ -264,7 +264,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
                     {
                         if (projector == null || projector.FromSRID != sridImage)
                             projector = geoTrfFactory
-                                .CreateProjector(sridImage, srid, Mallas.ETRS89Longitud);
+                                .CreateProjector(sridImage, srid, Mallas.Malla2009);
 
                         boxImage = projector.Trf(boxImage);
                     }
@@ -286,7 +286,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
 
                 var sridImage = (int)imageInfo.EnumSRID;
                 if (sridImage != srid)
-                    return geoTrfFactory.CreateProjector(sridImage, srid, Mallas.ETRS89Longitud).Trf(imageInfo.Box);
+                    return geoTrfFactory.CreateProjector(sridImage, srid, Mallas.Malla2009).Trf(imageInfo.Box);
                 else
                     return imageInfo.Box;
             }

@@ -521,7 +521,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
             DoubleBox box = null;
             if(Initialized)
             {
-                if(Srids.Contains(srid))
+                if(Srids.Contains((Srid)srid))
                 {
                     WmsLayer wmsLayer;
                     string wmsName = GetWmsLayerName(rasterName);
@@ -696,7 +696,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
 
         private void CheckSrid(int srid, string layerTitle)
         {
-            if (!Srids.Contains(srid))
+            if (!Srids.Contains((Srid)srid))
                 throw new ArgumentException(String.Format(MSG_SRID_NOT_SUPPORTED, srid, layerTitle));
         }
 

@@ -154,6 +154,7 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
             if (settings != null && !string.IsNullOrEmpty(settings.Settings.Url))
             {
                 this.Url = new Uri(settings.Settings.Url);
+                this.sourceUrl = new[] { settings.Settings.Url };
                 this.LoadKmlServerConfig();
                 this.Layers = this.geoDataSridInfo.ConvertAll(geoData => geoData.ImageName).ToArray();
             }
@@ -493,7 +494,7 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
                 }
                 else
                 {
-                    var projector = this.geoTrfFactory.CreateProjector(dbSrid.SRID, srid, Mallas.ED50_Peninsula_Baleares);
+                    var projector = this.geoTrfFactory.CreateProjector(dbSrid.SRID, srid, Mallas.Malla2009);
                     boxSrid = projector.Trf(latLon);
                 }
             }
@@ -905,9 +906,9 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
 
                 rasterLayer.ProgressPercent = (totalTiles / parameter.TotalTiles) * 100.0;
 
-                if (rasterLayer.State == LoadState.Pending)
+                if (rasterLayer.State == LoadState.Starting)
                 {
-                    rasterLayer.State = LoadState.RetrievingData;
+                    rasterLayer.State = LoadState.Loading;
                 }
 
                 // Tolerance absorbs floating-point drift from repeated percent round trips, so the
@@ -916,9 +917,9 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
                 {
                     rasterLayer.ProgressPercent = 100.0;
 
-                    if (rasterLayer.State == LoadState.RetrievingData)
+                    if (rasterLayer.State == LoadState.Loading)
                     {
-                        rasterLayer.State = LoadState.Ready;
+                        rasterLayer.State = LoadState.Completed;
                     }
                 }
 
@@ -930,7 +931,7 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
                 
                 // Only a layer still in RetrievingData is marked Error; a layer already Ready is
                 // left as it is.
-                if (e.Error != null && rasterLayer.State == LoadState.RetrievingData)
+                if (e.Error != null && rasterLayer.State == LoadState.Loading)
                 {
                     rasterLayer.State = LoadState.Error;
                 }
