@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Xml;
 using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.ViewOperations;
 using ZenlaVo.Common.Geography;
+using ZenlaVo.Common.IO;
 using ZenlaVo.Common.GeoTilesService.Catalog;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
@@ -270,12 +272,12 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
         }
         DoubleBox boxEntity = boxSrid.LatLonBox;
 
-        // Only an exact SRID match is returned untransformed; any other SRID goes through an
-        // ED50-grid projector from the box's own SRID.
+        // Only an exact SRID match is returned untransformed; any other SRID goes through a
+        // grid projector from the box's own SRID.
         if (srid == boxSrid.SRID) extension = boxEntity;
         else
         {
-          extension = geoTrfFactory.CreateProjector(boxSrid.SRID, srid, Mallas.ED50).Trf(boxEntity);
+          extension = geoTrfFactory.CreateProjector(boxSrid.SRID, srid, Mallas.Malla2009).Trf(boxEntity);
         }
       }
 
@@ -308,7 +310,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         if (shape.SRID != srid)
         {
-          IGeoTrf projector = geoTrfFactory.CreateProjector(shape.SRID, srid, Mallas.ED50);
+          IGeoTrf projector = geoTrfFactory.CreateProjector(shape.SRID, srid, Mallas.Malla2009);
           foreach (IGeometryEntity geoEntity in returnedGeometries)
           {
             geoEntity.Shape.ChangeSRID(projector);
@@ -383,7 +385,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         if (shape != null && shape.SRID != srid)
         {
-          IGeoTrf projector = geoTrfFactory.CreateProjector(shape.SRID, srid, Mallas.ED50);
+          IGeoTrf projector = geoTrfFactory.CreateProjector(shape.SRID, srid, Mallas.Malla2009);
           foreach (IGeometryEntity geoEntity in returnedGeometries)
           {
             geoEntity.Shape.ChangeSRID(projector);
@@ -546,7 +548,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         if (layerCatalog != null)
         {
-          extension = geoTrfFactory.CreateProjector(srid, layerCatalog.SRID[0], Mallas.ED50).Trf(extension);
+          extension = geoTrfFactory.CreateProjector(srid, layerCatalog.SRID[0], Mallas.Malla2009).Trf(extension);
           srid = layerCatalog.SRID[0];
         }
       }
@@ -582,7 +584,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
         for (int j = jMin; j <= jMax; j++)
         {
           // ':' in layer names is replaced by '-' so the name forms a single url path segment; the
-          // result is "{mirror}/vector/{layer}@{srid}/{lod}/{i}.{j}.gzip".
+          // result is "{mirror}/vector/{layer}@{srid}/{lod}.{i}.{j}.gzip".
           string urlNet = string.Format(TILE_URL_TEMPLATE, urlCache, "vector",
                                         layerName.Replace(':', '-') + "@" + srid, levelOfDetail, i, j, tileExtension);
 
@@ -658,12 +660,12 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         if (layerCatalog != null)
         {
-          extension = geoTrfFactory.CreateProjector(srid, layerCatalog.SRID[0], Mallas.ED50).Trf(extension);
+          extension = geoTrfFactory.CreateProjector(srid, layerCatalog.SRID[0], Mallas.Malla2009).Trf(extension);
           srid = layerCatalog.SRID[0];
         }
         if (layerCatalog == null)
         {
-          visualLayer.State = LoadState.NotLoaded;
+          visualLayer.State = LoadState.Error;
           callback(new VectorData(userData, null));
           return;
         }
@@ -717,6 +719,35 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
     private static void OnWebReadCompleted(object sender, OpenReadCompletedEventArgs e)
     {
+      var param = (WebClientParam)e.UserState;
+      var geometries = new List<IGeometryEntity>();
+      try
+      {
+        if (!e.Cancelled && e.Error == null)
+        {
+          // A tile reply is base64 text of the binary geometry stream, as SendAndReceive reads it;
+          // a feature already returned by another tile is passed on once.
+          using (var reader = new StreamReader(e.Result))
+          {
+            foreach (IGeometryEntity geometry in BinaryGeometrySerializer.Read(Convert.FromBase64String(reader.ReadToEnd())))
+            {
+              lock (param.ReturnedGeometries)
+              {
+                if (param.ReturnedGeometries.ContainsKey(geometry.ID))
+                  continue;
+                param.ReturnedGeometries.Add(geometry.ID, geometry);
+              }
+              geometries.Add(geometry);
+            }
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        ExceptionHandler.LogException(ex);
+      }
+      ((VisualVectorLayer)param.UserData).ProgressPercent += 100.0 / param.TotalTiles;
+      param.Callback(new VectorData(param.UserData, geometries));
     }
 
     private static void OnWebTileReadCompleted(object sender, OpenReadCompletedEventArgs e)

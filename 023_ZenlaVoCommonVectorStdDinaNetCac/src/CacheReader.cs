@@ -83,9 +83,9 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
                                 // The first unit's range starts the accumulator and each later
                                 // unit is added to it, so the result covers all units.
                                 if (rangee == null)
-                                    rangee = new Rangee(cacheUnit.head.ranTot);
+                                    rangee = new Rangee(cacheUnit.head.TotalRange);
                                 else
-                                    rangee.addRan(cacheUnit.head.ranTot);
+                                    rangee.addRan(cacheUnit.head.TotalRange);
                             }
                         }
                     }
@@ -414,12 +414,12 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
         {
             var layerName = row["DC_NAME"].ToString();
             var gType = (GType)Convert.ToInt32(row["DC_COMP_TYPE"]);
-            if (gType == GType.eUnknown) // tabla no gráfica
+            if (gType == GType.None) // tabla no gráfica
             {
                 return new LayerMetadata
                 {
                     InternalName = layerName,
-                    EntityType = GeometryType.eNone,
+                    EntityType = GeometryType.None,
                     ReadOnly = true,
                     CanOverlap = false,
                     AttributeInfos = GetLayerAttributeInfos(row),
@@ -456,14 +456,14 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
         private static GeometryType GetGeometryType(GType gtype)
         {
             // Any geometry type other than line or point, unknown included, is mapped to polygon.
-            var result = GeometryType.ePolygon;
+            var result = GeometryType.Polygon;
             switch (gtype)
             {
-                case GType.eLine:
-                    result = GeometryType.eLine;
+                case GType.Line:
+                    result = GeometryType.Line;
                     break;
-                case GType.ePoint:
-                    result = GeometryType.ePoint;
+                case GType.Point:
+                    result = GeometryType.Point;
                     break;
             }
             return result;

@@ -36,14 +36,14 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
         }
 
         /// <summary>
-        /// Layers whose entity type is ET_NONE are left out of this list.
+        /// Layers whose entity type is None (tables) are left out of this list.
         /// </summary>
         public string[] Layers
         {
             get
             {
                 return
-                    LayerMetadatas.Where(metadata => metadata.EntityType != EntityTypeInfo.ET_NONE)
+                    LayerMetadatas.Where(metadata => metadata.EntityType != GeometryType.None)
                         .Select(metadata => metadata.LayerName)
                         .ToArray();
             }

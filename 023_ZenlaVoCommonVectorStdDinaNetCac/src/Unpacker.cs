@@ -148,7 +148,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
 
             switch (precision)
             {
-                case GeometryStoragePrecision.Double:
+                case GeometryStoragePrecision.FULLDOUBLEPRECISION:
                     using (var ms = new MemoryStream(buf))
                     {
                         using (var br = new BinaryReader(ms))
@@ -170,8 +170,8 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
                     }
                     break;
 
-                case GeometryStoragePrecision.Int32:
-                case GeometryStoragePrecision.Int32Redondeo2D:
+                case GeometryStoragePrecision.LOW:
+                case GeometryStoragePrecision.HIGH:
                     ReadPoints(buf, ref offset, n, precision, line, isRing);
                     break;
 
@@ -216,15 +216,15 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
         {
             switch (precision)
             {
-                case GeometryStoragePrecision.Double:
+                case GeometryStoragePrecision.FULLDOUBLEPRECISION:
                     break;
 
-                case GeometryStoragePrecision.Int32:
+                case GeometryStoragePrecision.LOW:
                     point.X = Math.Round(point.X);
                     point.Y = Math.Round(point.Y);
                     break;
 
-                case GeometryStoragePrecision.Int32Redondeo2D:
+                case GeometryStoragePrecision.HIGH:
                     point.X = Math.Round(point.X, 2);
                     point.Y = Math.Round(point.Y, 2);
                     break;
@@ -236,14 +236,14 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
 
         public static DoublePoint ReadXPoint(byte[] buf, ref int offset, GeometryStoragePrecision geometryStoragePrecision)
         {
-            if (geometryStoragePrecision == GeometryStoragePrecision.Int32)
+            if (geometryStoragePrecision == GeometryStoragePrecision.LOW)
             {
                 double x = Utils.DecodeInt(buf, ref offset);
                 double y = Utils.DecodeInt(buf, ref offset);
                 return new DoublePoint(x, y);
             }
 
-            if (geometryStoragePrecision == GeometryStoragePrecision.Int32Redondeo2D)
+            if (geometryStoragePrecision == GeometryStoragePrecision.HIGH)
             {
                 // This precision stores hundredths as 64-bit ints: 12345 becomes 123.45.
                 double x = Utils.DecodeInt64(buf, ref offset);

@@ -5,9 +5,7 @@ using System.Xml.Serialization;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
-using ZenlaVo.Common.Types.Logging;
 using ZenlaVo.Common.Types.Providers;
-using ZenlaVo.Common.Types.Tools;
 
 namespace ZenlaVo.Common.Vector.CroquisServer
 {

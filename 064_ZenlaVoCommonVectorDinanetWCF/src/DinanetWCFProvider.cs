@@ -790,7 +790,7 @@ namespace ZenlaVo.Common.Vector.DinanetWCF
 				case "POINT":
 					return GeometryType.Point;
 				case "LINESTRING":
-					return GeometryType.Polyline;
+					return GeometryType.Line;
 				case "POLYGON":
 					return GeometryType.Polygon;
 			}

@@ -35,7 +35,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
         readonly IGeoTrfFactory geoTrfFactory;
         readonly VectorProviderInfo providerInfo;
         List<LayerMetadata> metadatas;
-        StdDinaNetCacheVectorSource dinaNetCacheVectorSource;
+        StdDinaNetCacheVectorSource.StdDinaNetCacheVectorSource dinaNetCacheVectorSource;
 
         static DinaNetCacheProvider()
         {
@@ -86,9 +86,9 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
             get
             {
                 // Entries with a defined geometry type are layers, those with
-                // GeometryType.NotDefined are tables. Together the two lists cover every metadata
+                // GeometryType.None are tables. Together the two lists cover every metadata
                 // entry.
-                return metadatas.Where(metadata => metadata.EntityType != GeometryType.NotDefined).Select(metadata => metadata.LayerName).ToArray();
+                return metadatas.Where(metadata => metadata.EntityType != GeometryType.None).Select(metadata => metadata.LayerName).ToArray();
             }
         }
 
@@ -98,7 +98,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
         {
             get
             {
-                return metadatas.Where(metadata => metadata.EntityType == GeometryType.NotDefined).Select(metadata => metadata.LayerName).ToArray();
+                return metadatas.Where(metadata => metadata.EntityType == GeometryType.None).Select(metadata => metadata.LayerName).ToArray();
             }
         }
 
@@ -265,7 +265,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
         {
             // An empty layer name asks for the extent of the whole cache.
             var gdsi = GetGeoDataSourceInfo(string.Empty);
-            return VectorService.GetExtension(gdsi, srid);
+            return VectorService.GetExtension(gdsi, srid, null, null);
         }
 
         public DoubleBox GetExtension(string layerName, int srid)
@@ -274,7 +274,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
             // it is translated first.
             layerName = GetInternalName(layerName);
             var gdsi = GetGeoDataSourceInfo(layerName);
-            return VectorService.GetExtension(gdsi, srid);
+            return VectorService.GetExtension(gdsi, srid, null, null);
         }
 
         public DoubleBox GetExtension(string layerName, int srid, IDictionary<string, string> criteria, DateTime? date)
@@ -294,7 +294,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
             var extETRS89 = extension;
             if (srid != 4326)
             {
-                extETRS89 = geoTrfFactory.CreateProjector(srid, 4326, Mallas.ETRS89).Trf(extension);
+                extETRS89 = geoTrfFactory.CreateProjector(srid, 4326, Mallas.Malla2009).Trf(extension);
             }
 
             //Calculamos la proyección del caché que se debe utilizar
@@ -352,11 +352,11 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
             return GetSource().GetAttributes(layerName, criteria, date);
         }
 
-        StdDinaNetCacheVectorSource GetSource()
+        StdDinaNetCacheVectorSource.StdDinaNetCacheVectorSource GetSource()
         {
             if (dinaNetCacheVectorSource == null)
             {
-                dinaNetCacheVectorSource = new StdDinaNetCacheVectorSource(geoTrfFactory)
+                dinaNetCacheVectorSource = new StdDinaNetCacheVectorSource.StdDinaNetCacheVectorSource(geoTrfFactory)
                 {
                     SourceUri = Url
                 };

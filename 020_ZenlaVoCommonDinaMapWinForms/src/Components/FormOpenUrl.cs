@@ -11,7 +11,7 @@ using ZenlaVo.Common.WinControls;
 namespace ZenlaVo.Common.DinaMap.WinForms.Components
 {
 	// ReSharper disable once InconsistentNaming
-	public class FormOpenUrl : Form, IOpenUrlProvider
+	public class FormOpenUrl : Form, IOpenUrlProvider, IOpenFileUrlProvider
 	{
 
 		#region Constants
@@ -81,6 +81,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
 			// caller continues.
 			Application.DoEvents();
 			return result == DialogResult.OK;
+		}
+
+		/// <summary>
+		/// File or server: the path box takes a URL or a local file path, which becomes a file Url.
+		/// </summary>
+		public bool Open(IProvider provider, string caption, string description, string fileDescription, string urlDescription, string fileFilter)
+		{
+			return Open(provider, caption);
 		}
 
 		public void OpenAsync(IProvider provider, string caption, Action<bool, IProvider> callback)
