@@ -37,16 +37,16 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 			Double offset = trf.ViewerToVectorD(SNAP_VALUE);
 			switch (shape.Type)
 			{
-			case GeometryType.DoubleMultiPolygon:
+			case GeometryType.MultiPolygon:
 				GetClosestPoint((DoubleMultiPolygon)shape, point, offset);
 				break;
-			case GeometryType.DoublePolygon:
+			case GeometryType.Polygon:
 				GetClosestPoint((DoublePolygon)shape, point, offset);
 				break;
-			case GeometryType.DoubleMultiLine:
+			case GeometryType.MultiLine:
 				GetClosestPoint((DoubleMultiLine)shape, point, offset);
 				break;
-			case GeometryType.DoubleLine:
+			case GeometryType.Line:
 				GetClosestPoint((DoubleLine)shape, point, offset);
 				break;
 			}

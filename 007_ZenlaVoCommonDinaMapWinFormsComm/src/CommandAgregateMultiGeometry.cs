@@ -3,6 +3,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZenlaVo.Common.DinaMap.CommandSupport;
+using ZenlaVo.Common.DinaMap.DocumentModel;
+using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
 using ZenlaVo.Common.DinaMap.DocumentModel.EventArguments;
 using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.ViewOperations;

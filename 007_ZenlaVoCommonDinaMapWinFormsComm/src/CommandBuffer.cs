@@ -255,7 +255,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 			}
 			// Also copies the form's choice into preferences.
 			GeometryDestination = form.GeometryDestination;
-			if (GeometryDestination == BufferGeometryDestination.AdjustToOriginal || GeometryDestination == BufferGeometryDestination.SelectOriginal)
+			if (GeometryDestination == BufferGeometryDestination.ModifyOriginalGeometry || GeometryDestination == BufferGeometryDestination.NewGeometryInSameLayer)
 			{
 				// When adjusting or selecting the original, the source layer itself is written.
 				if (srcLayer.Metadata.ReadOnly || srcLayer == Document.GuideLayer)
@@ -280,7 +280,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 			InvadeBrothers = form.InvadeBrothers;
 			GeometryDestination = form.GeometryDestination;
 			VectorLayer srcLayer = Document.SelectedVectorLayer;
-			destLayer = (GeometryDestination == BufferGeometryDestination.SelectDest) ? form.DestinationLayer : srcLayer;
+			destLayer = (GeometryDestination == BufferGeometryDestination.NewGeometryInOtherLayer) ? form.DestinationLayer : srcLayer;
 			// A zero distance does nothing and shows no message.
 			if (Distance == 0)
 			{
@@ -311,7 +311,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 					// An ID of 0 excludes no neighbour. When adjusting the original, its own ID is
 					// passed so it is not treated as a neighbour.
 					Int64 id = 0;
-					if (GeometryDestination == BufferGeometryDestination.AdjustToOriginal)
+					if (GeometryDestination == BufferGeometryDestination.ModifyOriginalGeometry)
 					{
 						id = geo.ID;
 					}
@@ -331,7 +331,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 						}
 					}
 				}
-				if (GeometryDestination == BufferGeometryDestination.AdjustToOriginal)
+				if (GeometryDestination == BufferGeometryDestination.ModifyOriginalGeometry)
 				{
 					entities = geometryEdit.UpdateGeometry(editOperations, destLayer, geo, shape);
 				}
@@ -360,7 +360,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 			}
 			// When the original was adjusted its selection is refreshed; otherwise the new
 			// entities become the selection in the destination layer.
-			if (GeometryDestination == BufferGeometryDestination.AdjustToOriginal)
+			if (GeometryDestination == BufferGeometryDestination.ModifyOriginalGeometry)
 			{
 				srcLayer.Selection.RefreshSelection();
 			}

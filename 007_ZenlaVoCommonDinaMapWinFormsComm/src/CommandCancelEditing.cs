@@ -29,11 +29,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 			if (userData is EditOperation)
 			{
 				EditOperation op = (EditOperation)userData;
-				if (op == EditOperation.NTMDigitize)
+				if (op == EditOperation.BeginEditing)
 				{
 					Visible = Enabled = true;
 				}
-				else if (op == EditOperation.None)
+				else if (op == EditOperation.EndEditing)
 				{
 					Visible = Enabled = false;
 				}
@@ -43,7 +43,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 		public override void OnActivated()
 		{
 			base.OnActivated();
-			CommandManager.OnUserDataChanged(EditOperation.NTMCancel);
+			CommandManager.OnUserDataChanged(EditOperation.CancelChanges);
 		}
 	}
 }

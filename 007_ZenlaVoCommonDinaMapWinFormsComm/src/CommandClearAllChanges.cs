@@ -40,11 +40,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 				EditOperation op = (EditOperation)userData;
 				// Clearing all changes is disabled while digitizing and checked again once editing
 				// ends.
-				if (op == EditOperation.NTMDigitize)
+				if (op == EditOperation.BeginEditing)
 				{
 					Enabled = false;
 				}
-				else if (op == EditOperation.None) {
+				else if (op == EditOperation.EndEditing) {
 					Enabled = CanEnable();
 				}
 			}

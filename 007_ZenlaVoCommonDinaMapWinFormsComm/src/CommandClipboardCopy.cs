@@ -90,6 +90,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 				data.SetData(ClipboardWktName, s);
 				data.SetData(DataFormats.Text, s);
 				Clipboard.SetDataObject(data);
+				// Tells the paste commands that the clipboard now holds entities.
+				CommandManager.OnUserDataChanged(EditOperation.Clipboard);
 
 				String messageFin = layer.Selection.Count + " " + MSG_GeometriesCopied;
 				statusMessage.SendMessage(messageFin);

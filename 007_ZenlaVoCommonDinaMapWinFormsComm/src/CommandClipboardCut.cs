@@ -88,6 +88,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 				data.SetData(CommandClipboardCopy.ClipboardWktName, s);
 				data.SetData(DataFormats.Text, s);
 				Clipboard.SetDataObject(data);
+				// Tells the paste commands that the clipboard now holds entities.
+				CommandManager.OnUserDataChanged(EditOperation.Clipboard);
 			}
 
 			GeometryEditOperations editOperations = new GeometryEditOperations();

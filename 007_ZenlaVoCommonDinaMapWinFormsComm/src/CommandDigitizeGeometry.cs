@@ -73,7 +73,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         LineColor = Color.Red,
                         LineWidth = 3,
                         FillVisible = true,
-                        FillStyle = DocumentModel.Settings.BrushStyle.Solid,
+                        FillStyle = DocumentModel.Settings.BrushStyle.Sólido,
                         SolidBrush = {Color = Color.Navy, Opacity = 25},
                         SymbolVisible = true,
                         MarksVisible = true,
@@ -106,7 +106,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         {
             // check format
             if (point.SRID != Trf.SRID)
-                point = Framework.GeoTrfFactory.CreateProjector(point.SRID, Trf.SRID, Mallas.NETWORK).Trf(point);
+                point = Framework.GeoTrfFactory.CreateProjector(point.SRID, Trf.SRID, Mallas.Malla2009).Trf(point);
 
             AddPoint(point);
 
@@ -151,7 +151,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             Points.Clear();
             mobilePoint = null;
 
-            CommandManager.OnUserDataChanged(EditOperation.Start);
+            CommandManager.OnUserDataChanged(EditOperation.BeginEditing);
         }
 
         public override void OnResumed()
@@ -159,7 +159,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnResumed();
             Paint();
 
-            CommandManager.OnUserDataChanged(EditOperation.Start);
+            CommandManager.OnUserDataChanged(EditOperation.BeginEditing);
         }
 
         public override void OnDeactivated()
@@ -167,14 +167,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnDeactivated();
             Paint();
 
-            CommandManager.OnUserDataChanged(EditOperation.Cancel);
+            CommandManager.OnUserDataChanged(EditOperation.EndEditing);
         }
 
         public override void OnInterrupted()
         {
             base.OnInterrupted();
 
-            CommandManager.OnUserDataChanged(EditOperation.Cancel);
+            CommandManager.OnUserDataChanged(EditOperation.EndEditing);
         }
 
         public override void OnSRIDChanged(int fromSRID, int toSRID)
@@ -182,10 +182,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnSRIDChanged(fromSRID, toSRID);
 
             // A suspended command draws nothing, so its points keep their old SRID here.
-            if (State == CommandState.Suspended)
+            if (State == CommandState.Interrupted)
                 return;
 
-            IGeoTrf geoTrf = Framework.GeoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.NETWORK);
+            IGeoTrf geoTrf = Framework.GeoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.Malla2009);
             foreach (DoublePoint point in Points)
             {
                 // Points are converted in place, which keeps any references to them valid.
@@ -212,13 +212,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             {
                 switch ((EditOperation)userData)
                 {
-                    case EditOperation.Undo:
+                    case EditOperation.UndoChanges:
                         RemoveLastPoint();
                         break;
-                    case EditOperation.Stop:
+                    case EditOperation.CancelChanges:
                         Terminate();
                         break;
-                    case EditOperation.Finished:
+                    case EditOperation.AcceptChanges:
                         OnEnded();
                         break;
                 }
@@ -394,12 +394,12 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         point.Equals(Points[Points.Count - 1]);
                     break;
                 case GeometryType.Line:
-                case GeometryType.InvertedLine:
+                case GeometryType.MultiLine:
                     ended = (Points.Count > 1) &&
                         point.Equals(Points[Points.Count - 1]);
                     break;
                 case GeometryType.Polygon:
-                case GeometryType.InvertedPolygon:
+                case GeometryType.MultiPolygon:
                     // A polygon closes by clicking its first vertex once there are 3 or more
                     // vertices; fewer cannot form a ring.
                     ended = (Points.Count > 2) &&
@@ -442,7 +442,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             switch (GeometryType)
             {
                 case GeometryType.Line:
-                case GeometryType.InvertedLine:
+                case GeometryType.MultiLine:
                     // Lines snap only to their two ends, polygons only to the first vertex, and
                     // multipoints to any point. This matches the finishing rules in GeometryEnded.
                     points = new DoublePoint[] { Points[0], Points.Last() };
@@ -506,7 +506,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         return new DoublePoint(Trf.SRID, aux[0]);
 
                     return new DoubleLine(Trf.SRID, aux);
-                case GeometryType.InvertedLine:
+                case GeometryType.MultiLine:
                     {
                         if (aux.Count == 1)
                             return new DoublePoint(Trf.SRID, aux[0]);
@@ -537,7 +537,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 
                         return polygon;
                     }
-                case GeometryType.InvertedPolygon:
+                case GeometryType.MultiPolygon:
                     {
                         if (aux.Count == 1)
                             return new DoublePoint(Trf.SRID, aux[0]);
@@ -573,7 +573,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         {
             base.OnVisualizationEndPaint(e);
 
-            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Suspended)
+            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Interrupted)
                 return;
 
             if (Document.SelectedVectorLayer == null)

@@ -126,7 +126,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             this.geometrySelector = geometrySelector;
             this.displaySelectionInfo = displaySelectionInfo;
 
-            CommandType = CommandType.Edition;
+            CommandType = CommandType.StackMany;
             EnabledWithVisualization = true;
             // drawingSettingsUI is readonly and unset here, so this block always runs; cursors are
             // static and are reloaded on every construction.
@@ -139,7 +139,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                 drawingSettingsUI.LineColor = Color.Red;
                 drawingSettingsUI.LineWidth = 3;
                 drawingSettingsUI.FillVisible = false;
-                drawingSettingsUI.FillStyle = BrushStyle.Solid;
+                drawingSettingsUI.FillStyle = BrushStyle.Sólido;
                 drawingSettingsUI.SolidBrush.Color = Color.Chocolate;
                 drawingSettingsUI.SolidBrush.Opacity = 100;
                 drawingSettingsUI.SymbolVisible = true;
@@ -153,7 +153,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                 drawingSettingsUIOther.LineColor = Color.Pink;
                 drawingSettingsUIOther.LineWidth = 3;
                 drawingSettingsUIOther.FillVisible = false;
-                drawingSettingsUIOther.FillStyle = BrushStyle.Solid;
+                drawingSettingsUIOther.FillStyle = BrushStyle.Sólido;
                 drawingSettingsUIOther.SolidBrush.Color = Color.Sienna;
                 drawingSettingsUIOther.SolidBrush.Opacity = 40;
                 drawingSettingsUIOther.SymbolVisible = true;
@@ -202,9 +202,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnSRIDChanged(fromSRID, toSRID);
             // Keeps the edited copy in the new reference system while the command is in use;
             // before activation there is nothing to reproject.
-            if (State != CommandState.Created && SelectedEntity != null && SelectedEntity.Shape.SRID != toSRID)
+            if (State != CommandState.Idle && SelectedEntity != null && SelectedEntity.Shape.SRID != toSRID)
             {
-                IGeoTrf projector = geoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.Single);
+                IGeoTrf projector = geoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.Malla2009);
                 SelectedEntity.Shape.ChangeSRID(projector);
                 Paint();
             }
@@ -222,7 +222,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         public override void OnActivated()
         {
             base.OnActivated();
-            CommandManager.OnUserDataChanged(EditOperation.ContinueEdition);
+            CommandManager.OnUserDataChanged(EditOperation.BeginEditing);
 
             UnselectEntity();
             Canvas.Cursor = cursorDefault;
@@ -232,14 +232,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         public override void OnInterrupted()
         {
             base.OnInterrupted();
-            CommandManager.OnUserDataChanged(EditOperation.Interrupt);
+            CommandManager.OnUserDataChanged(EditOperation.EndEditing);
         }
 
         /// <summary>Continues edition. Repaints to show selection handles.</summary>
         public override void OnResumed()
         {
             base.OnResumed();
-            CommandManager.OnUserDataChanged(EditOperation.ContinueEdition);
+            CommandManager.OnUserDataChanged(EditOperation.BeginEditing);
             Paint();
         }
 
@@ -247,7 +247,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         public override void OnDeactivated()
         {
             base.OnDeactivated();
-            CommandManager.OnUserDataChanged(EditOperation.Interrupt);
+            CommandManager.OnUserDataChanged(EditOperation.EndEditing);
         }
 
         /// <summary>Checks if any changes are pending to be stored.<br />
@@ -264,7 +264,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             }
             else
             {
-                logger.Log(LoggerLevel.Information, MSG_EndEditingAcceptingOrCanceliing);
+                logger.Log(LoggerLevel.Info, MSG_EndEditingAcceptingOrCanceliing);
                 return false;
             }
         }
@@ -279,11 +279,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             if (State == CommandState.Active && userData is EditOperation)
             {
                 EditOperation op = (EditOperation)userData;
-                if (op == EditOperation.StartEdition)
+                if (op == EditOperation.AcceptChanges)
                 {
                     AcceptEditing();
                 }
-                else if (op == EditOperation.CancelEdition)
+                else if (op == EditOperation.CancelChanges)
                 {
                     CancelChanges(true);
                 }
@@ -477,7 +477,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnVisualizationEndPaint(e);
             // Handles are drawn only on the selected visualization and only after the command has
             // been activated.
-            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Created)
+            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Idle)
             {
                 return;
             }
@@ -732,7 +732,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             // and, on accept, stored as it stands in that system.
             if (entity.Shape.SRID != Document.SRID)
             {
-                IGeoTrf projector = geoTrfFactory.CreateProjector(entity.Shape.SRID, Document.SRID, Mallas.Single);
+                IGeoTrf projector = geoTrfFactory.CreateProjector(entity.Shape.SRID, Document.SRID, Mallas.Malla2009);
                 entity.Shape.ChangeSRID(projector);
             }
             entityIsModified = false;

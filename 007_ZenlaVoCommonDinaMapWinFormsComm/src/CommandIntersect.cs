@@ -238,7 +238,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             {
                 // Only shapes that actually intersect the selected polygon are returned, using the
                 // current view transform.
-                IGeometryEntity[] array = geometrySelector.SearchGeometriesInPolygon(sourceLayer, base.Trf, shape, onlyIntersected: true);
+                IGeometryEntity[] array = geometrySelector.SearchGeometriesInPolygon(sourceLayer, base.Trf, shape, selectOverlapping: true);
                 if (array == null || array.Length == 0)
                 {
                     Util.ErrorMsg(MSG_NoOverlappingGeometries);
@@ -256,7 +256,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         {
                             // On a layer that cannot overlap, areas already covered by existing
                             // shapes are removed; a piece that is fully covered is dropped.
-                            geometryShape = geometryEdit.SubstractBrothers(destLayer, base.Trf, geometryShape);
+                            geometryShape = geometryEdit.SubstractBrothers(destLayer, base.Trf, geometryShape, 0);
                             if (geometryShape == null || geometryShape.IsEmpty)
                             {
                                 continue;

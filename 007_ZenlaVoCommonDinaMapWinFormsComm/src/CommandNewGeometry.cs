@@ -16,7 +16,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
     /// A capture command: the user digitises a shape, and OnEnded validates it and adds it to the
     /// active layer.
     /// </summary>
-    [Command(1850753007u, CommandType.Capture)]
+    [Command(1850753007u, CommandType.StackMany)]
     public class CommandNewGeometry : CommandDigitizeGeometry
     {
         private static string MSG_Description = "Crear nueva geometría: " + MSG_Description2;
@@ -55,7 +55,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             library = framework.GeometryLibrary;
             notification = framework.Notification;
             this.geometryEdit = geometryEdit;
-            base.CommandType = CommandType.Capture;
+            base.CommandType = CommandType.StackMany;
             base.EnabledWithVisualization = true;
             base.Description = MSG_Description;
         }
@@ -164,7 +164,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 
         protected virtual IGeometryShape SubstractBrothers(IGeometryShape shape)
         {
-            return geometryEdit.SubstractBrothers(Layer, base.Trf, shape);
+            return geometryEdit.SubstractBrothers(Layer, base.Trf, shape, 0);
         }
 
         protected virtual void TerminateCommand()

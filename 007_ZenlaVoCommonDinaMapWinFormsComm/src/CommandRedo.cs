@@ -51,11 +51,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                 EditOperation editOperation = (EditOperation)userData;
                 // Clear turns the command off directly; Redo asks the manager whether another step
                 // can still be redone.
-                if (editOperation == EditOperation.Clear)
+                if (editOperation == EditOperation.BeginEditing)
                 {
                     base.Enabled = false;
                 }
-                else if (editOperation == EditOperation.Redo)
+                else if (editOperation == EditOperation.EndEditing)
                 {
                     base.Enabled = CanEnable();
                 }

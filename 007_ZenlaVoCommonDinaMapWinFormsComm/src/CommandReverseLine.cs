@@ -51,7 +51,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             {
                 // Each part is reversed in place, so the entity's own shape changes before the
                 // edit is applied.
-                foreach (DoubleLine item in array.SelectMany((IGeometryEntity e) => (e.Shape.Type != GeometryType.DoubleLine) ? e.Shape.GetShapes() : new List<IGeometryShape> { e.Shape }).Cast<DoubleLine>())
+                foreach (DoubleLine item in array.SelectMany((IGeometryEntity e) => (e.Shape.Type != GeometryType.Line) ? e.Shape.GetShapes() : new List<IGeometryShape> { e.Shape }).Cast<DoubleLine>())
                 {
                     ((List<DoublePoint>)item).Reverse();
                 }

@@ -73,11 +73,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 
             switch (((EditOperation) userData))
             {
-                case EditOperation.Editing:
+                case EditOperation.BeginEditing:
                     // Saving is blocked for as long as an edit is in progress.
                     Enabled = false;
                     break;
-                case EditOperation.Saved:
+                case EditOperation.EndEditing:
                     Enabled = CanEnable();
                     break;
             }

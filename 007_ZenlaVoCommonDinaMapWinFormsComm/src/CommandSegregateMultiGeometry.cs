@@ -3,6 +3,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZenlaVo.Common.DinaMap.CommandSupport;
+using ZenlaVo.Common.DinaMap.DocumentModel;
+using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
 using ZenlaVo.Common.DinaMap.DocumentModel.EventArguments;
 using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.Preferences;
@@ -51,7 +53,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             undoRedoManager = framework.UndoRedoManager;
             notification = framework.Notification;
             this.geometryEdit = geometryEdit;
-            CommandType = CommandType.Edit;
+            CommandType = CommandType.Execute;
             EnabledWithVisualization = true;
             Description = MSG_Description;
         }

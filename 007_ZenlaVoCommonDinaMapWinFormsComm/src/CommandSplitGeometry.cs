@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using ZenlaVo.Common.DinaMap.CommandSupport;
+using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.DocumentModel.EventArguments;
 using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.ViewOperations;
@@ -51,7 +52,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             library = framework.GeometryLibrary;
             notification = framework.Notification;
             this.geometryEdit = geometryEdit;
-            CommandType = CommandType.Edit;
+            CommandType = CommandType.StackMany;
             EnabledWithVisualization = true;
             Description = MSG_Description;
         }
@@ -154,7 +155,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 
             // A point is rejected here. Lines, multilines and closed polygons are all accepted as
             // cutting geometries.
-            if (shape.Type != GeometryType.Polyline && shape.Type != GeometryType.MultiPolyline && shape.Type != GeometryType.Polygon)
+            if (shape.Type != GeometryType.Line && shape.Type != GeometryType.MultiLine && shape.Type != GeometryType.Polygon)
             {
                 Util.ErrorMsg(MSG_GeometryIncomplete);
                 return;
@@ -175,7 +176,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             {
                 // The entity's shape is reprojected into the SRID of the digitized shape before
                 // the split, so both geometries share one reference system.
-                e.Shape.ChangeSRID(geoTrfFactory.CreateProjector(e.Shape.SRID, shape.SRID, Mallas.ETRS89));
+                e.Shape.ChangeSRID(geoTrfFactory.CreateProjector(e.Shape.SRID, shape.SRID, Mallas.Malla2009));
                 var shapes = new NTS.GeometryLibrary(geoTrfFactory).PoligonizeGAreaWithAdditionalSegments(e.Shape, shape, e.Type);
                 // Attributes are copied to the new pieces only when the layer metadata asks for
                 // it. Otherwise the new entities are created with null attributes.

@@ -1,12 +1,14 @@
 #region
 
 using ZenlaVo.Common.DinaMap.CommandSupport;
+using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.DocumentModel.EventArguments;
 using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.ViewOperations;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.Types.Interfaces;
 
 #endregion
 
@@ -45,7 +47,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             library = framework.GeometryLibrary;
             notification = framework.Notification;
             this.geometryEdit = geometryEdit;
-            CommandType = CommandType.Edit;
+            CommandType = CommandType.StackMany;
             EnabledWithVisualization = true;
             Description = MSG_Description;
         }

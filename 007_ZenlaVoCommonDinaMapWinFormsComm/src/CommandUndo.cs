@@ -65,13 +65,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             if (!(userData is EditOperation)) return;
             var operation = (EditOperation) userData;
 
-            if (operation == EditOperation.Editing)
+            if (operation == EditOperation.BeginEditing)
             {
                 // Undo is blocked while an edit is in progress, so the active edit's state cannot
                 // be undone underneath it.
                 Enabled = false;
             }
-            else if (operation == EditOperation.Saved)
+            else if (operation == EditOperation.EndEditing)
             {
                 Enabled = CanEnable();
             }

@@ -1,7 +1,5 @@
 using System.Windows.Forms;
-using ZenlaVo.Common.DinaMap.Components;
 using ZenlaVo.Common.DinaMap.Interfaces;
-using ZenlaVo.Common.DinaMap.Types;
 using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
 using ZenlaVo.Common.Types;
 

@@ -1,6 +1,5 @@
 using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Interfaces;
-using ZenlaVo.Common.DinaMap.Types;
 using ZenlaVo.Common.Types;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document

@@ -80,7 +80,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
                 //Inicio de la carga del documento
                 string infoMessage = MSG_OpeningProject + " " + fileName;
                 notification.SendMessage(infoMessage);
-                framework.Logger.Log(LoggerLevel.LOG_INFO, infoMessage);
+                framework.Logger.Log(LoggerLevel.Info, infoMessage);
 
                 // Optional per-project view settings beside the project, e.g. "city.dmprj" becomes
                 // "city.dmprjx"; null when absent.

@@ -9,7 +9,6 @@ using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
-using ZenlaVo.Common.Types.WorkUnderPressureGuideLineSchema;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
 {

@@ -7,7 +7,6 @@ using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.DocumentModel.EventArguments;
 using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
 using ZenlaVo.Common.DinaMap.Interfaces;
-using ZenlaVo.Common.DinaMap.Viewer;
 using ZenlaVo.Common.DinaMap.WinForms.DrawingProperties;
 using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
 using ZenlaVo.Common.DinaMap.WinForms.Viewer;
@@ -15,7 +14,6 @@ using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
-using ZenlaVo.Common.Types.WorkUnderPressureGuideLineSchema;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.Preferences;
 
@@ -59,7 +57,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
 
             // Mouse-driven command: hovering picks a parent geometry, releasing the button creates
             // the item.
-            CommandType = CommandType.ViewWithMouse;
+            CommandType = CommandType.StackMany;
             EnabledWithVisualization = true;
             Description = MSG_Description;
         }
@@ -204,7 +202,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             // document SRID so the hit test matches the mouse point.
             if (rGeometries == null && vlayer != null && vlayer.IsVisibleInExtension())
             {
-                IGeometryCollection geometryCollection = rLayer.GetGeometriesContainedInBox(Trf.VectorBox, Trf.SRID);
+                IList<IGeometryEntity> geometryCollection = rLayer.GetGeometriesContainedInBox(Trf.VectorBox, Trf.SRID);
                 rGeometries = new List<IGeometryEntity>();
                 foreach (var item in geometryCollection)
                 {
@@ -241,18 +239,18 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             base.OnVisualizationEndPaint(e);
 
             // Draws only on the selected visualization and only while the command is active.
-            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Off) return;
+            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Idle) return;
 
             if (rGeometry != null)
             {
-                var viewerDrawing = new GeometryDrawing(e.Graphics, Trf, library, dataSourceManager, preferencesManager);
+                var viewerDrawing = new GeometryDrawing((Graphics)e.Graphics, Trf, library, dataSourceManager, preferencesManager);
                 using (var settings = new VisualVectorLayerSettingsUI())
                 {
                     // The hovered parent geometry is highlighted with a crimson fill and a wide
                     // white outline.
                     DrawingTool drawingProperties = settings;
                     drawingProperties.FillVisible = true;
-                    drawingProperties.FillStyle = BrushStyle.Solid;
+                    drawingProperties.FillStyle = BrushStyle.Sólido;
                     drawingProperties.SolidBrush.Color = Color.Crimson;
                     drawingProperties.LineVisible = true;
                     drawingProperties.LineColor = Color.White;

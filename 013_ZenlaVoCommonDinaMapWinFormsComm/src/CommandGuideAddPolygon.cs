@@ -7,7 +7,6 @@ using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
-using ZenlaVo.Common.Types.WorkUnderPressureGuideLineSchema;
 using ZenlaVo.Common.DinaMap.ViewOperations;
 using ZenlaVo.Common.DinaMap.Preferences;
 using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
@@ -51,9 +50,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             this.guideLayerManager = guideLayerManager;
             this.geometryEdit = geometryEdit;
 
-            // Edition type gives digitizing input: Backspace drops the last point, Enter or
+            // Stacked over the current tool while digitizing: Backspace drops the last point, Enter or
             // closing the area finishes.
-            CommandType = CommandType.Edition;
+            CommandType = CommandType.StackMany;
             EnabledWithVisualization = true;
             Description = MSG_Description;
             guideLayerManager.SelectedEntitiesChanged += new EventHandler(guideLayerManager_SelectedEntitiesChanged);

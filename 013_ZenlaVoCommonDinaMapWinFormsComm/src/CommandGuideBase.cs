@@ -1,7 +1,6 @@
 using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.DocumentModel;
-using ZenlaVo.Common.DinaMap.WorkUnderPressureDocument.DocumentModel;
 using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
 using ZenlaVo.Common.DinaMap.Preferences;
 

@@ -55,9 +55,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             this.guideLayerManager = guideLayerManager;
             this.geometryEdit = geometryEdit;
 
-            // DontClear means the guide selection remains after the command runs, and the
+            // Stacked over the current tool, so the guide selection remains after the command runs, and the
             // subtraction depends on that selection.
-            CommandType = ZenlaVo.Common.DinaMap.CommandSupport.CommandType.DontClear;
+            CommandType = ZenlaVo.Common.DinaMap.CommandSupport.CommandType.StackMany;
             EnabledWithVisualization = true;
             Description = MSG_Description;
 

@@ -7,7 +7,6 @@ using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Interfaces;
-using ZenlaVo.Common.Types.Knowledge;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.Preferences;
@@ -65,6 +64,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             this.form.ControlDataViewer.LineSelected += new Action<int>(ControlDataViewer_LineSelected);
             this.form.ControlDataViewer.LoadedData += new EventHandler(ControlDataViewer_LoadedData);
             framework.UndoRedoManager.EditStepCommited += new Action<UndoRedoManagerAction, EditStepChanges>(undoRedoManager_EditStepCommited);
+            document.GuideLayerChanged += document_GuideLayerChanged;
+            framework.DataSourceManager.QueryChanged += dataSourceManager_QueryChanged;
         }
 
         public IDataSourceViewer DataViewer
@@ -270,8 +271,58 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
         void undoRedoManager_EditStepCommited(UndoRedoManagerAction action, EditStepChanges changes)
         {
             // After each committed edit, the geometries are re-read by ID so the stored selection
-            // holds the edited shapes.
+            // holds the edited shapes, and the viewer lists the records as they are now.
             this.StoreSelectedEntities();
+            this.LoadData();
+        }
+
+        /// <summary>
+        /// A new guide layer, or a new configuration of its data source, gives the Query (and with
+        /// it the parent layer) and the records the viewer lists.
+        /// </summary>
+        void document_GuideLayerChanged(object sender, EventArgs e)
+        {
+            this.ClearSelection();
+            this.ReadQuery();
+            if (this.document.GuideLayer != null) this.form.Show();
+        }
+
+        void dataSourceManager_QueryChanged(string layerName)
+        {
+            var guideLayer = this.document.GuideLayer;
+            if (guideLayer != null && string.Equals(guideLayer.LayerName, layerName, StringComparison.CurrentCultureIgnoreCase))
+                this.ReadQuery();
+        }
+
+        private void ReadQuery()
+        {
+            var guideLayer = this.document.GuideLayer;
+            this.Query = guideLayer == null ? null : this.framework.DataSourceManager.GetQuery(guideLayer, true);
+            this.LoadData();
+        }
+
+        private void LoadData()
+        {
+            var guideLayer = this.document.GuideLayer;
+            if (guideLayer == null || this.query == null)
+            {
+                this.form.ConfigureLayer(null, null);
+                this.form.ClearData();
+                return;
+            }
+            var rows = new List<DataSourceRow>();
+            foreach (var entity in guideLayer.GetAllGeometries(this.document.SRID))
+            {
+                foreach (var row in this.query.GetValues(guideLayer.Metadata, entity))
+                {
+                    row.Entity = entity;
+                    row.ReadOnly = entity.ReadOnly;
+                    rows.Add(row);
+                }
+            }
+            this.form.ConfigureLayer(this.query, guideLayer);
+            this.form.SetData(rows);
+            this.form.SelectEntities(this.selectedEntities);
         }
 
         void ControlDataViewer_LoadedData(object sender, EventArgs e)
@@ -319,7 +370,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
                     if (entity.Shape.SRID != this.document.SRID)
                     {
                         entityBox = this.geoTrfFactory.CreateProjector(
-                            entity.Shape.SRID, this.document.SRID, Mallas.Datum2009).Trf(entityBox);
+                            entity.Shape.SRID, this.document.SRID, Mallas.Malla2009).Trf(entityBox);
                     }
                     selectionBox = DoubleBox.Union(selectionBox, entityBox);
                 }

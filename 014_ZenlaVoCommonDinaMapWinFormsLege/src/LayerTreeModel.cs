@@ -59,11 +59,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend {
 
             // Tables and data sources have no document group of their own, so synthetic groups
             // carry the element type that GetChildren tests for.
-            var tables = new VisualGroup(visualization, MSG_Tables, false, false) { ElementType = VisualElement.VisualType.TablesGroup };
+            var tables = new VisualGroup(visualization, MSG_Tables, false, false) { ElementType = VisualElement.NodeTables };
             this.tables = tables;
             nodeTables = new LayerTreeNode(this.tables);
 
-            var dataSourcesGroup = new VisualGroup(visualization, MSG_DataSources, false, false) { ElementType = VisualElement.VisualType.DataSources };
+            var dataSourcesGroup = new VisualGroup(visualization, MSG_DataSources, false, false) { ElementType = VisualElement.NodeDataSources };
             this.dataSourcesGroup = dataSourcesGroup;
             nodeDataSources = new LayerTreeNode(this.dataSourcesGroup);
         }
@@ -76,7 +76,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend {
             else {
                 LayerTreeNode node = (LayerTreeNode)treePath.LastNode;
                 var element = node.Element;
-                if (element.ElementType == VisualElement.VisualType.Visualization) {
+                if (element.ElementType == VisualElement.NodeVisualization) {
                     yield return nodeVectorLayers;
 
                     yield return nodeRasterLayers;
@@ -107,7 +107,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend {
                     }
                     yield break;
                 }
-                if (element.ElementType == VisualElement.VisualType.TablesGroup) {
+                if (element.ElementType == VisualElement.NodeTables) {
                     using (var e = visualization.Document.TableLayers.GetEnumerator()) {
                         while (e.MoveNext()) {
                             var item = e.Current;
@@ -118,7 +118,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend {
                     yield break;
                 }
 
-                if (element.ElementType == VisualElement.VisualType.DataSources) {
+                if (element.ElementType == VisualElement.NodeDataSources) {
                     using (var e = dataSources.GetEnumerator()) {
                         while (e.MoveNext()) {
                             var visualDataSource = e.Current;

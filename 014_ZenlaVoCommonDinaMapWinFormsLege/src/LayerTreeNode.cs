@@ -290,10 +290,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend
             {
                 // Raster and vector element types, and groups, get no icon; these checks run
                 // before the type tests below.
-                if(Element.ElementType == VisualElementType.Raster)
+                if(Element.ElementType == VisualElement.NodeRasterLayers)
                     return null;
 
-                if (Element.ElementType == VisualElementType.Vector)
+                if (Element.ElementType == VisualElement.NodeVectorLayers)
                     return null;
 
                 if (Element is VisualGroup)

@@ -53,7 +53,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
             dataSourceManager = framework.DataSourceManager;
             preferencesManager = framework.PreferencesManager;
             library = framework.GeometryLibrary;
-            CommandType = CommandType.OneAction;
+            CommandType = CommandType.Execute;
             EnabledWithVisualization = true;
         }
 
@@ -193,16 +193,16 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
             base.OnVisualizationEndPaint(e);
             // Draws only on the selected visualization and while the command is active, so other
             // views and an idle command stay unmarked.
-            if (e.Visualization != Document.SelectedVisualization || State == CommandState.None)
+            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Idle)
                 return;
             if (rGeometry == null)
                 return;
             // Dibujo de la geometría completa. Ajustes fijos.
-            GeometryDrawing drawing = new GeometryDrawing(e.Graphics, Trf, library, dataSourceManager, preferencesManager);
+            GeometryDrawing drawing = new GeometryDrawing((Graphics)e.Graphics, Trf, library, dataSourceManager, preferencesManager);
             using (VisualVectorLayerSettingsUI drawingSettingsUI = new VisualVectorLayerSettingsUI())
             {
                 drawingSettingsUI.FillVisible = true;
-                drawingSettingsUI.FillStyle = BrushStyle.Solid;
+                drawingSettingsUI.FillStyle = BrushStyle.Sólido;
                 drawingSettingsUI.SolidBrush.Color = Color.Crimson;
                 drawingSettingsUI.LineVisible = true;
                 drawingSettingsUI.LineColor = Color.White;

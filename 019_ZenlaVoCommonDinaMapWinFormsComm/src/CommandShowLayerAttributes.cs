@@ -71,7 +71,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
             settings.LineColor = Color.Red;
             settings.LineWidth = 2;
             settings.FillVisible = true;
-            settings.FillStyle = BrushStyle.Solid;
+            settings.FillStyle = BrushStyle.Sólido;
             settings.SolidBrush.Color = Color.Green;
             settings.SolidBrush.Opacity = 30;
             drawingSettingsUI = settings;
@@ -113,7 +113,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
                 EndPaintRequired = false;
                 return;
             }
-            var drawing = new GeometryDrawing(e.Graphics, e.Visualization.Trf, framework.GeometryLibrary, dataSourceManager, framework.PreferencesManager);
+            var drawing = new GeometryDrawing((Graphics)e.Graphics, e.Visualization.Trf, framework.GeometryLibrary, dataSourceManager, framework.PreferencesManager);
             drawing.DrawGeometries(layer, geometries, drawingSettingsUI);
         }
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.DocumentModel;
-using ZenlaVo.Common.DinaMap.Enums;
 using ZenlaVo.Common.DinaMap.Interfaces;
-using ZenlaVo.Common.DinaMap.Interfaces.CommandSupport;
 using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources;
 using ZenlaVo.Common.Types;
@@ -99,19 +97,19 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
         {
             if (tableLayer == null)
                 return;
-            if(action == UndoRedoManagerAction.Restore)
+            if(action == UndoRedoManagerAction.ClearAll)
             {
                 // Case: query data, close, open -> data needs to be re-read
                 SetCurrentQuery();
                 return;
             }
-            if (action == UndoRedoManagerAction.Edit || action == UndoRedoManagerAction.Undo)
+            if (action == UndoRedoManagerAction.Commit || action == UndoRedoManagerAction.Undo)
             {
                 // refresh grid 
                 if (null == changes)
                     return;
                 GeometryEditOperations operations = changes.GetOperations(tableLayer.Metadata);
-                if (null == operations || operations.Changes == GeometryChange.None)
+                if (null == operations || operations.Changes == 0)
                 {
                     return;
                 }

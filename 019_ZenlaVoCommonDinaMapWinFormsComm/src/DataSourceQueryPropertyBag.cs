@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using ZenlaVo.Common.ComponentModel;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;

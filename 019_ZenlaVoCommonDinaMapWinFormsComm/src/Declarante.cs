@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using ZenlaVo.Common.ComponentModel;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.Interfaces;
-using ZenlaVo.Common.DinaMap.Mapping;
-using ZenlaVo.Common.DinaMap.WinForms.Commands.Map;
-using ZenlaVo.Common.OSAbstract;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;

@@ -176,7 +176,9 @@ namespace ZenlaVo.Common.Types
         }
 
         /// <summary>
-        /// Tipo por su nombre, buscándolo también en los ensamblados cargados; null si no existe
+        /// Tipo por su nombre, buscándolo también en los ensamblados cargados; null si no existe.
+        /// Los tipos de System valen también por su nombre corto ("String", "Int32"), que es como
+        /// los guardan las columnas de los orígenes de datos.
         /// </summary>
         public static Type GetType(string typeName)
         {
@@ -189,7 +191,7 @@ namespace ZenlaVo.Common.Types
                 if (type != null)
                     return type;
             }
-            return null;
+            return Type.GetType("System." + typeName, false);
         }
 
         /// <summary>

@@ -256,7 +256,7 @@ namespace ZenlaVo.Common.SqlSpatial {
         }
 
         private static bool HasPerimeter(IGeometryShape geometry) {
-            return geometry.Type != GeometryType.Point && geometry.Type != GeometryType.MultiPoint && geometry.Type != GeometryType.Line && !geometry.IsEmpty;
+            return geometry.Type != GeometryType.Point && geometry.Type != GeometryType.MultiPoint && geometry.Type != GeometryType.None && !geometry.IsEmpty;
         }
 
         /// <summary>

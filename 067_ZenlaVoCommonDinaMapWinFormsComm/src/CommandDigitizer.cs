@@ -159,13 +159,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			}
 			switch (operation)
 			{
-				case EditOperation.Undo:
+				case EditOperation.UndoChanges:
 					Undo();				
 					break;
-				case EditOperation.Accept:
+				case EditOperation.AcceptChanges:
 					Accept();
 					break;
-				case EditOperation.Unselect:
+				case EditOperation.CancelChanges:
 					// Unselect only repaints; the digitized points are kept.
 					OnDeactivated();
 					break;
@@ -355,7 +355,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
         public override void OnVisualizationExtensionChanged(VisualizationExtensionChangeEventArgs e)
 		{
 			base.OnVisualizationExtensionChanged(e);
-			if (this.State != CommandState.Inactive)
+			if (this.State != CommandState.Idle)
 			{
 				Paint();
 			}
@@ -366,7 +366,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
             base.OnVisualizationEndPaint(e);
 			// Only the selected visualization is drawn on, and only while the command is not
 			// inactive.
-			if (e.Visualization != Document.SelectedVisualization || State == CommandState.Inactive)
+			if (e.Visualization != Document.SelectedVisualization || State == CommandState.Idle)
 			{
 				return;
 			}

@@ -14,7 +14,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
         public CommandDisplayPosition(IFramework framework) 
             : base(framework)
         {
-            CommandType = CommandType.Unspecified;
+            CommandType = CommandType.Observer;
             EnabledWithVisualization = true;
         }
 

@@ -1,7 +1,6 @@
 using System;
 using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
-using ZenlaVo.Common.DinaMap.WinForms.CommandSupport.CommandView;
 using ZenlaVo.Common.Types;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View

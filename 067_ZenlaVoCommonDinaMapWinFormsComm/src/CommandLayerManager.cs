@@ -9,7 +9,6 @@ using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Geometry.CoordinateTransformations;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View

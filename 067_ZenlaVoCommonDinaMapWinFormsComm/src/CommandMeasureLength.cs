@@ -1,10 +1,9 @@
 using System.Drawing;
 
+using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Interfaces;
-using ZenlaVo.Common.DinaMap.WinForms.Tools;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Geometry.CoordinateTransformations;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 {
@@ -25,7 +24,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			: base(framework)
 		{
 			library = framework.GeometryLibrary;
-			CommandType = CommandSupport.CommandType.ToolPersistent;
+			CommandType = CommandType.StackOne;
 			EnabledWithVisualization = true;
 			Closed = false;
 			LineColor = Color.Red;

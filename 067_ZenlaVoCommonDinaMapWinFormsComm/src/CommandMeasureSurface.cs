@@ -1,10 +1,9 @@
 using System.Drawing;
 
+using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Interfaces;
-using ZenlaVo.Common.DinaMap.WinForms.Tools;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Geometry.CoordinateTransformations;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 {
@@ -27,7 +26,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		{
 			library = framework.GeometryLibrary;
 
-			CommandType = CommandSupport.CommandType.ToolOneShot;
+			CommandType = CommandType.StackMany;
 			EnabledWithVisualization = true;
 			Closed = true;
 			LineColor = Color.DarkBlue;

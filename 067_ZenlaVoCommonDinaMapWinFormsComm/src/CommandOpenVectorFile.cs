@@ -6,15 +6,10 @@ using System.IO;
 
 using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.DocumentModel;
-using ZenlaVo.Common.DinaMap.Imaging;
 using ZenlaVo.Common.DinaMap.Interfaces;
-using ZenlaVo.Common.DinaMap.Imaging.Drawers;
 using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
-using ZenlaVo.Common.DinaMap.Resources;
-using ZenlaVo.Common.DinaMap.Styles;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Geometry.CoordinateTransformations;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Vector.DDM;
@@ -385,7 +380,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 					}
 					// Select is lazy, so each layer is created as it is logged.
 					foreach(VectorLayer layer in layersToOpen.Select(s => Document.CreateVectorLayer(provider, s, string.Empty, string.Empty, true)))
-                        logger.Log(LoggerLevel.CommandInformation, MSG_OpenedVectorLayer + " " + layer);
+                        logger.Log(LoggerLevel.Info, MSG_OpenedVectorLayer + " " + layer);
 				}
 				finally
 				{

@@ -1,12 +1,9 @@
 using System.Windows.Forms;
 
-using ZenlaVo.Common.DinaMap.Drawers;
+using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
-using ZenlaVo.Common.DinaMap.WinForms.Tools;
 using ZenlaVo.Common.Types.Geometry;
-using ZenlaVo.Common.Types.Geometry.CoordinateTransformations;
-using ZenlaVo.Common.DinaMap.WinForms.Controls;
 using ZenlaVo.Common.DinaMap.ViewOperations;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
@@ -26,7 +23,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		public CommandPan(IFramework framework)
 			: base(framework)
 		{
-			CommandType = CommandSupport.CommandType.ToolPersistent;
+			CommandType = CommandType.StackOne;
 			EnabledWithVisualization = true;
 		}
 

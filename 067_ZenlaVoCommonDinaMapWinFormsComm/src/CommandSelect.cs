@@ -20,7 +20,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
             : base(framework)
         {
             GeometrySelector = geometrySelector;
-            CommandType = CommandType.GeometricEdition;
+            CommandType = CommandType.StackOne;
             EnabledWithVisualization = true;
         }
 
@@ -120,9 +120,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
             // Alt+Ctrl also removes; Alt alone keeps the New or Add choice and only changes how
             // the point is matched below.
             SelectionOperation selectionOperation =
-                Control.ModifierKeys == Keys.Shift ? SelectionOperation.Add :
-                (Control.ModifierKeys == Keys.Control || Control.ModifierKeys == (Keys.Alt|Keys.Control)) ? SelectionOperation.Remove :
-                SelectionOperation.New;
+                Control.ModifierKeys == Keys.Shift ? SelectionOperation.AddToSelection :
+                (Control.ModifierKeys == Keys.Control || Control.ModifierKeys == (Keys.Alt|Keys.Control)) ? SelectionOperation.Invert :
+                SelectionOperation.Replace;
 
             if (reversibleFrame != null)
             {

@@ -29,7 +29,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		{
 		    this.geometrySelector = geometrySelector;
 		    this.geometryEdit = geometryEdit;
-		    CommandType = CommandType.GeometricEdition;
+		    CommandType = CommandType.StackOne;
 			EnabledWithVisualization = true;
 
 			// A closed outline, so the freehand shape is read as an area.
@@ -64,9 +64,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			// The modifier must match exactly: Shift adds, Ctrl removes, any other mix (Shift+Ctrl
 			// too) makes a new selection.
 			SelectionOperation selectionOperation =
-				Control.ModifierKeys == Keys.Shift ? SelectionOperation.Add :
-				Control.ModifierKeys == Keys.Control ? SelectionOperation.Remove :
-				SelectionOperation.New;
+				Control.ModifierKeys == Keys.Shift ? SelectionOperation.AddToSelection :
+				Control.ModifierKeys == Keys.Control ? SelectionOperation.Invert :
+				SelectionOperation.Replace;
 			
 			geometrySelector.Select(Document.SelectedVisualization, selectionOperation, polygon, true);
 

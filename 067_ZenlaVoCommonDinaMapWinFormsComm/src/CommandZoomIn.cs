@@ -19,7 +19,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		public CommandZoomIn(IFramework framework)
 			: base(framework)
 		{
-			CommandType = CommandType.GeometricEdition;
+			CommandType = CommandType.StackOne;
 			EnabledWithVisualization = true;
 		}
 

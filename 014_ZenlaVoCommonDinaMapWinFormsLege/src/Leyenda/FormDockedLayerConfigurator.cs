@@ -18,23 +18,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
     /// Docked panel that hosts the layer tree and exposes it through ILayerConfigurator by
     /// forwarding visibility and Show to the form itself.
     /// </summary>
-    public class FormDockedLayerConfigurator : DockedForm, ILayerConfigurator
+    /// <remarks>The ILayerConfigurator members are in FormDockedLayerConfigurator.2.cs.</remarks>
+    public partial class FormDockedLayerConfigurator : DockedForm, ILayerConfigurator
     {
         public LayerConfiguratorPresenter LayerConfigurator { get; private set; }
-        bool ILayerConfigurator.Visible => Visible;
 
-        /// <summary>
-        /// Handlers subscribe straight to the form's VisibleChanged, so removal needs the same
-        /// delegate instance that was added.
-        /// </summary>
-        event EventHandler ILayerConfigurator.VisibleChanged
-        {
-            add { base.VisibleChanged += value; }
-            remove { base.VisibleChanged -= value; }
-        }
-        void ILayerConfigurator.Show()
-        { base.Show(); }
-        
         public FormDockedLayerConfigurator(
             ZenlaVo.Common.DinaMap.DocumentModel.Document document,
             CommandNewVectorLayer commandNewVectorLayer,

@@ -15,6 +15,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
     using ZenlaVo.Common.Types.Geometry;
     using ZenlaVo.Common.Types.Providers;
     using ZenlaVo.Common.Vector.StdLocalGPXSource;
+    using AutoWaitCursor = Bratetia.AutoWaitCursor;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

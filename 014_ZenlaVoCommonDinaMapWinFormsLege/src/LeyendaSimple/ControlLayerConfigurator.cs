@@ -110,7 +110,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
 
 		readonly System.Drawing.Font fontVisualizacion;
 		readonly System.Drawing.Font fontRootGroups;
-		readonly ContextMenuHelper contextMenu;
+		protected readonly ContextMenuHelper contextMenu;
 
 		#endregion
 
@@ -143,8 +143,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
 			this.treeView.NodeMouseClick += new System.EventHandler<Aga.Controls.Tree.TreeNodeAdvMouseEventArgs>(this.treeView_NodeMouseClick);
 			this.treeView.ShowNodeToolTips = true;
 
-			this.nodeControlIcon.IsVisibleValueNeeded += new System.EventHandler<Aga.Controls.Tree.NodeControls.NodeControlValueEventArgs>(this.nodeControlIcon_IsVisibleValueNeeded);
-			this.nodeControlVisible.IsVisibleValueNeeded += new System.EventHandler<Aga.Controls.Tree.NodeControls.NodeControlValueEventArgs>(this.nodeControlVisible_IsVisibleValueNeeded);
+			this.nodeControlIcon.IsVisibleValueNeeded += new System.EventHandler<Aga.Controls.Tree.NodeControls.NodeControlValueEventArgs>(nodeControlIcon_IsVisibleValueNeeded);
+			this.nodeControlVisible.IsVisibleValueNeeded += new System.EventHandler<Aga.Controls.Tree.NodeControls.NodeControlValueEventArgs>(nodeControlVisible_IsVisibleValueNeeded);
 			this.nodeControlTextBox.DrawText += new System.EventHandler<Aga.Controls.Tree.NodeControls.DrawEventArgs>(this.nodeControlTextBox_DrawText);
 			this.nodeControlTextBox.ToolTipProvider = this;
 			this.nodeControlTextBox.VerticalAlign = VerticalAlignment.Center;
@@ -185,7 +185,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
 			}
 		}
 
-		private void CreateMenu(VisualElement element)
+		protected virtual void CreateMenu(VisualElement element)
 		{
 			// The menu is rebuilt from nothing on every right click, for the clicked element only.
 			this.contextMenu.Clear();
@@ -307,12 +307,12 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
 			}
 		}
 
-		private void MenuItem(string text, Image image, EventHandler handler)
+		protected void MenuItem(string text, Image image, EventHandler handler)
 		{
 			this.contextMenu.AddItem(text, image, handler);
 		}
 
-		private void MenuItem(ToolStripMenuItem submenu, string text, Image image, EventHandler handler)
+		protected void MenuItem(ToolStripMenuItem submenu, string text, Image image, EventHandler handler)
 		{
 			this.contextMenu.AddItem(submenu, text, image, handler);
 		}
@@ -467,7 +467,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
 			this.ExportSelectionToCroquisWKT(this, e);
 		}
 
-		void OnLayerRemoved(object sender, EventArgs e)
+		protected void OnLayerRemoved(object sender, EventArgs e)
 		{
 			this.LayerRemoved(this, e);
 		}

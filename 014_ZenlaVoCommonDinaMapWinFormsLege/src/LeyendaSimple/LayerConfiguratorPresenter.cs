@@ -14,14 +14,10 @@ using ZenlaVo.Common.DinaMap.WinForms.Commands.Document;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Providers;
-using ZenlaVo.Common.Types.Utils;
-using ZenlaVo.Common.Vector.StdLocalGPXSource.WinForms.Providers;
 using ZenlaVo.Common.DinaMap.Commands;
 using ZenlaVo.Common.DinaMap.Data;
 
 using Action = System.Action;
-using ZenlaVo.Common.Types.Coordinates;
-using ZenlaVo.Common.Types.Projections;
 using IFramework = ZenlaVo.Common.DinaMap.Interfaces.IFramework;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple

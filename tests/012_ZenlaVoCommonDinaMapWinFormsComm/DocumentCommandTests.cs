@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Linq;
+using ZenlaVo.Common.DinaMap.Interfaces;
+using ZenlaVo.Common.DinaMap.WinForms.Commands.Document;
+using ZenlaVo.Common.Types.Geometry;
+using Xunit;
+
+namespace Tests.Commands
+{
+    public class DocumentCommandTests
+    {
+        [Fact]
+        public void ADocumentConfigurationSavedAsAFileIsLoadedBack()
+        {
+            string project = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N") + ".dmprj");
+            try
+            {
+                using (var f = new CommandFixture())
+                {
+                    f.Viewer.Framework.XmlSigning = new DefaultXmlSigning();
+                    var saveAs = f.Command<CommandSaveDocumentConfigAs>();
+                    f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                    f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50)).Visualization.Name = "Norte";
+
+                    CommandFixture.AnswerFileDialog(project);
+                    f.Run(saveAs);
+                    Assert.True(File.Exists(project));
+                }
+                using (var f = new CommandFixture())
+                {
+                    f.Viewer.Framework.XmlSigning = new DefaultXmlSigning();
+                    var load = f.Command<CommandLoadDocumentConfig>();
+                    // The blank document a program starts with: nothing to ask about saving.
+                    f.Map.Document.Modified = false;
+
+                    CommandFixture.AnswerFileDialog(project);
+                    f.Run(load);
+
+                    Assert.Equal(project, f.Map.Document.ProjectFileName);
+                    Assert.Equal("Parcelas", f.Map.Document.VectorLayers.Single().LayerName);
+                    Assert.Equal("Norte", f.Map.Document.Visualizations.Single().Name);
+                }
+            }
+            finally
+            {
+                File.Delete(project);
+            }
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using System.Linq;
+using Tests.DinaMap;
+using ZenlaVo.Common.DinaMap.WinForms.Commands.View;
+using ZenlaVo.Common.Types.Geometry;
+using Xunit;
+
+namespace Tests.Commands
+{
+    public class ViewCommandTests
+    {
+        /// <summary>The length tool with the tip it draws beside the cursor made readable.</summary>
+        public class MeasureLength : CommandMeasureLength
+        {
+            public MeasureLength(ZenlaVo.Common.DinaMap.Interfaces.IFramework framework) : base(framework) { }
+            public string Tip { get { return CursorTip; } }
+        }
+
+        [Fact]
+        public void ZoomInOutToTheSelectionAndToTheFullExtent()
+        {
+            using (var f = new CommandFixture())
+            {
+                var zoomIn = f.Command<CommandZoomIn>();
+                var zoomOut = f.Command<CommandZoomOut>();
+                var toSelection = f.Command<CommandZoomToSelection>();
+                var fullExtent = f.Command<CommandZoomToFullExtension>();
+                var layer = f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0), new DoublePoint(200, 100));
+                f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50));
+                f.Map.Document.SelectedVectorLayer = layer;
+                var trf = f.Map.Document.SelectedVisualization.Trf;
+                double width = trf.VectorBox.Width;
+
+                f.Run(zoomIn);
+                f.Click(40, 20);
+                Assert.Equal(width / 2, trf.VectorBox.Width, 6);
+                Assert.True(trf.VectorBox.Contains(new DoublePoint(40, 20)));
+
+                f.Run(zoomOut);
+                f.Click(40, 20);
+                Assert.Equal(width, trf.VectorBox.Width, 6);
+
+                layer.Selection.AddRange(layer.GetAllGeometries(MapFixture.Srid).Where(e => e.Shape.Box.XMin == 200).ToList(), true);
+                f.Run(toSelection);
+                Assert.True(trf.VectorBox.Contains(new DoubleBox(200, 100, 210, 110)));
+                Assert.False(trf.VectorBox.Contains(new DoublePoint(5, 5)));
+
+                f.Run(fullExtent);
+                Assert.True(trf.VectorBox.Contains(new DoubleBox(0, 0, 210, 110)));
+                Assert.True(trf.VectorBox.Width < 2 * 210);
+            }
+        }
+
+        [Fact]
+        public void TheLengthToolMeasuresTheDigitizedLine()
+        {
+            using (var f = new CommandFixture())
+            {
+                var measure = f.Command<MeasureLength>();
+                f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50));
+                var trf = f.Map.Document.SelectedVisualization.Trf;
+
+                f.Run(measure);
+                f.Click(0, 0);
+                f.Click(30, 40);
+                f.Click(30, 40);
+
+                // The clicked pixels' map points, measured by the geometry library.
+                var line = new DoubleLine(MapFixture.Srid, new[] { new DoublePoint(0, 0), new DoublePoint(30, 40) }
+                    .Select(p => trf.ViewerToVector(trf.VectorToViewer(p, MapFixture.Srid))));
+                double length = f.Map.Resolve<IGeometryLibrary>().Perimeter(line);
+                Assert.InRange(length, 49, 51);
+                Assert.Equal(length.ToString("N2") + " m", measure.Tip);
+            }
+        }
+    }
+}
