@@ -121,7 +121,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
                 List<string> layers = new List<string>();
                 foreach (TableInfo tableInfo in TableInfos)
                 {
-                    if (tableInfo.EntityType != GeometryType.Undefined)
+                    if (tableInfo.EntityType != GeometryType.None)
                     {
                         layers.Add(tableInfo.TableName);
                     }
@@ -159,7 +159,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
             {
                 return metadata.EntityType;
             }
-            return GeometryType.Undefined;
+            return GeometryType.None;
         }
 
         public LayerMetadata GetMetadata(string layerName)
@@ -501,19 +501,19 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
                         int srid = Convert.ToInt32(row["srid"]);
                         string typeName = Convert.ToString(row["type"]).ToUpper();
 
-                        // Type names outside this list stay Undefined, so that table is hidden
+                        // Type names outside this list stay None, so that table is hidden
                         // from Layers.
-                        GeometryType entityType = GeometryType.Undefined;
+                        GeometryType entityType = GeometryType.None;
                         if (typeName == "MULTIPOLYGON")
                             entityType = GeometryType.MultiPolygon;
                         else if (typeName == "MULTILINESTRING")
-                            entityType = GeometryType.MultiLineString;
+                            entityType = GeometryType.MultiLine;
                         else if (typeName == "MULTIPOINT")
                             entityType = GeometryType.MultiPoint;
                         else if (typeName == "POLYGON")
                             entityType = GeometryType.Polygon;
                         else if (typeName == "LINESTRING")
-                            entityType = GeometryType.LineString;
+                            entityType = GeometryType.Line;
                         else if (typeName == "POINT")
                             entityType = GeometryType.Point;
 
@@ -575,7 +575,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
                             tableInfo = new TableInfo
                             {
                                 TableName = layerInternalName,
-                                EntityType = GeometryType.Undefined
+                                EntityType = GeometryType.None
                             };
                             tableInfos.Add(layerInternalName, tableInfo);
                         }
@@ -625,7 +625,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
                         // Temporality is decided from the attribute names. AddDateCondition
                         // depends on this flag.
                         metadata.SupportsTemporality = Temporality.SupportsTemporality(metadata);
-                        if (metadata.EntityType == GeometryType.Undefined)
+                        if (metadata.EntityType == GeometryType.None)
                             metadata.Browsable = false;
                     }
                 }
@@ -697,7 +697,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
             }
             metadata.AttributeInfos = attributeinfos.ToArray();
             metadata.SupportsTemporality = Temporality.SupportsTemporality(metadata);
-            if (metadata.EntityType == GeometryType.Undefined)
+            if (metadata.EntityType == GeometryType.None)
                 metadata.Browsable = false;
             // The indexer adds or replaces. Reading the same query twice is allowed, unlike
             // ReadLayers.
@@ -806,6 +806,76 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
             return new string[0];
         }
 
+        public void SaveAs(string layerName, string fileName, IList<IGeometryEntity> entities)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Deletes the rows matching every criterion; a collection value matches any of its items.
+        /// </summary>
+        public void Delete(string layerName, IDictionary<string, object> criteria)
+        {
+            TableInfo tableInfo = GetTableInfo(layerName);
+            var parameters = new Dapper.DynamicParameters();
+            string where = string.Empty;
+            int count = 0;
+            foreach (KeyValuePair<string, object> item in criteria)
+            {
+                var values = item.Value as System.Collections.IEnumerable;
+                if (values == null || item.Value is string) values = new[] { item.Value };
+                var names = new List<string>();
+                foreach (object value in values)
+                {
+                    string param = "p" + count++;
+                    parameters.Add(param, value);
+                    names.Add(Database.QualifyParam(param));
+                }
+                if (where != string.Empty) where += " AND ";
+                where += Database.QualifyColumn(item.Key) + " IN (" + string.Join(",", names) + ")";
+            }
+            string sql = "DELETE FROM " + Database.QualifyTable(tableInfo.TableName);
+            if (where != string.Empty) sql += " WHERE " + where;
+            using (var con = Database.OpenConnection())
+            {
+                using (con.BeginTransaction())
+                {
+                    try
+                    {
+                        con.Execute(sql, parameters);
+                        con.CommitTransaction();
+                    }
+                    catch
+                    {
+                        con.RollbackTransaction();
+                        throw;
+                    }
+                }
+            }
+        }
+
+        public void Insert(string layerName, IEnumerable<IGeometryEntity> entities)
+        {
+            TableInfo tableInfo = GetTableInfo(layerName);
+            using (var con = Database.OpenConnection())
+            {
+                using (con.BeginTransaction())
+                {
+                    try
+                    {
+                        using (DataTable dataTable = con.GetSchemaTable(tableInfo.TableName))
+                            AddEntities(con, tableInfo, dataTable, new List<IGeometryEntity>(entities));
+                        con.CommitTransaction();
+                    }
+                    catch
+                    {
+                        con.RollbackTransaction();
+                        throw;
+                    }
+                }
+            }
+        }
+
         public bool LayerModified(string layerName)
         {
             var tableInfo = GetTableInfo(layerName);
@@ -830,7 +900,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
             if (srid != tableInfo.SRID)
             {
                 // Nad27_Unknown is always passed as the grid, whatever the SRIDs are.
-                extension = geoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Nad27_Unknown).Trf(extension);
+                extension = geoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Malla2009).Trf(extension);
             }
 
             // Invariant culture keeps "." as the decimal mark. A comma would break the WKT.
@@ -1332,7 +1402,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
                     sb.Append(", ");
                 sb.Append(Database.QualifyColumn(metaAttributeInfo.Name));
             }
-            if (tableInfo.EntityType != GeometryType.Undefined
+            if (tableInfo.EntityType != GeometryType.None
                 && !string.IsNullOrEmpty(tableInfo.GeomColumn))
             {
                 if (sb.Length > 0)

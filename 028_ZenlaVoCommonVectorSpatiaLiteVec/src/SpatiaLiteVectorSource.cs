@@ -97,7 +97,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
         {
             get
             {
-                return tableInfos.Values.Where(tableInfo => tableInfo.EntityType != GeometryType.Unknown).Select(tableInfo => tableInfo.TableName).ToArray();
+                return tableInfos.Values.Where(tableInfo => tableInfo.EntityType != GeometryType.None).Select(tableInfo => tableInfo.TableName).ToArray();
             }
         }
 
@@ -113,7 +113,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             if (tableInfos.TryGetValue(layerName, out tableInfo))
                 return tableInfo.EntityType;
             LayerMetadata metadata;
-            return !queryMetadatas.TryGetValue(layerName, out metadata) ? GeometryType.Unknown : metadata.EntityType;
+            return !queryMetadatas.TryGetValue(layerName, out metadata) ? GeometryType.None : metadata.EntityType;
         }
         public LayerMetadata GetMetadata(string layerName)
         {
@@ -195,6 +195,64 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             return ok;
         }
         public void SaveAs(string layerName, string fileName, IList<IGeometryEntity> entities) { }
+        public string[] GetFiles(string layerName) { return new string[0]; }
+
+        /// <summary>
+        /// Deletes the rows matching every criterion; a collection value matches any of its items.
+        /// </summary>
+        public void Delete(string layerName, IDictionary<string, object> criteria)
+        {
+            TableInfo tableInfo = GetTableInfo(layerName);
+            var parameters = new Dapper.DynamicParameters();
+            string where = string.Empty;
+            int count = 0;
+            foreach (KeyValuePair<string, object> item in criteria)
+            {
+                var values = item.Value as System.Collections.IEnumerable;
+                if (values == null || item.Value is string) values = new[] { item.Value };
+                var names = new List<string>();
+                foreach (object value in values)
+                {
+                    string param = "p" + count++;
+                    parameters.Add(param, value);
+                    names.Add(Database.QualifyParam(param));
+                }
+                if (where != string.Empty) where += " AND ";
+                where += Database.QualifyColumn(item.Key) + " IN (" + string.Join(",", names) + ")";
+            }
+            string sql = "DELETE FROM " + Database.QualifyTable(tableInfo.TableName);
+            if (where != string.Empty) sql += " WHERE " + where;
+            using (ISqlConnection con = Database.OpenConnection())
+            using (con.BeginTransaction())
+                try
+                {
+                    con.Execute(sql, parameters);
+                    con.CommitTransaction();
+                }
+                catch
+                {
+                    con.RollbackTransaction();
+                    throw;
+                }
+        }
+
+        public void Insert(string layerName, IEnumerable<IGeometryEntity> entities)
+        {
+            TableInfo tableInfo = GetTableInfo(layerName);
+            using (ISqlConnection con = Database.OpenConnection())
+            using (con.BeginTransaction())
+                try
+                {
+                    using (DataTable table = con.GetSchemaTable(tableInfo.TableName))
+                        AddEntities(con, tableInfo, table, entities.ToList());
+                    con.CommitTransaction();
+                }
+                catch
+                {
+                    con.RollbackTransaction();
+                    throw;
+                }
+        }
         public bool LayerModified(string layerName)
         {
             TableInfo tableInfo = GetTableInfo(layerName);
@@ -212,7 +270,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             }
             TableInfo tableInfo = GetTableInfo(layerName);
             if (srid != tableInfo.SRID)
-                extension = geoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.ETRS89).Trf(extension);
+                extension = geoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Malla2009).Trf(extension);
 
             // Invariant formatting keeps the decimal point as "." when these values are
             // concatenated into SQL. A comma culture would otherwise break the statement.
@@ -743,7 +801,11 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             try
             {
                 FileInfo fi = new FileInfo(filePath);
-                fi.GetAccessControl();
+                // Mono has no file access control lists: there the probe opens the file to read.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    fi.GetAccessControl();
+                else
+                    fi.OpenRead().Dispose();
             }
             catch(Exception ex)
             {
@@ -801,12 +863,12 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                 int srid = Convert.ToInt32(row["srid"]);
                 string geom_type = Convert.ToString(row["type"]).ToUpper();
                 int spatialIndexEnabled = Convert.ToInt32(row["spatial_index_enabled"]);
-                GeometryType type = GeometryType.Unknown;
-                if (geom_type == "MULTIPOLYGON") type = GeometryType.Multipolygon;
-                else if (geom_type == "MULTILINESTRING") type = GeometryType.Multilinestring;
-                else if (geom_type == "MULTIPOINT") type = GeometryType.Multipoint;
+                GeometryType type = GeometryType.None;
+                if (geom_type == "MULTIPOLYGON") type = GeometryType.MultiPolygon;
+                else if (geom_type == "MULTILINESTRING") type = GeometryType.MultiLine;
+                else if (geom_type == "MULTIPOINT") type = GeometryType.MultiPoint;
                 else if (geom_type == "POLYGON") type = GeometryType.Polygon;
-                else if (geom_type == "LINESTRING") type = GeometryType.Linestring;
+                else if (geom_type == "LINESTRING") type = GeometryType.Line;
                 else if (geom_type == "POINT") type = GeometryType.Point;
                 TableInfo tableInfo = new TableInfo { TableName = tableName, TableSchema = string.Empty, TableIndex = "idx_" + realTableName + "_" + geomColumn, GeomColumn = geomColumn, SRID = srid, SpatialIndex = spatialIndexEnabled, EntityType = type };
                 // A name that appears twice, as a table and as a view, makes Add throw and aborts
@@ -833,7 +895,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                 if (!tableInfos.TryGetValue(tableName, out tableInfo))
                 {
                     //  NOTE: Si no esta en geometry_columns o views_geometry_columns, suponemos que es una tabla sin geometría
-                    tableInfo = new TableInfo { TableName = tableName, EntityType = GeometryType.Unknown };
+                    tableInfo = new TableInfo { TableName = tableName, EntityType = GeometryType.None };
                     tableInfos.Add(tableName, tableInfo);
                 }
                 else
@@ -879,12 +941,12 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                         tableInfo.IdColumn = rowId;
                     }
                 }
-                if (metadata.EntityType == GeometryType.Unknown)
+                if (metadata.EntityType == GeometryType.None)
                     metadata.Browsable = false;
                 // Temporality is decided from the attribute list, so it must run after
                 // AttributeInfos is assigned.
                 metadata.SupportsTemporality = Temporality.SupportsTemporality(metadata);
-                if (metadata.EntityType == GeometryType.Unknown)
+                if (metadata.EntityType == GeometryType.None)
                     metadata.Browsable = false;
             }
         }
@@ -961,7 +1023,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                 }
             metadata.AttributeInfos = attributeInfos.ToArray();
             metadata.SupportsTemporality = Temporality.SupportsTemporality(metadata);
-            if (metadata.EntityType == GeometryType.Unknown)
+            if (metadata.EntityType == GeometryType.None)
                 metadata.Browsable = false;
             // The indexer replaces any existing entry, so re-reading a query with the same name
             // overwrites its metadata and does not throw.
@@ -1242,7 +1304,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                 fields += Database.QualifyColumn(field.Name);
             }
 
-            if (tableInfo.EntityType != GeometryType.Unknown && !string.IsNullOrEmpty(tableInfo.GeomColumn))
+            if (tableInfo.EntityType != GeometryType.None && !string.IsNullOrEmpty(tableInfo.GeomColumn))
             {
                 if (fields != string.Empty) fields += ", ";
                 fields += "AsBinary(" + tableInfo.GeomColumn + ") AS geom";
@@ -1284,7 +1346,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             {
                 // The geometry parameter is created and added even when the insert list has no
                 // geometry column. Only the geometry column's type is taken from the schema.
-                DbParameter pgeom = con.CreateParam(pGeom, table.Columns[tableInfo.GeomColumn]);
+                DbParameter pgeom = con.CreateParam(pGeom, table.Columns[tableInfo.GeomColumn], null);
                 command.Parameters.Add(pgeom);
                 fieldCount = 0;
                 List<DbParameter> parameters = new List<DbParameter>();
@@ -1292,7 +1354,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                     if (Helpers.Compare(column.ColumnName, tableInfo.IdColumn, true) != 0 && Helpers.Compare(column.ColumnName, tableInfo.GeomColumn, true) != 0)
                     {
                         fieldCount++;
-                        DbParameter param = con.CreateParam("p" + fieldCount, column);
+                        DbParameter param = con.CreateParam("p" + fieldCount, column, null);
                         command.Parameters.Add(param);
                         parameters.Add(param);
                     }
@@ -1322,7 +1384,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             string sql = string.Format("DELETE FROM {0} WHERE {1}={2}", tableName, id, pGid);
             using (DbCommand command = con.CreateCommand(sql))
             {
-                DbParameter pgid = con.CreateParam(pGid, table.Columns[tableInfo.IdColumn]);
+                DbParameter pgid = con.CreateParam(pGid, table.Columns[tableInfo.IdColumn], null);
                 command.Parameters.Add(pgid);
                 foreach (IGeometryEntity entity in entities)
                 {
@@ -1362,8 +1424,8 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             string sql = "UPDATE " + tableName + " SET " + fieldList + " WHERE " + id + "=" + pgid;
             using (DbCommand command = con.CreateCommand(sql))
             {
-                DbParameter param1 = con.CreateParam(pgeom, table.Columns[tableInfo.GeomColumn]);
-                DbParameter param2 = con.CreateParam(pgid, table.Columns[tableInfo.IdColumn]);
+                DbParameter param1 = con.CreateParam(pgeom, table.Columns[tableInfo.GeomColumn], null);
+                DbParameter param2 = con.CreateParam(pgid, table.Columns[tableInfo.IdColumn], null);
                 command.Parameters.Add(param1);
                 command.Parameters.Add(param2);
                 fieldCount = 0;
@@ -1372,7 +1434,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                     if (Helpers.Compare(column.ColumnName, tableInfo.IdColumn, true) != 0 && Helpers.Compare(column.ColumnName, tableInfo.GeomColumn, true) != 0)
                     {
                         fieldCount++;
-                        DbParameter param = con.CreateParam("p" + fieldCount, column);
+                        DbParameter param = con.CreateParam("p" + fieldCount, column, null);
                         command.Parameters.Add(param);
                         parameters.Add(param);
                     }

@@ -94,7 +94,7 @@ namespace ZenlaVo.Common.Data.Sql.Postgre
 
             var databaseUserAuthenticationData = new DatabaseUserAuthenticationData
             {
-                BBDDType = BBDDTypes.PostgreSQL,
+                BBDDType = BBDDTypes.PostGre,
                 Server = builder.Host,
                 Database = builder.Database,
                 User = builder.UserId,

@@ -3,13 +3,11 @@ using System.Linq;
 using ZenlaVo.Common.Data.Sql;
 using ZenlaVo.Common.Data.Sql.Postgre;
 using ZenlaVo.Common.Types;
-using ZenlaVo.Common.Types.Engines;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Types.Sources;
 using ZenlaVo.Common.Xml;
 using ZenlaVo.Common.Vector.OpenGis;
-using ZenlaVo.Common.Vector.OpenGis.GeometryTypes.OgcGeometry;
 
 namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 {

@@ -86,7 +86,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 
 		public string[] Layers
 		{
-			get { return TableInfos.Where(tableInfo => tableInfo.EntityType != GeometryType.Nothing).Select(tableInfo => tableInfo.TableName).ToArray(); }
+			get { return TableInfos.Where(tableInfo => tableInfo.EntityType != GeometryType.None).Select(tableInfo => tableInfo.TableName).ToArray(); }
 		}
 
 		public string ConnectionString
@@ -130,7 +130,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 				return metadata.EntityType;
 			}
 
-			return GeometryType.Nothing;
+			return GeometryType.None;
 		}
 
 		public LayerMetadata GetMetadata(string layerName)
@@ -207,6 +207,86 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 		{
 			return new string[0];
 		}
+		public void SaveAs(string layerName, string fileName, IList<IGeometryEntity> entities)
+		{
+			throw new NotSupportedException();
+		}
+
+		/// <summary>
+		/// Deletes the rows matching every criterion; a collection value matches any of its items.
+		/// </summary>
+		public void Delete(string layerName, IDictionary<string, object> criteria)
+		{
+			var tableInfo = GetTableInfo(layerName);
+			var parameters = new Dapper.DynamicParameters();
+			var where = string.Empty;
+			var count = 0;
+			foreach (var item in criteria)
+			{
+				var values = item.Value as System.Collections.IEnumerable;
+				if (values == null || item.Value is string)
+				{
+					values = new[] { item.Value };
+				}
+				var names = new List<string>();
+				foreach (var value in values)
+				{
+					var param = "p" + count++;
+					parameters.Add(param, value);
+					names.Add(Database.QualifyParam(param));
+				}
+				if (where != string.Empty)
+				{
+					where += " AND ";
+				}
+				where += Database.QualifyColumn(item.Key) + " IN (" + string.Join(",", names) + ")";
+			}
+			var sql = "DELETE FROM " + Database.QualifyTable(tableInfo.TableName);
+			if (where != string.Empty)
+			{
+				sql += " WHERE " + where;
+			}
+			using (var conn = Database.OpenConnection())
+			{
+				using (conn.BeginTransaction())
+				{
+					try
+					{
+						conn.Execute(sql, parameters);
+						conn.CommitTransaction();
+					}
+					catch
+					{
+						conn.RollbackTransaction();
+						throw;
+					}
+				}
+			}
+		}
+
+		public void Insert(string layerName, IEnumerable<IGeometryEntity> entities)
+		{
+			var tableInfo = GetTableInfo(layerName);
+			using (var conn = Database.OpenConnection())
+			{
+				using (conn.BeginTransaction())
+				{
+					try
+					{
+						using (var dbSchemaTable = conn.GetSchemaTable(tableInfo.TableName))
+						{
+							AddEntities(conn, tableInfo, dbSchemaTable, entities.ToList());
+						}
+						conn.CommitTransaction();
+					}
+					catch
+					{
+						conn.RollbackTransaction();
+						throw;
+					}
+				}
+			}
+		}
 		public bool LayerModified(string layerName)
 		{
 			var tableInfo = GetTableInfo(layerName);
@@ -221,7 +301,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 
 			if (srid != tableInfo.SRID)
 			{
-				var projector = GeoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Utm_Etrs89_Peninsula_IslasOriental);
+				var projector = GeoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Malla2009);
 				extension = projector.Trf(extension);
 			}
 			var formatInfo = CultureInfo.InvariantCulture.NumberFormat;
@@ -565,19 +645,19 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 						var geomCol = Convert.ToString(row["f_geometry_column"]);
 						var colDim = Convert.ToInt32(row["coord_dimension"]);
 						var type = Convert.ToString(row["type"]).ToUpper();
-						var geomType = GeometryType.Nothing;
+						var geomType = GeometryType.None;
 						switch (type)
 						{
 							case "MULTIPOLYGON":
-								geomType = GeometryType.Polygon_Multiple;
+								geomType = GeometryType.MultiPolygon;
 								break;
 
 							case "MULTILINESTRING":
-								geomType = GeometryType.Arc_Multiple;
+								geomType = GeometryType.MultiLine;
 								break;
 
 							case "MULTIPOINT":
-								geomType = GeometryType.Point_Multiple;
+								geomType = GeometryType.MultiPoint;
 								break;
 
 							case "POLYGON":
@@ -585,7 +665,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 								break;
 
 							case "LINESTRING":
-								geomType = GeometryType.Arc;
+								geomType = GeometryType.Line;
 								break;
 
 							case "POINT":
@@ -643,7 +723,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 						TableSchema = schemaName,
 						TableName = tableName,
 						TableSingleName = singleTableName,
-						EntityType = GeometryType.Nothing
+						EntityType = GeometryType.None
 					};
 					tableInfos.Add(tableName, tableInfo);
 				}else
@@ -681,7 +761,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 				}
 				metadata.AttributeInfos = attrs.ToArray();
 				metadata.SupportsTemporality = Temporality.SupportsTemporality(metadata);
-				if (metadata.EntityType == GeometryType.Nothing)
+				if (metadata.EntityType == GeometryType.None)
 					metadata.Browsable = false;
 			}
 		}
@@ -772,7 +852,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 			}
 			metadata.AttributeInfos = attrs.ToArray();
 			metadata.SupportsTemporality = Temporality.SupportsTemporality(metadata);
-			if (metadata.EntityType == GeometryType.Nothing)
+			if (metadata.EntityType == GeometryType.None)
 				metadata.Browsable = false;
 			queryMetadatas[name] = metadata;
 		}
@@ -1044,7 +1124,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 				}
 				res += Database.QualifyColumn(column.Name);
 			}
-			if (tableInfo.EntityType != GeometryType.Nothing && !string.IsNullOrEmpty(tableInfo.GeomColumn))
+			if (tableInfo.EntityType != GeometryType.None && !string.IsNullOrEmpty(tableInfo.GeomColumn))
 			{
 				if (res != string.Empty)
 				{

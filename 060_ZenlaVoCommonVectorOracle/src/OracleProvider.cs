@@ -193,6 +193,10 @@ namespace ZenlaVo.Common.Vector.Oracle
 			return tableInfo;
 		}
 
+		public void SaveAs(string layerName, string fileName)
+		{
+		}
+
 		public void UpdateAttributes(string layerName, IGeometryEntity entity)
 		{
 			TableInfo tableInfo = GetTableInfo(layerName);

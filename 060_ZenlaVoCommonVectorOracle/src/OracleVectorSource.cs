@@ -412,7 +412,7 @@ namespace ZenlaVo.Common.Vector.Oracle
         {
             if (fromSrid != srid)
             {
-                extension = GeoTrfFactory.CreateProjector(fromSrid, srid, Mallas.Europeas_3d).Trf(extension);
+                extension = GeoTrfFactory.CreateProjector(fromSrid, srid, Mallas.Malla2009).Trf(extension);
             }
             return extension;
         }
@@ -686,7 +686,7 @@ namespace ZenlaVo.Common.Vector.Oracle
             // The geometry expression is added only for typed tables that have a geometry column.
             // Tables without it produce rows where GetShape is never reached, because HasGeomData
             // is false.
-            if (tableInfo.EntityType != GeometryType.Unknown && !string.IsNullOrWhiteSpace(tableInfo.GeomColumn))
+            if (tableInfo.EntityType != GeometryType.None && !string.IsNullOrWhiteSpace(tableInfo.GeomColumn))
             {
                 var geomField = string.Format(WkbSelectFormat, Database.QualifyColumn(tableInfo.GeomColumn), GeomColumn);
                 fields.Add(geomField);
@@ -863,12 +863,12 @@ namespace ZenlaVo.Common.Vector.Oracle
             {
                 return tableInfo.EntityType;
             }
-            return GeometryType.Unknown;
+            return GeometryType.None;
         }
 
         protected static bool IsGeometryTable(TableInfo tableInfo)
         {
-            return tableInfo.EntityType != GeometryType.Unknown;
+            return tableInfo.EntityType != GeometryType.None;
         }
 
         protected virtual void LoadDatabaseInfo()
@@ -957,7 +957,7 @@ namespace ZenlaVo.Common.Vector.Oracle
             string geomName = Convert.ToString(row[GeometryColumn]);
             int srid = Convert.ToInt32(row[SridColumn]);
             GeometryType geometryType = GetGeometryType(Convert.ToInt32(row[GeometryTypeColumn]));
-            if (geometryType == GeometryType.Unknown)
+            if (geometryType == GeometryType.None)
             {
                 ExceptionHandler.LogException(new Exception(string.Format(MSG_GeometryTypeUnsupported, geomName, schemaName, tableName)));
             }
@@ -979,7 +979,7 @@ namespace ZenlaVo.Common.Vector.Oracle
             // Unknown.
             if (typeCode < 1 || typeCode > 6)
             {
-                geometryType = GeometryType.Unknown;
+                geometryType = GeometryType.None;
             }
             return geometryType;
         }
@@ -1028,7 +1028,7 @@ namespace ZenlaVo.Common.Vector.Oracle
             }
             finally
             {
-                if (!tables.IsNullOrEmpty())
+                if (!Helpers.IsNullOrEmpty(tables))
                 {
                     foreach (DataTable table in tables)
                     {
@@ -1049,7 +1049,7 @@ namespace ZenlaVo.Common.Vector.Oracle
             layerInfo.Metadata = layerMetadata;
             // Tables without a geometry type stay available as attribute-only metadata but are
             // hidden from browsing.
-            if (layerInfo.EntityType != GeometryType.Unknown)
+            if (layerInfo.EntityType != GeometryType.None)
             {
                 layerMetadata.SRID = layerInfo.SRID;
                 layerMetadata.EntityType = layerInfo.EntityType;
@@ -1111,7 +1111,7 @@ namespace ZenlaVo.Common.Vector.Oracle
             {
                 // A table that is not in the geometry list is registered with the Unknown type, so
                 // that its attributes can still be read.
-                layerInfo = new TableInfo { TableName = tableName, EntityType = GeometryType.Unknown };
+                layerInfo = new TableInfo { TableName = tableName, EntityType = GeometryType.None };
                 tableInfos[tableName] = layerInfo;
             }
             return layerInfo;
@@ -1278,7 +1278,7 @@ namespace ZenlaVo.Common.Vector.Oracle
                     // Only typed geometry tables are cached in tableInfos. The metadata is cached
                     // even when it is null, and a null entry makes later calls to GetMetadata
                     // return null without querying again.
-                    if (tableInfo.EntityType != GeometryType.Unknown)
+                    if (tableInfo.EntityType != GeometryType.None)
                         tableInfos[layerName] = tableInfo;
                     metadata = tableInfo.Metadata;
                     metadatas[layerName] = metadata;

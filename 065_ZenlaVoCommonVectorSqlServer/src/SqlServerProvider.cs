@@ -401,10 +401,10 @@ namespace ZenlaVo.Common.Vector.SqlServer
 		/// <returns>The <see cref="DoubleBox"/>.</returns>
 		public DoubleBox GetTotalExtension(int srid)
 		{
-			// Layers of mixed entity type are left out of the total extent. The remaining extents
+			// Layers with no geometry type (None) are left out of the total extent. The remaining extents
 			// are computed in parallel, each already converted to the requested SRID, and then
 			// joined into one box.
-			var boxes = (from layerMetadata in this.LayerMetadatas.Where(metadata => metadata.EntityType != GeometryType.GT_Mixed).AsParallel()
+			var boxes = (from layerMetadata in this.LayerMetadatas.Where(metadata => metadata.EntityType != GeometryType.None).AsParallel()
 						 select this.GetExtension(layerMetadata.InternalName, srid)
 						 ).ToArray();
 
@@ -433,7 +433,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// less is not treated as "keep as is" here.
 			if (metadata.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(metadata.SRID, srid, Mallas.Mallas2009);
+				var trf = this.geoTrfFactory.CreateProjector(metadata.SRID, srid, Mallas.Malla2009);
 				extension = trf.Trf(extension);
 			}
 			return extension;
@@ -455,7 +455,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// decides whether conversion is needed.
 			if (boxEntity.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(boxEntity.SRID, srid, Mallas.Mallas2009);
+				var trf = this.geoTrfFactory.CreateProjector(boxEntity.SRID, srid, Mallas.Malla2009);
 				return trf.Trf(boxEntity);
 			}
 
@@ -505,7 +505,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// applies to database rows and store entries alike.
 			if (srid > 0 && tableInfo.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
+				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
 				foreach (var geometryEntity in geometries)
 				{
 					geometryEntity.Shape.ChangeSRID(trf);
@@ -536,7 +536,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// the target SRID rather than the table's.
 			if (srid > 0 && tableInfo.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
+				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
 				foreach (var geometryEntity in geometries)
 				{
 					geometryEntity.Shape.ChangeSRID(trf);
@@ -560,7 +560,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 
 			if (srid > 0 && tableInfo.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
+				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
 				foreach (var geometryEntity in geometries)
 				{
 					geometryEntity.Shape.ChangeSRID(trf);
@@ -606,7 +606,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// own reference system.
 			if (srid > 0 && tableInfo.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
+				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
 				geometry.Shape.ChangeSRID(trf);
 			}
 
@@ -748,9 +748,9 @@ namespace ZenlaVo.Common.Vector.SqlServer
 
 			foreach (var tableInfo in this.TableInfos)
 			{
-				if (tableInfo.EntityType != GeometryType.GT_Mixed && tableInfo.Metadata != null && !tableInfo.Metadata.ReadOnly)
+				if (tableInfo.EntityType != GeometryType.None && tableInfo.Metadata != null && !tableInfo.Metadata.ReadOnly)
 				{
-					// An edit store is created only for a layer whose entity type is not mixed,
+					// An edit store is created only for a layer whose entity type is not None,
 					// that has metadata, and whose metadata is not read-only. Layers that fail any
 					// of these keep a null Store, and every edit-step and merge call in this class
 					// skips a layer with a null Store.

@@ -15,7 +15,9 @@ namespace ZenlaVo.Common.Data.Sql.Spatialite
     public class SpatialiteConnection : CoreSqlConnection
     {
         private const string PathEnvVar = "PATH";
-        private const string SpatialiteDll = "libspatialite-4.dll";
+        // SpatiaLite's library is "libspatialite-4.dll" on Windows and "mod_spatialite" elsewhere.
+        private static readonly string SpatialiteDll =
+            Environment.OSVersion.Platform == PlatformID.Win32NT ? "libspatialite-4.dll" : "mod_spatialite";
 
         private readonly List<string> ReservedTables = new List<string>
 		                                               	{

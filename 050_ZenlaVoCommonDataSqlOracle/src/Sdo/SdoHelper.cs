@@ -6,11 +6,11 @@ namespace ZenlaVo.Common.Data.Sql.Oracle.Sdo
 	{
 		/// <summary>
 		/// Codes other than the six simple and multi kinds, such as Collection, Reserved or 0, map
-		/// to Undetermined.
+		/// to None.
 		/// </summary>
 		public static GeometryType GetGeometryType(SdoGType sdoGType)
 		{
-			var gType = GeometryType.Undetermined;
+			var gType = GeometryType.None;
 
 			switch (sdoGType)
 			{
@@ -38,7 +38,7 @@ namespace ZenlaVo.Common.Data.Sql.Oracle.Sdo
 					gType = GeometryType.MultiPolygon;
 					break;
 				default:
-					gType = GeometryType.Undetermined;
+					gType = GeometryType.None;
 					break;
 			}
 

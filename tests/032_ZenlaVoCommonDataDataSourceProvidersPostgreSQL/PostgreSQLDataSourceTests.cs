@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+using ZenlaVo.Common.Data.DataSourceProviders;
+using ZenlaVo.Common.Data.Sql;
+using ZenlaVo.Common.Data.Sql.Postgre;
+using ZenlaVo.Common.DinaMap.Data;
+using ZenlaVo.Common.Types.Cryptography;
+
+namespace Tests.DataSourceProvidersPostgreSQL
+{
+    /// <summary>
+    /// Needs the PostgreSQL server of this machine, a role and a database "zenlavo" (password
+    /// "zenlavo"); .ci/run starts it and makes them.
+    /// </summary>
+    public class PostgreSQLDataSourceTests : IDisposable
+    {
+        private static readonly string ConnectionString =
+            "Host=localhost;Port=5432;Database=zenlavo;User Id=zenlavo;Password=" + Passwords.Encrypt("zenlavo");
+
+        private readonly string table = "titular_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly PostgreSQLDatabase database = new PostgreSQLDatabase { ConnectionString = ConnectionString };
+
+        public PostgreSQLDataSourceTests()
+        {
+            using (ISqlConnection con = database.OpenConnection())
+            {
+                con.Execute("CREATE TABLE " + table + " (id integer PRIMARY KEY, nombre varchar(20))");
+                con.Execute("INSERT INTO " + table + " VALUES (1, 'Ana'), (2, 'Luis')");
+            }
+        }
+
+        public void Dispose()
+        {
+            using (ISqlConnection con = database.OpenConnection())
+                con.Execute("DROP TABLE " + table);
+        }
+
+        [Fact]
+        public void RowsOfATableAreReadByTheirColumnValues()
+        {
+            var source = new PostgreSQLDataSource(null) { ConnectionString = ConnectionString };
+            Assert.True(source.Open());
+            Assert.Contains(table, source.GetTables());
+
+            var dataSourceTable = new DataSourceTable { Name = table };
+            dataSourceTable.AddColumn("nombre");
+            // Criteria values come as text, whatever the type of the column.
+            var rows = source.GetValues(dataSourceTable, null, null, new[] { "nombre" }, new Dictionary<string, string> { { "id", "2" } });
+            Assert.Equal("Luis", rows.Single()["nombre"]);
+            source.Close();
+        }
+    }
+}
