@@ -180,7 +180,7 @@ namespace DinanetData.WcfService
         {
             switch (gType)
             {
-                case GType.TypeNone:
+                case GType.None:
                     return "NONE";
                 case GType.Point:
                     return "POINT";

@@ -26,5 +26,10 @@ namespace Bratetia
 		/// The name the DinaMap projects (Bratetia.DinaMap) give a polyline.
 		/// </summary>
 		Pline = Line,
+		/// <summary>
+		/// A layer of labels, which has no graphics of its own (ProjectCfg leaves it out of the
+		/// graphic layers).
+		/// </summary>
+		GT_LABELS = Symbol + 1,
 	}
 }

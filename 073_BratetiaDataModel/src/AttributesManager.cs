@@ -8,7 +8,6 @@ using System.Collections.Generic;
 
 using Bratetia.Data;
 using Bratetia.Geometry;
-using Bratetia.ProjectCfg;
 using Bratetia.Pools;
 
 
@@ -24,11 +23,11 @@ namespace Bratetia.DataModel
 
                 if (Params.Version > 0)
                 {
-                    qLabels = ProjectCfg.ProjectCfg.GetInstance().Queries.ReferencesQuery(layer);
+                    qLabels = ProjectCfg.GetInstance().Queries.ReferencesQuery(layer);
                 }
                 else
                 {
-                    qLabels = ProjectCfg.ProjectCfg.GetInstance().Queries.LabelsQuery(layer);
+                    qLabels = ProjectCfg.GetInstance().Queries.LabelsQuery(layer);
                 }
 
                 System.Text.StringBuilder label = new System.Text.StringBuilder();
@@ -86,11 +85,11 @@ namespace Bratetia.DataModel
 
                 if (Params.Version > 0)
                 {
-                    qLabels = ProjectCfg.ProjectCfg.GetInstance().Queries.ReferencesQuery(layer);
+                    qLabels = ProjectCfg.GetInstance().Queries.ReferencesQuery(layer);
                 }
                 else
                 {
-                    qLabels = ProjectCfg.ProjectCfg.GetInstance().Queries.LabelsQuery(layer);
+                    qLabels = ProjectCfg.GetInstance().Queries.LabelsQuery(layer);
                 }
 
                 if (qLabels != null)

@@ -1,7 +1,6 @@
 using System.Data;
 
 using Bratetia.Data;
-using Bratetia.ProjectCfg;
 using Bratetia.Pools;
 
 namespace Bratetia.DataModel 
@@ -21,7 +20,7 @@ namespace Bratetia.DataModel
 
 		public static Catalog GetCatalog()
 		{
-			ProjectCfg.ProjectCfg pc = ProjectCfg.ProjectCfg.GetInstance();
+			ProjectCfg pc = ProjectCfg.GetInstance();
 			if (pc == null) 
 				return null;
             

@@ -3,7 +3,6 @@ using System.Data;
 
 using Bratetia.Data;
 using Bratetia.Geometry;
-using Bratetia.ProjectCfg;
 using Bratetia.Pools;
 
 namespace Bratetia.DataModel

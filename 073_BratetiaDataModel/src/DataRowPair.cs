@@ -1,5 +1,4 @@
 using System.Data;
-using Bratetia.DataModel.Base;
 using Bratetia;
 using Bratetia.Spatial;
 using Bratetia.Geometry;

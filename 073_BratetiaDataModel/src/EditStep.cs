@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 
 using Bratetia.Geometry;
-using Bratetia.ProjectCfg;
 
 namespace Bratetia.DataModel
 {
@@ -240,8 +239,8 @@ namespace Bratetia.DataModel
 		{
 			GeometryCollection changedGeometries = new GeometryCollection();
 			GType lyrType = this.dataModel.GetLayerType(lyrId);
-			// Layers whose type is _null yield an empty collection.
-			if (lyrType != GType._null)
+			// Layers whose type is None yield an empty collection.
+			if (lyrType != GType.None)
 			{
 				Hashtable geometryChanges = (Hashtable)editStepChanges[lyrId];
 				foreach (DataRowPair drp in geometryChanges.Values)
@@ -287,7 +286,7 @@ namespace Bratetia.DataModel
 				{
 					GType lyrType = this.dataModel.GetLayerType(ID);
 					// Point layers are excluded; only line and area vertices are snap candidates.
-					if (lyrType != GType._null && lyrType != GType.point)
+					if (lyrType != GType.None && lyrType != GType.Point)
 					{
 						Hashtable geometryChanges = (Hashtable)editStepChanges[ID];
 						foreach (DataRowPair drp in geometryChanges.Values)

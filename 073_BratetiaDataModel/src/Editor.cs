@@ -325,7 +325,7 @@ namespace Bratetia.DataModel
         {
             // Without an explicit request, the permission check is skipped when the row has only
             // small changes. Note that the check runs after the row has been updated.
-            if (!Bratetia.DataModel.Utils.HasOnlySmallChanges(ig.Row))
+            if (!Utils.HasOnlySmallChanges(ig.Row))
                 AssertEditable(ig);
         }
       }

@@ -4,7 +4,6 @@ using System.Data;
 using Bratetia.Geometry;
 using Bratetia.Spatial;
 using Bratetia.ObjectPool;
-using Bratetia.ProjectCfg;
 
 
 namespace Bratetia.DataModel

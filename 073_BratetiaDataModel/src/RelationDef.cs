@@ -603,7 +603,7 @@ namespace Bratetia.DataModel
             set { m_Type = value; }
         }
 
-        private GType m_Type = Bratetia.DataModel.GType.ctNull;
+        private GType m_Type = GType.None;
 
        
         /// <summary>

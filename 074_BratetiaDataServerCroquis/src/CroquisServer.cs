@@ -17,7 +17,6 @@ using Bratetia.DB;
 using Bratetia.Geometry;
 using Bratetia.Geometry.Transformations;
 using Bratetia.DinaNetConfig;
-using Bratetia.Exceptions;
 
 using Bratetia.Data;
 
@@ -289,7 +288,7 @@ namespace Bratetia.DataServer.Croquis
             this.AddSchema(dfi);
 
             // 3. Añadiendo al LayerManager el fichero que se abre por este dataserver
-            layerManager.AddFile(fileName, dfi);
+            layerManager.AddFile(fileName, dfi, null);
 
             // Cargar en la propiedad el Dataset - necesario para guardar nuevamente en XML
             dnDataSet = dsCroquisDN;

@@ -145,9 +145,9 @@ namespace Bratetia.DataServer.Shape
 
         private void OpenShape(ShapeFilesFast shpFile)
         {
-            // The .shp path comes from lower-casing the whole path and replacing ".dbf". The dbf
-            // side is closed straight away and reopened later with OpenDbf.
-            shpFile.OpenShape(DbfFile.ToLower().Replace(".dbf", ".shp"), ShapeFiles.eNew.CreateNew, ShapeFiles.eShapeType.Null);
+            // The .shp path is the dbf's with its extension changed. The dbf side is closed
+            // straight away and reopened later with OpenDbf.
+            shpFile.OpenShape(Path.ChangeExtension(DbfFile, ".shp"), ShapeFiles.eNew.CreateNew, ShapeFiles.eShapeType.Null);
             shpFile.CloseDbf();
         }
 
@@ -376,9 +376,9 @@ namespace Bratetia.DataServer.Shape
         /// Recupera el nombre de la tabla
         /// </summary>
         private String dameTabla(String nombreFichdbf) {
-            // Keeps the text after the last backslash, lower-cases it and removes ".shp" and
+            // Keeps the text after the last backslash or slash, lower-cases it and removes ".shp" and
             // ".dbf" anywhere in it. For example "C:\Datos\Rios.DBF" becomes "rios".
-            String[] camino = nombreFichdbf.Split(Convert.ToChar("\\"));
+            String[] camino = nombreFichdbf.Split('\\', '/');
             camino[camino.Length - 1] = camino[camino.Length - 1].ToLower().Replace(".shp", ""); //para eliminar los .shp
             return camino[camino.Length - 1].ToLower().Replace(".dbf", ""); //para eliminar los .dbf
         }

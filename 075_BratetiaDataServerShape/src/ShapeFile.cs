@@ -3,7 +3,7 @@ namespace Bratetia.DataServer.Shape{
 	using System.IO;
 	using System.Data;
     using System.Collections.Generic;
-    using Bratetia.Data.GenericDataProvider;
+    using static Bratetia.Data.GenericDataProvider;
     using Bratetia.Data;
     using Bratetia.Data.DataUtils;
     using Bratetia.Geometry;

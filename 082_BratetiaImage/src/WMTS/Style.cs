@@ -1,11 +1,13 @@
 namespace Bratetia.Image.WMTS
 {
     /// <summary>
-    /// Only the style Identifier is read.
+    /// The style's Title and Identifier are read.
     /// </summary>
     public class Style
     {
         private string identifierField;
+        [System.Xml.Serialization.XmlElement("Title")]
+        public string Title { get; set; }
         public Style() { }
         [System.Xml.Serialization.XmlElement("Identifier")]
         public string Identifier

@@ -443,7 +443,7 @@ namespace Bratetia.Image.WMTS
                     grp.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
                     foreach (BitmapHelper item in BitmapCacheList)
                     {
-                        grp.DrawImage(item.bm, item.rf);
+                        grp.DrawImage(item.Image, item.Bounds);
                     }
                 }
                 finally

@@ -77,10 +77,8 @@ namespace Bratetia.Data
         private ProxyServer[] LoadDefaultGateway(ProxyServer[] baseServers, string filePattern, string baseTypeName)
         {
             Assembly executing = Assembly.GetExecutingAssembly();
-            string directory = Path.GetDirectoryName(executing.CodeBase);
-            // CodeBase is a file URI. Dropping the first six characters strips the scheme prefix
-            // left by GetDirectoryName to get a plain directory path.
-            directory = directory.Remove(0, 6);
+            // CodeBase is a file URI; its local path is the assembly's file.
+            string directory = Path.GetDirectoryName(new Uri(executing.CodeBase).LocalPath);
             ArrayList list = new ArrayList();
             for (int i = 0; i < baseServers.Length; i++)
                 list.Add(baseServers[i]);

@@ -86,23 +86,19 @@ namespace Bratetia.Data
             }
         }
 
-        /// <summary>Rows of the personal cache already read, by layer, oid and date.</summary>
-        private readonly LRU LRU = new LRU(10000);
     }
 
-    /// <summary>Keeps the last values stored, up to its capacity; the least recently used leave first.</summary>
-    internal class LRU
+    /// <summary>
+    /// Rows of the personal cache already read, by layer, oid and date, shared by the dispatchers:
+    /// keeps the last values stored, up to its capacity; the least recently used leave first.
+    /// </summary>
+    public static class LRU
     {
-        private readonly int capacity;
-        private readonly Hashtable values = new Hashtable();
-        private readonly System.Collections.Generic.LinkedList<object> order = new System.Collections.Generic.LinkedList<object>();
+        private const int capacity = 10000;
+        private static readonly Hashtable values = new Hashtable();
+        private static readonly System.Collections.Generic.LinkedList<object> order = new System.Collections.Generic.LinkedList<object>();
 
-        public LRU(int capacity)
-        {
-            this.capacity = capacity;
-        }
-
-        public object Value(object key)
+        public static object Value(object key)
         {
             lock (values)
             {
@@ -116,7 +112,7 @@ namespace Bratetia.Data
             }
         }
 
-        public void Add(object[] keys, object[] items)
+        public static void Add(object[] keys, object[] items)
         {
             lock (values)
             {
@@ -135,7 +131,7 @@ namespace Bratetia.Data
             }
         }
 
-        public void Clear()
+        public static void Clear()
         {
             lock (values)
             {

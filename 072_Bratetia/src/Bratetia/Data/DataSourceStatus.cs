@@ -3,15 +3,15 @@ namespace Bratetia.Data
     /// <summary>The result of checking one data server: whether it answered, and the message.</summary>
     public class DataSourceStatus
     {
-        public readonly ProxyServer Server;
-        public readonly bool Ok;
-        public readonly string Message;
+        public readonly ProxyServer DataSource;
+        public readonly bool IsOk;
+        public readonly string Description;
 
         public DataSourceStatus(ProxyServer server, bool ok, string message)
         {
-            Server = server;
-            Ok = ok;
-            Message = message;
+            DataSource = server;
+            IsOk = ok;
+            Description = message;
         }
     }
 }

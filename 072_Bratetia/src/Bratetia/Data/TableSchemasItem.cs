@@ -21,6 +21,12 @@ namespace Bratetia.Data
 			{
 			}
 
+			/// <summary>A copy of the item sharing its schema table.</summary>
+			public object Clone()
+			{
+				return MemberwiseClone();
+			}
+
 			public long IdLayer
 			{
 				get { return _IdLayer; }

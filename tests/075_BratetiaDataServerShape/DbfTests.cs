@@ -1,0 +1,35 @@
+using System.Data;
+using System.IO;
+using Bratetia.DataServer.Shape;
+using NetTopologySuite.IO.Esri.Dbf.Fields;
+using Xunit;
+using EsriDbfWriter = NetTopologySuite.IO.Esri.Dbf.DbfWriter;
+
+namespace Tests.BratetiaDataServerShape
+{
+    public class DbfTests
+    {
+        [Fact]
+        public void AttributesOfAShapeFileAreReadIntoATable()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "DbfTests");
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, "Recintos.dbf");
+            using (EsriDbfWriter writer = new EsriDbfWriter(file, new DbfField[] { new DbfCharacterField("Nombre", 20), new DbfNumericInt32Field("CODIGO") }))
+                foreach (object[] record in new[] { new object[] { "Norte", 7 }, new object[] { "Sur", 9 } })
+                {
+                    writer.Fields[0].Value = record[0];
+                    writer.Fields[1].Value = record[1];
+                    writer.Write();
+                }
+
+            DataTable dt = new Dbf(file).getDbfTable();
+
+            Assert.Equal("recintos", dt.TableName);
+            Assert.Equal(new[] { "Nombre", "CODIGO" }, new[] { dt.Columns[0].ColumnName, dt.Columns[1].ColumnName });
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal("Sur", dt.Rows[1]["Nombre"]);
+            Assert.Equal(9.0, dt.Rows[1]["CODIGO"]);
+        }
+    }
+}
