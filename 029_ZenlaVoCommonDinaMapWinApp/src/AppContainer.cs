@@ -118,7 +118,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
             AddComponent(typeof(ICryptoService), typeof(CommonCryptoService), Lifestyle.Singleton);
             AddComponent(typeof(IProxyFactory), typeof(StdWebProxyFactory), Lifestyle.Singleton);
             AddComponent(typeof(IHttpWebRequestFactory), typeof(StdHttpWebRequestFactory), Lifestyle.Singleton);
-            AddComponent(typeof(IDateTimeService), typeof(DateTimeService), Lifestyle.Singleton);
+            AddComponent(typeof(IDateTimeService), typeof(DefaultDateTimeService), Lifestyle.Singleton);
             AddComponent(typeof(IWkbReader), typeof(PostGisReader), Lifestyle.Singleton);
             // The reader is shared as a singleton, but each resolve gets a new writer.
             AddComponent(typeof(IWkbWriter), typeof(PostGisWriter), Lifestyle.Transient);

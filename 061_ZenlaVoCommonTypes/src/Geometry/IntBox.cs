@@ -41,6 +41,31 @@ namespace ZenlaVo.Common.Types.Geometry
             return point.X >= XMin && point.X <= XMax && point.Y >= YMin && point.Y <= YMax;
         }
 
+        /// <summary>
+        /// Dos cajas son iguales si tienen los mismos límites (el visor compara así si cambió el
+        /// tamaño del lienzo)
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var box = obj as IntBox;
+            return !ReferenceEquals(box, null) && XMin == box.XMin && YMin == box.YMin && XMax == box.XMax && YMax == box.YMax;
+        }
+
+        public override int GetHashCode()
+        {
+            return XMin ^ (YMin * 397) ^ (XMax * 17) ^ (YMax * 31);
+        }
+
+        public static bool operator ==(IntBox a, IntBox b)
+        {
+            return ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
+        }
+
+        public static bool operator !=(IntBox a, IntBox b)
+        {
+            return !(a == b);
+        }
+
         public override string ToString()
         {
             return string.Format("{0} {1}, {2} {3}", XMin, YMin, XMax, YMax);

@@ -1,0 +1,430 @@
+namespace ZenlaVo.Common.DinaMap.WinApp
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Drawing;
+	using System.IO;
+	using System.Windows.Forms;
+	using WeifenLuo.WinFormsUI.Docking;
+	using ZenlaVo.Common.DinaMap.CommandSupport;
+	using ZenlaVo.Common.DinaMap.DocumentModel;
+	using ZenlaVo.Common.DinaMap.DocumentModel.EventArguments;
+	using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
+	using ZenlaVo.Common.DinaMap.GuiConfiguration;
+	using ZenlaVo.Common.DinaMap.Interfaces;
+	using ZenlaVo.Common.DinaMap.LayerReaders;
+	using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
+	using ZenlaVo.Common.DinaMap.WinForms.Viewer;
+	using ZenlaVo.Common.Types;
+	using ZenlaVo.Common.Types.Interfaces;
+	using ZenlaVo.Common.Types.Interfaces.Viewers;
+	using ZenlaVo.Common.WinControls;
+
+	/// <summary>
+	/// MDI main window: the views are its MDI children, the docked windows go to its DockPanel, and
+	/// its menus and toolbars come from the Gui file beside the exe, each item bound to its command
+	/// through the command manager.
+	/// </summary>
+	public class FormMain : Form, IFormMain
+	{
+		public const string GuiFileName = "Gui.xml";
+
+		private static string MSG_Selected = "Seleccionados";
+		private static string MSG_Cancel = "Cancelar";
+
+		static FormMain()
+		{
+			Helpers.TranslateMessages<FormMain>();
+		}
+
+		/// <summary>
+		/// The one main window, set when it is built; null until then and from non-winforms code.
+		/// </summary>
+		public static IFormMain Instance { get; private set; }
+
+		private readonly IDependencyResolver resolver;
+		private readonly IDependencyContainer container;
+		private readonly Document document;
+		private readonly IFramework framework;
+		private readonly CommandManagerUI commandManager;
+		private readonly ILayerReaderManager layerReaderManager;
+		private readonly IViewerCollection viewerCollection;
+		private readonly IApp app;
+		private readonly Dictionary<Visualization, FormView> views = new Dictionary<Visualization, FormView>();
+		private readonly Gui gui;
+		private readonly string guiFolder;
+
+		private readonly MenuStrip menuStrip = new MenuStrip();
+		private readonly List<ToolStrip> toolbars = new List<ToolStrip>();
+		// Of fixed height: sized to its items, it shrinks while they are empty.
+		private readonly StatusStrip statusStrip = new StatusStrip { AutoSize = false, Height = 24 };
+		private readonly ToolStripStatusLabel labelStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
+		private readonly ToolStripStatusLabel labelBusy = new ToolStripStatusLabel { Visible = false };
+		private readonly ToolStripProgressBar progressBusy = new ToolStripProgressBar { Style = ProgressBarStyle.Marquee, Visible = false };
+		private readonly ToolStripButton buttonCancel = new ToolStripButton { Visible = false, DisplayStyle = ToolStripItemDisplayStyle.Image };
+		private readonly ToolStripStatusLabel labelSelection = new ToolStripStatusLabel();
+		// The views are the form's own MDI children, which the window layouts arrange.
+		private readonly DockPanel dockPanel = new DockPanel { Dock = DockStyle.Fill, DocumentStyle = DocumentStyle.SystemMdi };
+
+		public FormMain(IDependencyResolver resolver, IDependencyContainer container, Document document, IFramework framework,
+			ICommandManager commandManager, ILayerReaderManager layerReaderManager, IViewerCollection viewerCollection, IApp app, ILogger logger)
+		{
+			this.resolver = resolver;
+			this.container = container;
+			this.document = document;
+			this.framework = framework;
+			this.commandManager = (CommandManagerUI)commandManager;
+			this.layerReaderManager = layerReaderManager;
+			this.viewerCollection = viewerCollection;
+			this.app = app;
+			Instance = this;
+
+			IsMdiContainer = true;
+			Size = new Size(1024, 768);
+			Text = app.Title;
+			dockPanel.Theme = new DockPanelTheme();
+			DockedForm.DefaultDockPanel = dockPanel;
+			buttonCancel.Image = Properties.Resources.cancel;
+			buttonCancel.ToolTipText = MSG_Cancel;
+			buttonCancel.Click += delegate { NotificationCancelled(this, EventArgs.Empty); };
+			statusStrip.Items.AddRange(new ToolStripItem[] { labelStatus, labelBusy, progressBusy, buttonCancel, labelSelection });
+			if (app.Icon is Icon)
+				Icon = (Icon)app.Icon;
+
+			guiFolder = AppDomain.CurrentDomain.BaseDirectory;
+			gui = Gui.Deserialize(Path.Combine(guiFolder, GuiFileName));
+			BuildMenusAndToolbars();
+			// Docked controls added later stand outside those added before: the menu on top, then
+			// the toolbars in the file's order, the dock panel filling the rest.
+			Controls.Add(dockPanel);
+			for (int i = toolbars.Count - 1; i >= 0; i--)
+				Controls.Add(toolbars[i]);
+			Controls.Add(menuStrip);
+			Controls.Add(statusStrip);
+			MainMenuStrip = menuStrip;
+			// The dock panel lays the views' area (MdiClient) out in its document rectangle; in
+			// front of the panel, the views show there between the docked windows.
+			foreach (Control control in Controls)
+				if (control is MdiClient)
+					control.BringToFront();
+			// The panel's auto-hide strip spans the whole panel and is cut to its edges by a window
+			// region, which Mono's X11 windows ignore: behind the docked windows they show.
+			foreach (Control control in dockPanel.Controls)
+				if (control is AutoHideStripBase)
+					control.SendToBack();
+			Helpers.Translate(menuStrip);
+			foreach (ToolStrip toolbar in toolbars)
+				Helpers.Translate(toolbar);
+
+			document.VisualizationAdded += document_VisualizationAdded;
+			document.VisualizationRemoved += document_VisualizationRemoved;
+			document.VisualizationNameChanged += document_VisualizationNameChanged;
+			document.SelectedVisualizationChanged += document_SelectedVisualizationChanged;
+			document.ProjectFileNameChanged += delegate { Text = string.IsNullOrEmpty(document.ProjectFileName) ? app.Title : app.Title + " - " + document.ProjectFileName; };
+
+			// The messages window stands docked from the start: entries logged from other threads
+			// reach it on the window's thread, and errors show it again once closed.
+			var log = logger as DockedForm;
+			if (log != null)
+				log.Show();
+
+			if (!string.IsNullOrEmpty(gui.DefaultCommandClass))
+				commandManager.DefaultCommand = GetCommand(gui.DefaultCommandClass);
+		}
+
+		#region Menus and toolbars from the Gui file
+
+		/// <summary>
+		/// The command named by an assembly-qualified class name: one instance per class, resolved
+		/// through the container, which registers it on first use when the program has not.
+		/// </summary>
+		public ICommand GetCommand(string commandClass)
+		{
+			Type type = Type.GetType(commandClass, true);
+			try
+			{
+				return (ICommand)resolver.Resolve(type);
+			}
+			catch (Castle.MicroKernel.ComponentNotFoundException)
+			{
+				container.AddComponent(type, Lifestyle.Singleton);
+				return (ICommand)resolver.Resolve(type);
+			}
+		}
+
+		private void BuildMenusAndToolbars()
+		{
+			foreach (GuiMenu menu in gui.MainMenu.Items)
+			{
+				var menuItem = new ToolStripMenuItem(menu.Text) { Name = menu.Name };
+				foreach (GuiItem item in menu.Items)
+					menuItem.DropDownItems.Add(CreateMenuItem(item));
+				menuStrip.Items.Add(menuItem);
+			}
+			foreach (GuiToolbar toolbar in gui.Toolbars)
+			{
+				var toolStrip = new ToolStrip { Name = toolbar.Name, Visible = toolbar.Visible };
+				foreach (GuiItem item in toolbar.Items)
+					toolStrip.Items.Add(CreateToolbarItem(item));
+				toolbars.Add(toolStrip);
+			}
+		}
+
+		private ToolStripItem CreateMenuItem(GuiItem item)
+		{
+			if (item.ItemType == "Separator")
+				return new ToolStripSeparator();
+			var menuItem = new ToolStripMenuItem(item.Text) { Name = item.Name, Visible = item.Visible, Image = LoadImage(item) };
+			foreach (GuiItem child in item.Buttons)
+				menuItem.DropDownItems.Add(CreateMenuItem(child));
+			if (!string.IsNullOrEmpty(item.ShortcutStr))
+				menuItem.ShortcutKeys = (Keys)Enum.Parse(typeof(Shortcut), item.ShortcutStr);
+			Bind(item, menuItem);
+			return menuItem;
+		}
+
+		private ToolStripItem CreateToolbarItem(GuiItem item)
+		{
+			if (item.ItemType == "Separator")
+				return new ToolStripSeparator();
+			if (item.ItemType == "ComboBox")
+			{
+				var combo = new ToolStripComboBox { Name = item.Name, DropDownStyle = ComboBoxStyle.DropDownList, ToolTipText = item.Tooltip };
+				if (item.Width > 0)
+					combo.Width = item.Width;
+				commandManager.AddListener((CommandUI)GetCommand(item.CommandClass), combo);
+				return combo;
+			}
+			ToolStripItem button;
+			if (item.Buttons.Count > 0)
+			{
+				var dropDown = item.DropDownType == DropDownType.SplitButton ? new ToolStripSplitButton() : (ToolStripDropDownItem)new ToolStripDropDownButton();
+				foreach (GuiItem child in item.Buttons)
+					dropDown.DropDownItems.Add(CreateMenuItem(child));
+				button = dropDown;
+			}
+			else
+				button = new ToolStripButton();
+			button.Name = item.Name;
+			button.Text = item.Text;
+			button.Visible = item.Visible;
+			button.Image = LoadImage(item);
+			// Without an image the button shows its text.
+			button.DisplayStyle = button.Image == null ? ToolStripItemDisplayStyle.Text : ToolStripItemDisplayStyle.Image;
+			button.ToolTipText = item.Tooltip;
+			Bind(item, button);
+			return button;
+		}
+
+		private void Bind(GuiItem item, ToolStripItem toolStripItem)
+		{
+			if (string.IsNullOrEmpty(item.CommandClass))
+				return;
+			commandManager.AddListener(GetCommand(item.CommandClass), toolStripItem, LoadCursor(item));
+		}
+
+		private Image LoadImage(GuiItem item)
+		{
+			if (string.IsNullOrEmpty(item.ImageFile))
+				return null;
+			return Image.FromFile(Path.Combine(Path.Combine(guiFolder, gui.ImageFolder ?? ""), item.ImageFile));
+		}
+
+		private Cursor LoadCursor(GuiItem item)
+		{
+			string name = item.Cursor != null ? item.Cursor.Name : item.CursorFile;
+			if (string.IsNullOrEmpty(name))
+				return null;
+			return new Cursor(Path.Combine(Path.Combine(guiFolder, gui.CursorFolder ?? ""), name));
+		}
+
+		#endregion
+
+		#region Views
+
+		/// <summary>
+		/// Each visualization of the document is shown in a view window of its own, whose canvas
+		/// a layer viewer draws on and hands the mouse and keys to the command manager.
+		/// </summary>
+		private void document_VisualizationAdded(object sender, VisualizationEventArgs e)
+		{
+			Visualization visualization = e.Visualization;
+			var form = new FormView { MdiParent = this, Text = visualization.ToString() };
+			var canvas = new Panel { Dock = DockStyle.Fill, BackColor = Color.White };
+			form.Controls.Add(canvas);
+			VisualizationLayoutSettings layout = visualization.ViewerLayout;
+			if (layout != null && layout.Width > 0 && layout.Height > 0)
+				form.Bounds = new Rectangle(layout.X, layout.Y, layout.Width, layout.Height);
+			else
+				form.Bounds = new Rectangle(20 * views.Count, 20 * views.Count, 640, 480);
+			views.Add(visualization, form);
+			form.Show();
+			if (layout != null && layout.State == FormWindowState.Maximized.ToString())
+				form.WindowState = FormWindowState.Maximized;
+
+			var viewer = new LayerViewer(commandManager, framework, canvas, visualization, layerReaderManager);
+			viewerCollection.AddViewer(viewer);
+			form.KeyDown += (s, k) => commandManager.OnKeyDown(viewer, canvas, viewer.Painter, visualization.Trf, k);
+			form.KeyUp += (s, k) => commandManager.OnKeyUp(viewer, canvas, viewer.Painter, visualization.Trf, k);
+			form.KeyPress += (s, k) => commandManager.OnKeyPress(viewer, canvas, viewer.Painter, visualization.Trf, k);
+			form.Activated += delegate { document.SelectedVisualization = visualization; };
+			// The layout is kept on the visualization, where the document saves it.
+			EventHandler keepLayout = delegate
+			{
+				visualization.ViewerLayout = new VisualizationLayoutSettings
+				{
+					State = form.WindowState.ToString(),
+					X = form.RestoreBounds.X,
+					Y = form.RestoreBounds.Y,
+					Width = form.RestoreBounds.Width,
+					Height = form.RestoreBounds.Height
+				};
+			};
+			form.Move += keepLayout;
+			form.Resize += keepLayout;
+			// Closing the window removes its view from the document; the removal disposes it.
+			form.FormClosing += (s, c) =>
+			{
+				if (c.CloseReason == CloseReason.UserClosing && views.ContainsKey(visualization))
+				{
+					c.Cancel = true;
+					document.RemoveVisualization(visualization);
+				}
+			};
+			form.Disposed += delegate
+			{
+				viewerCollection.RemoveViewer(viewer);
+				viewer.Dispose();
+			};
+			viewer.Refresh(true);
+		}
+
+		private void document_VisualizationRemoved(object sender, VisualizationEventArgs e)
+		{
+			FormView form;
+			if (!views.TryGetValue(e.Visualization, out form))
+				return;
+			views.Remove(e.Visualization);
+			form.Dispose();
+		}
+
+		private void document_VisualizationNameChanged(object sender, VisualizationEventArgs e)
+		{
+			FormView form;
+			if (views.TryGetValue(e.Visualization, out form))
+				form.Text = e.Visualization.ToString();
+		}
+
+		private void document_SelectedVisualizationChanged(object sender, EventArgs e)
+		{
+			FormView form;
+			if (document.SelectedVisualization != null && views.TryGetValue(document.SelectedVisualization, out form) && ActiveMdiChild != form)
+				form.Activate();
+		}
+
+		#endregion
+
+		/// <summary>
+		/// Closing the window goes through the exit command, which asks to save what changed; it
+		/// closes the window again once the document is exiting.
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (!document.Exiting)
+			{
+				e.Cancel = true;
+				BeginInvoke((Action)(() => commandManager.ExecuteCommand(GetCommand(typeof(MdiCommands.CommandExit).AssemblyQualifiedName))));
+				return;
+			}
+			base.OnFormClosing(e);
+		}
+
+		#region IFormMain Members
+
+		public Form MainForm
+		{
+			get { return this; }
+		}
+
+		public Form[] Children
+		{
+			get { return MdiChildren; }
+		}
+
+		public GuiAppBehavior AppBehavior
+		{
+			get { return gui.AppBehavior; }
+		}
+
+		public event EventHandler NotificationCancelled = delegate { };
+
+		public void SetIcon(Icon icon)
+		{
+			Icon = icon;
+		}
+
+		public void ArrangeIcons()
+		{
+			LayoutMdi(MdiLayout.ArrangeIcons);
+		}
+
+		public void LayoutCascade()
+		{
+			LayoutMdi(MdiLayout.Cascade);
+		}
+
+		public void LayoutHorizontal()
+		{
+			LayoutMdi(MdiLayout.TileHorizontal);
+		}
+
+		public void LayoutVertical()
+		{
+			LayoutMdi(MdiLayout.TileVertical);
+		}
+
+		/// <summary>
+		/// May be called from any thread: the status bar changes on the window's thread.
+		/// </summary>
+		public void BeginLengthlyOperation(string str)
+		{
+			OnUIThread(() =>
+			{
+				labelBusy.Text = str;
+				labelBusy.Visible = progressBusy.Visible = buttonCancel.Visible = true;
+				Cursor = Cursors.AppStarting;
+			});
+		}
+
+		public void EndLengthlyOperation()
+		{
+			OnUIThread(() =>
+			{
+				labelBusy.Visible = progressBusy.Visible = buttonCancel.Visible = false;
+				Cursor = Cursors.Default;
+			});
+		}
+
+		public void SetStatusMessage(string str)
+		{
+			OnUIThread(() => labelStatus.Text = str);
+		}
+
+		public void DisplaySelectionInfo(Selection selection)
+		{
+			OnUIThread(() => labelSelection.Text = selection == null ? "" : string.Format("{0}: {1} {2}", selection.Layer, MSG_Selected, selection.Count));
+		}
+
+		#endregion
+
+		private void OnUIThread(Action action)
+		{
+			if (IsDisposed)
+				return;
+			if (InvokeRequired)
+				BeginInvoke(action);
+			else
+				action();
+		}
+	}
+}

@@ -1,0 +1,66 @@
+namespace ZenlaVo.Common.DinaMap.WinApp
+{
+	using System;
+	using System.IO;
+	using System.Threading;
+	using System.Windows.Forms;
+	using ZenlaVo.Common.DinaMap.Preferences;
+	using ZenlaVo.Common.DinaMap.WinForms.Components;
+	using ZenlaVo.Common.Types;
+	using ZenlaVo.Common.Types.Globalization;
+	using ZenlaVo.Common.Types.Interfaces;
+
+	/// <summary>
+	/// Starts the map program: shows the splash, builds the container from the Windsor file beside
+	/// the exe, sets the static services the parts read, and runs the main window.
+	/// </summary>
+	public static class Program
+	{
+		public const string ComponentsFileName = "Windsor.xml";
+
+		private static string MSG_Starting = "Iniciando";
+		private static string MSG_LoadingPreferences = "Cargando preferencias";
+
+		[STAThread]
+		public static void Main()
+		{
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			Translator.Initialize(new WinTranslator());
+			Translator.LoadDictionary();
+			Helpers.TranslateMessages(typeof(Program));
+
+			AppContainer container = CreateContainer();
+			IFormMain formMain;
+			using (ISplash splash = container.Resolve<ISplash>())
+			{
+				splash.Show();
+				splash.SetStatus(MSG_Starting);
+				Start(container);
+				splash.SetStatus(MSG_LoadingPreferences);
+				container.Resolve<IPreferencesManager>().LoadPreferences();
+				formMain = container.Resolve<IFormMain>();
+				splash.Close();
+			}
+			Application.Run(formMain.MainForm);
+		}
+
+		/// <summary>
+		/// The program's container, with the components of the Windsor file beside the exe.
+		/// </summary>
+		public static AppContainer CreateContainer()
+		{
+			return new AppContainer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ComponentsFileName));
+		}
+
+		/// <summary>
+		/// Sets the static resolver, exception handler and logger that the parts use.
+		/// </summary>
+		public static void Start(AppContainer container)
+		{
+			IoC.Initialize(container);
+			ExceptionHandler.Initialize(container.Resolve<IExceptionHandler>(), container.Resolve<ILogger>());
+			Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e) { ExceptionHandler.HandleException(e.Exception); };
+		}
+	}
+}

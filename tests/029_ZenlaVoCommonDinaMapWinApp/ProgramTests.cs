@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ZenlaVo.Common.DinaMap.CommandSupport;
+using ZenlaVo.Common.DinaMap.DocumentModel;
+using ZenlaVo.Common.DinaMap.GuiConfiguration;
+using ZenlaVo.Common.DinaMap.Interfaces;
+using ZenlaVo.Common.DinaMap.Preferences;
+using ZenlaVo.Common.DinaMap.WinApp;
+using ZenlaVo.Common.DinaMap.WinApp.MdiCommands;
+using ZenlaVo.Common.DinaMap.WinForms.Commands.Document;
+using ZenlaVo.Common.Types;
+using ZenlaVo.Common.WinControls;
+using Xunit;
+
+namespace Tests.DinaMapWinApp
+{
+    /// <summary>
+    /// The map program started as Program.Main starts it: its container read from the Windsor file
+    /// beside the exe, the static services set, the preferences loaded and the main form resolved.
+    /// </summary>
+    public sealed class ProgramTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "dinamap-app-" + Guid.NewGuid().ToString("N"));
+        private readonly AppContainer container = Program.CreateContainer();
+        private readonly IFormMain formMain;
+
+        public ProgramTests()
+        {
+            // The preferences folder is ApplicationData combined with the program's name: an
+            // absolute name keeps it inside the test folder.
+            container.Resolve<IApp>().Name = dir;
+            Program.Start(container);
+            container.Resolve<IPreferencesManager>().LoadPreferences();
+            formMain = container.Resolve<IFormMain>();
+        }
+
+        [Fact]
+        public void TheContainerResolvesTheMainFormAndEveryCommandOfTheGuiFile()
+        {
+            Gui gui = Gui.Deserialize(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FormMain.GuiFileName));
+            var classes = gui.MainMenu.Items.SelectMany(menu => Commands(menu.Items))
+                .Concat(gui.Toolbars.SelectMany(toolbar => Commands(toolbar.Items))).Distinct().ToList();
+
+            Assert.True(classes.Count > 100);
+            foreach (string commandClass in classes)
+                Assert.IsAssignableFrom<ICommand>(container.Resolve(Type.GetType(commandClass, true)));
+            Assert.Same(formMain, FormMain.Instance);
+            Assert.Equal(gui.MainMenu.Items.Count, formMain.MainForm.MainMenuStrip.Items.Count);
+        }
+
+        [Fact]
+        public void ANewViewOpensAViewWindowThatTheLayoutsArrangeAndClosingItRemovesTheView()
+        {
+            formMain.MainForm.Show();
+            var commandManager = container.Resolve<ICommandManager>();
+            var document = container.Resolve<Document>();
+            commandManager.ExecuteCommand(container.Resolve<CommandNewView>());
+            commandManager.ExecuteCommand(container.Resolve<CommandNewView>());
+            Application.DoEvents();
+
+            Assert.Equal(2, formMain.Children.Length);
+            commandManager.ExecuteCommand(container.Resolve<CommandWindowLayoutTileVertical>());
+            Assert.Equal(formMain.Children[0].Height, formMain.Children[1].Height);
+            Assert.NotEqual(formMain.Children[0].Left, formMain.Children[1].Left);
+
+            formMain.Children[0].Close();
+            Application.DoEvents();
+            Assert.Single(formMain.Children);
+            Assert.Single(document.Visualizations);
+        }
+
+        private static IEnumerable<string> Commands(IEnumerable<GuiItem> items)
+        {
+            foreach (GuiItem item in items)
+            {
+                if (!string.IsNullOrEmpty(item.CommandClass))
+                    yield return item.CommandClass;
+                foreach (string commandClass in Commands(item.Buttons))
+                    yield return commandClass;
+            }
+        }
+
+        public void Dispose()
+        {
+            container.Resolve<Document>().Exiting = true;
+            formMain.MainForm.Dispose();
+            DockedForm.DefaultDockPanel = null;
+            // Later tests must not show the program's error window.
+            ExceptionHandler.Initialize(null, null);
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+        }
+    }
+}
