@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.Threading;
 using DinanetData.WcfService;
 using Xunit;
 
@@ -11,6 +12,22 @@ namespace Tests.DinanetDataWcfService
     {
         [Fact]
         public void SelfHostedServiceAnswersOverHttp()
+        {
+            // Mono's WCF channels leave a completed TransactionScope as the ambient one of the thread
+            // that opens them, so the service is used on a thread of its own that ends with the test.
+            Exception failure = null;
+            Thread thread = new Thread(() =>
+            {
+                try { UseSelfHostedService(); }
+                catch (Exception e) { failure = e; }
+            });
+            thread.Start();
+            thread.Join();
+            if (failure != null)
+                throw failure;
+        }
+
+        private static void UseSelfHostedService()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();

@@ -19,7 +19,7 @@ namespace Tests.Gps
 {
     public class GpsTests
     {
-        /// <summary>A receiver replaying a file of NMEA sentences, one every 50 ms.</summary>
+        /// <summary>A receiver replaying a file of NMEA sentences, one every 200 ms.</summary>
         private class FileEmulator : NmeaEmulator
         {
             private readonly Queue<string> lines;
@@ -31,9 +31,10 @@ namespace Tests.Gps
 
             protected override void OnEmulation()
             {
+                // The wait comes first: the manager listens only once the connect has returned.
+                Thread.Sleep(200);
                 if (lines.Count > 0)
                     WriteSentenceToClient(new NmeaSentence(lines.Dequeue()));
-                Thread.Sleep(50);
             }
         }
 

@@ -62,7 +62,7 @@ namespace Tests.PreferencesTests
                 {
                     noVolver.Checked = true;
                     // The warning that follows is answered with its first button, Yes.
-                    WhenShown(f => f != form && f.Visible, box => box.Controls.OfType<Button>().First().PerformClick());
+                    WhenShown(f => f != form && f.Visible && f.Controls.OfType<Button>().Any(), box => box.Controls.OfType<Button>().First().PerformClick());
                 }
                 ((Button)form.Controls["panel1"].Controls["btnOk"]).PerformClick();
             });
