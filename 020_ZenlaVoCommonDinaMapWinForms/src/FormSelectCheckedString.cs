@@ -17,25 +17,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms
         {
             label = new Label { Dock = DockStyle.Top, Height = 24, TextAlign = ContentAlignment.MiddleLeft };
             listBox = new CheckedListBox { Dock = DockStyle.Fill, IntegralHeight = false, CheckOnClick = true };
-            var buttonOK = new Button { Text = "Aceptar", DialogResult = DialogResult.OK, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            var buttonCancel = new Button { Text = "Cancelar", DialogResult = DialogResult.Cancel, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            var panel = new Panel { Dock = DockStyle.Bottom, Height = 36 };
-            buttonOK.Location = new Point(panel.Width - 190, 5);
-            buttonCancel.Location = new Point(panel.Width - 95, 5);
-            panel.Controls.Add(buttonOK);
-            panel.Controls.Add(buttonCancel);
-
-            Controls.Add(listBox);
-            Controls.Add(label);
-            Controls.Add(panel);
-            Padding = new Padding(5);
-            ClientSize = new Size(320, 360);
-            StartPosition = FormStartPosition.CenterParent;
-            ShowInTaskbar = false;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            AcceptButton = buttonOK;
-            CancelButton = buttonCancel;
+            DialogLayout.AddOkCancel(this, new Size(320, 360), listBox, label);
             Helpers.Translate(this);
         }
 

@@ -24,25 +24,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms
         {
             label = new Label { Dock = DockStyle.Top, Height = 24, TextAlign = ContentAlignment.MiddleLeft };
             listBox = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false, FormattingEnabled = true };
-            var buttonOK = new Button { Text = "Aceptar", DialogResult = DialogResult.OK, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            var buttonCancel = new Button { Text = "Cancelar", DialogResult = DialogResult.Cancel, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            var panel = new Panel { Dock = DockStyle.Bottom, Height = 36 };
-            buttonOK.Location = new Point(panel.Width - 190, 5);
-            buttonCancel.Location = new Point(panel.Width - 95, 5);
-            panel.Controls.Add(buttonOK);
-            panel.Controls.Add(buttonCancel);
-
-            Controls.Add(listBox);
-            Controls.Add(label);
-            Controls.Add(panel);
-            Padding = new Padding(5);
-            ClientSize = new Size(320, 300);
-            StartPosition = FormStartPosition.CenterParent;
-            ShowInTaskbar = false;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            AcceptButton = buttonOK;
-            CancelButton = buttonCancel;
+            DialogLayout.AddOkCancel(this, new Size(320, 300), listBox, label);
 
             listBox.Format += (s, e) => e.Value = GetMember(e.ListItem, DisplayMember, true);
             listBox.DoubleClick += (s, e) => { if (listBox.SelectedIndex >= 0) { DialogResult = DialogResult.OK; } };

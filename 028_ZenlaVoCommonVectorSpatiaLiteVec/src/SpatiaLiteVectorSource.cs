@@ -202,38 +202,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
         /// </summary>
         public void Delete(string layerName, IDictionary<string, object> criteria)
         {
-            TableInfo tableInfo = GetTableInfo(layerName);
-            var parameters = new Dapper.DynamicParameters();
-            string where = string.Empty;
-            int count = 0;
-            foreach (KeyValuePair<string, object> item in criteria)
-            {
-                var values = item.Value as System.Collections.IEnumerable;
-                if (values == null || item.Value is string) values = new[] { item.Value };
-                var names = new List<string>();
-                foreach (object value in values)
-                {
-                    string param = "p" + count++;
-                    parameters.Add(param, value);
-                    names.Add(Database.QualifyParam(param));
-                }
-                if (where != string.Empty) where += " AND ";
-                where += Database.QualifyColumn(item.Key) + " IN (" + string.Join(",", names) + ")";
-            }
-            string sql = "DELETE FROM " + Database.QualifyTable(tableInfo.TableName);
-            if (where != string.Empty) sql += " WHERE " + where;
-            using (ISqlConnection con = Database.OpenConnection())
-            using (con.BeginTransaction())
-                try
-                {
-                    con.Execute(sql, parameters);
-                    con.CommitTransaction();
-                }
-                catch
-                {
-                    con.RollbackTransaction();
-                    throw;
-                }
+            Database.Delete(GetTableInfo(layerName).TableName, criteria);
         }
 
         public void Insert(string layerName, IEnumerable<IGeometryEntity> entities)

@@ -217,51 +217,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 		/// </summary>
 		public void Delete(string layerName, IDictionary<string, object> criteria)
 		{
-			var tableInfo = GetTableInfo(layerName);
-			var parameters = new Dapper.DynamicParameters();
-			var where = string.Empty;
-			var count = 0;
-			foreach (var item in criteria)
-			{
-				var values = item.Value as System.Collections.IEnumerable;
-				if (values == null || item.Value is string)
-				{
-					values = new[] { item.Value };
-				}
-				var names = new List<string>();
-				foreach (var value in values)
-				{
-					var param = "p" + count++;
-					parameters.Add(param, value);
-					names.Add(Database.QualifyParam(param));
-				}
-				if (where != string.Empty)
-				{
-					where += " AND ";
-				}
-				where += Database.QualifyColumn(item.Key) + " IN (" + string.Join(",", names) + ")";
-			}
-			var sql = "DELETE FROM " + Database.QualifyTable(tableInfo.TableName);
-			if (where != string.Empty)
-			{
-				sql += " WHERE " + where;
-			}
-			using (var conn = Database.OpenConnection())
-			{
-				using (conn.BeginTransaction())
-				{
-					try
-					{
-						conn.Execute(sql, parameters);
-						conn.CommitTransaction();
-					}
-					catch
-					{
-						conn.RollbackTransaction();
-						throw;
-					}
-				}
-			}
+			Database.Delete(GetTableInfo(layerName).TableName, criteria);
 		}
 
 		public void Insert(string layerName, IEnumerable<IGeometryEntity> entities)

@@ -30,24 +30,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
             table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 40));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 60));
-            var buttonOK = new Button { Text = "Aceptar", DialogResult = DialogResult.OK, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            var buttonCancel = new Button { Text = "Cancelar", DialogResult = DialogResult.Cancel, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            var panel = new Panel { Dock = DockStyle.Bottom, Height = 36 };
-            buttonOK.Location = new Point(panel.Width - 190, 5);
-            buttonCancel.Location = new Point(panel.Width - 95, 5);
-            panel.Controls.Add(buttonOK);
-            panel.Controls.Add(buttonCancel);
-
-            Controls.Add(table);
-            Controls.Add(panel);
-            Padding = new Padding(5);
-            ClientSize = new Size(360, 260);
-            StartPosition = FormStartPosition.CenterParent;
-            ShowInTaskbar = false;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            AcceptButton = buttonOK;
-            CancelButton = buttonCancel;
+            DialogLayout.AddOkCancel(this, new Size(360, 260), table);
             Helpers.Translate(this);
         }
 

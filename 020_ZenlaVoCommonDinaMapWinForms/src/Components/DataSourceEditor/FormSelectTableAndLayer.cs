@@ -39,26 +39,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components.DataSourceEditor
             table.Controls.Add(new Label { Text = MSG_Layer, AutoSize = true, Anchor = AnchorStyles.Left }, 0, 1);
             table.Controls.Add(comboBoxLayer, 1, 1);
 
-            buttonOK = new Button { Text = "Aceptar", DialogResult = DialogResult.OK, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            var buttonCancel = new Button { Text = "Cancelar", DialogResult = DialogResult.Cancel, Size = new Size(90, 26), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            var panel = new Panel { Dock = DockStyle.Bottom, Height = 36 };
-            buttonOK.Location = new Point(panel.Width - 190, 5);
-            buttonCancel.Location = new Point(panel.Width - 95, 5);
-            panel.Controls.Add(buttonOK);
-            panel.Controls.Add(buttonCancel);
-
-            Controls.Add(table);
-            Controls.Add(panel);
+            buttonOK = DialogLayout.AddOkCancel(this, new Size(360, 110), table);
             Text = MSG_Title;
-            Padding = new Padding(5);
-            ClientSize = new Size(360, 110);
-            StartPosition = FormStartPosition.CenterParent;
             FormBorderStyle = FormBorderStyle.FixedDialog;
-            ShowInTaskbar = false;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            AcceptButton = buttonOK;
-            CancelButton = buttonCancel;
 
             comboBoxTable.SelectedIndexChanged += (s, e) => UpdateOK();
             comboBoxLayer.SelectedIndexChanged += (s, e) => UpdateOK();
