@@ -1,25 +1,12 @@
-using System.Windows.Forms;
+using Bratetia.Data.Server;
 
 namespace Bratetia.DataServer.Croquis
 {
     /// <summary>"Propiedades" form of a Croquis data server: its settings in a property grid.</summary>
-    public class FrmCroquisServer : Form
+    public class FrmCroquisServer : FrmServerProperties
     {
-        public FrmCroquisServer(CroquisServer server)
+        public FrmCroquisServer(CroquisServer server) : base(server)
         {
-            PropertyGrid grid = new PropertyGrid();
-            grid.Dock = DockStyle.Fill;
-            grid.SelectedObject = server;
-            Bratetia.SimpleControls.Button ok = new Bratetia.SimpleControls.Button();
-            ok.Text = "Aceptar";
-            ok.DialogResult = DialogResult.OK;
-            ok.Dock = DockStyle.Bottom;
-            Controls.Add(grid);
-            Controls.Add(ok);
-            AcceptButton = ok;
-            Text = "Propiedades";
-            ClientSize = new System.Drawing.Size(400, 360);
-            Bratetia.Globalization.Translator.T(this);
         }
     }
 }

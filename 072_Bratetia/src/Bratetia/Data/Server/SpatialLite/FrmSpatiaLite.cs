@@ -1,25 +1,12 @@
-using System.Windows.Forms;
+using Bratetia.Data.Server;
 
 namespace Bratetia.Data.Server.SpatialLite
 {
     /// <summary>"Propiedades" form of a SpatiaLite data server: its settings in a property grid.</summary>
-    public class FrmSpatiaLite : Form
+    public class FrmSpatiaLite : FrmServerProperties
     {
-        public FrmSpatiaLite(SpatialLiteDataBase server)
+        public FrmSpatiaLite(SpatialLiteDataBase server) : base(server)
         {
-            PropertyGrid grid = new PropertyGrid();
-            grid.Dock = DockStyle.Fill;
-            grid.SelectedObject = server;
-            Bratetia.SimpleControls.Button ok = new Bratetia.SimpleControls.Button();
-            ok.Text = "Aceptar";
-            ok.DialogResult = DialogResult.OK;
-            ok.Dock = DockStyle.Bottom;
-            Controls.Add(grid);
-            Controls.Add(ok);
-            AcceptButton = ok;
-            Text = "Propiedades";
-            ClientSize = new System.Drawing.Size(400, 360);
-            Bratetia.Globalization.Translator.T(this);
         }
     }
 }
