@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using NetTopologySuite.IO.Esri;
+using NetTopologySuite.IO.Esri.Dbf;
+using NetTopologySuite.IO.Esri.Dbf.Fields;
+using NetTopologySuite.IO.Esri.Shapefiles.Writers;
 using Xunit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
@@ -43,6 +47,34 @@ namespace Tests.VectorSources
             Assert.Equal(new object[] { "P1", 12.5 }, rows[0].Attributes);
             Assert.Equal(new object[] { "P2", DBNull.Value }, rows[1].Attributes);
             Assert.Equal(3, ((DoublePoint)rows[1].Shape).X);
+        }
+
+        [Fact]
+        public void SavedFileKeepsTheFieldSizesAndAnEmptyIdStaysEmpty()
+        {
+            string shp = Path.Combine(dir, "pozos.shp");
+            var fields = new DbfField[] { new DbfNumericInt32Field("ID", 10), new DbfCharacterField("NOMBRE", 20), new DbfNumericDoubleField("PROF", 12, 3) };
+            using (var writer = Shapefile.OpenWrite(shp, new ShapefileWriterOptions(ShapeType.Point, fields)))
+            {
+                writer.Geometry = new NetTopologySuite.Geometries.Point(1, 2);
+                writer.Fields[0].Value = 7;
+                writer.Fields[1].Value = "P1";
+                writer.Fields[2].Value = 12.5;
+                writer.Write();
+            }
+
+            var layer = new ShapeFileIO(shp, new DefaultNotificationComponent());
+            var rows = layer.ReadFile();
+            rows.Add(new GeometryEntity(new DoublePoint(25830, 3, 4)) { Attributes = new object[] { DBNull.Value, "P2", DBNull.Value } });
+            layer.WriteFile(shp, rows, false);
+
+            using (var dbf = new DbfReader(Path.ChangeExtension(shp, ".dbf")))
+            {
+                Assert.Equal(new[] { "N10.0", "C20.0", "N12.3" }, dbf.Fields.Select(f => (char)f.FieldType + "" + f.Length + "." + f.NumericScale));
+            }
+            var read = new ShapeFileIO(shp, new DefaultNotificationComponent()).ReadFile();
+            Assert.Equal(new object[] { 7, "P1", 12.5 }, read[0].Attributes);
+            Assert.Equal(new object[] { DBNull.Value, "P2", DBNull.Value }, read[1].Attributes);
         }
     }
 }

@@ -2,6 +2,7 @@
 // and their .dbf rows with NetTopologySuite.IO.Esri.Shapefile.
 using System;
 using NetTopologySuite.IO.Esri;
+using NetTopologySuite.IO.Esri.Shapefiles.Readers;
 using ZenlaVo.Common.ShapeIO.Dbase;
 using ZenlaVo.Common.Types.Geometry;
 using EsriReader = NetTopologySuite.IO.Esri.Shapefiles.Readers.ShapefileReader;
@@ -15,7 +16,8 @@ namespace ZenlaVo.Common.ShapeIO
 
         public ShapefileDataReader(string fileName)
         {
-            reader = Shapefile.OpenRead(fileName);
+            // Shapes are read as stored, invalid ones too, so that they can be repaired.
+            reader = Shapefile.OpenRead(fileName, new ShapefileReaderOptions { GeometryBuilderMode = GeometryBuilderMode.IgnoreInvalidShapes });
             ShapeHeader = new ShapefileHeader((ShapeGeometryType)reader.ShapeType);
             DbaseHeader = new DbaseFileHeader(reader.Fields, reader.RecordCount);
             ShpReader = new ShapefileReader(ShapeHeader);

@@ -35,6 +35,17 @@ namespace ZenlaVo.Common.ShapeIO
         /// </summary>
         public void Write(IList<IGeometryEntity> entities, GeometryType geometryType, List<int> unsupportedIndex)
         {
+            // A file written over keeps the width and decimals of its fields of the same name and type.
+            if (System.IO.File.Exists(fileName + ".dbf"))
+                using (var dbf = new NetTopologySuite.IO.Esri.Dbf.DbfReader(fileName + ".dbf"))
+                {
+                    DbaseFieldDescriptor[] stored = new DbaseFileHeader(dbf.Fields, 0).Fields;
+                    foreach (DbaseFieldDescriptor field in Header.Fields.Where(f => f.Length == 0))
+                    {
+                        DbaseFieldDescriptor read = stored.FirstOrDefault(f => f.Name == field.Name && f.Type == field.Type);
+                        if (read != null) { field.Length = read.Length; field.DecimalCount = read.DecimalCount; }
+                    }
+                }
             ShapeType type = ShapeConverter.GetShapeType(entities.Select(e => e.Shape).ToList(), geometryType);
             var options = new ShapefileWriterOptions(type, Header.Fields.Select(f => f.ToDbfField()).ToArray());
             using (EsriWriter writer = Shapefile.OpenWrite(fileName, options))

@@ -2,6 +2,7 @@
 // NetTopologySuite.IO.Esri.Shapefile and hands them out as ZenlaVo geometries.
 using System;
 using System.IO;
+using NetTopologySuite.IO.Esri.Shapefiles.Readers;
 using NetTopologySuite.IO.Esri.Shp;
 using NetTopologySuite.IO.Esri.Shp.Readers;
 using ZenlaVo.Common.Types.Geometry;
@@ -19,7 +20,8 @@ namespace ZenlaVo.Common.ShapeIO
         public ShapefileReader(string fileName)
         {
             stream = File.OpenRead(fileName);
-            reader = Shp.OpenRead(stream);
+            // Shapes are read as stored, invalid ones too, as by ShapefileDataReader.
+            reader = Shp.OpenRead(stream, new ShapefileReaderOptions { GeometryBuilderMode = GeometryBuilderMode.IgnoreInvalidShapes });
             Header = new ShapefileHeader((ShapeGeometryType)reader.ShapeType);
         }
 

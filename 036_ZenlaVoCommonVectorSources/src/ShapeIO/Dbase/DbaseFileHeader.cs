@@ -15,13 +15,27 @@ namespace ZenlaVo.Common.ShapeIO.Dbase
 
         public int Length { get; set; }
 
+        public int DecimalCount { get; set; }
+
         /// <summary>
         /// The package takes names of at most 10 characters and no decimal type; a type it has no
-        /// field for is written as text.
+        /// field for is written as text. A field with a Length keeps its width and decimals.
         /// </summary>
         internal DbfField ToDbfField()
         {
             string name = Name.Length > 10 ? Name.Substring(0, 10) : Name;
+            // The package numbers the empty values of a field named "Id" (any case); with a NUL
+            // after it, as the header pads names anyway, the values are written as given.
+            if (name.Equals("Id", StringComparison.OrdinalIgnoreCase))
+                name += "\0";
+            if (Length > 0)
+            {
+                if (Type == typeof(string)) return new DbfCharacterField(name, Length);
+                if (Type == typeof(int)) return new DbfNumericInt32Field(name, Length);
+                if (Type == typeof(long)) return new DbfNumericInt64Field(name, Length);
+                if (Type == typeof(double)) return new DbfNumericDoubleField(name, Length, DecimalCount);
+                if (Type == typeof(decimal)) return new DbfNumericDecimalField(name, Length, DecimalCount);
+            }
             if (Type == typeof(decimal))
                 return new DbfNumericDoubleField(name);
             try
@@ -59,7 +73,7 @@ namespace ZenlaVo.Common.ShapeIO.Dbase
 
         internal DbaseFileHeader(DbfFieldCollection fields, int numRecords)
         {
-            Fields = fields.Select(f => new DbaseFieldDescriptor { Name = f.Name, Type = DbaseFieldDescriptor.GetType(f), Length = f.Length }).ToArray();
+            Fields = fields.Select(f => new DbaseFieldDescriptor { Name = f.Name, Type = DbaseFieldDescriptor.GetType(f), Length = f.Length, DecimalCount = f.NumericScale }).ToArray();
             NumRecords = numRecords;
         }
 
