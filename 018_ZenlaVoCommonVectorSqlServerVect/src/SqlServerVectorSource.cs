@@ -785,6 +785,8 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
                             UpdateEntities(con, tableInfo, dataTable, cambios.Updated);
                         }
                         con.CommitTransaction();
+                        // The written edits leave the layer's store, so a later save does not write them again.
+                        tableInfo.Store.ClearAllEditSteps();
                     }
                     catch (Exception ex)
                     {

@@ -184,6 +184,8 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                             UpdateEntities(con, tableInfo, table, geometryEditOperations.Updated);
                         }
                         con.CommitTransaction();
+                        // The written edits leave the layer's store, so a later save does not write them again.
+                        tableInfo.Store.ClearAllEditSteps();
                     }
                     catch (Exception ex)
                     {

@@ -192,6 +192,8 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 							UpdateEntities(conn, tableInfo, dbSchemaTable, geometryEditOperations.Updated);
 						}
 						conn.CommitTransaction();
+						// The written edits leave the layer's store, so a later save does not write them again.
+						tableInfo.Store.ClearAllEditSteps();
 					}
 					catch (Exception exception)
 					{

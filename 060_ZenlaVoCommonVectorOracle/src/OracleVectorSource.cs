@@ -167,6 +167,8 @@ namespace ZenlaVo.Common.Vector.Oracle
                         DeleteEntities(con, tableInfo, idColumn, comuns, editOperations.Deleted);
                         UpdateEntities(con, tableInfo, idColumn, comuns, editOperations.Updated);
                         con.CommitTransaction();
+                        // The written edits leave the layer's store, so a later save does not write them again.
+                        tableInfo.Store.ClearAllEditSteps();
                     }
                     catch (Exception ex)
                     {

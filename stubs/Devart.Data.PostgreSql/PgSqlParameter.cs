@@ -1,6 +1,6 @@
 // Stand-in for Devart's PostgreSQL provider (Devart.Data.PostgreSql.PgSqlParameter and PgSqlType):
 // an Npgsql parameter whose type is given as a PgSqlType; a value given as text is converted to
-// that type.
+// that type, and a null value is a database NULL.
 using System;
 using Npgsql;
 using NpgsqlTypes;
@@ -48,12 +48,12 @@ namespace Devart.Data.PostgreSql
 
         /// <summary>
         /// Text set on a parameter of another type (a criterion read from a grid, "2" for an
-        /// integer column) is converted to that type.
+        /// integer column) is converted to that type; null is sent as NULL (DBNull), as Devart does.
         /// </summary>
         public override object Value
         {
             get { return base.Value; }
-            set { base.Value = value is string && valueType != null ? Convert.ChangeType(value, valueType) : value; }
+            set { base.Value = value is string && valueType != null ? Convert.ChangeType(value, valueType) : value ?? DBNull.Value; }
         }
 
         private static Type ToClr(PgSqlType type)

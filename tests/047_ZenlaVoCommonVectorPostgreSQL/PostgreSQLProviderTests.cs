@@ -7,6 +7,7 @@ using ZenlaVo.Common.Data.Sql.Postgre;
 using ZenlaVo.Common.DinaMap.Preferences;
 using ZenlaVo.Common.Geography;
 using ZenlaVo.Common.Types.Cryptography;
+using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
@@ -93,6 +94,27 @@ namespace Tests.VectorPostgreSQL
 
             var names = provider.GetAllGeometries(table, null).Select(g => metadata.GetValue(g.Attributes, "nombre")).OrderBy(n => n);
             Assert.Equal(new object[] { "P2", "P4" }, names);
+        }
+
+        [Fact]
+        public void NewFeatureWithAnEmptyAttributeIsSavedOnceAsNull()
+        {
+            var provider = OpenProvider();
+            IEditableVectorProvider editable = provider;
+            var metadata = ((IVectorProvider)provider).GetMetadata(table);
+            var undoRedo = new UndoRedoManager();
+            undoRedo.Register(provider);
+            using (undoRedo.NewEditStep("alta"))
+                editable.CreateGeometry(table, new GeometryEntity(new DoublePolygon(25830, new DoubleBox(600000, 4500000, 600100, 4500100)), metadata));
+
+            // Saved from the legend, then again by Guardar cambios: the feature is written once.
+            Assert.True(editable.Save(table));
+            Assert.False(editable.LayerModified(table));
+            Assert.True(editable.Save(table));
+
+            using (ISqlConnection con = database.OpenConnection())
+                Assert.Equal(new long[] { 1 }, con.Query<long>("SELECT count(*) FROM " + table + " WHERE id > 3 AND nombre IS NULL"));
+            Assert.Equal(4, provider.GetAllGeometries(table, null).Count);
         }
     }
 }

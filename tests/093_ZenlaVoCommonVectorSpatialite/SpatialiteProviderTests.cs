@@ -7,8 +7,10 @@ using ZenlaVo.Common.Data.Sql;
 using ZenlaVo.Common.Data.Sql.Spatialite;
 using ZenlaVo.Common.DinaMap.Preferences;
 using ZenlaVo.Common.Geography;
+using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
+using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Types.Sources;
 using ZenlaVo.Common.Vector.Spatialite;
 using ZenlaVo.Common.WindsorDependencyResolver;
@@ -88,6 +90,23 @@ namespace Tests.VectorSpatialite
 
             var names = provider.GetAllGeometries("parcela", null).Select(g => metadata.GetValue(g.Attributes, "nombre")).OrderBy(n => n);
             Assert.Equal(new object[] { "P2", "P4" }, names);
+        }
+
+        [Fact]
+        public void SavedFeatureIsNotWrittenAgainByALaterSave()
+        {
+            var provider = OpenProvider();
+            IEditableVectorProvider editable = provider;
+            var undoRedo = new UndoRedoManager();
+            undoRedo.Register(provider);
+            using (undoRedo.NewEditStep("alta"))
+                editable.CreateGeometry("parcela", new GeometryEntity(new DoublePolygon(25830, new DoubleBox(600000, 4500000, 600100, 4500100)), provider.GetMetadata("parcela")));
+
+            Assert.True(editable.Save("parcela"));
+            Assert.False(editable.LayerModified("parcela"));
+            Assert.True(editable.Save("parcela"));
+
+            Assert.Equal(4, provider.GetAllGeometries("parcela", null).Count);
         }
     }
 }
