@@ -51,10 +51,16 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 
 		/// <summary>
 		/// Shows the files; on accepting, each one given a system gets it written. With a shared
-		/// system only the common choice is offered.
+		/// system only the common choice is offered. Providers open on worker threads: the dialog
+		/// runs on the main window's thread while the caller waits.
 		/// </summary>
 		public void SetFiles(IEnumerable<string> files, bool sharedSRID)
 		{
+			if (FormMain.Instance != null && FormMain.Instance.MainForm.InvokeRequired)
+			{
+				FormMain.Instance.MainForm.Invoke((Action)(() => SetFiles(files, sharedSRID)));
+				return;
+			}
 			foreach (string file in files)
 				grid.Rows.Add(file, Srid.NoDefinido);
 			columnSRID.ReadOnly = sharedSRID;

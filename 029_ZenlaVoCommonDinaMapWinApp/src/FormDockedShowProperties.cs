@@ -47,8 +47,16 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			Hide();
 		}
 
+		/// <summary>
+		/// The legend calls from worker threads too: the grid changes on the main window's thread.
+		/// </summary>
 		public void Edit(VisualElement element)
 		{
+			if (FormMain.Instance != null && FormMain.Instance.MainForm.InvokeRequired)
+			{
+				FormMain.Instance.MainForm.BeginInvoke((Action<VisualElement>)Edit, element);
+				return;
+			}
 			UnloadElement();
 			propertyGrid.SelectedObject = CreateSettingsUI(element);
 		}

@@ -21,6 +21,9 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 
 		private readonly TextBox textMessage = new TextBox { Multiline = true, ReadOnly = true, Dock = DockStyle.Top, Height = 80, ScrollBars = ScrollBars.Vertical };
 		private readonly TextBox textDetails = new TextBox { Multiline = true, ReadOnly = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, WordWrap = false };
+		// Made on the thread that builds the form (the program's start) and kept: the form's own
+		// handle is gone once a dialog closes, so errors of other threads are handed over by it.
+		private readonly Control uiThread = new Control();
 
 		public FormExceptionHandler()
 		{
@@ -34,6 +37,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			ClientSize = new Size(520, 360);
 			StartPosition = FormStartPosition.CenterScreen;
 			ShowInTaskbar = false;
+			uiThread.CreateControl();
 		}
 
 		public void HandleException(string caption, Exception exc)
@@ -47,9 +51,9 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 		/// </summary>
 		public void HandleException(string caption, Exception exc, string type, string targetSite, string msg, string trace)
 		{
-			if (InvokeRequired)
+			if (uiThread.InvokeRequired)
 			{
-				Invoke((Action)(() => HandleException(caption, exc, type, targetSite, msg, trace)));
+				uiThread.Invoke((Action)(() => HandleException(caption, exc, type, targetSite, msg, trace)));
 				return;
 			}
 			if (Visible)

@@ -29,7 +29,6 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 	{
 		public const string GuiFileName = "Gui.xml";
 
-		private static string MSG_Selected = "Seleccionados";
 		private static string MSG_Cancel = "Cancelar";
 
 		static FormMain()
@@ -56,13 +55,10 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 
 		private readonly MenuStrip menuStrip = new MenuStrip();
 		private readonly List<ToolStrip> toolbars = new List<ToolStrip>();
-		// Of fixed height: sized to its items, it shrinks while they are empty.
-		private readonly StatusStrip statusStrip = new StatusStrip { AutoSize = false, Height = 24 };
-		private readonly ToolStripStatusLabel labelStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
+		private readonly StatusStripInfo statusStrip = new StatusStripInfo();
 		private readonly ToolStripStatusLabel labelBusy = new ToolStripStatusLabel { Visible = false };
 		private readonly ToolStripProgressBar progressBusy = new ToolStripProgressBar { Style = ProgressBarStyle.Marquee, Visible = false };
 		private readonly ToolStripButton buttonCancel = new ToolStripButton { Visible = false, DisplayStyle = ToolStripItemDisplayStyle.Image };
-		private readonly ToolStripStatusLabel labelSelection = new ToolStripStatusLabel();
 		// The views are the form's own MDI children, which the window layouts arrange.
 		private readonly DockPanel dockPanel = new DockPanel { Dock = DockStyle.Fill, DocumentStyle = DocumentStyle.SystemMdi };
 
@@ -87,7 +83,8 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			buttonCancel.Image = Properties.Resources.cancel;
 			buttonCancel.ToolTipText = MSG_Cancel;
 			buttonCancel.Click += delegate { NotificationCancelled(this, EventArgs.Empty); };
-			statusStrip.Items.AddRange(new ToolStripItem[] { labelStatus, labelBusy, progressBusy, buttonCancel, labelSelection });
+			statusStrip.Items.AddRange(new ToolStripItem[] { labelBusy, progressBusy, buttonCancel });
+			statusStrip.Initialize(framework);
 			if (app.Icon is Icon)
 				Icon = (Icon)app.Icon;
 
@@ -104,9 +101,14 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			MainMenuStrip = menuStrip;
 			// The dock panel lays the views' area (MdiClient) out in its document rectangle; in
 			// front of the panel, the views show there between the docked windows.
+			// The focus the views hand to their parent goes on to the active view, as Windows' MDI
+			// area does: the wheel reaches the focused control and panning needs the view focused.
 			foreach (Control control in Controls)
 				if (control is MdiClient)
+				{
 					control.BringToFront();
+					control.GotFocus += delegate { if (ActiveMdiChild != null) ActiveMdiChild.Focus(); };
+				}
 			// The panel's auto-hide strip spans the whole panel and is cut to its edges by a window
 			// region, which Mono's X11 windows ignore: behind the docked windows they show.
 			foreach (Control control in dockPanel.Controls)
@@ -119,6 +121,8 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			document.VisualizationAdded += document_VisualizationAdded;
 			document.VisualizationRemoved += document_VisualizationRemoved;
 			document.VisualizationNameChanged += document_VisualizationNameChanged;
+			// A view opened from a file takes its name with its settings.
+			document.VisualizationLoadedSettings += document_VisualizationNameChanged;
 			document.SelectedVisualizationChanged += document_SelectedVisualizationChanged;
 			document.ProjectFileNameChanged += delegate { Text = string.IsNullOrEmpty(document.ProjectFileName) ? app.Title : app.Title + " - " + document.ProjectFileName; };
 
@@ -249,46 +253,50 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 		private void document_VisualizationAdded(object sender, VisualizationEventArgs e)
 		{
 			Visualization visualization = e.Visualization;
+			// The view window itself is the viewer's canvas (the viewer's commands activate it as a form).
 			var form = new FormView { MdiParent = this, Text = visualization.ToString() };
-			var canvas = new Panel { Dock = DockStyle.Fill, BackColor = Color.White };
-			form.Controls.Add(canvas);
 			VisualizationLayoutSettings layout = visualization.ViewerLayout;
 			if (layout != null && layout.Width > 0 && layout.Height > 0)
 				form.Bounds = new Rectangle(layout.X, layout.Y, layout.Width, layout.Height);
 			else
 				form.Bounds = new Rectangle(20 * views.Count, 20 * views.Count, 640, 480);
+			Rectangle normalBounds = form.Bounds;
 			views.Add(visualization, form);
 			form.Show();
-			if (layout != null && layout.State == FormWindowState.Maximized.ToString())
-				form.WindowState = FormWindowState.Maximized;
+			if (layout != null && !string.IsNullOrEmpty(layout.State))
+				form.WindowState = (FormWindowState)Enum.Parse(typeof(FormWindowState), layout.State);
 
-			var viewer = new LayerViewer(commandManager, framework, canvas, visualization, layerReaderManager);
+			var viewer = new LayerViewer(commandManager, framework, form, visualization, layerReaderManager);
 			viewerCollection.AddViewer(viewer);
-			form.KeyDown += (s, k) => commandManager.OnKeyDown(viewer, canvas, viewer.Painter, visualization.Trf, k);
-			form.KeyUp += (s, k) => commandManager.OnKeyUp(viewer, canvas, viewer.Painter, visualization.Trf, k);
-			form.KeyPress += (s, k) => commandManager.OnKeyPress(viewer, canvas, viewer.Painter, visualization.Trf, k);
+			form.KeyDown += (s, k) => commandManager.OnKeyDown(viewer, form, viewer.Painter, visualization.Trf, k);
+			form.KeyUp += (s, k) => commandManager.OnKeyUp(viewer, form, viewer.Painter, visualization.Trf, k);
+			form.KeyPress += (s, k) => commandManager.OnKeyPress(viewer, form, viewer.Painter, visualization.Trf, k);
 			form.Activated += delegate { document.SelectedVisualization = visualization; };
-			// The layout is kept on the visualization, where the document saves it.
+			// The layout is kept on the visualization, where the document saves it: the state, and
+			// the bounds the window last had in the normal state.
 			EventHandler keepLayout = delegate
 			{
+				if (form.WindowState == FormWindowState.Normal)
+					normalBounds = form.Bounds;
 				visualization.ViewerLayout = new VisualizationLayoutSettings
 				{
 					State = form.WindowState.ToString(),
-					X = form.RestoreBounds.X,
-					Y = form.RestoreBounds.Y,
-					Width = form.RestoreBounds.Width,
-					Height = form.RestoreBounds.Height
+					X = normalBounds.X,
+					Y = normalBounds.Y,
+					Width = normalBounds.Width,
+					Height = normalBounds.Height
 				};
 			};
 			form.Move += keepLayout;
 			form.Resize += keepLayout;
-			// Closing the window removes its view from the document; the removal disposes it.
+			// Closing the window removes its view from the document; the removal disposes it, once
+			// the window is done with its closing event.
 			form.FormClosing += (s, c) =>
 			{
 				if (c.CloseReason == CloseReason.UserClosing && views.ContainsKey(visualization))
 				{
 					c.Cancel = true;
-					document.RemoveVisualization(visualization);
+					BeginInvoke((Action)(() => document.RemoveVisualization(visualization)));
 				}
 			};
 			form.Disposed += delegate
@@ -407,12 +415,12 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 
 		public void SetStatusMessage(string str)
 		{
-			OnUIThread(() => labelStatus.Text = str);
+			statusStrip.DisplayMessage(str);
 		}
 
 		public void DisplaySelectionInfo(Selection selection)
 		{
-			OnUIThread(() => labelSelection.Text = selection == null ? "" : string.Format("{0}: {1} {2}", selection.Layer, MSG_Selected, selection.Count));
+			statusStrip.DisplaySelection(selection);
 		}
 
 		#endregion

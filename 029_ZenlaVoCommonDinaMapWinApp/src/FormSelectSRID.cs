@@ -23,7 +23,9 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 
 		public FormSelectSRID()
 		{
-			comboSRID.DataSource = Enum.GetValues(typeof(Srid));
+			// Listed at once (a data source fills the list only once shown), so Select can preselect.
+			foreach (Srid srid in Enum.GetValues(typeof(Srid)))
+				comboSRID.Items.Add(srid);
 			Controls.Add(OkCancelPanel.Create(this));
 			Controls.Add(comboSRID);
 			Text = MSG_Title;

@@ -4,7 +4,9 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 	using System.IO;
 	using System.Threading;
 	using System.Windows.Forms;
+	using ZenlaVo.Common.DinaMap.Interfaces;
 	using ZenlaVo.Common.DinaMap.Preferences;
+	using ZenlaVo.Common.DinaMap.WinForms.GPS.Gps;
 	using ZenlaVo.Common.DinaMap.WinForms.Components;
 	using ZenlaVo.Common.Types;
 	using ZenlaVo.Common.Types.Globalization;
@@ -17,6 +19,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 	public static class Program
 	{
 		public const string ComponentsFileName = "Windsor.xml";
+		public const string SignablePreferencesFileName = "SignablePreferences.config";
 
 		private static string MSG_Starting = "Iniciando";
 		private static string MSG_LoadingPreferences = "Cargando preferencias";
@@ -38,7 +41,11 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 				splash.SetStatus(MSG_Starting);
 				Start(container);
 				splash.SetStatus(MSG_LoadingPreferences);
-				container.Resolve<IPreferencesManager>().LoadPreferences();
+				var preferencesManager = container.Resolve<IPreferencesManager>();
+				// The GPS preferences take effect as they are loaded and on each later change.
+				preferencesManager.PreferencesChanged += delegate { GPSDevice.PrepareGPS(preferencesManager.Preferences.GPS, container.Resolve<ILogger>()); };
+				preferencesManager.LoadPreferences();
+				ReadFunctionalLimitation(container);
 				formMain = container.Resolve<IFormMain>();
 				splash.Close();
 			}
@@ -61,6 +68,18 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			IoC.Initialize(container);
 			ExceptionHandler.Initialize(container.Resolve<IExceptionHandler>(), container.Resolve<ILogger>());
 			Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e) { ExceptionHandler.HandleException(e.Exception); };
+		}
+
+		/// <summary>
+		/// Limits the program as the signed preferences in the program's common data folder say
+		/// (written by Herramientas > Crear configuración limitada); a file whose signature the
+		/// registered signing doesn't confirm changes nothing.
+		/// </summary>
+		public static void ReadFunctionalLimitation(AppContainer container)
+		{
+			string file = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), container.Resolve<IApp>().Name), SignablePreferencesFileName);
+			if (File.Exists(file) && container.Resolve<IXmlSigning>().XmlDocumentIsSigned(file) == SignedState.SIGNED_OK)
+				container.Resolve<IPreferencesManager>().FunctionalLimitation = container.Resolve<IXmlSerializationFactory>().CreateXmlSerialization().DeserializeFromFile<SignablePreferences>(file).FunctionalLimitation;
 		}
 	}
 }
