@@ -294,8 +294,9 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 
         public int GetSourceSridForPoint(string layerName, DoublePoint wgs84LonLatPoint)
         {
-            // Every layer is taken to be in WGS84 lon/lat, whatever point is asked about.
-            return 4326;
+            // Every layer is in the file's SRID (its METADATA), whatever point is asked about.
+            var metadata = GetMetadata(layerName);
+            return metadata == null ? 0 : metadata.SRID;
         }
 
         public void SaveToShape(LayerMetadata metadata, int srid, string fileName)

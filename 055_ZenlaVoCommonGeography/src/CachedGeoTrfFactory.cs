@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Linq;
+using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
 
 namespace ZenlaVo.Common.Geography
@@ -43,7 +44,7 @@ namespace ZenlaVo.Common.Geography
             var key = GetHash(fromSRID, toSRID, malla);
             // GetOrAdd may run the factory more than once under contention, but only one result is
             // kept and returned to every caller.
-            return Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toSRID, malla));
+            return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toSRID, malla)));
         }
 
         public IGeoTrf CreateProjector(string fromWkt, string toWkt, Mallas malla = Mallas.Malla2009)
@@ -51,19 +52,19 @@ namespace ZenlaVo.Common.Geography
             var key = GetHash(fromWkt, toWkt, malla);
             // String WKT is hashed by content, so textually different WKT for the same system
             // produce separate cache entries.
-            return Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromWkt, toWkt, malla));
+            return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromWkt, toWkt, malla)));
         }
 
         public IGeoTrf CreateProjector(string fromWkt, int toSRID, Mallas malla = Mallas.Malla2009)
         {
             var key = GetHash(fromWkt, toSRID, malla);
-            return Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromWkt, toSRID, malla));
+            return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromWkt, toSRID, malla)));
         }
 
         public IGeoTrf CreateProjector(int fromSRID, string toWkt, Mallas malla = Mallas.Malla2009)
         {
             var key = GetHash(fromSRID, toWkt, malla);
-            return Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toWkt, malla));
+            return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toWkt, malla)));
         }
 
         private static int GetHash(int from, int to, Mallas malla)
@@ -91,6 +92,51 @@ namespace ZenlaVo.Common.Geography
         {
             var hashTo = toWkt != null ? toWkt.GetHashCode(): 0;
             return GetHash(from, hashTo, malla);
+        }
+
+        /// <summary>
+        /// What the cache hands out: it projects with the shared projector, and re-aiming it takes
+        /// the cached projector of the new pair instead of changing the shared one.
+        /// </summary>
+        private class CachedGeoTrf : IGeoTrf
+        {
+            private readonly IGeoTrfFactory factory;
+            private IGeoTrf geoTrf;
+
+            public CachedGeoTrf(IGeoTrfFactory factory, IGeoTrf geoTrf)
+            {
+                this.factory = factory;
+                this.geoTrf = geoTrf;
+            }
+
+            public int FromSRID { get { return geoTrf.FromSRID; } }
+            public int ToSRID { get { return geoTrf.ToSRID; } }
+            public Mallas Malla { get { return geoTrf.Malla; } }
+
+            public void CreateProjector(int fromSRID, int toSRID, Mallas malla = Mallas.Malla2009)
+            {
+                geoTrf = factory.CreateProjector(fromSRID, toSRID, malla);
+            }
+
+            public void CreateProjector(string fromWkt, string toWkt, Mallas malla = Mallas.Malla2009)
+            {
+                geoTrf = factory.CreateProjector(fromWkt, toWkt, malla);
+            }
+
+            public void CreateProjector(string fromWkt, int toSRID, Mallas malla = Mallas.Malla2009)
+            {
+                geoTrf = factory.CreateProjector(fromWkt, toSRID, malla);
+            }
+
+            public void CreateProjector(int fromSRID, string toWkt, Mallas malla = Mallas.Malla2009)
+            {
+                geoTrf = factory.CreateProjector(fromSRID, toWkt, malla);
+            }
+
+            public DoublePoint Trf(DoublePoint x) { return geoTrf.Trf(x); }
+            public DoublePoint TrfInv(DoublePoint point) { return geoTrf.TrfInv(point); }
+            public DoubleBox Trf(DoubleBox box) { return geoTrf.Trf(box); }
+            public DoubleBox TrfInv(DoubleBox box) { return geoTrf.TrfInv(box); }
         }
     }
 }

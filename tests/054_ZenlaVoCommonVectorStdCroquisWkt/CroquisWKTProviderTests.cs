@@ -93,5 +93,21 @@ namespace Tests.StdCroquisWkt
             Assert.Equal(new object[] { "Trigo", "Vid" }, saved.Select(l => metadata.GetValue(l.Attributes, "CULTIVO")));
             Assert.Equal(new[] { 500200.0, 4400000, 500250, 4400050 }, new[] { saved[1].Shape.Box.XMin, saved[1].Shape.Box.YMin, saved[1].Shape.Box.XMax, saved[1].Shape.Box.YMax });
         }
+
+        [Fact]
+        public void ViewInAnotherSridFindsTheLinesOfAProjectedCroquis()
+        {
+            string xml = Path.Combine(dir, "declaracion.xml");
+            File.WriteAllText(Path.Combine(dir, "Declaracion.xsd"), Schema);
+            File.WriteAllText(xml, Data);
+
+            // The view asks in web Mercator (the SRID new croquis are written in) for the layer's
+            // box; the source answers the file's SRID (25830) for the search.
+            var provider = Open(xml);
+            var view = provider.GetExtension("LINEA_DECLARACION", 3857);
+            var lines = provider.GetTransformedGeometries("LINEA_DECLARACION", 3857, view, null);
+            Assert.Equal(2, lines.Count);
+            Assert.Equal(3857, lines[0].Shape.SRID);
+        }
     }
 }

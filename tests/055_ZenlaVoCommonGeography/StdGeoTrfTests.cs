@@ -38,6 +38,21 @@ namespace Tests.Geography
         }
 
         [Fact]
+        public void ReaimingAProjectorOfTheCachedFactoryLeavesTheSharedOneAlone()
+        {
+            // The map program shares one cached factory; DDMProvider re-aims the projector it got
+            // for the search box to bring the results back.
+            var cached = new CachedGeoTrfFactory<GeoTrfFactory>();
+            var trf = cached.CreateProjector((int)Srid.ETRS89_30, (int)Srid.ETRS89);
+            trf.CreateProjector((int)Srid.ETRS89, (int)Srid.ETRS89_30);
+            Assert.Equal(440290.4581, trf.Trf(new DoublePoint(-3.7038, 40.4168)).X, 3);
+
+            var shared = cached.CreateProjector((int)Srid.ETRS89_30, (int)Srid.ETRS89);
+            Assert.Equal((int)Srid.ETRS89_30, shared.FromSRID);
+            Assert.Equal(-3.7038, shared.Trf(new DoublePoint(440290.4581, 4474257.3819)).X, 6);
+        }
+
+        [Fact]
         public void Ed50ToEtrs89ShiftsThroughTheNtv2Grid()
         {
             // TEST2009.gsb.zip (beside the test binaries) is one 3x3 NTv2 subgrid, lat 42.5..43,
