@@ -9,7 +9,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
     {
 
         // The image dislayed by the splash screen.
-        Image Image { get; set; }
+        System.Drawing.Image Image { get; set; }
 
         // Shows.
         void Show();

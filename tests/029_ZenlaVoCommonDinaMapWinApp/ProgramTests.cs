@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using ZenlaVo.Common.DinaMap.CommandSupport;
+using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.GuiConfiguration;
 using ZenlaVo.Common.DinaMap.Interfaces;
@@ -12,6 +13,7 @@ using ZenlaVo.Common.DinaMap.WinApp;
 using ZenlaVo.Common.DinaMap.WinApp.MdiCommands;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.Document;
 using ZenlaVo.Common.Types;
+using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.WinControls;
 using Xunit;
 
@@ -70,6 +72,30 @@ namespace Tests.DinaMapWinApp
             Application.DoEvents();
             Assert.Single(formMain.Children);
             Assert.Single(document.Visualizations);
+        }
+
+        [Fact]
+        public void TheContainerListsEveryProviderUnderTheNamesTheDocumentAndTheDataSourcesResolve()
+        {
+            var vector = container.ResolveAll<IVectorProvider>();
+            Assert.Superset(new HashSet<string> { "Shape", "Temporal", "KML", "CroquisWKT", "DDM", "GpsServer", "KmlServer",
+                "PostgreSQL", "PostgreSqlSchema", "CroquisServer", "Oracle", "DinanetWCF", "SqlServer", "Spatialite",
+                "DinaNetCache" }, new HashSet<string>(vector.Select(p => p.Name)));
+            foreach (IVectorProvider provider in vector)
+            {
+                provider.GetProviderInfo();
+                Assert.IsType(provider.GetType(), container.Resolve<IVectorProvider>(provider.Name + "VectorProvider"));
+            }
+            var raster = container.ResolveAll<IRasterProvider>();
+            Assert.Equal(new[] { "EcwJp2", "ImageServer", "KmlGridServer", "KmlServer", "Wms" }, raster.Select(p => p.Name).OrderBy(n => n));
+            foreach (IRasterProvider provider in raster)
+                Assert.IsType(provider.GetType(), container.Resolve<IRasterProvider>(provider.Name + "RasterProvider"));
+            var sources = container.ResolveAll<IDataSourceProvider>().Select(p => p.GetType()).ToList();
+            Assert.Equal(new[] { "AccessDataSource", "InternalDataSource", "OracleDataSource", "PostgreSQLDataSource",
+                "PostgreSqlSchemaDataSource", "SpatialiteDataSource", "SqlServerDataSource", "XmlDataSource" },
+                sources.Select(t => t.Name).OrderBy(n => n, StringComparer.Ordinal));
+            foreach (Type type in sources)
+                Assert.IsType(type, container.Resolve(type));
         }
 
         private static IEnumerable<string> Commands(IEnumerable<GuiItem> items)
