@@ -117,14 +117,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS
 
             ShowMessage(string.Empty);
             Util.SetEnabled(buttonConnect, true);
-            Util.SetText(buttonConnect, MSG_Connect);
-            Util.SetToolStripItemProperty(buttonConnect, "Image", Resources.player_play);
 
             if (buttonConnect.Text == MSG_Disconnecting)
             {
                 buttonConnect.Click -= this.BeginDisconnect;
                 buttonConnect.Click += this.BeginConnect;
             }
+            Util.SetText(buttonConnect, MSG_Connect);
+            Util.SetToolStripItemProperty(buttonConnect, "Image", Resources.player_play);
 
             Util.SetEnabled(buttonInformation, false);
             Util.SetEnabled(comboBoxPrecision, false);

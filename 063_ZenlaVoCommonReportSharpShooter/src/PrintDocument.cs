@@ -747,7 +747,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
                     // map edges.
                     text += "\n" + FormatLongitude(geoCoordenatesTopX[pointCounter].X);
                 }
-                XSize size2 = xg.MeasureString(text, font);
+                XSize size2 = MeasureLines(xg, text, font);
                 PointF point = new PointF(thisView.X + gridLabelX.Point.X, thisView.Y);
                 // The label is centred on the grid line and placed 2 mm above the canvas, over a 2
                 // mm tick.
@@ -760,7 +760,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
                 {
                     text += "\n" + FormatLongitude(geoCoordenatesBottomX[pointCounter].X);
                 }
-                size2 = xg.MeasureString(text, font);
+                size2 = MeasureLines(xg, text, font);
                 PointF point2 = new PointF(thisView.X + gridLabelX.Point.X, thisView.Y + thisView.Height);
                 xrLabelBottom = new XRect(new PdfSharp.Drawing.XPoint(point2.X - size2.Width / 2, point2.Y + 2.5), size2);
                 tf.DrawString(text, font, PdfSharp.Drawing.XBrushes.Black, xrLabelBottom);
@@ -786,7 +786,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
                 {
                     text1 += "\n" + FormatLatitude(geoCoordenatesLeftY[pointCounter].Y);
                 }
-                XSize size1 = xg.MeasureString(text1, font);
+                XSize size1 = MeasureLines(xg, text1, font);
                 XRect xrLabelLeft = new XRect(new PdfSharp.Drawing.XPoint(0, 0), size1);                
                 PointF point1 = new PointF(thisView.X, thisView.Y + gridLabelY.Point.Y);
                 XGraphicsState _state = xg.Save();
@@ -803,7 +803,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
                 {
                     text1 += "\n" + FormatLatitude(geoCoordenatesRightY[pointCounter].Y);
                 }
-                size1 = xg.MeasureString(text1, font);
+                size1 = MeasureLines(xg, text1, font);
                 xrLabelLeft = new XRect(new PdfSharp.Drawing.XPoint(0, 0), size1);
                 PointF point2 = new System.Drawing.PointF(thisView.X + thisView.Width, thisView.Y + gridLabelY.Point.Y);
                 _state = xg.Save();
@@ -992,6 +992,15 @@ namespace ZenlaVo.Common.ReportSharpShooter
         #endregion
 
         #region Métodos privados
+
+        /// <summary>
+        /// Tamaño de un texto de varias líneas: PDFsharp mide el texto como una sola línea
+        /// </summary>
+        private static XSize MeasureLines(XGraphics xg, string text, XFont font)
+        {
+            string[] lines = text.Split('\n');
+            return new XSize(lines.Max(line => xg.MeasureString(line, font).Width), lines.Length * xg.MeasureString(text, font).Height);
+        }
 
         private string FormatLongitude(double longitude)
         {

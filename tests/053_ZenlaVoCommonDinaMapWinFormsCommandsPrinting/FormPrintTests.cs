@@ -64,6 +64,19 @@ namespace Tests.Printing
         }
 
         [Fact]
+        public void A_scale_step_gives_an_area_around_the_view_at_that_scale()
+        {
+            using (var map = new MapFixture())
+            {
+                map.CreateView(new DoubleBox(0, 0, 800, 600));
+                var painter = new MapPainter(map.Resolve<IFramework>());
+                // A 170 x 200 mm canvas for 300 x 200 m at steps of 1:5000 needs 1:5000: 850 x 1000 m.
+                BoxEntity area = painter.CalculateArea(0, new BoxEntity(MapFixture.Srid, 100, 100, 400, 300), new IntBox(0, 0, 170, 200), 0, 5000, 0);
+                Assert.Equal(new BoxEntity(MapFixture.Srid, -175, -300, 675, 700), area);
+            }
+        }
+
+        [Fact]
         public void The_current_view_is_printed_to_a_pdf_with_its_map_and_grid()
         {
             using (var map = new MapFixture())

@@ -55,8 +55,8 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 
                 for (int iy = 0; iy < sizeHeight; iy++)
                 {
-                    // Rows run from YMax downwards, so the cell's minY is its upper edge and its
-                    // height may be negative.
+                    // Rows run from YMax downwards, so the cell's minY is its upper edge; the box
+                    // puts its corners in order.
                     double minY = toBox.YMax - stepY * iy;
                     double maxY = toBox.YMax - stepY * (iy+1);
 

@@ -14,12 +14,15 @@ namespace ZenlaVo.Common.Types.Geometry
         {
         }
 
+        /// <summary>
+        /// Las esquinas se ordenan: una caja dada como (xMin, yMax, xMax, yMin) queda igual
+        /// </summary>
         public DoubleBox(double xMin, double yMin, double xMax, double yMax)
         {
-            XMin = xMin;
-            YMin = yMin;
-            XMax = xMax;
-            YMax = yMax;
+            XMin = Math.Min(xMin, xMax);
+            YMin = Math.Min(yMin, yMax);
+            XMax = Math.Max(xMin, xMax);
+            YMax = Math.Max(yMin, yMax);
         }
 
         public DoubleBox(DoubleBox box) : this(box.XMin, box.YMin, box.XMax, box.YMax)

@@ -121,16 +121,16 @@ namespace DotSpatial.Positioning
 
     /// <summary>
     /// A simulated receiver: it moves from CurrentPosition at Speed along Bearing as time passes
-    /// (dead reckoning) and by default writes an RMC sentence every second. It has a fix once it
-    /// has a position other than Position.Empty.
+    /// (dead reckoning) and by default writes an RMC sentence every second. As the library's, it
+    /// starts fixed at Position.Empty going south-west at 20 mph.
     /// </summary>
     public class NmeaEmulator : Emulator
     {
         private readonly object sync = new object();
         private Position start = Position.Empty;
         private DateTime startTime = DateTime.UtcNow;
-        private Speed speed = Speed.Empty;
-        private Azimuth bearing = Azimuth.Empty;
+        private Speed speed = new Speed(20 * 1.609344, SpeedUnit.KilometersPerHour);
+        private Azimuth bearing = new Azimuth(225);
 
         public NmeaEmulator(string name) : base(name)
         {
@@ -143,13 +143,7 @@ namespace DotSpatial.Positioning
             get { return DateTime.UtcNow; }
         }
 
-        public bool IsFixed
-        {
-            get
-            {
-                lock (sync) return !start.IsEmpty;
-            }
-        }
+        public bool IsFixed { get; set; } = true;
 
         public Position CurrentPosition
         {
