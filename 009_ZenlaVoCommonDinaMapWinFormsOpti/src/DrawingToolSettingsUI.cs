@@ -15,7 +15,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Options {
         /// </summary>
         /// <param name="drawingToolPreferences">Estilos de los elementos insertados.</param>
         public DrawingToolSettingsUI(DrawingToolPreferences drawingToolPreferences)
+            : this(drawingToolPreferences, drawingToolPreferences.LineSettings.Color) {
+        }
+
+        // A line without colour is shown with the one the base gives it, but keeps none until the
+        // user picks one: the options change only what the user changed.
+        private DrawingToolSettingsUI(DrawingToolPreferences drawingToolPreferences, string lineColor)
             : base(drawingToolPreferences.LineSettings, drawingToolPreferences.FillSettings, drawingToolPreferences.SymbolSettings) {
+            drawingToolPreferences.LineSettings.Color = lineColor;
         }
     }
 }

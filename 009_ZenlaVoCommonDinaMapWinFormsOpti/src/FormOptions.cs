@@ -16,11 +16,16 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Options {
         private readonly PropertyGrid propertyGrid;
 
         public FormOptions(IFramework framework) {
-            Preferences = framework.PreferencesManager.ClonePreferences();
+            var preferences = framework.PreferencesManager.ClonePreferences();
+            // The XML copy leaves out what is not stored (the open project's preferences, the
+            // croquis mode): the copy keeps the current ones, so Aceptar changes neither.
+            preferences.ProjectPreferences = framework.PreferencesManager.Preferences.ProjectPreferences;
+            preferences.ModeCroquis = framework.PreferencesManager.Preferences.ModeCroquis;
+            Preferences = preferences;
 
             treeView = new TreeView { Dock = DockStyle.Fill, HideSelection = false, ShowNodeToolTips = true };
             propertyGrid = new PropertyGrid { Dock = DockStyle.Fill, ToolbarVisible = false };
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 200 };
+            var split = new SplitContainer { Dock = DockStyle.Fill };
             split.Panel1.Controls.Add(treeView);
             split.Panel2.Controls.Add(propertyGrid);
 
@@ -34,6 +39,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Options {
             Controls.Add(panel);
             Text = "Opciones";
             ClientSize = new Size(640, 440);
+            // Set once the container has the form's width: a smaller one would keep it short and
+            // then share the width out in proportion, leaving the grid narrow.
+            split.SplitterDistance = 200;
             buttonOK.Location = new Point(panel.Width - 190, 5);
             buttonCancel.Location = new Point(panel.Width - 95, 5);
             StartPosition = FormStartPosition.CenterParent;

@@ -135,12 +135,12 @@ namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
 		#region Main commands
 		private void OK()
 		{
-			this.Hide();
+			this.DialogResult = DialogResult.OK;
 		}
 
 		private void Cancel()
 		{
-			this.Hide();
+			this.DialogResult = DialogResult.Cancel;
 
 			// Value returns this field, so after Cancel callers get the original object back. That
 			// is null when the constructor argument was not a ThematicSettingsUI, which is why Add

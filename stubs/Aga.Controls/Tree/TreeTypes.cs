@@ -67,7 +67,7 @@ namespace Aga.Controls.Tree
         /// <summary>The node control under the pointer, or null.</summary>
         public NodeControl Control { get; internal set; }
 
-        /// <summary>Set by a handler to stop the tree's own action (ticking a check box...).</summary>
+        /// <summary>Set by whoever acted on the event (a check box that ticked, a handler that showed a menu).</summary>
         public bool Handled { get; set; }
     }
 }

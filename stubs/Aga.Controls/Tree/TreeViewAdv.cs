@@ -12,9 +12,10 @@ namespace Aga.Controls.Tree
 {
     /// <summary>
     /// A tree that shows an ITreeModel. Each row is a node: indented by its level, with a plus or
-    /// minus box when it has children, then its node controls left to right. A left click selects,
-    /// a click on a control's cell is handed to the control (a check box ticks) unless a
-    /// NodeMouseClick handler takes it, and dragging a node raises ItemDrag.
+    /// minus box when it has children, then its node controls left to right. A mouse press on a
+    /// control's cell is handed to the control first (a check box ticks, and the node is not
+    /// selected); otherwise a left press selects. A click raises NodeMouseClick, and dragging a
+    /// node raises ItemDrag.
     /// </summary>
     public class TreeViewAdv : ScrollableControl
     {
@@ -356,13 +357,16 @@ namespace Aga.Controls.Tree
             base.OnMouseDown(e);
             Focus();
             mouseDownNode = null;
-            Row row = HitTest(e.Location, out _, out bool onExpander);
+            Row row = HitTest(e.Location, out NodeControl control, out bool onExpander);
             if (row == null) return;
             if (onExpander)
             {
                 row.Node.IsExpanded = !row.Node.IsExpanded;
                 return;
             }
+            var args = new TreeNodeAdvMouseEventArgs(e) { Node = row.Node, Control = control };
+            control?.MouseDown(args);
+            if (args.Handled) return;
             mouseDownNode = row.Node;
             mouseDownPoint = e.Location;
             if (e.Button == MouseButtons.Left) SelectedNode = row.Node;
@@ -377,7 +381,6 @@ namespace Aga.Controls.Tree
             if (row == null || row.Node != down) return;
             var args = new TreeNodeAdvMouseEventArgs(e) { Node = down, Control = control };
             NodeMouseClick?.Invoke(this, args);
-            if (!args.Handled && control != null) control.MouseClick(args);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)

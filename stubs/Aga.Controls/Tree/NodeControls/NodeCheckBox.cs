@@ -5,8 +5,9 @@ using System.Windows.Forms;
 namespace Aga.Controls.Tree.NodeControls
 {
     /// <summary>
-    /// A check box bound to a CheckState or bool property. A click ticks it, or unticks it when it
-    /// was ticked, and writes the new state back to the node's Tag.
+    /// A check box bound to a CheckState or bool property. Pressing the mouse on it ticks it, or
+    /// unticks it when it was ticked, and writes the new state back to the node's Tag; the press
+    /// does not select the node.
     /// </summary>
     public class NodeCheckBox : BindableControl
     {
@@ -40,13 +41,14 @@ namespace Aga.Controls.Tree.NodeControls
                 ControlPaint.DrawCheckBox(context.Graphics, box, state == CheckState.Unchecked ? ButtonState.Normal : ButtonState.Checked);
         }
 
-        internal override void MouseClick(TreeNodeAdvMouseEventArgs args)
+        internal override void MouseDown(TreeNodeAdvMouseEventArgs args)
         {
             if (!EditEnabled || args.Button != MouseButtons.Left) return;
             CheckState next = GetCheckState(args.Node) == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked;
             var property = GetProperty(args.Node);
             if (property == null) return;
             SetValue(args.Node, property.PropertyType == typeof(bool) ? (object)(next == CheckState.Checked) : next);
+            args.Handled = true;
             // A group's state follows its children, so the whole tree is drawn again.
             Parent?.Invalidate();
         }

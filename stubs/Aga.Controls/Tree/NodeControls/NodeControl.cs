@@ -41,8 +41,9 @@ namespace Aga.Controls.Tree.NodeControls
             return !(args.Value is bool visible) || visible;
         }
 
-        /// <summary>A click on the control's cell that no NodeMouseClick handler took.</summary>
-        internal virtual void MouseClick(TreeNodeAdvMouseEventArgs args)
+        /// <summary>A mouse press on the control's cell; a control that acts on it sets Handled, and
+        /// the tree then leaves the selection as it is.</summary>
+        internal virtual void MouseDown(TreeNodeAdvMouseEventArgs args)
         {
         }
     }
