@@ -182,7 +182,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnSRIDChanged(fromSRID, toSRID);
 
             // A suspended command draws nothing, so its points keep their old SRID here.
-            if (State == CommandState.Interrupted)
+            if (State == CommandState.Suspended)
                 return;
 
             IGeoTrf geoTrf = Framework.GeoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.Malla2009);
@@ -573,7 +573,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         {
             base.OnVisualizationEndPaint(e);
 
-            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Interrupted)
+            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Suspended)
                 return;
 
             if (Document.SelectedVectorLayer == null)

@@ -19,9 +19,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
     [Command(1850753007u, CommandType.StackMany)]
     public class CommandNewGeometry : CommandDigitizeGeometry
     {
-        private static string MSG_Description = "Crear nueva geometría: " + MSG_Description2;
-
         protected static string MSG_Description2 = "La tecla RETROCESO borra el último punto. Para terminar pulse INTRO o complete la geometría";
+
+        private static string MSG_Description = "Crear nueva geometría: " + MSG_Description2;
 
         private static string MSG_GeometryIncomplete = "La geometría creada no está completa";
 

@@ -26,7 +26,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
             EnabledWithVisualization = true;
 
             functioanlLimitation = framework.PreferencesManager.FunctionalLimitation;    
-            Visible = Enabled = !functioanlLimitation;      
+            Visible = !functioanlLimitation;
+            Enabled = Visible && Document.SelectedVisualization != null;
         }
 
         /// <summary>

@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
 using ZenlaVo.Common.DinaMap.DocumentModel;
 using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources;
 using ZenlaVo.Common.DinaMap.WinForms.Viewer;
+using ZenlaVo.Common.Types.Geometry;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
 {
@@ -45,9 +49,26 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             guideDataViewer.Next();
         }
 
+        /// <summary>
+        /// Selects the entities' lines, the first of them becoming the current line from which the
+        /// previous and next lines are stepped to, as after a click on it.
+        /// </summary>
+        public void SelectLines(IEnumerable<IGeometryEntity> entities)
+        {
+            SelectEntities(entities);
+            guideDataViewer.SetCurrentLine();
+        }
+
         private class GuideDataViewer : ControlDataViewer
         {
             public int CurrentLine => dataGridView.CurrentCell?.RowIndex ?? -1;
+
+            public void SetCurrentLine()
+            {
+                int row = dataGridView.SelectedCells.Cast<DataGridViewCell>().Select(c => c.RowIndex).DefaultIfEmpty(-1).Min();
+                if (row >= 0)
+                    dataGridView.CurrentCell = dataGridView.Rows[row].Cells[0];
+            }
         }
     }
 }

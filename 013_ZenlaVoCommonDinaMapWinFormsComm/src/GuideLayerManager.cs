@@ -271,9 +271,15 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
         void undoRedoManager_EditStepCommited(UndoRedoManagerAction action, EditStepChanges changes)
         {
             // After each committed edit, the geometries are re-read by ID so the stored selection
-            // holds the edited shapes, and the viewer lists the records as they are now.
+            // holds the edited shapes. The viewer is reloaded when lines come or go (and on undo);
+            // a commit that only changes lines keeps the grid, which may still be ending the cell
+            // edit that made it.
             this.StoreSelectedEntities();
-            this.LoadData();
+            var guideLayer = this.document.GuideLayer;
+            var operations = guideLayer == null || changes == null ? null : changes.GetOperations(guideLayer.Metadata);
+            if (action != UndoRedoManagerAction.Commit || operations != null && operations.Created.Count + operations.Deleted.Count > 0)
+                this.LoadData();
+            SelectedEntitiesChanged(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -322,7 +328,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             }
             this.form.ConfigureLayer(this.query, guideLayer);
             this.form.SetData(rows);
-            this.form.SelectEntities(this.selectedEntities);
+            this.form.SelectLines(this.selectedEntities);
         }
 
         void ControlDataViewer_LoadedData(object sender, EventArgs e)

@@ -53,7 +53,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
             dataSourceManager = framework.DataSourceManager;
             preferencesManager = framework.PreferencesManager;
             library = framework.GeometryLibrary;
-            CommandType = CommandType.Execute;
+            CommandType = CommandType.OneAction;
             EnabledWithVisualization = true;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Tests.DinaMap;
@@ -85,6 +86,27 @@ namespace Tests.Commands
                 f.Key(Keys.Return);
 
                 Assert.Equal(new[] { "0 0, 2.5 10", "2.5 0, 10 10" }, Boxes(f));
+            }
+        }
+
+        [Fact]
+        public void ADrawingIsPaintedWhileItIsDigitizedAndGoneOnceItIsCancelled()
+        {
+            using (var f = new CommandFixture())
+            {
+                var newGeometry = f.Command<CommandNewGeometry>();
+                var layer = f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50));
+                f.Map.Document.SelectedVectorLayer = layer;
+                IntPoint p = f.Map.Document.SelectedVisualization.Trf.VectorToViewer(new DoublePoint(MapFixture.Srid, 50, 20), MapFixture.Srid);
+
+                f.Run(newGeometry);
+                f.Click(40, 20);
+                f.Click(60, 20);
+                f.Click(60, 40);
+                Assert.True(f.Viewer.WaitForColor(new Point(p.X, p.Y), Color.Red));
+                f.Key(Keys.Escape);
+                Assert.True(f.Viewer.WaitForColor(new Point(p.X, p.Y), Color.White));
             }
         }
 

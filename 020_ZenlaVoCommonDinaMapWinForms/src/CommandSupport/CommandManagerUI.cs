@@ -213,6 +213,12 @@ namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
             if (!PrepareParameters(layerViewer, control, painter, trf)) return;
             foreach (CommandUI c in GetUICommands())
                 c.OnMouseUp(e);
+            // A one-action command ends once its click is handled, and what it drew goes with it.
+            if (ActiveCommand != null && ActiveCommand.CommandType == CommandType.OneAction)
+            {
+                TerminateActiveCommand();
+                RedrawCurrentBitmap();
+            }
         }
 
         /// <summary>

@@ -2,13 +2,14 @@ namespace ZenlaVo.Common.DinaMap.CommandSupport
 {
   /// <summary>
   /// Observer is never run; Execute runs once; StackMany stacks over others; StackOne clears the
-  /// stack first.
+  /// stack first; OneAction stacks as StackMany and ends after its first click on the map.
   /// </summary>
   public enum CommandType
   {
     Observer,
     Execute,
     StackMany,
-    StackOne
+    StackOne,
+    OneAction
   }
 }
