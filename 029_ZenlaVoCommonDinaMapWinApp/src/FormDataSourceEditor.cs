@@ -32,6 +32,8 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			// A table or view is edited in its own editor; the list shows its new name after.
 			buttonEdit.Click += delegate
 			{
+				if (listQueries.SelectedIndex < 0)
+					return;
 				if (listQueries.SelectedItem is DataSourceTable)
 					tableEditor.Edit((DataSourceTable)listQueries.SelectedItem, true);
 				else if (listQueries.SelectedItem is DataSourceView)
