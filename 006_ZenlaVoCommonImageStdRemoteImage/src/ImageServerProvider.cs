@@ -177,7 +177,7 @@ namespace ZenlaVo.Common.Image.StdRemoteImageSource
                 SourceUri = Url
             };
             var imageService = new StdImageService.StdImageService(resolver, geoTrfFactory);
-            return imageService.GetTransformedImageData(source, srid, extension, viewWidth, viewHeight, InterpolationType.NearestNeighbor);
+            return imageService.GetTransformedImageData(source, srid, extension, viewWidth, viewHeight, InterpolationType.Nearest);
         }
 
         public RasterData[] RequestImage(string layerName, object userData, DoubleBox extension, int srid, int viewWidth, int viewHeight)

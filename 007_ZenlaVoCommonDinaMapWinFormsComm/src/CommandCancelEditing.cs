@@ -29,11 +29,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 			if (userData is EditOperation)
 			{
 				EditOperation op = (EditOperation)userData;
-				if (op == EditOperation.BeginEditing)
+				if (op == EditOperation.NTMDigitize)
 				{
 					Visible = Enabled = true;
 				}
-				else if (op == EditOperation.EndEditing)
+				else if (op == EditOperation.None)
 				{
 					Visible = Enabled = false;
 				}

@@ -40,11 +40,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 				EditOperation op = (EditOperation)userData;
 				// Clearing all changes is disabled while digitizing and checked again once editing
 				// ends.
-				if (op == EditOperation.BeginEditing)
+				if (op == EditOperation.NTMDigitize)
 				{
 					Enabled = false;
 				}
-				else if (op == EditOperation.EndEditing) {
+				else if (op == EditOperation.None) {
 					Enabled = CanEnable();
 				}
 			}

@@ -64,7 +64,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 		{
 			base.OnUserDataChanged(userData);
 			if (userData is EditOperation &&
-				((EditOperation)userData) == EditOperation.Clipboard)
+				((EditOperation)userData) == EditOperation.Nothing)
 				Enabled = CanEnable();
 		}
 

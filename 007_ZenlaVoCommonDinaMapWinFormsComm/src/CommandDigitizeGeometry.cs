@@ -106,7 +106,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         {
             // check format
             if (point.SRID != Trf.SRID)
-                point = Framework.GeoTrfFactory.CreateProjector(point.SRID, Trf.SRID, Mallas.Malla2009).Trf(point);
+                point = Framework.GeoTrfFactory.CreateProjector(point.SRID, Trf.SRID, Mallas.NETWORK).Trf(point);
 
             AddPoint(point);
 
@@ -185,7 +185,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             if (State == CommandState.Suspended)
                 return;
 
-            IGeoTrf geoTrf = Framework.GeoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.Malla2009);
+            IGeoTrf geoTrf = Framework.GeoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.NETWORK);
             foreach (DoublePoint point in Points)
             {
                 // Points are converted in place, which keeps any references to them valid.

@@ -204,7 +204,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             // before activation there is nothing to reproject.
             if (State != CommandState.Idle && SelectedEntity != null && SelectedEntity.Shape.SRID != toSRID)
             {
-                IGeoTrf projector = geoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.Malla2009);
+                IGeoTrf projector = geoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.Single);
                 SelectedEntity.Shape.ChangeSRID(projector);
                 Paint();
             }
@@ -279,11 +279,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             if (State == CommandState.Active && userData is EditOperation)
             {
                 EditOperation op = (EditOperation)userData;
-                if (op == EditOperation.AcceptChanges)
+                if (op == EditOperation.StartEdition)
                 {
                     AcceptEditing();
                 }
-                else if (op == EditOperation.CancelChanges)
+                else if (op == EditOperation.CancelEdition)
                 {
                     CancelChanges(true);
                 }
@@ -732,7 +732,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             // and, on accept, stored as it stands in that system.
             if (entity.Shape.SRID != Document.SRID)
             {
-                IGeoTrf projector = geoTrfFactory.CreateProjector(entity.Shape.SRID, Document.SRID, Mallas.Malla2009);
+                IGeoTrf projector = geoTrfFactory.CreateProjector(entity.Shape.SRID, Document.SRID, Mallas.Single);
                 entity.Shape.ChangeSRID(projector);
             }
             entityIsModified = false;

@@ -51,11 +51,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                 EditOperation editOperation = (EditOperation)userData;
                 // Clear turns the command off directly; Redo asks the manager whether another step
                 // can still be redone.
-                if (editOperation == EditOperation.BeginEditing)
+                if (editOperation == EditOperation.Clear)
                 {
                     base.Enabled = false;
                 }
-                else if (editOperation == EditOperation.EndEditing)
+                else if (editOperation == EditOperation.Redo)
                 {
                     base.Enabled = CanEnable();
                 }

@@ -73,11 +73,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 
             switch (((EditOperation) userData))
             {
-                case EditOperation.BeginEditing:
+                case EditOperation.Editing:
                     // Saving is blocked for as long as an edit is in progress.
                     Enabled = false;
                     break;
-                case EditOperation.EndEditing:
+                case EditOperation.Saved:
                     Enabled = CanEnable();
                     break;
             }

@@ -65,13 +65,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             if (!(userData is EditOperation)) return;
             var operation = (EditOperation) userData;
 
-            if (operation == EditOperation.BeginEditing)
+            if (operation == EditOperation.Editing)
             {
                 // Undo is blocked while an edit is in progress, so the active edit's state cannot
                 // be undone underneath it.
                 Enabled = false;
             }
-            else if (operation == EditOperation.EndEditing)
+            else if (operation == EditOperation.Saved)
             {
                 Enabled = CanEnable();
             }

@@ -97,13 +97,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
         {
             if (tableLayer == null)
                 return;
-            if(action == UndoRedoManagerAction.ClearAll)
+            if(action == UndoRedoManagerAction.Restore)
             {
                 // Case: query data, close, open -> data needs to be re-read
                 SetCurrentQuery();
                 return;
             }
-            if (action == UndoRedoManagerAction.Commit || action == UndoRedoManagerAction.Undo)
+            if (action == UndoRedoManagerAction.Edit || action == UndoRedoManagerAction.Undo)
             {
                 // refresh grid 
                 if (null == changes)

@@ -34,5 +34,16 @@ namespace ZenlaVo.Common.DinaMap.WinForms
         /// Terminar edición.
         /// </summary>
         EndEditing,
+
+        // The names some commands give these same operations.
+        NTMDigitize = BeginEditing,
+        Editing = BeginEditing,
+        Clear = BeginEditing,
+        None = EndEditing,
+        Saved = EndEditing,
+        Redo = EndEditing,
+        StartEdition = AcceptChanges,
+        CancelEdition = CancelChanges,
+        Nothing = Clipboard,
     }
 }

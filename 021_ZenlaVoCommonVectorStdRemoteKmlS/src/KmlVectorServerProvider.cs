@@ -665,7 +665,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
         }
         if (layerCatalog == null)
         {
-          visualLayer.State = LoadState.Error;
+          visualLayer.State = LoadState.NotLoaded;
           callback(new VectorData(userData, null));
           return;
         }

@@ -414,7 +414,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
         {
             var layerName = row["DC_NAME"].ToString();
             var gType = (GType)Convert.ToInt32(row["DC_COMP_TYPE"]);
-            if (gType == GType.None) // tabla no gráfica
+            if (gType == GType.eUnknown) // tabla no gráfica
             {
                 return new LayerMetadata
                 {

@@ -343,7 +343,7 @@ namespace ZenlaVo.Common.Vector.DDM
                 layers.Add(tableName);
                 var type = GeometryType.None;
                 // A theme's topology picks its geometry type; any other topology stays None.
-                if (tema.DdmTema.Topo == Topologia.Poligonos)
+                if (tema.DdmTema.Topo == Topologia.Sin_topologia)
                 {
                     type = GeometryType.Polygon;
                 }
@@ -798,7 +798,7 @@ namespace ZenlaVo.Common.Vector.DDM
                     var tema = FindTema(mapa, tableInfo.Metadata.InternalName);
                     if (tema != null)
                     {
-                        if (tema.DdmTema.Topo == Topologia.Poligonos)
+                        if (tema.DdmTema.Topo == Topologia.Sin_topologia)
                         {
                             // The index query is by bounding box, so each result is checked again
                             // against its own shape box.
@@ -875,7 +875,7 @@ namespace ZenlaVo.Common.Vector.DDM
                     var tema = FindTema(mapa, tableInfo.Metadata.InternalName);
                     if (tema != null)
                     {
-                        if (tema.DdmTema.Topo == Topologia.Poligonos)
+                        if (tema.DdmTema.Topo == Topologia.Sin_topologia)
                         {
                             var entities =
                                 tema.IxR.QueryAll().Cast<XRecin>().Select(recin => Match(recin, tableInfo, criteria)).
@@ -939,7 +939,7 @@ namespace ZenlaVo.Common.Vector.DDM
                 var tema = FindTema(mapa, tableInfo.Metadata.InternalName);
                 if (tema != null)
                 {
-                    if (tema.DdmTema.Topo == Topologia.Poligonos)
+                    if (tema.DdmTema.Topo == Topologia.Sin_topologia)
                     {
                         return tema.IxR.QueryAll().
                             Cast<XRecin>().Where(recin => recin.ID == entID).

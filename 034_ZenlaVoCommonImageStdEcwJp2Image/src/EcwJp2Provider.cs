@@ -236,7 +236,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
             var imageSrc = GetImageSrc(imageInfo);
 
             return StdImageService.StdImageService.GetTransformedImage(
-                srid, box, width, height, imageSrc, geoTrfFactory, InterpolationType.Bilinear);
+                srid, box, width, height, imageSrc, geoTrfFactory, InterpolationType.Quality);
         }
 
         public object RequestTile(TileData tileData, object userData, Action<RasterData> callback)

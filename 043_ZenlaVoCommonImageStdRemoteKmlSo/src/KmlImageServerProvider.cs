@@ -906,9 +906,9 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
 
                 rasterLayer.ProgressPercent = (totalTiles / parameter.TotalTiles) * 100.0;
 
-                if (rasterLayer.State == LoadState.Starting)
+                if (rasterLayer.State == LoadState.Pending)
                 {
-                    rasterLayer.State = LoadState.Loading;
+                    rasterLayer.State = LoadState.RetrievingData;
                 }
 
                 // Tolerance absorbs floating-point drift from repeated percent round trips, so the
@@ -917,9 +917,9 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
                 {
                     rasterLayer.ProgressPercent = 100.0;
 
-                    if (rasterLayer.State == LoadState.Loading)
+                    if (rasterLayer.State == LoadState.RetrievingData)
                     {
-                        rasterLayer.State = LoadState.Completed;
+                        rasterLayer.State = LoadState.Ready;
                     }
                 }
 
@@ -931,7 +931,7 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
                 
                 // Only a layer still in RetrievingData is marked Error; a layer already Ready is
                 // left as it is.
-                if (e.Error != null && rasterLayer.State == LoadState.Loading)
+                if (e.Error != null && rasterLayer.State == LoadState.RetrievingData)
                 {
                     rasterLayer.State = LoadState.Error;
                 }

@@ -90,7 +90,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
         {
             // Geodesicas destino
             var geoSrid = new SridInfo(utmSrid).GeoSrid;
-            IGeoTrf trfUtm2Geo = _geoTrfFactory.CreateProjector(utmSrid, geoSrid, Mallas.Malla2009);
+            IGeoTrf trfUtm2Geo = _geoTrfFactory.CreateProjector(utmSrid, geoSrid, Mallas.MGN);
             IList<DoublePoint> res = new List<DoublePoint>();
             foreach (DoublePoint utmPoint in points)
             {

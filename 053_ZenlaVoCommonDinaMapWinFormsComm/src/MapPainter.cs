@@ -262,7 +262,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                 {
                     // The clip polygon is converted into the view SRID in place. Reusing the
                     // instance with another view SRID converts it again from its current SRID.
-                    var trf = _geoTrfFactory.CreateProjector(ClipRasterLayers.SRID, vis.Trf.SRID, Mallas.Malla2009);
+                    var trf = _geoTrfFactory.CreateProjector(ClipRasterLayers.SRID, vis.Trf.SRID, Mallas.MGN);
                     ClipRasterLayers.ChangeSRID(trf);
                     var regionPath = GetGraphicsPath(ClipRasterLayers, vis.Trf);
                     // Everything drawn before ResetClip is limited to the polygon's pixel region.
@@ -284,7 +284,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
 
                 if (ClipVectorLayers != null)
                 {
-                    var trf = _geoTrfFactory.CreateProjector(ClipVectorLayers.SRID, vis.Trf.SRID, Mallas.Malla2009);
+                    var trf = _geoTrfFactory.CreateProjector(ClipVectorLayers.SRID, vis.Trf.SRID, Mallas.MGN);
                     ClipVectorLayers.ChangeSRID(trf);
                     var regionPath = GetGraphicsPath(ClipVectorLayers, vis.Trf);
                     gr.Clip = new Region(regionPath);
@@ -309,7 +309,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                 // different polygon.
                 if (ClipRasterLayers != null)
                 {
-                    var trf = _geoTrfFactory.CreateProjector(ClipRasterLayers.SRID, vis.Trf.SRID, Mallas.Malla2009);
+                    var trf = _geoTrfFactory.CreateProjector(ClipRasterLayers.SRID, vis.Trf.SRID, Mallas.MGN);
                     ClipRasterLayers.ChangeSRID(trf);
                     var regionPath = GetGraphicsPath(ClipRasterLayers, vis.Trf);
                     gr.Clip = new Region(regionPath);
@@ -321,7 +321,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
 
                 if(ClipVectorLayers != null)
                 {
-                    var trf = _geoTrfFactory.CreateProjector(ClipVectorLayers.SRID, vis.Trf.SRID, Mallas.Malla2009);
+                    var trf = _geoTrfFactory.CreateProjector(ClipVectorLayers.SRID, vis.Trf.SRID, Mallas.MGN);
                     ClipVectorLayers.ChangeSRID(trf);
                     var regionPath = GetGraphicsPath(ClipVectorLayers, vis.Trf);
                     gr.Clip = new Region(regionPath);
@@ -620,7 +620,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                         // A projector is reused while consecutive shapes share the same source
                         // SRID, and a new one is created only when it changes.
                         if (trf == null || trf.FromSRID != geometry.Shape.SRID)
-                            trf = _geoTrfFactory.CreateProjector(geometry.Shape.SRID, vis.Trf.SRID, Mallas.Malla2009);
+                            trf = _geoTrfFactory.CreateProjector(geometry.Shape.SRID, vis.Trf.SRID, Mallas.MGN);
                         geometry.Shape.ChangeSRID(trf);
                     }
                     drawing.DrawGeometries(visualVectorLayer, geometryCollection.Geometries);
@@ -677,7 +677,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
             // Obtenemos un srid para el calculo de la escala
             if (!new SridInfo(srid).IsUtmProjected)
             {
-                IGeoTrf geoTrf = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.Malla2009);
+                IGeoTrf geoTrf = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.MGN);
                 srid = SridInfo.GetUtmSRID(srid, geoTrf.Trf(area.Center), _geoTrfFactory);
             }
             // Create a visualization
@@ -730,7 +730,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
             // Obtenemos un srid para el calculo de la escala
             if (!new SridInfo(srid).IsUtmProjected)
             {
-                IGeoTrf geoTrf = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.Malla2009);
+                IGeoTrf geoTrf = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.MGN);
                 srid = SridInfo.GetUtmSRID(srid, geoTrf.Trf(area.Center), _geoTrfFactory);
             }
             // The input area is replaced by a square scaleFix wide around its centre, so only the
@@ -753,7 +753,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
             if (srid != area.SRID)
             {
                 // convert area to srid
-                var projToUtm = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.Malla2009);
+                var projToUtm = _geoTrfFactory.CreateProjector(area.SRID, srid, Mallas.MGN);
                 area = new BoxEntity(srid, projToUtm.Trf(area));
             }
             nb.CenterAt(area.Center);

@@ -77,7 +77,7 @@ namespace ZenlaVo.Common.Geography
         public Mallas Malla { get; private set; }
 
         public void CreateProjector(int fromSRID, int toSRID,
-            Mallas malla = Mallas.Malla2009)
+            Mallas malla = Mallas.SinDefinir)
         {
             // Skips rebuilding when the SRID pair is unchanged. In that case the malla argument is
             // ignored and the previous Malla stays in effect.
@@ -95,7 +95,7 @@ namespace ZenlaVo.Common.Geography
         }
 
         public void CreateProjector(string fromWkt, int toSRID,
-            Mallas malla = Mallas.Malla2009)
+            Mallas malla = Mallas.SinDefinir)
         {
             var toWKT = SRID2WKT(toSRID);
 
@@ -109,7 +109,7 @@ namespace ZenlaVo.Common.Geography
         }
 
         public void CreateProjector(int fromSRID, string toWkt,
-            Mallas malla = Mallas.Malla2009)
+            Mallas malla = Mallas.SinDefinir)
         {
             var fromWKT = SRID2WKT(fromSRID);
 
@@ -121,7 +121,7 @@ namespace ZenlaVo.Common.Geography
         }
 
         public void CreateProjector(string fromWkt, string toWkt,
-            Mallas malla = Mallas.Malla2009)
+            Mallas malla = Mallas.SinDefinir)
         {
             // Both SRIDs are reset here. Callers passing codes restore them once this call
             // returns.

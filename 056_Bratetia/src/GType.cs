@@ -31,5 +31,13 @@ namespace Bratetia
 		/// graphic layers).
 		/// </summary>
 		GT_LABELS = Symbol + 1,
+		/// <summary>
+		/// The names the data model, the data dispatcher and the DinaNet cache give a layer without
+		/// geometry (an alphanumeric table), and the data model's name for a point.
+		/// </summary>
+		_null = None,
+		Alphanumeric = None,
+		eUnknown = None,
+		point = Point,
 	}
 }

@@ -10,7 +10,7 @@ namespace ZenlaVo.Common.GeoDataServices
     {
         public ImageLayerCfg()
         {
-            InterpolationType = InterpolationType.NearestNeighbor;
+            InterpolationType = InterpolationType.NoInterpolacion;
         }
 
         /// <summary>

@@ -120,9 +120,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
             // Alt+Ctrl also removes; Alt alone keeps the New or Add choice and only changes how
             // the point is matched below.
             SelectionOperation selectionOperation =
-                Control.ModifierKeys == Keys.Shift ? SelectionOperation.AddToSelection :
-                (Control.ModifierKeys == Keys.Control || Control.ModifierKeys == (Keys.Alt|Keys.Control)) ? SelectionOperation.Invert :
-                SelectionOperation.Replace;
+                Control.ModifierKeys == Keys.Shift ? SelectionOperation.Add :
+                (Control.ModifierKeys == Keys.Control || Control.ModifierKeys == (Keys.Alt|Keys.Control)) ? SelectionOperation.Remove :
+                SelectionOperation.New;
 
             if (reversibleFrame != null)
             {

@@ -64,9 +64,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			// The modifier must match exactly: Shift adds, Ctrl removes, any other mix (Shift+Ctrl
 			// too) makes a new selection.
 			SelectionOperation selectionOperation =
-				Control.ModifierKeys == Keys.Shift ? SelectionOperation.AddToSelection :
-				Control.ModifierKeys == Keys.Control ? SelectionOperation.Invert :
-				SelectionOperation.Replace;
+				Control.ModifierKeys == Keys.Shift ? SelectionOperation.Add :
+				Control.ModifierKeys == Keys.Control ? SelectionOperation.Remove :
+				SelectionOperation.New;
 			
 			geometrySelector.Select(Document.SelectedVisualization, selectionOperation, polygon, true);
 

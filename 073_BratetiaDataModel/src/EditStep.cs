@@ -239,8 +239,8 @@ namespace Bratetia.DataModel
 		{
 			GeometryCollection changedGeometries = new GeometryCollection();
 			GType lyrType = this.dataModel.GetLayerType(lyrId);
-			// Layers whose type is None yield an empty collection.
-			if (lyrType != GType.None)
+			// Layers whose type is _null yield an empty collection.
+			if (lyrType != GType._null)
 			{
 				Hashtable geometryChanges = (Hashtable)editStepChanges[lyrId];
 				foreach (DataRowPair drp in geometryChanges.Values)
@@ -286,7 +286,7 @@ namespace Bratetia.DataModel
 				{
 					GType lyrType = this.dataModel.GetLayerType(ID);
 					// Point layers are excluded; only line and area vertices are snap candidates.
-					if (lyrType != GType.None && lyrType != GType.Point)
+					if (lyrType != GType._null && lyrType != GType.point)
 					{
 						Hashtable geometryChanges = (Hashtable)editStepChanges[ID];
 						foreach (DataRowPair drp in geometryChanges.Values)

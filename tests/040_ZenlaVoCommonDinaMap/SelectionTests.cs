@@ -28,6 +28,25 @@ namespace Tests.DinaMap
         }
 
         [Fact]
+        public void RemoveTakesOnlySelectedHitsOutAndAMissKeepsTheSelection()
+        {
+            using (var map = new MapFixture())
+            {
+                var layer = map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0), new DoublePoint(20, 0), new DoublePoint(40, 0));
+                var view = map.CreateView(new DoubleBox(-10, -10, 90, 50));
+                map.Document.SelectedVectorLayer = layer;
+                var selector = map.Resolve<IGeometrySelector>();
+
+                selector.Select(view, SelectionOperation.New, new DoublePolygon(MapFixture.Srid, new DoubleBox(-5, -5, 35, 15)), false);
+                selector.Select(view, SelectionOperation.Remove, new DoublePolygon(MapFixture.Srid, new DoubleBox(15, -5, 55, 15)), false);
+                Assert.Equal(0.0, layer.Selection.GetEntities().Single().Shape.Box.XMin);
+
+                selector.Select(view, SelectionOperation.Remove, new DoublePoint(MapFixture.Srid, 70, 30));
+                Assert.Equal(1, layer.Selection.Count);
+            }
+        }
+
+        [Fact]
         public void InvertInAMultiGeometryTogglesTheClickedPart()
         {
             using (var map = new MapFixture())

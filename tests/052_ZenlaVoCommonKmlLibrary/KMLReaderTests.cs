@@ -70,7 +70,7 @@ namespace Tests.KmlLibrary
             Assert.Equal(GeometryType.MultiPolygon, islas.GetGeometryType());
 
             islas.Geometries.Add(new KmlPoint { coordinates = "5,5" });
-            Assert.Equal(GeometryType.None, islas.GetGeometryType());
+            Assert.Equal(GeometryType.GeometryCollection, islas.GetGeometryType());
             Assert.False(islas.IsUnique);
         }
     }

@@ -145,7 +145,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
       if (point.SRID != this.Trf.SRID)
       {
         var proj = this.Framework.GeoTrfFactory.CreateProjector(
-                    point.SRID, this.Trf.SRID, Mallas.Malla2009);
+                    point.SRID, this.Trf.SRID, Mallas.Carta);
         point.ChangeSRID(proj);
       }
     }

@@ -23,6 +23,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
         /// <summary>
         /// Bounded
         /// </summary>
-        Bounded = 3
+        Bounded = 3,
+
+        /// <summary>
+        /// Columna no definida (the data viewer's name for Undefined)
+        /// </summary>
+        None = Undefined
     }
 }

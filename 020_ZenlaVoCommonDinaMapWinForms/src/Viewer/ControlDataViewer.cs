@@ -865,7 +865,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 		private void CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
 		{
 			var colInfo = dataGridView.Columns[e.ColumnIndex].Tag as ColumnInfo;
-			if (colInfo == null || colInfo.ColumnType == ColumnType.Undefined)
+			if (colInfo == null || colInfo.ColumnType == ColumnType.None)
 				return;
 
 

@@ -402,7 +402,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			if (this.canvas.IsDisposed || this.canvas.ClientRectangle.Width == 0 || this.canvas.ClientRectangle.Height == 0)
 				return;
 
-			this.Redraw(LayerPaintReason.Redraw);
+			this.Redraw(LayerPaintReason.None);
 		}
 
 		#endregion
@@ -491,7 +491,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 				{
 					// Borramos
 					this.PaintBackground(grp);
-					this.FireBeginPaint(grp, LayerPaintReason.Redraw);
+					this.FireBeginPaint(grp, LayerPaintReason.None);
 					try
 					{
 						foreach (Bitmap bitmap in this.currentState.RasterBitmaps.Values)
@@ -505,7 +505,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 					}
 					finally
 					{
-						this.FireEndPaint(grp, LayerPaintReason.Redraw);
+						this.FireEndPaint(grp, LayerPaintReason.None);
 					}
 
 					grp.Flush(FlushIntention.Flush);

@@ -56,7 +56,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp.Admin
 			}
 			// Only SignedOk blocks the command; files in any other signature state can be signed
 			// again.
-			if (xmlSigning.XmlDocumentIsSigned(fileName) == SignedState.SIGNED_OK)
+			if (xmlSigning.XmlDocumentIsSigned(fileName) == SignedState.SignedOk)
 			{
 				Util.ErrorMsg(MSG_AlreadySigned + ":\n" + fileName);
 				return;

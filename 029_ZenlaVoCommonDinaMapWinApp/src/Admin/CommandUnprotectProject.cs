@@ -58,7 +58,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp.Admin
 			}
 			// Any state other than SignedOk is refused, including files whose signature no longer
 			// verifies.
-			if (xmlSigning.XmlDocumentIsSigned(fileName) != SignedState.SIGNED_OK)
+			if (xmlSigning.XmlDocumentIsSigned(fileName) != SignedState.SignedOk)
 			{
 				Util.ErrorMsg(MSG_NoSigned + ":\n" + fileName);
 				return;

@@ -124,7 +124,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps
         {
             // Any known fix method counts as OK; an unknown method downgrades to Warning rather
             // than Idle.
-            Status = e.FixMethod != FixMethod.Unknown ? GPSDeviceStatus.Receiving : GPSDeviceStatus.Connected;
+            Status = e.FixMethod != FixMethod.Unknown ? GPSDeviceStatus.OK : GPSDeviceStatus.Warning;
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps
                 Nmea.FixMethodChanged += FixMethodChanged;
                 Nmea.Start(device);
 
-                Status = Nmea.IsFixed ? GPSDeviceStatus.Receiving : GPSDeviceStatus.Connected;
+                Status = Nmea.IsFixed ? GPSDeviceStatus.OK : GPSDeviceStatus.Warning;
                 return true;
             }
         }

@@ -511,6 +511,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps {
     public enum GPSDeviceStatus {
         Idle,
         Connected,
-        Receiving
+        Receiving,
+        // The device's names: OK with a fix, Warning while connected without one.
+        OK = Receiving,
+        Warning = Connected
     }
 }

@@ -10,6 +10,11 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
     Completed,
     Stopped,
     Error,
-    Painting
+    Painting,
+    // A layer the server does not serve: nothing was loaded, which is not a failed load.
+    NotLoaded,
+    Pending = Starting,
+    RetrievingData = Loading,
+    Ready = Completed
   }
 }

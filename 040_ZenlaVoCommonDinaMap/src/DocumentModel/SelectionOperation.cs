@@ -7,6 +7,10 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
     {
         Replace,
         AddToSelection,
-        Invert
+        Invert,
+        // Takes the hits out of the selection; a miss leaves it as it is.
+        Remove,
+        New = Replace,
+        Add = AddToSelection
     }
 }

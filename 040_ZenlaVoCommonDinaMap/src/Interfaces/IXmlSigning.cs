@@ -10,7 +10,8 @@ namespace ZenlaVo.Common.DinaMap.Interfaces
         /// </summary>
         SIGNED_NO,
         SIGNED_OK,
-        SIGNED_ERROR
+        SIGNED_ERROR,
+        SignedOk = SIGNED_OK
     }
 
     public interface IXmlSigning

@@ -7,6 +7,8 @@ namespace ZenlaVo.Common.DinaMap.Interfaces
         /// </summary>
         Redraw,
         SetVector,
-        SetRaster
+        SetRaster,
+        // A plain redraw, with no other reason.
+        None = Redraw
     }
 }

@@ -40,7 +40,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
                     {
                         // Boxes in another SRID are reprojected so every box is unioned in the
                         // document's SRID.
-                        box = geoTrfFactory.CreateProjector(current.SRID, visualization.Document.SRID, Mallas.Malla2009).Trf(box);
+                        box = geoTrfFactory.CreateProjector(current.SRID, visualization.Document.SRID, Mallas.MAGNA).Trf(box);
                     }
 
                     vectorBox = DoubleBox.Union(vectorBox, box);

@@ -19,13 +19,13 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
             // centre.
             const int transformationSquareSize = 3;
 
-           geoTrf = factory.CreateProjector(fromSRID, toSRID, Mallas.Malla2009);
+           geoTrf = factory.CreateProjector(fromSRID, toSRID, Mallas.MAGNA);
 
             DoubleBox wgsBox;    
             // Extent is measured in degrees in EPSG 4326 to choose how fine the grid is.
             if (toSRID != 4326)
             {
-                wgsBox = factory.CreateProjector(toSRID, 4326, Mallas.Malla2009).Trf(toBox);
+                wgsBox = factory.CreateProjector(toSRID, 4326, Mallas.MAGNA).Trf(toBox);
             }
             else
             {

@@ -123,7 +123,11 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			}
 			else
 			{
-				if (selectionOperation == SelectionOperation.Invert)
+				if (selectionOperation == SelectionOperation.Remove)
+				{
+					layer.SelectionSubGeometries.ReverseSelection(selection.Where(layer.SelectionSubGeometries.Contains).ToList());
+				}
+				else if (selectionOperation == SelectionOperation.Invert)
 				{
 					layer.SelectionSubGeometries.ReverseSelection(selection);
 				}
@@ -250,7 +254,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			if (selection == null || selection.Count == 0)
 			{
 				logger.Log(LoggerLevel.Info, GeometrySelector.MSG_NoGeometryFoundOnActiveLayer);
-				if (selectionOperation != SelectionOperation.AddToSelection)
+				if (selectionOperation != SelectionOperation.AddToSelection && selectionOperation != SelectionOperation.Remove)
 				{
 					layer.Selection.Clear();
 					return;
@@ -258,7 +262,11 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			}
 			else
 			{
-				if (selectionOperation == SelectionOperation.Invert)
+				if (selectionOperation == SelectionOperation.Remove)
+				{
+					layer.Selection.RemoveRange(selection);
+				}
+				else if (selectionOperation == SelectionOperation.Invert)
 				{
 					layer.Selection.ReverseSelection(selection);
 				}

@@ -41,10 +41,10 @@ namespace ZenlaVo.Common.KmlLibrary.Geometry
                 {
                     if (geometryType != Geometries[i].GetGeometryType())
                     {
-                        // At the first mismatch the result has no single type (None) and the remaining
+                        // At the first mismatch the result is a collection and the remaining
                         // children are not examined.
                         IsUnique = false;
-                        geometryType = GeometryType.None;
+                        geometryType = GeometryType.GeometryCollection;
                         return;
                     }
                 }

@@ -6,6 +6,12 @@ namespace ZenlaVo.Common.Types.Drawing
     public enum InterpolationType
     {
         NearestNeighbor,
-        Bilinear
+        Bilinear,
+        /// <summary>
+        /// Other names of the two: the better-quality blend, and no interpolation.
+        /// </summary>
+        Quality = Bilinear,
+        NoInterpolacion = NearestNeighbor,
+        Nearest = NearestNeighbor
     }
 }

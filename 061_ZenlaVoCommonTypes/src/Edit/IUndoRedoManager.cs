@@ -7,7 +7,10 @@ namespace ZenlaVo.Common.Types.Edit
         Commit,
         Undo,
         Redo,
-        ClearAll
+        ClearAll,
+        // ClearAll restores the stored data (edits discarded or the history started again).
+        Restore = ClearAll,
+        Edit = Commit
     }
 
     public interface IUndoRedoManager

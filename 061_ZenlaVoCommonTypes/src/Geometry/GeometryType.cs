@@ -12,6 +12,10 @@ namespace ZenlaVo.Common.Types.Geometry
         /// </summary>
         MultiPoint = 4,
         MultiLine,
-        MultiPolygon
+        MultiPolygon,
+        /// <summary>
+        /// Geometries of different kinds together (a KML MultiGeometry); 7 as in WKB.
+        /// </summary>
+        GeometryCollection = 7
     }
 }

@@ -8,7 +8,19 @@ namespace ZenlaVo.Common.Types.Interfaces
         /// Each value equals the year in the grid's name.
         /// </summary>
         Malla2005 = 2005,
-        Malla2009 = 2009
+        Malla2009 = 2009,
+        /// <summary>
+        /// No grid: ED50 coordinates are not shifted.
+        /// </summary>
+        SinDefinir = 0,
+        /// <summary>
+        /// Names the drawing and editing code gives the 2009 grid.
+        /// </summary>
+        MGN = Malla2009,
+        Single = Malla2009,
+        NETWORK = Malla2009,
+        MAGNA = Malla2009,
+        Carta = Malla2009
     }
 
     public interface IGeoTrf

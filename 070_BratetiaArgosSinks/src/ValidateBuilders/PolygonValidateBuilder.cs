@@ -256,7 +256,7 @@ namespace Bratetia.Argos.Sinks.ValidateBuilders
             SqlGeometryBuilder builder = new SqlGeometryBuilder();
             builder.SetSrid(originalSrid);
             builder.BeginGeometry(OpenGisGeometryType.Polygon);
-            // Figure start and end are skipped so the shell and hole figures pass straight into
+            // Geometry start and end are skipped so the shell and hole figures pass straight into
             // this one polygon; the shell must come first to become the exterior ring.
             PartialGeometrySink sink = new PartialGeometrySink(
                 EPartialSinkOption.OmitirSRID | EPartialSinkOption.OmitirBeginGeo | EPartialSinkOption.OmitirEndGeo,

@@ -542,7 +542,7 @@ namespace Bratetia.Data
                     result = GType.Polygon;
                     break;
                 case 3:
-                    result = GType.None;
+                    result = GType.Alphanumeric;
                     break;
             }
             return result;
@@ -598,7 +598,7 @@ namespace Bratetia.Data
             DataInfo[] layers = GetAllLayerInfo();
             foreach (DataInfo info in layers)
             {
-                if (info.Type != GType.None)
+                if (info.Type != GType.Alphanumeric)
                     continue;
 
                 long id = info.Id;

@@ -47,6 +47,8 @@ namespace Bratetia.Geometry.Sinks.Rings
         DoNothing,
         Reverse,
         SetClockWise,
-        SetCounterClockWise
+        SetCounterClockWise,
+        /// <summary>The name the ring sink gives DoNothing.</summary>
+        None = DoNothing
     }
 }

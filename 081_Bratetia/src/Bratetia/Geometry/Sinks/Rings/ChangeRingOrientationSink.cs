@@ -101,7 +101,7 @@ namespace Bratetia.Geometry.Sinks.Rings
                 bool reverse;
                 // Ring 0 is treated as the shell, every later ring as a hole.
                 ERingOrientationAction action = (_nRingForFigureCounter == 0) ? _actionShell : _actionHoles;
-                if (action == ERingOrientationAction.DoNothing)
+                if (action == ERingOrientationAction.None)
                     reverse = false;
                 else if (action == ERingOrientationAction.Reverse)
                     reverse = true;
