@@ -42,7 +42,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 		public override void OnActivated()
 		{
 			base.OnActivated();
-			CommandManager.OnUserDataChanged(EditOperation.AcceptChanges);
+			CommandManager.OnUserDataChanged(EditOperation.NTMAccept);
 		}
 	}
 }

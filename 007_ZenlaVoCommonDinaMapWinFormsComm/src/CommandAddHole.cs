@@ -52,7 +52,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 			library = framework.GeometryLibrary;
 			notification = framework.Notification;
 			this.geometryEdit = geometryEdit;
-			CommandType = DinaMap.CommandSupport.CommandType.StackMany;
+			CommandType = DinaMap.CommandSupport.CommandType.NeedsSelection;
 			EnabledWithVisualization = true;
 			Description = MSG_Description;
 		}

@@ -43,7 +43,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 		public override void OnActivated()
 		{
 			base.OnActivated();
-			CommandManager.OnUserDataChanged(EditOperation.CancelChanges);
+			CommandManager.OnUserDataChanged(EditOperation.NTMCancel);
 		}
 	}
 }

@@ -151,7 +151,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             Points.Clear();
             mobilePoint = null;
 
-            CommandManager.OnUserDataChanged(EditOperation.BeginEditing);
+            CommandManager.OnUserDataChanged(EditOperation.Start);
         }
 
         public override void OnResumed()
@@ -159,7 +159,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnResumed();
             Paint();
 
-            CommandManager.OnUserDataChanged(EditOperation.BeginEditing);
+            CommandManager.OnUserDataChanged(EditOperation.Start);
         }
 
         public override void OnDeactivated()
@@ -167,14 +167,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnDeactivated();
             Paint();
 
-            CommandManager.OnUserDataChanged(EditOperation.EndEditing);
+            CommandManager.OnUserDataChanged(EditOperation.Cancel);
         }
 
         public override void OnInterrupted()
         {
             base.OnInterrupted();
 
-            CommandManager.OnUserDataChanged(EditOperation.EndEditing);
+            CommandManager.OnUserDataChanged(EditOperation.Cancel);
         }
 
         public override void OnSRIDChanged(int fromSRID, int toSRID)
@@ -212,13 +212,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             {
                 switch ((EditOperation)userData)
                 {
-                    case EditOperation.UndoChanges:
+                    case EditOperation.Undo:
                         RemoveLastPoint();
                         break;
-                    case EditOperation.CancelChanges:
+                    case EditOperation.Stop:
                         Terminate();
                         break;
-                    case EditOperation.AcceptChanges:
+                    case EditOperation.Finished:
                         OnEnded();
                         break;
                 }

@@ -126,7 +126,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             this.geometrySelector = geometrySelector;
             this.displaySelectionInfo = displaySelectionInfo;
 
-            CommandType = CommandType.StackMany;
+            CommandType = CommandType.Edition;
             EnabledWithVisualization = true;
             // drawingSettingsUI is readonly and unset here, so this block always runs; cursors are
             // static and are reloaded on every construction.
@@ -202,7 +202,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnSRIDChanged(fromSRID, toSRID);
             // Keeps the edited copy in the new reference system while the command is in use;
             // before activation there is nothing to reproject.
-            if (State != CommandState.Idle && SelectedEntity != null && SelectedEntity.Shape.SRID != toSRID)
+            if (State != CommandState.Created && SelectedEntity != null && SelectedEntity.Shape.SRID != toSRID)
             {
                 IGeoTrf projector = geoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.Single);
                 SelectedEntity.Shape.ChangeSRID(projector);
@@ -222,7 +222,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         public override void OnActivated()
         {
             base.OnActivated();
-            CommandManager.OnUserDataChanged(EditOperation.BeginEditing);
+            CommandManager.OnUserDataChanged(EditOperation.ContinueEdition);
 
             UnselectEntity();
             Canvas.Cursor = cursorDefault;
@@ -232,14 +232,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         public override void OnInterrupted()
         {
             base.OnInterrupted();
-            CommandManager.OnUserDataChanged(EditOperation.EndEditing);
+            CommandManager.OnUserDataChanged(EditOperation.Interrupt);
         }
 
         /// <summary>Continues edition. Repaints to show selection handles.</summary>
         public override void OnResumed()
         {
             base.OnResumed();
-            CommandManager.OnUserDataChanged(EditOperation.BeginEditing);
+            CommandManager.OnUserDataChanged(EditOperation.ContinueEdition);
             Paint();
         }
 
@@ -247,7 +247,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         public override void OnDeactivated()
         {
             base.OnDeactivated();
-            CommandManager.OnUserDataChanged(EditOperation.EndEditing);
+            CommandManager.OnUserDataChanged(EditOperation.Interrupt);
         }
 
         /// <summary>Checks if any changes are pending to be stored.<br />
@@ -477,7 +477,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             base.OnVisualizationEndPaint(e);
             // Handles are drawn only on the selected visualization and only after the command has
             // been activated.
-            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Idle)
+            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Created)
             {
                 return;
             }

@@ -16,7 +16,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
     /// A capture command: the user digitises a shape, and OnEnded validates it and adds it to the
     /// active layer.
     /// </summary>
-    [Command(1850753007u, CommandType.StackMany)]
+    [Command(1850753007u, CommandType.Capture)]
     public class CommandNewGeometry : CommandDigitizeGeometry
     {
         protected static string MSG_Description2 = "La tecla RETROCESO borra el último punto. Para terminar pulse INTRO o complete la geometría";
@@ -55,7 +55,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             library = framework.GeometryLibrary;
             notification = framework.Notification;
             this.geometryEdit = geometryEdit;
-            base.CommandType = CommandType.StackMany;
+            base.CommandType = CommandType.Capture;
             base.EnabledWithVisualization = true;
             base.Description = MSG_Description;
         }

@@ -176,7 +176,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             {
                 // The entity's shape is reprojected into the SRID of the digitized shape before
                 // the split, so both geometries share one reference system.
-                e.Shape.ChangeSRID(geoTrfFactory.CreateProjector(e.Shape.SRID, shape.SRID, Mallas.Malla2009));
+                e.Shape.ChangeSRID(geoTrfFactory.CreateProjector(e.Shape.SRID, shape.SRID, Mallas.ETRS89));
                 var shapes = new NTS.GeometryLibrary(geoTrfFactory).PoligonizeGAreaWithAdditionalSegments(e.Shape, shape, e.Type);
                 // Attributes are copied to the new pieces only when the layer metadata asks for
                 // it. Otherwise the new entities are created with null attributes.

@@ -126,7 +126,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit {
 			foreach (var entity in layer.GetGeometriesContainedInBox(box, Document.SRID)) {
 				if ((excludeID <= 0) || (entity.ID != excludeID)) {
 					if (entity.Shape.SRID != Document.SRID) {
-						IGeoTrf trf = Framework.GeoTrfFactory.CreateProjector(entity.Shape.SRID, Document.SRID, Mallas.Malla2009);
+						IGeoTrf trf = Framework.GeoTrfFactory.CreateProjector(entity.Shape.SRID, Document.SRID, Mallas.MODELO_2009);
 						// Cloned before reprojection so the layer's stored shape keeps its
 						// original SRID.
 						entity.Shape = (IGeometryShape)entity.Shape.Clone();

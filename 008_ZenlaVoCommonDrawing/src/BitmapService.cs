@@ -41,7 +41,7 @@ namespace ZenlaVo.Common.Drawing
                 case InterpolationType.NearestNeighbor:
                     color = InterpolateNearestNeighbor(fpa, tx, ty);
                     break;
-                case InterpolationType.Bilinear:
+                case InterpolationType.BiLinear:
                     color = InterpolateBilinear(fpa, tx, ty);
                     break;
             }

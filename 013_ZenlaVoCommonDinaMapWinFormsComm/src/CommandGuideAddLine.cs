@@ -57,7 +57,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
 
             // Mouse-driven command: hovering picks a parent geometry, releasing the button creates
             // the item.
-            CommandType = CommandType.StackMany;
+            CommandType = CommandType.ViewWithMouse;
             EnabledWithVisualization = true;
             Description = MSG_Description;
         }
@@ -239,7 +239,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             base.OnVisualizationEndPaint(e);
 
             // Draws only on the selected visualization and only while the command is active.
-            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Idle) return;
+            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Off) return;
 
             if (rGeometry != null)
             {

@@ -52,7 +52,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
 
             // Stacked over the current tool while digitizing: Backspace drops the last point, Enter or
             // closing the area finishes.
-            CommandType = CommandType.StackMany;
+            CommandType = CommandType.Edition;
             EnabledWithVisualization = true;
             Description = MSG_Description;
             guideLayerManager.SelectedEntitiesChanged += new EventHandler(guideLayerManager_SelectedEntitiesChanged);

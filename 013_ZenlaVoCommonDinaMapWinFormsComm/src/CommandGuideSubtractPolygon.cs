@@ -57,7 +57,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
 
             // Stacked over the current tool, so the guide selection remains after the command runs, and the
             // subtraction depends on that selection.
-            CommandType = ZenlaVo.Common.DinaMap.CommandSupport.CommandType.StackMany;
+            CommandType = ZenlaVo.Common.DinaMap.CommandSupport.CommandType.DontClear;
             EnabledWithVisualization = true;
             Description = MSG_Description;
 

@@ -376,7 +376,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
                     if (entity.Shape.SRID != this.document.SRID)
                     {
                         entityBox = this.geoTrfFactory.CreateProjector(
-                            entity.Shape.SRID, this.document.SRID, Mallas.Malla2009).Trf(entityBox);
+                            entity.Shape.SRID, this.document.SRID, Mallas.Datum2009).Trf(entityBox);
                     }
                     selectionBox = DoubleBox.Union(selectionBox, entityBox);
                 }

@@ -579,7 +579,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // The box is reprojected only when it is non-null and its SRID differs from the
                 // requested one. A null box is returned as null.
-                IGeoTrf transformer = geoTrfFactory.CreateProjector(box.SRID, srid, Mallas.Malla2009);
+                IGeoTrf transformer = geoTrfFactory.CreateProjector(box.SRID, srid, Mallas.WGS_84);
                 box = new BoxEntity(srid, transformer.Trf(box));
             }
 
@@ -602,7 +602,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // Si el mapa está en otro sistema de referencia, proyectamos a la capa para
                 // poder consultar los objetos geográficos que caen dentro de la extensión dada.
-                extension = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.Malla2009).TrfInv(extension);
+                extension = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.WGS_84).TrfInv(extension);
             }
             return file.GetGeometries(extension, true);
         }
@@ -625,7 +625,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // Si el mapa está en otro sistema de referencia, proyectamos a la capa para
                 // poder consultar los objetos geográficos que caen dentro de la extensión dada.
-                transformer = geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.Malla2009);
+                transformer = geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.WGS_84);
                 // The same inverse transform is applied to the query extent. The forward transform
                 // below then moves the results into the requested SRID.
                 extension = transformer.TrfInv(extension);
@@ -659,7 +659,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // Si el mapa está en otro sistema de referencia, proyectamos los objetos geográficos
                 // al sistema de coordenadas solicitado.
-                var geoTrf = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.Malla2009);
+                var geoTrf = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.WGS_84);
                 // Reprojection changes the shapes returned by the layer in place through
                 // ChangeSRID.
                 Transform(geometries, geoTrf);
@@ -683,7 +683,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // Si el mapa está en otro sistema de referencia, proyectamos los objetos geográficos
                 // al sistema de coordenadas solicitado.
-                var geoTrf = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.Malla2009);
+                var geoTrf = this.geoTrfFactory.CreateProjector(file.SRID, srid, Mallas.WGS_84);
                 Transform(geometries, geoTrf);
             }
             return geometries;
@@ -721,7 +721,7 @@ namespace ZenlaVo.Common.Vector.KML
             {
                 // The projector uses the shape's own SRID rather than the layer's, and shapes with
                 // no geometry are returned as they are.
-                var geoTrf = this.geoTrfFactory.CreateProjector(geometry.Shape.SRID, srid, Mallas.Malla2009);
+                var geoTrf = this.geoTrfFactory.CreateProjector(geometry.Shape.SRID, srid, Mallas.WGS_84);
                 geometry.Shape.ChangeSRID(geoTrf);
             }
             return geometry;

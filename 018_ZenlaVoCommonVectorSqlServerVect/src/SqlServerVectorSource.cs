@@ -867,7 +867,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
             if (srid != tableInfo.SRID)
             {
                 // Nad27_Unknown is always passed as the grid, whatever the SRIDs are.
-                extension = geoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Malla2009).Trf(extension);
+                extension = geoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Nad27_Unknown).Trf(extension);
             }
 
             // Invariant culture keeps "." as the decimal mark. A comma would break the WKT.

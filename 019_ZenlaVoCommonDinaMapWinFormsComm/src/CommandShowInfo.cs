@@ -193,7 +193,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
             base.OnVisualizationEndPaint(e);
             // Draws only on the selected visualization and while the command is active, so other
             // views and an idle command stay unmarked.
-            if (e.Visualization != Document.SelectedVisualization || State == CommandState.Idle)
+            if (e.Visualization != Document.SelectedVisualization || State == CommandState.None)
                 return;
             if (rGeometry == null)
                 return;

@@ -45,5 +45,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms
         StartEdition = AcceptChanges,
         CancelEdition = CancelChanges,
         Nothing = Clipboard,
+        Start = BeginEditing, ContinueEdition = BeginEditing,
+        Cancel = EndEditing, Interrupt = EndEditing,
+        NTMAccept = AcceptChanges, Accept = AcceptChanges, Finished = AcceptChanges,
+        NTMCancel = CancelChanges, Stop = CancelChanges, Unselect = CancelChanges,
+        Undo = UndoChanges,
     }
 }

@@ -277,7 +277,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
         if (srid == boxSrid.SRID) extension = boxEntity;
         else
         {
-          extension = geoTrfFactory.CreateProjector(boxSrid.SRID, srid, Mallas.Malla2009).Trf(boxEntity);
+          extension = geoTrfFactory.CreateProjector(boxSrid.SRID, srid, Mallas.ED50).Trf(boxEntity);
         }
       }
 
@@ -310,7 +310,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         if (shape.SRID != srid)
         {
-          IGeoTrf projector = geoTrfFactory.CreateProjector(shape.SRID, srid, Mallas.Malla2009);
+          IGeoTrf projector = geoTrfFactory.CreateProjector(shape.SRID, srid, Mallas.ED50);
           foreach (IGeometryEntity geoEntity in returnedGeometries)
           {
             geoEntity.Shape.ChangeSRID(projector);
@@ -385,7 +385,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         if (shape != null && shape.SRID != srid)
         {
-          IGeoTrf projector = geoTrfFactory.CreateProjector(shape.SRID, srid, Mallas.Malla2009);
+          IGeoTrf projector = geoTrfFactory.CreateProjector(shape.SRID, srid, Mallas.ED50);
           foreach (IGeometryEntity geoEntity in returnedGeometries)
           {
             geoEntity.Shape.ChangeSRID(projector);
@@ -548,7 +548,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         if (layerCatalog != null)
         {
-          extension = geoTrfFactory.CreateProjector(srid, layerCatalog.SRID[0], Mallas.Malla2009).Trf(extension);
+          extension = geoTrfFactory.CreateProjector(srid, layerCatalog.SRID[0], Mallas.ED50).Trf(extension);
           srid = layerCatalog.SRID[0];
         }
       }
@@ -660,7 +660,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         if (layerCatalog != null)
         {
-          extension = geoTrfFactory.CreateProjector(srid, layerCatalog.SRID[0], Mallas.Malla2009).Trf(extension);
+          extension = geoTrfFactory.CreateProjector(srid, layerCatalog.SRID[0], Mallas.ED50).Trf(extension);
           srid = layerCatalog.SRID[0];
         }
         if (layerCatalog == null)

@@ -170,8 +170,8 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
                     }
                     break;
 
-                case GeometryStoragePrecision.LOW:
-                case GeometryStoragePrecision.HIGH:
+                case GeometryStoragePrecision.Int32:
+                case GeometryStoragePrecision.Int32Redondeo2D:
                     ReadPoints(buf, ref offset, n, precision, line, isRing);
                     break;
 
@@ -219,12 +219,12 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
                 case GeometryStoragePrecision.FULLDOUBLEPRECISION:
                     break;
 
-                case GeometryStoragePrecision.LOW:
+                case GeometryStoragePrecision.Int32:
                     point.X = Math.Round(point.X);
                     point.Y = Math.Round(point.Y);
                     break;
 
-                case GeometryStoragePrecision.HIGH:
+                case GeometryStoragePrecision.Int32Redondeo2D:
                     point.X = Math.Round(point.X, 2);
                     point.Y = Math.Round(point.Y, 2);
                     break;
@@ -236,14 +236,14 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
 
         public static DoublePoint ReadXPoint(byte[] buf, ref int offset, GeometryStoragePrecision geometryStoragePrecision)
         {
-            if (geometryStoragePrecision == GeometryStoragePrecision.LOW)
+            if (geometryStoragePrecision == GeometryStoragePrecision.Int32)
             {
                 double x = Utils.DecodeInt(buf, ref offset);
                 double y = Utils.DecodeInt(buf, ref offset);
                 return new DoublePoint(x, y);
             }
 
-            if (geometryStoragePrecision == GeometryStoragePrecision.HIGH)
+            if (geometryStoragePrecision == GeometryStoragePrecision.Int32Redondeo2D)
             {
                 // This precision stores hundredths as 64-bit ints: 12345 becomes 123.45.
                 double x = Utils.DecodeInt64(buf, ref offset);

@@ -592,7 +592,7 @@ namespace ZenlaVo.Common.Vector.DDM
                          (current, entity) => DoubleBox.Union(current, entity.Shape.Box));
             if (ddmSrid != srid)
             {
-                extension = geoTrfFactory.CreateProjector(ddmSrid, srid, Mallas.Malla2009).Trf(extension);
+                extension = geoTrfFactory.CreateProjector(ddmSrid, srid, Mallas.UTM_ED50_Canarias).Trf(extension);
             }
             return extension;
         }
@@ -605,7 +605,7 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 // The geometries returned here stay in the DDM SRID; only the search box was
                 // transformed.
-                extension = geoTrfFactory.CreateProjector(srid, ddmSrid, Mallas.Malla2009).Trf(extension);
+                extension = geoTrfFactory.CreateProjector(srid, ddmSrid, Mallas.UTM_ED50_Canarias).Trf(extension);
             }
             var tableInfo = GetTableInfo(layerName);
             return FindGeometries(tableInfo, extension);
@@ -618,14 +618,14 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 // The projector runs from the caller's SRID to the DDM SRID, so it first converts
                 // the search box into file coordinates.
-                geoTrf = geoTrfFactory.CreateProjector(srid, ddmSrid, Mallas.Malla2009);
+                geoTrf = geoTrfFactory.CreateProjector(srid, ddmSrid, Mallas.UTM_ED50_Canarias);
                 extension = geoTrf.Trf(extension);
             }
             var tableInfo = GetTableInfo(layerName);
             var geometries = FindGeometries(tableInfo, extension);
             if (geoTrf != null)
             {
-                geoTrf.CreateProjector(ddmSrid, srid, Mallas.Malla2009);
+                geoTrf.CreateProjector(ddmSrid, srid, Mallas.UTM_ED50_Canarias);
                 foreach (IGeometryEntity geometryEntity in geometries)
                 {
                     geometryEntity.Shape.ChangeSRID(geoTrf);
@@ -642,7 +642,7 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 // Geometries are built in the DDM SRID and converted in place to the requested
                 // SRID.
-                var geoTrf = geoTrfFactory.CreateProjector(ddmSrid, srid, Mallas.Malla2009);
+                var geoTrf = geoTrfFactory.CreateProjector(ddmSrid, srid, Mallas.UTM_ED50_Canarias);
                 foreach (IGeometryEntity geometryEntity in geometries)
                 {
                     geometryEntity.Shape.ChangeSRID(geoTrf);
@@ -1176,7 +1176,7 @@ namespace ZenlaVo.Common.Vector.DDM
         {
             if (fromSrid != toSrid)
             {
-                box = geoTrfFactory.CreateProjector(fromSrid, toSrid, Mallas.Malla2009).Trf(box);
+                box = geoTrfFactory.CreateProjector(fromSrid, toSrid, Mallas.UTM_ED50_Canarias).Trf(box);
             }
             return box;
         }

@@ -241,7 +241,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             }
             TableInfo tableInfo = GetTableInfo(layerName);
             if (srid != tableInfo.SRID)
-                extension = geoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Malla2009).Trf(extension);
+                extension = geoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.ETRS89).Trf(extension);
 
             // Invariant formatting keeps the decimal point as "." when these values are
             // concatenated into SQL. A comma culture would otherwise break the statement.

@@ -21,7 +21,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
         public CommandSelectionInfo(IFramework framework, IDisplaySelectionInfo displaySelectionInfo) : base(framework)
         {
             this.displaySelectionInfo = displaySelectionInfo;
-            CommandType = CommandType.Observer;
+            CommandType = CommandType.Hover;
             // Keeps the command available while the map is in visualization mode.
             EnabledWithVisualization = true;
         }

@@ -393,7 +393,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS
             // the caller's point out of the projection.
             if (vis.CurrentExtension.SRID != point.SRID)
             {
-                var projector = geoTrfFactory.CreateProjector(point.SRID, vis.CurrentExtension.SRID, Mallas.Malla2009);
+                var projector = geoTrfFactory.CreateProjector(point.SRID, vis.CurrentExtension.SRID, Mallas.REGCAN95);
                 point = (DoublePoint)point.Clone();
                 point = projector.Trf(point);
                 point.SRID = vis.Trf.SRID;

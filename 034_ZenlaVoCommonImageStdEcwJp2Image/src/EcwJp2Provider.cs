@@ -180,7 +180,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
                             // single projector per request.
                             if (projector == null || projector.FromSRID != sridImage)
                                 projector = geoTrfFactory
-                                    .CreateProjector(sridImage, srid, Mallas.Malla2009);
+                                    .CreateProjector(sridImage, srid, Mallas.ETRS89Longitud);
 
                             box = projector.Trf(box);
                         }
@@ -264,7 +264,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
                     {
                         if (projector == null || projector.FromSRID != sridImage)
                             projector = geoTrfFactory
-                                .CreateProjector(sridImage, srid, Mallas.Malla2009);
+                                .CreateProjector(sridImage, srid, Mallas.ETRS89Longitud);
 
                         boxImage = projector.Trf(boxImage);
                     }
@@ -286,7 +286,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
 
                 var sridImage = (int)imageInfo.EnumSRID;
                 if (sridImage != srid)
-                    return geoTrfFactory.CreateProjector(sridImage, srid, Mallas.Malla2009).Trf(imageInfo.Box);
+                    return geoTrfFactory.CreateProjector(sridImage, srid, Mallas.ETRS89Longitud).Trf(imageInfo.Box);
                 else
                     return imageInfo.Box;
             }

@@ -192,7 +192,7 @@ namespace ZenlaVo.Common.Vector.Sources
             // Precompute Transformations
             var dic = (from entity in entities
                        where NeedsProjection(entity, toSrid)
-                       select entity.Shape.SRID).Distinct().Select(fromSrid => geoTrfFactory.CreateProjector(fromSrid, toSrid, Mallas.Malla2009)).ToDictionary(trf => trf.FromSRID);
+                       select entity.Shape.SRID).Distinct().Select(fromSrid => geoTrfFactory.CreateProjector(fromSrid, toSrid, Mallas.W84)).ToDictionary(trf => trf.FromSRID);
 
             var result = entities.Select(entity => GetEntity(entity, toSrid, dic)).ToList();
             return result;

@@ -53,7 +53,7 @@ namespace ZenlaVo.Common.Vector.Sources
                     // built only once per call.
                     if (!dic.TryGetValue(geometry.Shape.SRID, out geoTrf))
                     {
-                        geoTrf = geoTrfFactory.CreateProjector(geometry.Shape.SRID, srid, Mallas.Malla2009);
+                        geoTrf = geoTrfFactory.CreateProjector(geometry.Shape.SRID, srid, Mallas.W84);
                         dic[geometry.Shape.SRID] = geoTrf;
                     }
 

@@ -157,7 +157,7 @@ namespace ZenlaVo.Common.Image.StdImageService
             // srid.
             if (srid != 4326) // transformo els punts a WGS84
             {
-                IGeoTrf p = geoTrfFactory.CreateProjector(srid, 4326, Mallas.Malla2009);
+                IGeoTrf p = geoTrfFactory.CreateProjector(srid, 4326, Mallas.GGRS87);
                 center = p.Trf(center);
                 groundBoxLongLat = p.Trf(groundBox);
             }
@@ -194,7 +194,7 @@ namespace ZenlaVo.Common.Image.StdImageService
                 }
                 else
                 {
-                    IGeoTrf projector = geoTrfFactory.CreateProjector(srid, srcImgSrid, Mallas.Malla2009);
+                    IGeoTrf projector = geoTrfFactory.CreateProjector(srid, srcImgSrid, Mallas.GGRS87);
                     DoubleBox srcBox;
 
                     DoublePoint[,] transMatrix = GetSrcPoints(width, height, groundBox, projector, out srcBox);
@@ -625,7 +625,7 @@ namespace ZenlaVo.Common.Image.StdImageService
                 }
                 return imageSrc.GetImage(box, width, height);
             }
-            IGeoTrf projector = geoTrfFactory.CreateProjector(srid, imageSrc.SRID, Mallas.Malla2009);
+            IGeoTrf projector = geoTrfFactory.CreateProjector(srid, imageSrc.SRID, Mallas.GGRS87);
             DoubleBox srcBbox = projector.Trf(box);
             if (!imageSrc.Box.Overlaps(srcBbox))
             {

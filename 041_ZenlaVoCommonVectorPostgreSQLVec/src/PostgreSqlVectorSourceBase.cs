@@ -259,7 +259,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 
 			if (srid != tableInfo.SRID)
 			{
-				var projector = GeoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Malla2009);
+				var projector = GeoTrfFactory.CreateProjector(srid, tableInfo.SRID, Mallas.Utm_Etrs89_Peninsula_IslasOriental);
 				extension = projector.Trf(extension);
 			}
 			var formatInfo = CultureInfo.InvariantCulture.NumberFormat;

@@ -494,7 +494,7 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
                 }
                 else
                 {
-                    var projector = this.geoTrfFactory.CreateProjector(dbSrid.SRID, srid, Mallas.Malla2009);
+                    var projector = this.geoTrfFactory.CreateProjector(dbSrid.SRID, srid, Mallas.ED50_Peninsula_Baleares);
                     boxSrid = projector.Trf(latLon);
                 }
             }

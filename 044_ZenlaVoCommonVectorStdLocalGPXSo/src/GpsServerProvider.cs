@@ -302,7 +302,7 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
 	            // With no layers the layer is still marked Completed so it does not wait forever, but
 	            // the callback is not called.
 	            cancelled = true;
-	            ((DinaMap.DocumentModel.VisualVectorLayer)userData).State = DinaMap.DocumentModel.LoadState.Completed;
+	            ((DinaMap.DocumentModel.VisualVectorLayer)userData).State = DinaMap.DocumentModel.LoadState.DONE;
                 return;
 	        }
 
@@ -314,7 +314,7 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
             // Progress and state are set to complete before the geometries are built, so the layer
             // shows Completed while the data is still being collected.
             layer.ProgressPercent = 100;
-            layer.State = DinaMap.DocumentModel.LoadState.Completed;
+            layer.State = DinaMap.DocumentModel.LoadState.DONE;
 
             if (cancelled)
                 return;

@@ -487,7 +487,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQL
             // Reprojects only when the layer's SRID differs from the one asked for. Otherwise the
             // source extent is returned as it is.
             if (layerMetadata.SRID != srid)
-                extension = VectorSource.GeoTrfFactory.CreateProjector(layerMetadata.SRID, srid, Mallas.Malla2009)
+                extension = VectorSource.GeoTrfFactory.CreateProjector(layerMetadata.SRID, srid, Mallas.M2009)
                                 .Trf(extension);
             return extension;
         }
@@ -506,7 +506,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQL
             // whether to reproject.
             var extension = GetExtension(layerName, criteria, date);
             if (extension.SRID != srid)
-                return VectorSource.GeoTrfFactory.CreateProjector(extension.SRID, srid, Mallas.Malla2009).Trf(extension);
+                return VectorSource.GeoTrfFactory.CreateProjector(extension.SRID, srid, Mallas.M2009).Trf(extension);
             return extension;
         }
 
@@ -549,7 +549,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQL
             // when the layer's SRID differs.
             if (srid > 0 && tableInfo.SRID != srid)
             {
-                var trf = VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+                var trf = VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.M2009);
                 foreach (var geometry in geometries)
                 {
                     // Changes the shapes in place on the returned entities. Nothing is copied.
@@ -575,7 +575,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQL
 
             if (srid > 0 && tableInfo.SRID != srid)
             {
-                var trf = VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+                var trf = VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.M2009);
                 foreach (var geometry in geometries)
                 {
                     geometry.Shape.ChangeSRID(trf);
@@ -595,7 +595,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQL
             if (srid > 0 && tableInfo.SRID != srid)
             {
                 // One projector is built and reused for every geometry of the layer.
-                var trf = VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+                var trf = VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.M2009);
                 foreach (var geometry in geometries)
                 {
                     geometry.Shape.ChangeSRID(trf);
@@ -629,7 +629,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQL
             // store in the next step keeps whatever SRID the store holds.
             if (srid > 0 && tableInfo.SRID != srid)
             {
-                var trf = this.VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+                var trf = this.VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.M2009);
                 // Throws if the source returns null for an unknown geometry id.
                 geometry.Shape.ChangeSRID(trf);
             }

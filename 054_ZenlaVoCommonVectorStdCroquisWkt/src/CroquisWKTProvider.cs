@@ -394,7 +394,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 			// the returned geometries stay in the store's SRID.
 			if ( srid != croquis.Store.SRID )
 			{
-				var extensionProjector = geoTrfFactory.CreateProjector( srid, croquis.Store.SRID, Mallas.Malla2009 );
+				var extensionProjector = geoTrfFactory.CreateProjector( srid, croquis.Store.SRID, Mallas.ED50Alfanumerica );
 				extension = extensionProjector.Trf( extension );
 			}
             return croquis.GetGeometries(extension);
@@ -424,7 +424,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 			var geometries = GetAllGeometries( layerName, date );
 			// The projector is built from the SRID of the first geometry with a shape, on the
 			// assumption that every geometry in the layer shares it.
-			var projector = geometries.Where( geo => geo != null && geo.Shape != null ).Take( 1 ).Select( geo => geoTrfFactory.CreateProjector( geo.Shape.SRID, srid, Mallas.Malla2009 ) ).FirstOrDefault();
+			var projector = geometries.Where( geo => geo != null && geo.Shape != null ).Take( 1 ).Select( geo => geoTrfFactory.CreateProjector( geo.Shape.SRID, srid, Mallas.ED50Alfanumerica ) ).FirstOrDefault();
 			// With no shaped geometry nothing is projected and the list is returned as loaded.
 			if ( projector != null )
 			{
@@ -462,7 +462,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 			// The entity returned by the source is reprojected in place through ChangeSRID.
 			if ( geometry != null && geometry.Shape != null && geometry.Shape.SRID != srid )
 			{
-				IGeoTrf projector = geoTrfFactory.CreateProjector( geometry.Shape.SRID, srid, Mallas.Malla2009 );
+				IGeoTrf projector = geoTrfFactory.CreateProjector( geometry.Shape.SRID, srid, Mallas.ED50Alfanumerica );
 				geometry.Shape.ChangeSRID( projector );
 			}
 			return geometry;

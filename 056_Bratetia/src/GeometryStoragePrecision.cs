@@ -26,6 +26,11 @@ namespace Bratetia
 		Precise = HIGH,
 		Full = HIGH,
 		Uncompressed = FULLDOUBLEPRECISION,
-		Undefined = 2
+		Undefined = 2,
+		/// <summary>
+		/// The DinaNet cache reader's names: whole units in Int32, hundredths (rounded to 2 decimals).
+		/// </summary>
+		Int32 = LOW,
+		Int32Redondeo2D = HIGH
 	}
 }

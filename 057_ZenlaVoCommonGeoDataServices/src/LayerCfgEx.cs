@@ -63,7 +63,7 @@ namespace ZenlaVo.Common.GeoDataServices
 				DoubleBox extension;
 				if (!sridExtension.TryGetValue(boxEntity.SRID, out extension)) {
 					var trf = Resolver.Resolve<IGeoTrf>();
-					trf.CreateProjector(Extension.SRID, boxEntity.SRID, Mallas.Malla2009);
+					trf.CreateProjector(Extension.SRID, boxEntity.SRID, Mallas.Siac2009);
 					extension = trf.Trf(Extension);
 					sridExtension[boxEntity.SRID] = extension;
 				}

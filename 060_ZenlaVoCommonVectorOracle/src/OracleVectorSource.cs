@@ -414,7 +414,7 @@ namespace ZenlaVo.Common.Vector.Oracle
         {
             if (fromSrid != srid)
             {
-                extension = GeoTrfFactory.CreateProjector(fromSrid, srid, Mallas.Malla2009).Trf(extension);
+                extension = GeoTrfFactory.CreateProjector(fromSrid, srid, Mallas.Europeas_3d).Trf(extension);
             }
             return extension;
         }

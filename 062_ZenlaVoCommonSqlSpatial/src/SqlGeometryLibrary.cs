@@ -211,7 +211,7 @@ namespace ZenlaVo.Common.SqlSpatial {
             var utmSrid = SridInfo.GetUtmSRID(shape.SRID, shape.Box.Center, geoTrfFactory);
             if (shape.SRID != utmSrid) {
                 shape = shape.Clone();
-                var geoTrf = geoTrfFactory.CreateProjector(shape.SRID, utmSrid, Mallas.Malla2009);
+                var geoTrf = geoTrfFactory.CreateProjector(shape.SRID, utmSrid, Mallas.Geocéntrica);
                 shape.ChangeSRID(geoTrf);
             }
             return shape;
@@ -358,7 +358,7 @@ namespace ZenlaVo.Common.SqlSpatial {
 
             if (geometry.SRID != utmSrid) {
                 geometry = geometry.Clone();
-                var geoTrf = geoTrfFactory.CreateProjector(geometry.SRID, utmSrid, Mallas.Malla2009);
+                var geoTrf = geoTrfFactory.CreateProjector(geometry.SRID, utmSrid, Mallas.Geocéntrica);
                 geometry.ChangeSRID(geoTrf);
             }
 
@@ -372,7 +372,7 @@ namespace ZenlaVo.Common.SqlSpatial {
 
             // se cambia al primitivo
             if (originalSrid != utmSrid) {
-                var geoTrf = geoTrfFactory.CreateProjector(utmSrid, originalSrid, Mallas.Malla2009);
+                var geoTrf = geoTrfFactory.CreateProjector(utmSrid, originalSrid, Mallas.Geocéntrica);
                 result.ChangeSRID(geoTrf);
             }
 
@@ -395,7 +395,7 @@ namespace ZenlaVo.Common.SqlSpatial {
 
             if (geometry.SRID != utmSrid) {
                 geometry = geometry.Clone();
-                var geoTrf = geoTrfFactory.CreateProjector(geometry.SRID, utmSrid, Mallas.Malla2009);
+                var geoTrf = geoTrfFactory.CreateProjector(geometry.SRID, utmSrid, Mallas.Geocéntrica);
                 geometry.ChangeSRID(geoTrf);
             }
 
@@ -411,7 +411,7 @@ namespace ZenlaVo.Common.SqlSpatial {
 
             // se cambia al primitivo
             if (originalSrid != utmSrid) {
-                var geoTrf = geoTrfFactory.CreateProjector(utmSrid, originalSrid, Mallas.Malla2009);
+                var geoTrf = geoTrfFactory.CreateProjector(utmSrid, originalSrid, Mallas.Geocéntrica);
                 result.ChangeSRID(geoTrf);
             }
 

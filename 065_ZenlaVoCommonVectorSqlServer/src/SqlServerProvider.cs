@@ -433,7 +433,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// less is not treated as "keep as is" here.
 			if (metadata.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(metadata.SRID, srid, Mallas.Malla2009);
+				var trf = this.geoTrfFactory.CreateProjector(metadata.SRID, srid, Mallas.Mallas2009);
 				extension = trf.Trf(extension);
 			}
 			return extension;
@@ -455,7 +455,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// decides whether conversion is needed.
 			if (boxEntity.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(boxEntity.SRID, srid, Mallas.Malla2009);
+				var trf = this.geoTrfFactory.CreateProjector(boxEntity.SRID, srid, Mallas.Mallas2009);
 				return trf.Trf(boxEntity);
 			}
 
@@ -505,7 +505,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// applies to database rows and store entries alike.
 			if (srid > 0 && tableInfo.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
 				foreach (var geometryEntity in geometries)
 				{
 					geometryEntity.Shape.ChangeSRID(trf);
@@ -536,7 +536,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// the target SRID rather than the table's.
 			if (srid > 0 && tableInfo.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
 				foreach (var geometryEntity in geometries)
 				{
 					geometryEntity.Shape.ChangeSRID(trf);
@@ -560,7 +560,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 
 			if (srid > 0 && tableInfo.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
 				foreach (var geometryEntity in geometries)
 				{
 					geometryEntity.Shape.ChangeSRID(trf);
@@ -606,7 +606,7 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			// own reference system.
 			if (srid > 0 && tableInfo.SRID != srid)
 			{
-				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
 				geometry.Shape.ChangeSRID(trf);
 			}
 

@@ -30,7 +30,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		public CommandComboBoxLayer(IFramework framework)
 			: base(framework)
 		{
-			this.CommandType             = CommandType.Execute;
+			this.CommandType             = CommandType.Toolbar;
 			this.EnabledWithVisualization = true;
 			Comparer = StringComparer.CurrentCultureIgnoreCase;
 		}

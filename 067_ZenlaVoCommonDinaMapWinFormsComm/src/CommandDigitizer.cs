@@ -159,13 +159,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			}
 			switch (operation)
 			{
-				case EditOperation.UndoChanges:
+				case EditOperation.Undo:
 					Undo();				
 					break;
-				case EditOperation.AcceptChanges:
+				case EditOperation.Accept:
 					Accept();
 					break;
-				case EditOperation.CancelChanges:
+				case EditOperation.Unselect:
 					// Unselect only repaints; the digitized points are kept.
 					OnDeactivated();
 					break;
@@ -355,7 +355,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
         public override void OnVisualizationExtensionChanged(VisualizationExtensionChangeEventArgs e)
 		{
 			base.OnVisualizationExtensionChanged(e);
-			if (this.State != CommandState.Idle)
+			if (this.State != CommandState.Inactive)
 			{
 				Paint();
 			}
@@ -366,7 +366,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
             base.OnVisualizationEndPaint(e);
 			// Only the selected visualization is drawn on, and only while the command is not
 			// inactive.
-			if (e.Visualization != Document.SelectedVisualization || State == CommandState.Idle)
+			if (e.Visualization != Document.SelectedVisualization || State == CommandState.Inactive)
 			{
 				return;
 			}

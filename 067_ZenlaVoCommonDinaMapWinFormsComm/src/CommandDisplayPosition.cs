@@ -14,7 +14,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
         public CommandDisplayPosition(IFramework framework) 
             : base(framework)
         {
-            CommandType = CommandType.Observer;
+            CommandType = CommandType.Unspecified;
             EnabledWithVisualization = true;
         }
 

@@ -125,7 +125,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 				{
 					// Result coordinates are handled as SRID 4326 and reprojected into the view's
 					// system.
-					centerpoint = GeoTrfFactory.CreateProjector(4326, extension.SRID, Mallas.Malla2009).Trf(centerpoint);
+					centerpoint = GeoTrfFactory.CreateProjector(4326, extension.SRID, Mallas._2009).Trf(centerpoint);
 				}
 
 				// Tamaño en metros de una pantalla
@@ -134,7 +134,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 				var bottomRight = new DoublePoint(sridRef, 3000, 0d);
 				if (sridRef != extension.SRID)
 				{
-					var trf = GeoTrfFactory.CreateProjector(sridRef, extension.SRID, Mallas.Malla2009);
+					var trf = GeoTrfFactory.CreateProjector(sridRef, extension.SRID, Mallas._2009);
 					bottomLeft = trf.Trf(bottomLeft);
 					bottomRight = trf.Trf(bottomRight);
 				}

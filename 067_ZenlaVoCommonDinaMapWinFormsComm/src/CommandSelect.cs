@@ -20,7 +20,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
             : base(framework)
         {
             GeometrySelector = geometrySelector;
-            CommandType = CommandType.StackOne;
+            CommandType = CommandType.GeometricEdition;
             EnabledWithVisualization = true;
         }
 

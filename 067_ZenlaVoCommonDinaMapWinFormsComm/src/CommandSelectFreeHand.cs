@@ -29,7 +29,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		{
 		    this.geometrySelector = geometrySelector;
 		    this.geometryEdit = geometryEdit;
-		    CommandType = CommandType.StackOne;
+		    CommandType = CommandType.GeometricEdition;
 			EnabledWithVisualization = true;
 
 			// A closed outline, so the freehand shape is read as an area.

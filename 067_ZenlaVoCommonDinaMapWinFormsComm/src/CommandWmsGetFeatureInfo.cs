@@ -31,7 +31,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 
         public CommandWmsGetFeatureInfo(IFramework framework, IAsyncCaller<IWmsFeatureInfo, WmsGetFeatureInfoArgs> asyncCaller) : base(framework)
         {
-            this.CommandType = CommandType.StackMany;
+            this.CommandType = CommandType.Dialog;
             this.Description = MSG_DESCRIPTION;
             this.Enabled = false;
 

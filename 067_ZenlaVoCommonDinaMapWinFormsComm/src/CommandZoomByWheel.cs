@@ -29,7 +29,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		public CommandZoomByWheel(IFramework framework)
 			: base(framework)
 		{
-			CommandType = CommandType.Observer;
+			CommandType = CommandType.General;
 			EnabledWithVisualization = true;
 			// Auto-reset: one Set wakes the worker once, and several Sets before it waits count as
 			// one wake-up.

@@ -19,7 +19,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		public CommandZoomIn(IFramework framework)
 			: base(framework)
 		{
-			CommandType = CommandType.StackOne;
+			CommandType = CommandType.GeometricEdition;
 			EnabledWithVisualization = true;
 		}
 

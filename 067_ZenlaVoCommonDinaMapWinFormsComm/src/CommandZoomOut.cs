@@ -42,7 +42,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
         public CommandZoomOut(IFramework framework)
             : base(framework)
         {
-            CommandType = CommandType.StackOne;
+            CommandType = CommandType.GeometricEdition;
             EnabledWithVisualization = true;
         }
 
@@ -138,7 +138,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 
         public override void OnVisualizationEndPaint(LayerPainterEventArgs e)
         {
-           if (State != CommandState.Idle)
+           if (State != CommandState.NoActive)
                 if (e.Visualization == Document.SelectedVisualization)
                     if (check)
                     {

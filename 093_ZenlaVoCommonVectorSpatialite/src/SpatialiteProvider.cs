@@ -425,7 +425,7 @@ namespace ZenlaVo.Common.Vector.Spatialite
             // table's own SRID.
             if (srid > 0 && tableInfo.SRID != srid)
             {
-                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.ETRS89);
                 foreach (var geometryEntity in geometries)
                 {
                     // ChangeSRID changes each shape in place, so the list returned by
@@ -446,7 +446,7 @@ namespace ZenlaVo.Common.Vector.Spatialite
                 geometries = tableInfo.Store.Merge(geometries, false);
             if (srid > 0 && tableInfo.SRID != srid)
             {
-                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.ETRS89);
                 foreach (var geometryEntity in geometries)
                 {
                     geometryEntity.Shape.ChangeSRID(projector);
@@ -462,7 +462,7 @@ namespace ZenlaVo.Common.Vector.Spatialite
             var geometries = GetAllGeometries(layerName, date);
             if (srid > 0 && tableInfo.SRID != srid)
             {
-                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.ETRS89);
                 foreach (var geometryEntity in geometries)
                 {
                     geometryEntity.Shape.ChangeSRID(projector);
@@ -492,7 +492,7 @@ namespace ZenlaVo.Common.Vector.Spatialite
             // from the store is not reprojected here.
             if (srid > 0 && tableInfo.SRID != srid)
             {
-                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Malla2009);
+                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.ETRS89);
                 geometry.Shape.ChangeSRID(projector);
             }
 
@@ -576,7 +576,7 @@ namespace ZenlaVo.Common.Vector.Spatialite
             if (fromSrid != srid)
             {
                 // Extents are reprojected with the ETRS89 grid, the same one used for geometries.
-                var projector = GeoTrfFactory.CreateProjector(fromSrid, srid, Mallas.Malla2009);
+                var projector = GeoTrfFactory.CreateProjector(fromSrid, srid, Mallas.ETRS89);
                 extension = projector.Trf(extension);
             }
 

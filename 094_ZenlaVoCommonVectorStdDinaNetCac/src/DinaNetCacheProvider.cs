@@ -294,7 +294,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
             var extETRS89 = extension;
             if (srid != 4326)
             {
-                extETRS89 = geoTrfFactory.CreateProjector(srid, 4326, Mallas.Malla2009).Trf(extension);
+                extETRS89 = geoTrfFactory.CreateProjector(srid, 4326, Mallas.ETRS89).Trf(extension);
             }
 
             //Calculamos la proyección del caché que se debe utilizar

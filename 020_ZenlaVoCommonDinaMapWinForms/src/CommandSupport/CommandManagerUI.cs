@@ -380,7 +380,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
             List<CommandUI> uiCommands = new List<CommandUI>();
             foreach (ICommand item in registeredCommands)
             {
-                if (item.Enabled && item.CommandType == CommandType.Observer && item is CommandUI)
+                if (item.Enabled && item.CommandType == CommandType.Normal && item is CommandUI)
                 {
                     CommandUI cmd = (CommandUI)item;
                     PrepareCmd(cmd);

@@ -577,7 +577,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 				return;
 
 			this.currentState.VectorBitmap = ((LayerPainterTaskVector)task).Bitmap;
-			this.Redraw(LayerPaintReason.SetVector);
+			this.Redraw(LayerPaintReason.VectorLayerDataAvailable);
 		}
 
 		#endregion
@@ -594,7 +594,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 
 			if (pars.VisualLayer == null)
 			{
-				this.Redraw(LayerPaintReason.SetRaster);
+				this.Redraw(LayerPaintReason.RasterLayerDataAvailable);
 				return;
 			}
 
@@ -674,7 +674,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 				grp.Flush(FlushIntention.Flush);
 			}
 
-			this.Redraw(LayerPaintReason.SetRaster);
+			this.Redraw(LayerPaintReason.RasterLayerDataAvailable);
 		}
 
 		#endregion

@@ -348,7 +348,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps {
                 // Otherwise the tolerance is converted by projecting two points and taking their X
                 // difference, e.g. a tolerance of 10 projects 10 and 20 and uses the span between
                 // the results.
-                IGeoTrf trf = geoTrfFactory.CreateProjector(centerUtmSrid, point.SRID, Mallas.Malla2009);
+                IGeoTrf trf = geoTrfFactory.CreateProjector(centerUtmSrid, point.SRID, Mallas.Posgar2009);
                 DoublePoint tolPoint = trf.Trf(new DoublePoint((double)Tolerance, 0d));
                 DoublePoint tol2Point = trf.Trf(new DoublePoint((double)(2 * Tolerance), 0d));
                 defaultTolerance = tol2Point.X - tolPoint.X;

@@ -62,7 +62,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             {
                 // A new projector is created for each shape, though the arguments are the same on
                 // every pass.
-                IGeoTrf geotrfSource = geoTrfFactory.CreateProjector(wkt, 4326, Mallas.Malla2009);
+                IGeoTrf geotrfSource = geoTrfFactory.CreateProjector(wkt, 4326, Mallas.GRS80);
                 item.Shape.ChangeSRID(geotrfSource);
             }
             // Both the layer SRID and the metadata SRID are set, so a later SaveSRID writes the

@@ -465,7 +465,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             // is returned as is.
             if (box != null && box.SRID != SRID)
             {
-                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(box.SRID, SRID, Mallas.Malla2009);
+                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(box.SRID, SRID, Mallas.ED50);
                 box = new BoxEntity(SRID, geoTrf.Trf(box));
             }
             return box;
@@ -477,7 +477,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             ShapeFile shapeFile = GetFile(layerName);
             // The query box is taken back into the file's SRID with the inverse transform, but the
             // returned geometries stay in the file's own SRID.
-            if (shapeFile.SRID != SRID) extension = geoTrfFactory.CreateProjector(shapeFile.SRID, SRID, Mallas.Malla2009).TrfInv(extension);
+            if (shapeFile.SRID != SRID) extension = geoTrfFactory.CreateProjector(shapeFile.SRID, SRID, Mallas.ED50).TrfInv(extension);
             return shapeFile.GetGeometries(extension, true);
         }
 
@@ -488,7 +488,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             IGeoTrf geoTrf = null;
             if (shapeFile.SRID != SRID)
             {
-                geoTrf = geoTrfFactory.CreateProjector(shapeFile.SRID, SRID, Mallas.Malla2009);
+                geoTrf = geoTrfFactory.CreateProjector(shapeFile.SRID, SRID, Mallas.ED50);
                 // The extent is converted into the file's SRID for the query, then each result is
                 // projected forward into the requested SRID.
                 extension = geoTrf.TrfInv(extension);
@@ -506,7 +506,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             var geometries = shapeFile.GetGeometries(criteria, true);
             if (shapeFile.SRID != SRID)
             {
-                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(shapeFile.SRID, SRID, Mallas.Malla2009);
+                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(shapeFile.SRID, SRID, Mallas.ED50);
                 Transform(geometries, geoTrf);
             }
             return geometries;
@@ -519,7 +519,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             var geometries = shapeFile.GetAllGeometries();
             if (shapeFile.SRID != SRID)
             {
-                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(shapeFile.SRID, SRID, Mallas.Malla2009);
+                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(shapeFile.SRID, SRID, Mallas.ED50);
                 Transform(geometries, geoTrf);
             }
             return geometries;
@@ -539,7 +539,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             // changed in place.
             if (geometry != null && geometry.Shape != null && geometry.Shape.SRID != SRID)
             {
-                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(geometry.Shape.SRID, SRID, Mallas.Malla2009);
+                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(geometry.Shape.SRID, SRID, Mallas.ED50);
                 geometry.Shape.ChangeSRID(geoTrf);
             }
             return geometry;

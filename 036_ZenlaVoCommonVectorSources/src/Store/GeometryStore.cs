@@ -394,7 +394,7 @@ namespace ZenlaVo.Common.Vector.Sources.Store
                         // The projector is reused while consecutive entities share a source SRID,
                         // so sorted input avoids building one per entity.
                         if (geoTrf == null || geoTrf.FromSRID != entity.Shape.SRID)
-                            geoTrf = geoTrfFactory.CreateProjector(entity.Shape.SRID, SRID, Mallas.Malla2009);
+                            geoTrf = geoTrfFactory.CreateProjector(entity.Shape.SRID, SRID, Mallas.ED50);
                         entity.Shape.ChangeSRID(geoTrf);
                     }
                     // los add que se hagan a partir de aqui corresponderàn 
@@ -523,7 +523,7 @@ namespace ZenlaVo.Common.Vector.Sources.Store
             var newEntity = entity.Clone();
             if (newEntity.HasNonEmptyShape() && newEntity.Shape.SRID != this.SRID)
             {
-                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(newEntity.Shape.SRID, SRID, Mallas.Malla2009);
+                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(newEntity.Shape.SRID, SRID, Mallas.ED50);
                 newEntity.Shape.ChangeSRID(geoTrf);
             }
 
@@ -601,7 +601,7 @@ namespace ZenlaVo.Common.Vector.Sources.Store
             }
             if (newEntity.HasNonEmptyShape() && newEntity.Shape.SRID != this.SRID)
             {
-                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(newEntity.Shape.SRID, SRID, Mallas.Malla2009);
+                IGeoTrf geoTrf = geoTrfFactory.CreateProjector(newEntity.Shape.SRID, SRID, Mallas.ED50);
                 newEntity.Shape.ChangeSRID(geoTrf);
             }
             // si se han hecho cambios en la clonación de vuelta los cambios

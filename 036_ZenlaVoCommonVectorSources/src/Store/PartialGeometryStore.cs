@@ -401,7 +401,7 @@ namespace ZenlaVo.Common.Vector.Sources.Store
 
             if (clonedEntity.Shape != null && clonedEntity.Shape.SRID != SRID)
             {
-                var trasnformation = geoTrfFactory.CreateProjector(clonedEntity.Shape.SRID, SRID, Mallas.Malla2009);
+                var trasnformation = geoTrfFactory.CreateProjector(clonedEntity.Shape.SRID, SRID, Mallas.GRS80);
                 clonedEntity.Shape.ChangeSRID(trasnformation);
             }
 
@@ -423,7 +423,7 @@ namespace ZenlaVo.Common.Vector.Sources.Store
 
             if (entity.Shape != null && entity.Shape.SRID != SRID)
             {
-                var trasnformation = geoTrfFactory.CreateProjector(entity.Shape.SRID, SRID, Mallas.Malla2009);
+                var trasnformation = geoTrfFactory.CreateProjector(entity.Shape.SRID, SRID, Mallas.GRS80);
                 entity.Shape.ChangeSRID(trasnformation);
             }
 

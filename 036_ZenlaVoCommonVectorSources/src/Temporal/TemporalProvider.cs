@@ -331,7 +331,7 @@ namespace ZenlaVo.Common.Vector.Sources.Temporal
 				// 4400000, 500500, 4560000) unchanged.
 				if (23030 != SRID)
 				{
-					IGeoTrf projector = geoTrfFactory.CreateProjector(23030, SRID, Mallas.Malla2009);
+					IGeoTrf projector = geoTrfFactory.CreateProjector(23030, SRID, Mallas.ED50);
 					defaultSpainBox = projector.Trf(defaultSpainBox);
 				}
 				// This box already has the requested SRID, so the next check does not project it a
@@ -340,7 +340,7 @@ namespace ZenlaVo.Common.Vector.Sources.Temporal
 			}
 			if (entity.SRID != SRID)
 			{
-				IGeoTrf projector = geoTrfFactory.CreateProjector(entity.SRID, SRID, Mallas.Malla2009);
+				IGeoTrf projector = geoTrfFactory.CreateProjector(entity.SRID, SRID, Mallas.ED50);
 				entity = new BoxEntity(SRID, projector.Trf((DoubleBox)entity));
 			}
 			return entity;
@@ -354,7 +354,7 @@ namespace ZenlaVo.Common.Vector.Sources.Temporal
 			// geometries are returned in the store's SRID.
 			if (store.SRID != SRID)
 			{
-				IGeoTrf projector = geoTrfFactory.CreateProjector(store.SRID, SRID, Mallas.Malla2009);
+				IGeoTrf projector = geoTrfFactory.CreateProjector(store.SRID, SRID, Mallas.ED50);
 				extension = projector.TrfInv(extension);
 			}
 			return store.GetGeometries(extension, true);
@@ -367,7 +367,7 @@ namespace ZenlaVo.Common.Vector.Sources.Temporal
 			IGeoTrf projector = null;
 			if (store.SRID != SRID)
 			{
-				projector = geoTrfFactory.CreateProjector(store.SRID, SRID, Mallas.Malla2009);
+				projector = geoTrfFactory.CreateProjector(store.SRID, SRID, Mallas.ED50);
 				extension = projector.TrfInv(extension);
 			}
 			// The box is in store SRID here, and the results are projected to the requested SRID
@@ -385,7 +385,7 @@ namespace ZenlaVo.Common.Vector.Sources.Temporal
 			IList<IGeometryEntity> result = store.GetGeometries(criteria, true);
 			if (store.SRID != SRID)
 			{
-				IGeoTrf projector = geoTrfFactory.CreateProjector(store.SRID, SRID, Mallas.Malla2009);
+				IGeoTrf projector = geoTrfFactory.CreateProjector(store.SRID, SRID, Mallas.ED50);
 				Transform(result, projector);
 			}
 			return result;
@@ -404,7 +404,7 @@ namespace ZenlaVo.Common.Vector.Sources.Temporal
 
 			if (store.SRID != SRID)
 			{
-				IGeoTrf projector = geoTrfFactory.CreateProjector(store.SRID, SRID, Mallas.Malla2009);
+				IGeoTrf projector = geoTrfFactory.CreateProjector(store.SRID, SRID, Mallas.ED50);
 				Transform(result, projector);
 			}
 			return result;
@@ -425,7 +425,7 @@ namespace ZenlaVo.Common.Vector.Sources.Temporal
 			// Geometries without a shape are returned as they are.
 			if (result != null && result.Shape != null && result.Shape.SRID != SRID)
 			{
-				IGeoTrf projector = geoTrfFactory.CreateProjector(result.Shape.SRID, SRID, Mallas.Malla2009);
+				IGeoTrf projector = geoTrfFactory.CreateProjector(result.Shape.SRID, SRID, Mallas.ED50);
 				// Changes the shape of the returned entity directly, with no copy made here.
 				result.Shape.ChangeSRID(projector);
 			}

@@ -10,6 +10,12 @@ namespace ZenlaVo.Common.DinaMap.CommandSupport
     Execute,
     StackMany,
     StackOne,
-    OneAction
+    OneAction,
+    // The names the commands give these same kinds.
+    Normal = Observer, General = Observer, Hover = Observer, Unspecified = Observer,
+    Toolbar = Execute,
+    Capture = StackMany, Dialog = StackMany, DontClear = StackMany, Edition = StackMany,
+    NeedsSelection = StackMany, ViewWithMouse = StackMany,
+    GeometricEdition = StackOne
   }
 }

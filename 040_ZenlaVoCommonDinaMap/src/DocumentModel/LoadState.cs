@@ -15,6 +15,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
     NotLoaded,
     Pending = Starting,
     RetrievingData = Loading,
-    Ready = Completed
+    Ready = Completed,
+    DONE = Completed
   }
 }

@@ -97,7 +97,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
         IGeoTrf tr;
         if (!transformations.TryGetValue(srid, out tr))
         {
-          tr = document.GeoTrfFactory.CreateProjector(srid, document.SRID, Mallas.Malla2009);
+          tr = document.GeoTrfFactory.CreateProjector(srid, document.SRID, Mallas._2009);
           transformations[srid] = tr;
         }
 

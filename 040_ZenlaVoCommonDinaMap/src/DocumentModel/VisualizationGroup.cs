@@ -263,7 +263,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
       if (originalSRID != utmSRID)
       {
         IGeoTrf projector;
-        projector = view.GeoTrfFactory.CreateProjector(originalSRID, utmSRID, Mallas.Malla2009);
+        projector = view.GeoTrfFactory.CreateProjector(originalSRID, utmSRID, Mallas._2009);
         extension = projector.Trf(extension);
       }
 

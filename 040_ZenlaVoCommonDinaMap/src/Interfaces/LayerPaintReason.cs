@@ -8,7 +8,9 @@ namespace ZenlaVo.Common.DinaMap.Interfaces
         Redraw,
         SetVector,
         SetRaster,
-        // A plain redraw, with no other reason.
-        None = Redraw
+        // Other names: a plain redraw (None); a vector or raster bitmap just set (...DataAvailable).
+        None = Redraw,
+        VectorLayerDataAvailable = SetVector,
+        RasterLayerDataAvailable = SetRaster
     }
 }

@@ -526,7 +526,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			// reprojected, so the caller's shape is never changed here.
 			if (shape != null && shape.SRID > 0 && shape.SRID != document.SRID)
 			{
-				IGeoTrf trf = geoTrfFactory.CreateProjector(shape.SRID, document.SRID, Mallas.Malla2009);
+				IGeoTrf trf = geoTrfFactory.CreateProjector(shape.SRID, document.SRID, Mallas.ITRF2005_POSGAR07);
 				shape = shape.Clone();
 				shape.ChangeSRID(trf);
 			}
@@ -591,7 +591,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			if (shape.SRID == utmSRID) value = defaultTolerance;
 			else
 			{
-				var trf = geoTrfFactory.CreateProjector(utmSRID, shape.SRID, Mallas.Malla2009);
+				var trf = geoTrfFactory.CreateProjector(utmSRID, shape.SRID, Mallas.ITRF2005_POSGAR07);
 				var p1 = new DoublePoint(defaultTolerance, 0);
 				var p2 = new DoublePoint(2 * defaultTolerance, 0);
 				p1 = trf.Trf(p1);

@@ -166,7 +166,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			{
 				// The polygon is cloned before ChangeSRID, so the caller's polygon keeps its own
 				// SRID.
-				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(polygon.SRID, trf.SRID, Mallas.Malla2009);
+				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(polygon.SRID, trf.SRID, Mallas.ED50_3);
 				polygon = polygon.Clone();
 				polygon.ChangeSRID(trf2);
 			}
@@ -182,7 +182,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 		{
 			if (point.SRID != trf.SRID)
 			{
-				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(point.SRID, trf.SRID, Mallas.Malla2009);
+				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(point.SRID, trf.SRID, Mallas.ED50_3);
 				point = (DoublePoint)point.Clone();
 				point.ChangeSRID(trf2);
 			}
@@ -230,7 +230,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 		{
 			if (point.SRID != trf.SRID)
 			{
-				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(point.SRID, trf.SRID, Mallas.Malla2009);
+				IGeoTrf trf2 = this.GeoTrfFactory.CreateProjector(point.SRID, trf.SRID, Mallas.ED50_3);
 				point = (DoublePoint)point.Clone();
 				point.ChangeSRID(trf2);
 			}

@@ -122,14 +122,14 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 				if (!this.SridInfo.IsProjected)
 				{
 					int sridProjectedToUtm = this.SridInfo.GetSridProjectedToUtm(box.Center.X);
-					box = this.geoTrfFactory.CreateProjector(this.SRID, sridProjectedToUtm, Mallas.Malla2009).Trf(box);
+					box = this.geoTrfFactory.CreateProjector(this.SRID, sridProjectedToUtm, Mallas.ED50_3).Trf(box);
 				}
 				else if (!this.SridInfo.IsUtmProjected)
 				{
-					double x = this.geoTrfFactory.CreateProjector(this.SRID, 4326, Mallas.Malla2009).Trf(box.Center).X;
+					double x = this.geoTrfFactory.CreateProjector(this.SRID, 4326, Mallas.ED50_3).Trf(box.Center).X;
 					int restrictedUtmZone = SridInfo.GetRestrictedUtmZone(x);
 					int sRIDProjectedToUtm = SridInfo.GetSRIDProjectedToUtm(4326, restrictedUtmZone);
-					box = this.geoTrfFactory.CreateProjector(this.SRID, sRIDProjectedToUtm, Mallas.Malla2009).Trf(box);
+					box = this.geoTrfFactory.CreateProjector(this.SRID, sRIDProjectedToUtm, Mallas.ED50_3).Trf(box);
 				}
 				return box.Width * box.Height;
 			}
@@ -147,7 +147,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			}
 			else if (box.SRID != this.SridInfo.Srid)
 			{
-				IGeoTrf trf = this.geoTrfFactory.CreateProjector(box.SRID, (int)this.SridInfo, Mallas.Malla2009);
+				IGeoTrf trf = this.geoTrfFactory.CreateProjector(box.SRID, (int)this.SridInfo, Mallas.ED50_3);
 				box = new BoxEntity((int)this.SridInfo, trf.Trf((DoubleBox)box));
 			}
 			// Compared with the adjusted box, so setting the extent the view already shows does

@@ -12,6 +12,7 @@ namespace ZenlaVo.Common.Types.Drawing
         /// </summary>
         Quality = Bilinear,
         NoInterpolacion = NearestNeighbor,
-        Nearest = NearestNeighbor
+        Nearest = NearestNeighbor,
+        BiLinear = Bilinear
     }
 }

@@ -14,13 +14,20 @@ namespace ZenlaVo.Common.Types.Interfaces
         /// </summary>
         SinDefinir = 0,
         /// <summary>
-        /// Names the drawing and editing code gives the 2009 grid.
+        /// Names the drawing, editing and data source code gives the 2009 grid.
         /// </summary>
         MGN = Malla2009,
         Single = Malla2009,
         NETWORK = Malla2009,
         MAGNA = Malla2009,
-        Carta = Malla2009
+        Carta = Malla2009,
+        _2009 = Malla2009, M2009 = Malla2009, Mallas2009 = Malla2009, MODELO_2009 = Malla2009,
+        Datum2009 = Malla2009, EPSG_2009 = Malla2009, Posgar2009 = Malla2009, Siac2009 = Malla2009,
+        ED50 = Malla2009, ED50_3 = Malla2009, ED50Alfanumerica = Malla2009, ED50_Peninsula_Baleares = Malla2009,
+        UTM_ED50_Canarias = Malla2009, ETRS89 = Malla2009, ETRS89Longitud = Malla2009,
+        Utm_Etrs89_Peninsula_IslasOriental = Malla2009, Europeas_3d = Malla2009, REGCAN95 = Malla2009,
+        WGS_84 = Malla2009, W84 = Malla2009, GRS80 = Malla2009, GGRS87 = Malla2009,
+        Geocéntrica = Malla2009, ITRF2005_POSGAR07 = Malla2009, Nad27_Unknown = Malla2009
     }
 
     public interface IGeoTrf

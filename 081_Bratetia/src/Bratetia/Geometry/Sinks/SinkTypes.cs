@@ -36,7 +36,9 @@ namespace Bratetia.Geometry.Sinks.IGN
     public enum EIGNTransformation
     {
         ED50_2_ETRS89,
-        ETRS89_2_ED50
+        ETRS89_2_ED50,
+        /// <summary>The name the IGN sink gives ED50_2_ETRS89.</summary>
+        ED50_ETRS89 = ED50_2_ETRS89
     }
 }
 

@@ -56,7 +56,7 @@ namespace Bratetia.Geometry.Sinks.IGN
 			this.molodensky = DatumMolodensky;
 			
 			//The IGN Transformation will be ported with precission of 5th decimal.
-			if (trType == EIGNTransformation.ED50_2_ETRS89)
+			if (trType == EIGNTransformation.ED50_ETRS89)
 			{
 				transformation = new CoordinateTransform(gridTransformation.ED50_2_ETRS89);
 				// The back transformation is a Molodensky shift to or from WGS84, used when the
