@@ -136,6 +136,16 @@ namespace ValteBex.FlatControls
             SetStyle(ControlStyles.ResizeRedraw, true);
         }
 
+        /// <summary>
+        /// Repaints the face at once so it shows the new choice: under Mono the skipped WM_NC_PAINT
+        /// leaves no WM_PAINT queued after an Invalidate.
+        /// </summary>
+        protected override void OnSelectedIndexChanged(System.EventArgs e)
+        {
+            base.OnSelectedIndexChanged(e);
+            Refresh();
+        }
+
 		/// <summary>
 		/// Overrides the base WndProc so that we can catch the WM_PAINT and WM_NC_PAINT messages.  We ignore the WM_NC_PAINT
 		/// message, and fill in the client area when we receive a WM_PAINT message. This eliminates drawing done by the base class.

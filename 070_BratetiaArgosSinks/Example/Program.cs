@@ -15,7 +15,17 @@ namespace Bratetia.Argos.Sinks.Example
             int srid = args.Length > 1 ? int.Parse(args[1]) : 4326;
             short zone = args.Length > 2 ? short.Parse(args[2]) : (short)30;
 
-            SqlGeometry geographic = SqlGeometry.STGeomFromText(new System.Data.SqlTypes.SqlChars(wkt), srid);
+            SqlGeometry geographic;
+            try
+            {
+                geographic = SqlGeometry.STGeomFromText(new System.Data.SqlTypes.SqlChars(wkt), srid);
+            }
+            catch (FormatException e)
+            {
+                Console.Error.WriteLine(e.Message);
+                Environment.Exit(1);
+                return;
+            }
             var builder = new SqlGeometryBuilder();
             geographic.Populate(new Geo2UtmSink(zone, builder));
             SqlGeometry utm = builder.ConstructedGeometry;

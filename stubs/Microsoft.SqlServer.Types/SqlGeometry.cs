@@ -58,7 +58,8 @@ namespace Microsoft.SqlServer.Types
         {
             if (geometryTaggedText.IsNull) return Null;
             var reader = new WKTReader(new NtsGeometryServices(new PrecisionModel(), srid));
-            return new SqlGeometry(reader.Read(new string(geometryTaggedText.Value)), srid);
+            try { return new SqlGeometry(reader.Read(new string(geometryTaggedText.Value)), srid); }
+            catch (ParseException e) { throw new FormatException(e.Message, e); } // SQL Server's answer to bad text
         }
 
         /// <summary>The well-known text of the geometry, "Null" for a null instance.</summary>
