@@ -346,9 +346,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS
                 return;
             }
 
-            // The point is projected with its own SRID, and a point outside the visible pixel box
-            // is not drawn.
-            IntPoint point = vis.Trf.VectorToViewer(LastPosition, LastPosition.SRID);
+            // The point is reprojected into the view's SRID, as CenterView does, and a point
+            // outside the visible pixel box is not drawn.
+            DoublePoint position = LastPosition.SRID != vis.Trf.SRID ? geoTrfFactory.CreateProjector(LastPosition.SRID, vis.Trf.SRID, Mallas.REGCAN95).Trf(LastPosition) : LastPosition;
+            IntPoint point = vis.Trf.VectorToViewer(position, vis.Trf.SRID);
             if (!vis.Trf.ViewerBox.Contains(point))
             {
                 return;

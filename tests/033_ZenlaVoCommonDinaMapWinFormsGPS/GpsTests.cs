@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DotSpatial.Positioning;
 using Tests.DinaMap;
+using Tests.DinaMapWinForms;
 using Xunit;
 using ZenlaVo.Common.DinaMap.Interfaces;
 using ZenlaVo.Common.DinaMap.Preferences;
@@ -99,6 +101,9 @@ namespace Tests.Gps
                     Assert.Equal(40 + 25.2 / 60, positions[2].Y, 6);
                     Assert.Equal((int)Srid.WGS84, positions[2].SRID);
                     Assert.Contains("40°25'12", Field<Label>(form, "labelStatus").Text);
+                    // The UTM X/Y of the zone, projected from WGS84 (4474610.02 for 440615.66 here).
+                    Assert.Contains("UTM Zona 30   X 440615", Field<Label>(form, "labelStatus").Text);
+                    Assert.Contains("Y 4474610", Field<Label>(form, "labelStatus").Text);
 
                     // Centring on the GPS brings its last position into the view, in the view's SRID.
                     Field<ToolStripButton>(form, "buttonCenter").PerformClick();
@@ -110,6 +115,33 @@ namespace Tests.Gps
                 finally
                 {
                     gps.Disconnect();
+                    form.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void Mostrar_draws_the_gps_icon_at_the_gps_position_in_the_view_srid()
+        {
+            using (var viewer = new ViewerFixture())
+            {
+                // A 400 x 300 view (painted once it has a layer) centred on 440290, 4474260 (UTM 30),
+                // where 40.4168 N 3.7038 W is.
+                viewer.Map.CreateSquaresLayer("Parcelas", new DoublePoint(439300, 4473520));
+                viewer.ShowView(new DoubleBox(439290, 4473510, 441290, 4475010));
+                var form = new FormDockedGPS(viewer.Map.Document, viewer.Map.Resolve<IGeoTrfFactory>(), new Status(), viewer.Framework);
+                try
+                {
+                    form.EnableActions(true);
+                    Field<ToolStripButton>(form, "buttonShow").PerformClick();
+                    form.ShowGpsIcon(new DoublePoint((int)Srid.WGS84, -3.7038, 40.4168), 0);
+                    viewer.Viewer.Refresh(true);
+
+                    // The north arrow is red at its centre.
+                    Assert.True(viewer.WaitForColor(new Point(200, 150), Color.Red));
+                }
+                finally
+                {
                     form.Dispose();
                 }
             }

@@ -211,10 +211,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps {
             // never advances it until the total reaches a metre.
             lastGpsPosition = position;
 
-            CartesianPoint cartesianPoint = position.ToCartesianPoint(Ellipsoid.Wgs1984, Distance.Empty);
+            int utmSrid = SridInfo.GetUtmSRID(SridInfo.WGS84, GetPoint(position), geoTrfFactory);
+            DoublePoint utmPoint = geoTrfFactory.CreateProjector(SridInfo.WGS84, utmSrid).Trf(GetPoint(position));
 
             //UTM wgs84 [zone] [X] [Y]
-            string message = String.Format(MSG_POSITION, e.Position, position.Latitude, position.Longitude, position.Longitude.UtmZoneNumber, cartesianPoint.X, cartesianPoint.Y, GpsDevice.Nmea.HorizontalDilutionOfPrecision);
+            string message = String.Format(MSG_POSITION, e.Position, position.Latitude, position.Longitude, SridInfo.GetUtmZoneFromSRID(utmSrid), Math.Round(utmPoint.X, 2), Math.Round(utmPoint.Y, 2), GpsDevice.Nmea.HorizontalDilutionOfPrecision);
 
             GpsViewer.ShowMessage(message);
 

@@ -158,52 +158,10 @@ namespace DotSpatial.Positioning
 
         public double DecimalDegrees { get; private set; }
 
-        /// <summary>The 6° UTM zone (1 to 60) holding this longitude.</summary>
-        public int UtmZoneNumber
-        {
-            get
-            {
-                int zone = (int)Math.Floor((DecimalDegrees + 180) / 6) + 1;
-                return Math.Max(1, Math.Min(60, zone));
-            }
-        }
-
         public override string ToString()
         {
             return Angle.Format(DecimalDegrees, 'E', 'W');
         }
-    }
-
-    public sealed class Ellipsoid
-    {
-        public static readonly Ellipsoid Wgs1984 = new Ellipsoid(6378137.0, 1 / 298.257223563);
-
-        public Ellipsoid(double semiMajorAxisMeters, double flattening)
-        {
-            SemiMajorAxis = semiMajorAxisMeters;
-            Flattening = flattening;
-        }
-
-        public double SemiMajorAxis { get; private set; }
-
-        public double Flattening { get; private set; }
-    }
-
-    /// <summary>Earth-centred, earth-fixed coordinates.</summary>
-    public struct CartesianPoint
-    {
-        public CartesianPoint(Distance x, Distance y, Distance z)
-        {
-            X = x;
-            Y = y;
-            Z = z;
-        }
-
-        public Distance X { get; private set; }
-
-        public Distance Y { get; private set; }
-
-        public Distance Z { get; private set; }
     }
 
     public struct Position
@@ -245,18 +203,6 @@ namespace DotSpatial.Positioning
             double lat2 = Math.Asin(Math.Sin(lat1) * Math.Cos(d) + Math.Cos(lat1) * Math.Sin(d) * Math.Cos(b));
             double lon2 = lon1 + Math.Atan2(Math.Sin(b) * Math.Sin(d) * Math.Cos(lat1), Math.Cos(d) - Math.Sin(lat1) * Math.Sin(lat2));
             return new Position(new Latitude(lat2 * 180 / Math.PI), new Longitude((lon2 * 180 / Math.PI + 540) % 360 - 180));
-        }
-
-        public CartesianPoint ToCartesianPoint(Ellipsoid ellipsoid, Distance altitude)
-        {
-            double a = ellipsoid.SemiMajorAxis, f = ellipsoid.Flattening, e2 = f * (2 - f);
-            double lat = ToRadians(Latitude.DecimalDegrees), lon = ToRadians(Longitude.DecimalDegrees);
-            double h = altitude.ToMeters().Value;
-            double n = a / Math.Sqrt(1 - e2 * Math.Sin(lat) * Math.Sin(lat));
-            return new CartesianPoint(
-                new Distance((n + h) * Math.Cos(lat) * Math.Cos(lon), DistanceUnit.Meters),
-                new Distance((n + h) * Math.Cos(lat) * Math.Sin(lon), DistanceUnit.Meters),
-                new Distance((n * (1 - e2) + h) * Math.Sin(lat), DistanceUnit.Meters));
         }
 
         private static double ToRadians(double degrees)
