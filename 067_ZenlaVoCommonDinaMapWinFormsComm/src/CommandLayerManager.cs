@@ -9,6 +9,7 @@ using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.WinControls;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
@@ -104,11 +105,12 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 		private void CheckForDuplicates()
 		{
 			// Provider and layer events can come from a background thread, so the check is posted
-			// to the UI thread; BeginInvoke returns at once without waiting for it.
-			if(form.InvokeRequired)
+			// to the main window's thread (the pane may have no handle yet); BeginInvoke returns at once.
+			Control ui = DockedForm.DefaultDockPanel ?? (Control)form;
+			if(ui.InvokeRequired)
 			{
 				Action method = CheckForDuplicates;
-				form.BeginInvoke(method);
+				ui.BeginInvoke(method);
 				return;
 			}
 

@@ -1,3 +1,5 @@
+using System;
+using System.Threading;
 using System.Windows.Forms;
 using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Interfaces;
@@ -24,6 +26,19 @@ namespace Tests.DinaMapWinForms
             {
                 Activations++;
                 base.OnActivated();
+            }
+        }
+
+        private class Failing : CommandUI
+        {
+            public Failing(IFramework framework) : base(framework)
+            {
+                CommandType = CommandType.Execute;
+            }
+
+            public override void OnActivated()
+            {
+                throw new InvalidOperationException("Pegar");
             }
         }
 
@@ -63,6 +78,29 @@ namespace Tests.DinaMapWinForms
                 Assert.Equal(2, tool.Activations);
                 Assert.True(button.Checked);
                 Assert.True(menuItem.Checked);
+            }
+        }
+
+        [Fact]
+        public void AnErrorOfACommandRunByItsMenuItemReachesTheProgramsExceptionHandler()
+        {
+            using (var fixture = new ViewerFixture())
+            {
+                var menuItem = new ToolStripMenuItem("Pegar");
+                fixture.Commands.AddListener(new Failing(fixture.Framework), menuItem);
+                Exception handled = null;
+                ThreadExceptionEventHandler handler = (s, e) => handled = e.Exception;
+                Application.ThreadException += handler;
+                try
+                {
+                    menuItem.PerformClick();
+                }
+                finally
+                {
+                    Application.ThreadException -= handler;
+                }
+
+                Assert.Equal("Pegar", handled.Message);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Threading;
 using Tests.DinaMap;
 using ZenlaVo.Common.DinaMap.WinForms.DrawingProperties;
 using ZenlaVo.Common.Types.Geometry;
@@ -52,6 +53,25 @@ namespace Tests.DinaMapWinForms
 
                 Assert.Equal("Blue", visualLayer.Settings.LineSettings.Color);
                 Assert.True(fixture.WaitForColor(LeftSide(fixture), Color.Blue));
+            }
+        }
+
+        [Fact]
+        public void DisposingTheViewerEndsItsPainterThread()
+        {
+            using (var fixture = new ViewerFixture())
+            {
+                fixture.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                var viewer = fixture.ShowView(new DoubleBox(-10, -10, 20, 20));
+                Thread painterThread = null;
+                viewer.Painter.BeginPaint += delegate { painterThread = Thread.CurrentThread; };
+                viewer.Refresh(true);
+                Assert.True(fixture.WaitForColor(new Point(2, 2), Color.White));
+
+                viewer.Dispose();
+                fixture.Viewer = null;
+
+                Assert.False(painterThread.IsAlive);
             }
         }
     }

@@ -30,7 +30,15 @@ namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
       if (Command is CommandUI)
         ((CommandUI)Command).SenderListener = sender;
 
-      Command.Execute();
+      // Mono runs shortcut keys outside its error handler: errors go to Application.ThreadException.
+      try
+      {
+        Command.Execute();
+      }
+      catch (Exception ex)
+      {
+        Application.OnThreadException(ex);
+      }
     }
 
     public override void EnabledChanged(ICommand cmd)

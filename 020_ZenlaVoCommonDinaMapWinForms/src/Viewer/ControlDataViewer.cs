@@ -1031,10 +1031,18 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			if (dataRow == null)
 				return;
 
-			if (metadata != null)
-				UpdateLayerEntity(colInfo, dataRow);
-			else
-				UpdateExternalTable(colInfo, dataRow);
+			// Mono ends the edit on Enter outside its error handler: errors go to Application.ThreadException.
+			try
+			{
+				if (metadata != null)
+					UpdateLayerEntity(colInfo, dataRow);
+				else
+					UpdateExternalTable(colInfo, dataRow);
+			}
+			catch (Exception ex)
+			{
+				Application.OnThreadException(ex);
+			}
 
 			var curCell = dataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex];
 			// Sets the edited cell as current again after the write-back.

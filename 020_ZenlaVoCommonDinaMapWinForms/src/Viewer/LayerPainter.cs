@@ -57,6 +57,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 
 		private readonly List<LayerPainterTask> operations;
 		private readonly EventWaitHandle waitHandle;
+		private readonly Thread painterThread;
+		private volatile bool disposed;
 
 		private LayerPainterState currentState;
 		private LayerPainterState pendingState;
@@ -96,7 +98,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			this.operations = new List<LayerPainterTask>();
 			this.waitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
 
-			Helpers.BeginThread(this.PainterWorker);
+			this.painterThread = Helpers.BeginThread(this.PainterWorker);
 		}
 
 		#endregion
@@ -106,6 +108,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 
 		public void Dispose()
 		{
+			// The painter thread ends before what it draws with is freed.
+			this.disposed = true;
+			this.waitHandle.Set();
+			this.painterThread.Join();
+
 			Dispose(ref this.pendingState);
 			Dispose(ref this.currentState);
 
@@ -350,7 +357,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 					{ PaintTaskType.SetRasterBitmap, this.PerformTaskSetRasterBitmap },
 				};
 
-			while (true)
+			while (!this.disposed)
 			{
 #if !DEBUG
 				try
