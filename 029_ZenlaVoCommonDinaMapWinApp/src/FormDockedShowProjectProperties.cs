@@ -3,6 +3,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 	using System.Windows.Forms;
 	using WeifenLuo.WinFormsUI.Docking;
 	using ZenlaVo.Common.DinaMap.CommandSupport;
+	using ZenlaVo.Common.DinaMap.DocumentModel;
 	using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
 	using ZenlaVo.Common.DinaMap.Preferences;
 	using ZenlaVo.Common.Types;
@@ -22,7 +23,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 
 		private readonly PropertyGrid propertyGrid = new PropertyGrid { Dock = DockStyle.Fill, ToolbarVisible = false };
 
-		public FormDockedShowProjectProperties(ICommandManager commandManager)
+		public FormDockedShowProjectProperties(ICommandManager commandManager, Document document)
 		{
 			PersistString = "ProjectProperties";
 			Text = TabText = MSG_Title;
@@ -32,6 +33,9 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			Controls.Add(propertyGrid);
 			// The commands that show it are enabled again once it is hidden.
 			VisibleChanged += delegate { commandManager.OnUserDataChanged(this); };
+			// A new or opened project brings preferences of its own.
+			document.DocumentCreated += delegate { Edit(document.ProjectPreferences); };
+			document.DocumentLoaded += delegate { Edit(document.ProjectPreferences); };
 		}
 
 		public void ShowEditor()

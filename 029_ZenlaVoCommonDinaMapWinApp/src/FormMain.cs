@@ -22,8 +22,8 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 
 	/// <summary>
 	/// MDI main window: the views are its MDI children, the docked windows go to its DockPanel, and
-	/// its menus and toolbars come from the Gui file beside the exe, each item bound to its command
-	/// through the command manager.
+	/// its menus and toolbars come from the Gui file beside the exe (or the preferences' GuiFile),
+	/// each item bound to its command through the command manager.
 	/// </summary>
 	public class FormMain : Form, IFormMain
 	{
@@ -89,7 +89,8 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 				Icon = (Icon)app.Icon;
 
 			guiFolder = AppDomain.CurrentDomain.BaseDirectory;
-			gui = Gui.Deserialize(Path.Combine(guiFolder, GuiFileName));
+			string guiFile = framework.PreferencesManager.Preferences.Advanced.GuiFile;
+			gui = Gui.Deserialize(Path.Combine(guiFolder, string.IsNullOrEmpty(guiFile) ? GuiFileName : guiFile));
 			BuildMenusAndToolbars();
 			// Docked controls added later stand outside those added before: the menu on top, then
 			// the toolbars in the file's order, the dock panel filling the rest.
@@ -265,6 +266,10 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			form.Show();
 			if (layout != null && !string.IsNullOrEmpty(layout.State))
 				form.WindowState = (FormWindowState)Enum.Parse(typeof(FormWindowState), layout.State);
+			// The views shown or selected after it take the maximize away: a maximized view is
+			// selected and maximized again once they are done.
+			if (layout != null && layout.State == FormWindowState.Maximized.ToString())
+				BeginInvoke((Action)(() => { document.SelectedVisualization = visualization; form.WindowState = FormWindowState.Maximized; }));
 
 			var viewer = new LayerViewer(commandManager, framework, form, visualization, layerReaderManager);
 			viewerCollection.AddViewer(viewer);
@@ -289,14 +294,15 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			};
 			form.Move += keepLayout;
 			form.Resize += keepLayout;
-			// Closing the window removes its view from the document; the removal disposes it, once
-			// the window is done with its closing event.
+			// Closing the window removes its view from the document, unless the preferences disable
+			// closing views; the removal disposes it, once the window is done with its closing event.
 			form.FormClosing += (s, c) =>
 			{
 				if (c.CloseReason == CloseReason.UserClosing && views.ContainsKey(visualization))
 				{
 					c.Cancel = true;
-					BeginInvoke((Action)(() => document.RemoveVisualization(visualization)));
+					if (!framework.PreferencesManager.Preferences.Advanced.DisableCloseViews)
+						BeginInvoke((Action)(() => document.RemoveVisualization(visualization)));
 				}
 			};
 			form.Disposed += delegate
@@ -314,6 +320,10 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 				return;
 			views.Remove(e.Visualization);
 			form.Dispose();
+			// The view the MDI area activates in its place raises no Activated: it is selected here.
+			foreach (var pair in views)
+				if (pair.Value == ActiveMdiChild)
+					document.SelectedVisualization = pair.Key;
 		}
 
 		private void document_VisualizationNameChanged(object sender, VisualizationEventArgs e)

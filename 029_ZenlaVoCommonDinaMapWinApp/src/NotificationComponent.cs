@@ -105,7 +105,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 				}
 			}
 			// It's always the last one
-			FormMain.Instance.BeginLengthlyOperation(region.Message);
+			ShowLast();
 		}
 
 		/// <summary>
@@ -114,7 +114,6 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 		/// <param name="region">The operation</param>
 		public void End(NotificationRegion region)
 		{
-			NotificationRegion last = null;
 			lock (syncObject)
 			{
 				// Ending a region that is not queued changes nothing in the list, but the display
@@ -122,7 +121,24 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 				int pos = regions.IndexOf(region);
 				if (pos != -1)
 					regions.RemoveAt(pos);
+			}
+			ShowLast();
+		}
 
+		/// <summary>
+		/// The queue is read on the main window's thread, when the bar changes: a change handed
+		/// over from another thread reaches the window after those made on its own thread since.
+		/// </summary>
+		private void ShowLast()
+		{
+			if (FormMain.Instance.MainForm.InvokeRequired)
+			{
+				FormMain.Instance.MainForm.BeginInvoke((Action)ShowLast);
+				return;
+			}
+			NotificationRegion last = null;
+			lock (syncObject)
+			{
 				int count = regions.Count;
 				if (count != 0)
 					last = regions[count - 1];

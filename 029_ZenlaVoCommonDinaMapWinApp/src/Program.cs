@@ -4,13 +4,18 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 	using System.IO;
 	using System.Threading;
 	using System.Windows.Forms;
+	using ZenlaVo.Common.DinaMap.CommandSupport;
 	using ZenlaVo.Common.DinaMap.Interfaces;
 	using ZenlaVo.Common.DinaMap.Preferences;
+	using ZenlaVo.Common.DinaMap.WinApp.VersionChecker;
+	using ZenlaVo.Common.DinaMap.WinForms.Commands.Document;
 	using ZenlaVo.Common.DinaMap.WinForms.GPS.Gps;
 	using ZenlaVo.Common.DinaMap.WinForms.Components;
 	using ZenlaVo.Common.Types;
 	using ZenlaVo.Common.Types.Globalization;
 	using ZenlaVo.Common.Types.Interfaces;
+	using ZenlaVo.Common.Types.Net;
+	using ZenlaVo.Common.Vector.DinanetWCF;
 
 	/// <summary>
 	/// Starts the map program: shows the splash, builds the container from the Windsor file beside
@@ -47,6 +52,9 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 				preferencesManager.LoadPreferences();
 				ReadFunctionalLimitation(container);
 				formMain = container.Resolve<IFormMain>();
+				CheckVersion(container);
+				if (preferencesManager.Preferences.Startup.AskForProject)
+					formMain.MainForm.Shown += delegate { container.Resolve<ICommandManager>().ExecuteCommand(((FormMain)formMain).GetCommand(typeof(CommandLoadDocumentConfig).AssemblyQualifiedName)); };
 				splash.Close();
 			}
 			Application.Run(formMain.MainForm);
@@ -73,13 +81,27 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 		/// <summary>
 		/// Limits the program as the signed preferences in the program's common data folder say
 		/// (written by Herramientas > Crear configuración limitada); a file whose signature the
-		/// registered signing doesn't confirm changes nothing.
+		/// registered signing doesn't confirm limits the program.
 		/// </summary>
 		public static void ReadFunctionalLimitation(AppContainer container)
 		{
 			string file = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), container.Resolve<IApp>().Name), SignablePreferencesFileName);
-			if (File.Exists(file) && container.Resolve<IXmlSigning>().XmlDocumentIsSigned(file) == SignedState.SIGNED_OK)
-				container.Resolve<IPreferencesManager>().FunctionalLimitation = container.Resolve<IXmlSerializationFactory>().CreateXmlSerialization().DeserializeFromFile<SignablePreferences>(file).FunctionalLimitation;
+			if (File.Exists(file))
+				container.Resolve<IPreferencesManager>().FunctionalLimitation = container.Resolve<IXmlSigning>().XmlDocumentIsSigned(file) != SignedState.SIGNED_OK
+					|| container.Resolve<IXmlSerializationFactory>().CreateXmlSerialization().DeserializeFromFile<SignablePreferences>(file).FunctionalLimitation;
+		}
+
+		/// <summary>
+		/// Leaves the DinaNet database access enabled only when a version-check service of the
+		/// preferences answered with no message; a message is told in the messages window.
+		/// </summary>
+		public static void CheckVersion(AppContainer container)
+		{
+			string message;
+			DinanetWCFProvider.Allowed = !new AppChecked(container.Resolve<IApp>(), container.Resolve<IXmlSerializationFactory>(), container.Resolve<IHttpWebRequestFactory>())
+				.CheckVersion(container.Resolve<IPreferencesManager>().Preferences.Advanced.VersionCheckerUrls, out message) && message == "";
+			if (message != "")
+				container.Resolve<ILogger>().Log(LoggerLevel.Warning, message);
 		}
 	}
 }

@@ -124,6 +124,8 @@ namespace ZenlaVo.Common.Vector.DinanetWCF
 		{
 			if (Url == null)
 				return false;
+			if (!Allowed)
+				throw new Exception(MSG_Not_Allowed);
 
 			try
 			{
@@ -507,9 +509,6 @@ namespace ZenlaVo.Common.Vector.DinanetWCF
 
 		private void OpenPcf(string pcfFile)
 		{
-			if (!Allowed)
-				throw new Exception(MSG_Not_Allowed);
-
 			var channel = GetChannel();
 			channel.Endpoint.Address = new EndpointAddress(@"http://localhost:8080/DinanetDataWcf/" + addressId);
 

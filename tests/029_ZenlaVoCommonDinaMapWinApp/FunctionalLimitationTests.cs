@@ -16,7 +16,7 @@ namespace Tests.DinaMapWinApp
         private readonly string dir = Path.Combine(Path.GetTempPath(), "dinamap-limit-" + Guid.NewGuid().ToString("N"));
 
         [Fact]
-        public void ALimitedConfigurationWhoseSignatureIsNotConfirmedLimitsNothing()
+        public void ALimitedConfigurationWhoseSignatureIsNotConfirmedLimitsTheProgram()
         {
             AppContainer container = Program.CreateContainer();
             // The common data folder is CommonApplicationData combined with the program's name: an
@@ -31,7 +31,7 @@ namespace Tests.DinaMapWinApp
 
             Program.ReadFunctionalLimitation(container);
 
-            Assert.False(container.Resolve<IPreferencesManager>().FunctionalLimitation);
+            Assert.True(container.Resolve<IPreferencesManager>().FunctionalLimitation);
         }
 
         public void Dispose()

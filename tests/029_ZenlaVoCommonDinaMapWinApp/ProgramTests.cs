@@ -2,18 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.DocumentModel;
+using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
 using ZenlaVo.Common.DinaMap.GuiConfiguration;
 using ZenlaVo.Common.DinaMap.Interfaces;
+using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
 using ZenlaVo.Common.DinaMap.Preferences;
 using ZenlaVo.Common.DinaMap.WinApp;
 using ZenlaVo.Common.DinaMap.WinApp.MdiCommands;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.Document;
 using ZenlaVo.Common.Types;
+using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
+using ZenlaVo.Common.Vector.DinanetWCF;
 using ZenlaVo.Common.WinControls;
 using Xunit;
 
@@ -54,7 +59,7 @@ namespace Tests.DinaMapWinApp
         }
 
         [Fact]
-        public void ANewViewOpensAViewWindowThatTheLayoutsArrangeAndClosingItRemovesTheView()
+        public void ANewViewOpensAViewWindowThatTheLayoutsArrangeAndClosingItRemovesTheViewAndSelectsTheOther()
         {
             formMain.MainForm.Show();
             var commandManager = container.Resolve<ICommandManager>();
@@ -68,10 +73,56 @@ namespace Tests.DinaMapWinApp
             Assert.Equal(formMain.Children[0].Height, formMain.Children[1].Height);
             Assert.NotEqual(formMain.Children[0].Left, formMain.Children[1].Left);
 
-            formMain.Children[0].Close();
+            formMain.MainForm.ActiveMdiChild.Close();
             Application.DoEvents();
             Assert.Single(formMain.Children);
-            Assert.Single(document.Visualizations);
+            Assert.Same(document.Visualizations.Single(), document.SelectedVisualization);
+        }
+
+        [Fact]
+        public void AViewSavedMaximizedIsTheMaximizedAndSelectedOneOnceTheProjectLoads()
+        {
+            formMain.MainForm.Show();
+            var document = container.Resolve<Document>();
+            var ambientSettings = new DocumentAmbientSettings();
+            for (int i = 0; i < 3; i++)
+                ambientSettings.Visualizations.Add(document.CreateVisualization().GetAmbientSettings());
+            ambientSettings.Visualizations[1].ViewerLayout = new VisualizationLayoutSettings { State = "Maximized" };
+            string project = Path.Combine(dir, "tres.dmprj");
+            document.SaveDocument(project);
+
+            document.LoadDocument(project, ambientSettings);
+            Application.DoEvents();
+
+            Assert.Equal(document.Visualizations[1].ToString(), formMain.Children.Single(view => view.WindowState == FormWindowState.Maximized).Text);
+            Assert.Same(document.Visualizations[1], document.SelectedVisualization);
+        }
+
+        [Fact]
+        public void TheStatusBarIsClearOnceTheOperationsEndWhicheverThreadEndsThem()
+        {
+            formMain.MainForm.Show();
+            var notification = container.Resolve<INotification>();
+            using (notification.Begin("Cargando proyecto"))
+            {
+                var reader = new Thread(() => notification.Begin("Leyendo capas").Dispose());
+                reader.Start();
+                reader.Join();
+            }
+            Application.DoEvents();
+
+            Assert.DoesNotContain(formMain.MainForm.Controls.OfType<StatusStrip>().Single().Items.Cast<ToolStripItem>(), item => item.Available && item.Text == "Cargando proyecto");
+        }
+
+        [Fact]
+        public void TheProjectPropertiesPaneShowsTheNewProjectsPreferences()
+        {
+            var pane = (Form)container.Resolve<IProjectPreferencesEditor>();
+            var document = container.Resolve<Document>();
+
+            document.ClearDocument();
+
+            Assert.Same(document.ProjectPreferences, pane.Controls.OfType<PropertyGrid>().Single().SelectedObject);
         }
 
         [Fact]
@@ -96,6 +147,22 @@ namespace Tests.DinaMapWinApp
                 sources.Select(t => t.Name).OrderBy(n => n, StringComparer.Ordinal));
             foreach (Type type in sources)
                 Assert.IsType(type, container.Resolve(type));
+        }
+
+        [Fact]
+        public void WithNoVersionCheckServiceTheStartDisablesTheDinaNetLayers()
+        {
+            Program.CheckVersion(container);
+            try
+            {
+                var provider = container.Resolve<IVectorProvider>("DinanetWCFVectorProvider");
+                provider.Url = new Uri("http://localhost:8080/DinanetData");
+                Assert.StartsWith("Se ha deshabilitado", Assert.Throws<Exception>(() => provider.Open()).Message);
+            }
+            finally
+            {
+                DinanetWCFProvider.Allowed = true;
+            }
         }
 
         private static IEnumerable<string> Commands(IEnumerable<GuiItem> items)

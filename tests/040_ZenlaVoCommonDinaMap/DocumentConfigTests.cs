@@ -53,5 +53,19 @@ namespace Tests.DinaMap
                 File.Delete(ambient);
             }
         }
+
+        [Fact]
+        public void AProjectOpenedAsReadOnlyIsReadOnly()
+        {
+            using (var map = new MapFixture())
+            {
+                string project = Path.Combine(map.Dir, "solo.dmprj");
+                map.Document.SaveDocument(project);
+
+                map.Document.LoadDocument(project, null, true);
+
+                Assert.True(map.Document.ReadOnly);
+            }
+        }
     }
 }

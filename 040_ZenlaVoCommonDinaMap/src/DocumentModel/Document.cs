@@ -828,9 +828,10 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                             preferences = null;
                         }
                         preferencesManager.LoadPreferences(preferences);
-                        // ReadOnly is evaluated after the preferences reload, so it includes both
-                        // the project's flag and Startup.OpenAsReadOnly.
-                        LoadProjectPreferences(fileName, documentSettings, ReadOnly);
+                        // The reload replaced the flag LoadSettings set, so the one asked for is
+                        // added to ReadOnly, which, read after the reload, holds the project's flag
+                        // and Startup.OpenAsReadOnly.
+                        LoadProjectPreferences(fileName, documentSettings, readOnly || ReadOnly);
                         DocumentLoaded(this, EventArgs.Empty);
                         if (selectedVisualization != null)
                         {
