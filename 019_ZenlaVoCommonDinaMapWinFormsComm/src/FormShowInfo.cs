@@ -38,7 +38,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
         /// </summary>
         public void ShowInfo(VectorLayer layer, IGeometryEntity geometryEntity)
         {
-            IDataSourceQuery query = dataSourceManager.GetQuery(layer, false);
+            IDataSourceQuery query = dataSourceManager.GetQuery(layer, true);
             
             Text = "Info: " + layer.LayerName;
             PropertyGrid.SelectedObject = new DataSourceQueryPropertyBag(query, layer, geometryEntity);

@@ -1,8 +1,11 @@
 // Stand-in for the ArcView shape file library: the .dbf beside a .shp is read record by record
 // (DbfReader of NetTopologySuite.IO.Esri.Shapefile); the fields hold the values of the record loaded.
+// Text is read in the code page the file names (.cpg or header language driver), else in the
+// Windows code page 1252, as the ArcView library read it.
 using System;
 using System.Collections;
 using System.IO;
+using System.Text;
 using NetTopologySuite.Features;
 using NetTopologySuite.IO.Esri.Dbf;
 using NetTopologySuite.IO.Esri.Dbf.Fields;
@@ -58,7 +61,7 @@ namespace ArcViewShapeFileDLLNET
             CloseDbf();
             position = 0;
             if (File.Exists(dbfFile) && new FileInfo(dbfFile).Length > 0)
-                reader = new DbfReader(dbfFile);
+                reader = new DbfReader(dbfFile, GetEncoding(dbfFile));
         }
 
         public void CloseDbf()
@@ -83,6 +86,20 @@ namespace ArcViewShapeFileDLLNET
             position++;
             if (ReadDataOnMove == eReadMode.ReadInMemory)
                 LoadDBFData();
+        }
+
+        /// <summary>Null when the file names its code page, for the reader to read it; the
+        /// drivers 0x03 and 0x57 name the Windows one.</summary>
+        private static Encoding GetEncoding(string dbfFile)
+        {
+            if (File.Exists(Path.ChangeExtension(dbfFile, ".cpg")))
+                return null;
+            using (FileStream stream = File.OpenRead(dbfFile))
+            {
+                stream.Position = 29;
+                int driver = stream.ReadByte();
+                return driver == 0 || driver == 0x03 || driver == 0x57 ? Encoding.GetEncoding(1252) : null;
+            }
         }
 
         private static DBFType TypeOf(DbfType type)

@@ -39,6 +39,7 @@ namespace Tests.Commands
           <xs:complexType><xs:sequence>
             <xs:element name=""WKT"" type=""xs:string"" minOccurs=""0""/>
             <xs:element name=""NUM_PARCELA"" type=""xs:int"" minOccurs=""0""/>
+            <xs:element name=""DN_SURFACE"" type=""xs:double"" minOccurs=""0""/>
           </xs:sequence></xs:complexType>
         </xs:element>
       </xs:choice>
@@ -100,6 +101,11 @@ namespace Tests.Commands
             return layer;
         }
 
+        private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+        }
+
         private static void MoveTo(CommandFixture f, double x, double y)
         {
             IntPoint p = f.Map.Document.SelectedVisualization.Trf.VectorToViewer(new DoublePoint(MapFixture.Srid, x, y), MapFixture.Srid);
@@ -150,7 +156,13 @@ namespace Tests.Commands
                 f.Click(60, 140);
                 f.Click(60, 10);
                 f.Key(Keys.Return);
-                Assert.Equal(new DoubleBox(10, 10, 60, 100).ToString(), guide.GetAllGeometries(MapFixture.Srid).Single().Shape.Box.ToString());
+                line = guide.GetAllGeometries(MapFixture.Srid).Single();
+                Assert.Equal(new DoubleBox(10, 10, 60, 100).ToString(), line.Shape.Box.ToString());
+                // The line's surface in the grid follows its new polygon.
+                var grid = Descendants((Control)manager.DataViewer).OfType<DataGridView>().Single();
+                object surface = guide.Metadata.GetValue(line, "DN_SURFACE");
+                Assert.True(Convert.ToDouble(surface) > 4000);
+                Assert.Contains(Convert.ToString(surface), grid.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)));
 
                 f.Run(save);
             }

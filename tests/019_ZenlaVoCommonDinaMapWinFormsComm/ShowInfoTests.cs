@@ -1,11 +1,18 @@
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Tests.DinaMap;
 using WeifenLuo.WinFormsUI.Docking;
 using ZenlaVo.Common.DinaMap.CommandSupport;
+using ZenlaVo.Common.DinaMap.Data;
+using ZenlaVo.Common.DinaMap.Interfaces;
+using ZenlaVo.Common.DinaMap.ViewOperations;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources;
+using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.Types.Interfaces;
+using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.WinControls;
 using Xunit;
 
@@ -14,7 +21,7 @@ namespace Tests.Commands
     public class ShowInfoTests
     {
         [Fact]
-        public void AClickOnAFeatureShowsItsInfoAndEndsTheInfoTool()
+        public void AClickOnAFeatureShowsItsFieldsAndEndsTheInfoTool()
         {
             using (var f = new CommandFixture())
             {
@@ -23,8 +30,19 @@ namespace Tests.Commands
                 DockedForm.DefaultDockPanel = dockPanel;
                 try
                 {
+                    // The program's data source manager; the layer has no data source configured.
+                    f.Map.Container.AddComponent(typeof(InternalDataSource), Lifestyle.Transient);
+                    f.Viewer.Framework.DataSourceManager = new DataSourceManager(f.Map.Document, f.Map.Logger, f.Map.Container, null, null, new DefaultXmlSigning());
                     var info = f.Command<CommandShowInfo>();
-                    var layer = f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                    var provider = f.Map.Container.Resolve<IVectorProvider>("TemporalVectorProvider");
+                    var metadata = new LayerMetadata { InternalName = "Parcelas", LayerName = "Parcelas", EntityType = GeometryType.Polygon, SRID = MapFixture.Srid };
+                    metadata.AddAtributeInfo(new AttributeInfo { Name = "NOMBRE", TypeFullName = typeof(string).FullName });
+                    provider.CreateLayer(metadata);
+                    var layer = f.Map.Document.CreateVectorLayer(provider, "Parcelas", "", "", true);
+                    var geo = new GeometryEditOperations();
+                    f.Map.Resolve<GeometryEdit>().CreateGeometry(geo, layer, MapFixture.Square(new DoublePoint(0, 0)), new object[] { "Viña" });
+                    using (f.Map.Resolve<IUndoRedoManager>().NewEditStep("Parcelas"))
+                        layer.PerformEditOperations(geo, f.Map.Resolve<INotification>());
                     f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50));
                     f.Map.Document.SelectedVectorLayer = layer;
 
@@ -34,7 +52,11 @@ namespace Tests.Commands
                         .Invoke(f.Viewer.Canvas, new object[] { new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0) });
                     f.Click(5, 5);
 
-                    Assert.True(dockPanel.Contents.OfType<FormShowInfo>().Single().Visible);
+                    var form = dockPanel.Contents.OfType<FormShowInfo>().Single();
+                    Assert.True(form.Visible);
+                    PropertyDescriptor field = TypeDescriptor.GetProperties(form.PropertyGrid.SelectedObject).Cast<PropertyDescriptor>().Single();
+                    Assert.Equal("NOMBRE", field.DisplayName);
+                    Assert.Equal("Viña", field.GetValue(form.PropertyGrid.SelectedObject));
                     Assert.Equal(CommandState.Idle, info.State);
                     Assert.Null(f.Viewer.Commands.ActiveCommand);
                 }

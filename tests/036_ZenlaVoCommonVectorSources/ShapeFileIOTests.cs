@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using NetTopologySuite.IO.Esri;
 using NetTopologySuite.IO.Esri.Dbf;
 using NetTopologySuite.IO.Esri.Dbf.Fields;
@@ -75,6 +76,36 @@ namespace Tests.VectorSources
             var read = new ShapeFileIO(shp, new DefaultNotificationComponent()).ReadFile();
             Assert.Equal(new object[] { 7, "P1", 12.5 }, read[0].Attributes);
             Assert.Equal(new object[] { DBNull.Value, "P2", DBNull.Value }, read[1].Attributes);
+        }
+
+        [Fact]
+        public void TextInTheWindowsCodePageIsReadAndSavedBackByteForByte()
+        {
+            string shp = Path.Combine(dir, "parajes.shp");
+            string dbf = Path.ChangeExtension(shp, ".dbf");
+            var options = new ShapefileWriterOptions(ShapeType.Point, new DbfCharacterField("NOMBRE", 20)) { Encoding = Encoding.GetEncoding(1252) };
+            using (var writer = Shapefile.OpenWrite(shp, options))
+            {
+                foreach (string name in new[] { "Viña", "Peñón" })
+                {
+                    writer.Geometry = new NetTopologySuite.Geometries.Point(1, 2);
+                    writer.Fields[0].Value = name;
+                    writer.Write();
+                }
+            }
+            // A .dbf that names no code page: no .cpg, no language driver in its header.
+            File.Delete(Path.ChangeExtension(shp, ".cpg"));
+            byte[] written = File.ReadAllBytes(dbf);
+            written[29] = 0;
+            File.WriteAllBytes(dbf, written);
+
+            var layer = new ShapeFileIO(shp, new DefaultNotificationComponent());
+            var rows = layer.ReadFile();
+            Assert.Equal(new[] { "Viña", "Peñón" }, rows.Select(r => r.Attributes[0]));
+            layer.WriteFile(shp, rows, false);
+
+            // The records after the 65-byte header (one field) are as they were.
+            Assert.Equal(written.Skip(65), File.ReadAllBytes(dbf).Skip(65));
         }
     }
 }

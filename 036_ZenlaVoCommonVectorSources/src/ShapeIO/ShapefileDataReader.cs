@@ -17,7 +17,7 @@ namespace ZenlaVo.Common.ShapeIO
         public ShapefileDataReader(string fileName)
         {
             // Shapes are read as stored, invalid ones too, so that they can be repaired.
-            reader = Shapefile.OpenRead(fileName, new ShapefileReaderOptions { GeometryBuilderMode = GeometryBuilderMode.IgnoreInvalidShapes });
+            reader = Shapefile.OpenRead(fileName, new ShapefileReaderOptions { GeometryBuilderMode = GeometryBuilderMode.IgnoreInvalidShapes, Encoding = DbaseFileHeader.GetEncoding(System.IO.Path.ChangeExtension(fileName, ".dbf")) });
             ShapeHeader = new ShapefileHeader((ShapeGeometryType)reader.ShapeType);
             DbaseHeader = new DbaseFileHeader(reader.Fields, reader.RecordCount);
             ShpReader = new ShapefileReader(ShapeHeader);

@@ -35,10 +35,13 @@ namespace ZenlaVo.Common.ShapeIO
         /// </summary>
         public void Write(IList<IGeometryEntity> entities, GeometryType geometryType, List<int> unsupportedIndex)
         {
-            // A file written over keeps the width and decimals of its fields of the same name and type.
+            // A file written over keeps the width and decimals of its fields of the same name and type,
+            // and its code page; a new one is written in the Windows code page.
+            System.Text.Encoding encoding = System.Text.Encoding.GetEncoding(1252);
             if (System.IO.File.Exists(fileName + ".dbf"))
-                using (var dbf = new NetTopologySuite.IO.Esri.Dbf.DbfReader(fileName + ".dbf"))
+                using (var dbf = new NetTopologySuite.IO.Esri.Dbf.DbfReader(fileName + ".dbf", DbaseFileHeader.GetEncoding(fileName + ".dbf")))
                 {
+                    encoding = dbf.Encoding;
                     DbaseFieldDescriptor[] stored = new DbaseFileHeader(dbf.Fields, 0).Fields;
                     foreach (DbaseFieldDescriptor field in Header.Fields.Where(f => f.Length == 0))
                     {
@@ -47,7 +50,7 @@ namespace ZenlaVo.Common.ShapeIO
                     }
                 }
             ShapeType type = ShapeConverter.GetShapeType(entities.Select(e => e.Shape).ToList(), geometryType);
-            var options = new ShapefileWriterOptions(type, Header.Fields.Select(f => f.ToDbfField()).ToArray());
+            var options = new ShapefileWriterOptions(type, Header.Fields.Select(f => f.ToDbfField()).ToArray()) { Encoding = encoding };
             using (EsriWriter writer = Shapefile.OpenWrite(fileName, options))
             {
                 for (int i = 0; i < entities.Count; i++)

@@ -2,7 +2,9 @@
 // the .dbf columns, handed on to the fields of NetTopologySuite.IO.Esri.Shapefile.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using NetTopologySuite.IO.Esri.Dbf.Fields;
 
 namespace ZenlaVo.Common.ShapeIO.Dbase
@@ -80,5 +82,23 @@ namespace ZenlaVo.Common.ShapeIO.Dbase
         public DbaseFieldDescriptor[] Fields { get; private set; }
 
         public int NumRecords { get; private set; }
+
+        /// <summary>
+        /// The code page of a .dbf's text: the one the file names (its .cpg or its header's
+        /// language driver), given as null for the package to read it, or else the Windows code
+        /// page 1252, as the old reader and writer took it. The drivers 0x03 and 0x57 name that
+        /// code page too (the package takes them as the system's).
+        /// </summary>
+        internal static Encoding GetEncoding(string dbfFile)
+        {
+            if (File.Exists(Path.ChangeExtension(dbfFile, ".cpg")))
+                return null;
+            using (FileStream stream = File.OpenRead(dbfFile))
+            {
+                stream.Position = 29;
+                int driver = stream.ReadByte();
+                return driver == 0 || driver == 0x03 || driver == 0x57 ? Encoding.GetEncoding(1252) : null;
+            }
+        }
     }
 }
