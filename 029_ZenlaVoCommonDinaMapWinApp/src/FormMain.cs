@@ -124,6 +124,9 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			document.VisualizationNameChanged += document_VisualizationNameChanged;
 			// A view opened from a file takes its name with its settings.
 			document.VisualizationLoadedSettings += document_VisualizationNameChanged;
+			// A loaded view gets its layers after its viewer's first refresh, and the viewers skip
+			// layer changes while loading: a view with no saved extent takes its layers' one here.
+			document.DocumentLoaded += delegate { viewerCollection.Refresh(false); };
 			document.SelectedVisualizationChanged += document_SelectedVisualizationChanged;
 			document.ProjectFileNameChanged += delegate { Text = string.IsNullOrEmpty(document.ProjectFileName) ? app.Title : app.Title + " - " + document.ProjectFileName; };
 

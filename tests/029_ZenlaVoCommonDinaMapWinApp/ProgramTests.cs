@@ -4,6 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.IO.Esri;
+using NetTopologySuite.IO.Esri.Dbf.Fields;
+using NetTopologySuite.IO.Esri.Shapefiles.Writers;
 using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.DocumentModel;
@@ -19,6 +23,8 @@ using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Vector.DinanetWCF;
+using ZenlaVo.Common.Vector.Sources;
+using ZenlaVo.Common.Vector.Sources.Shape;
 using ZenlaVo.Common.WinControls;
 using Xunit;
 
@@ -96,6 +102,40 @@ namespace Tests.DinaMapWinApp
 
             Assert.Equal(document.Visualizations[1].ToString(), formMain.Children.Single(view => view.WindowState == FormWindowState.Maximized).Text);
             Assert.Same(document.Visualizations[1], document.SelectedVisualization);
+        }
+
+        [Fact]
+        public void AProjectLoadedWithNoSavedExtentShowsItsLayers()
+        {
+            formMain.MainForm.Show();
+            var document = container.Resolve<Document>();
+            document.SelectedVisualization = document.CreateVisualization();
+            // The provider registers its settings in the first container of the process only.
+            if (!container.ResolveAll<IProviderSettings>().OfType<ShapeProviderSettings>().Any())
+                container.AddComponent("ShapeProviderSettings", typeof(IProviderSettings), typeof(ShapeProviderSettings), Lifestyle.Transient);
+            foreach (string name in new[] { "norte", "sur" })
+            {
+                string shp = Path.Combine(dir, name + ".shp");
+                using (var writer = Shapefile.OpenWrite(shp, new ShapefileWriterOptions(ShapeType.Polygon, new DbfNumericInt32Field("ID"))))
+                {
+                    double x = name == "norte" ? 440000 : 440200;
+                    writer.Geometry = new GeometryFactory().CreatePolygon(new[] { new Coordinate(x, 4470000), new Coordinate(x, 4470100), new Coordinate(x + 100, 4470100), new Coordinate(x + 100, 4470000), new Coordinate(x, 4470000) });
+                    writer.Fields[0].Value = 1;
+                    writer.Write();
+                }
+                PrjFile.WriteSRID(shp, 25830);
+                var provider = container.Resolve<IVectorProvider>("ShapeVectorProvider");
+                provider.Url = new Uri(shp);
+                Assert.True(provider.Open());
+                document.CreateVectorLayer(provider, provider.Layers.Single(), "", "", true);
+            }
+            string project = Path.Combine(dir, "dos.dmprj");
+            document.SaveDocument(project);
+
+            document.LoadDocument(project, null);
+            Application.DoEvents();
+
+            Assert.NotNull(document.Visualizations.Single().CurrentExtension);
         }
 
         [Fact]
