@@ -52,6 +52,12 @@ namespace Tests.Commands
             Raise("OnMouseUp", args);
         }
 
+        /// <summary>Every control inside the given one, at any depth.</summary>
+        public static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+        }
+
         public void Key(Keys key)
         {
             Viewer.Commands.OnKeyDown(Viewer.Viewer, Viewer.Canvas, Viewer.Viewer.Painter, Map.Document.SelectedVisualization.Trf, new KeyEventArgs(key));

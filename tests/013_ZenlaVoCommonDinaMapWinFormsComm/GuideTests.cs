@@ -101,11 +101,6 @@ namespace Tests.Commands
             return layer;
         }
 
-        private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
-        }
-
         private static void MoveTo(CommandFixture f, double x, double y)
         {
             IntPoint p = f.Map.Document.SelectedVisualization.Trf.VectorToViewer(new DoublePoint(MapFixture.Srid, x, y), MapFixture.Srid);
@@ -159,7 +154,7 @@ namespace Tests.Commands
                 line = guide.GetAllGeometries(MapFixture.Srid).Single();
                 Assert.Equal(new DoubleBox(10, 10, 60, 100).ToString(), line.Shape.Box.ToString());
                 // The line's surface in the grid follows its new polygon.
-                var grid = Descendants((Control)manager.DataViewer).OfType<DataGridView>().Single();
+                var grid = CommandFixture.Descendants((Control)manager.DataViewer).OfType<DataGridView>().Single();
                 object surface = guide.Metadata.GetValue(line, "DN_SURFACE");
                 Assert.True(Convert.ToDouble(surface) > 4000);
                 Assert.Contains(Convert.ToString(surface), grid.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)));

@@ -92,7 +92,7 @@ namespace Tests.Commands
                 f.Run(showTable);
 
                 var viewer = dockPanel.Contents.OfType<FormDockedDataViewer>().Single();
-                var grid = Descendants(viewer).OfType<DataGridView>().Single();
+                var grid = CommandFixture.Descendants(viewer).OfType<DataGridView>().Single();
                 var watch = Stopwatch.StartNew();
                 while (grid.Rows.Count < 2 && watch.ElapsedMilliseconds < 10000)
                     Application.DoEvents();
@@ -102,11 +102,6 @@ namespace Tests.Commands
                 Assert.Contains(names, r => r.Contains("Olivo"));
                 Assert.Contains("CULTIVOS", viewer.TabText);
             }
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
     }
 }

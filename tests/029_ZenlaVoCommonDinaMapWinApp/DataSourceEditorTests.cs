@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows.Forms;
+using Tests.Commands;
 using Tests.DinaMap;
 using ZenlaVo.Common.DinaMap.Data;
 using ZenlaVo.Common.DinaMap.WinApp;
@@ -31,9 +32,9 @@ namespace Tests.DinaMapWinApp
                 map.Container.AddComponent(typeof(InternalDataSource), Lifestyle.Transient);
                 var source = new DataSource { ProviderClass = typeof(InternalDataSource).FullName };
                 var form = new FormDataSourceEditor(new TableEditor(), null, map.Container);
-                Button add = Descendants(form).OfType<Button>().Single(b => b.Text == "Añadir tabla");
-                Button remove = Descendants(form).OfType<Button>().Single(b => b.Text == "Quitar");
-                ListBox list = Descendants(form).OfType<ListBox>().Single();
+                Button add = CommandFixture.Descendants(form).OfType<Button>().Single(b => b.Text == "Añadir tabla");
+                Button remove = CommandFixture.Descendants(form).OfType<Button>().Single(b => b.Text == "Quitar");
+                ListBox list = CommandFixture.Descendants(form).OfType<ListBox>().Single();
                 // The user adds two tables, removes the first and accepts.
                 var timer = new Timer { Interval = 100 };
                 timer.Tick += (s, e) =>
@@ -53,11 +54,6 @@ namespace Tests.DinaMapWinApp
                 // The new source is left closed, as it was given.
                 Assert.Null(source.Provider);
             }
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
     }
 }

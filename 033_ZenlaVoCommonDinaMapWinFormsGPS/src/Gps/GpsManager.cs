@@ -211,8 +211,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps {
             // never advances it until the total reaches a metre.
             lastGpsPosition = position;
 
-            int utmSrid = SridInfo.GetUtmSRID(SridInfo.WGS84, GetPoint(position), geoTrfFactory);
-            DoublePoint utmPoint = geoTrfFactory.CreateProjector(SridInfo.WGS84, utmSrid).Trf(GetPoint(position));
+            DoublePoint point = GetPoint(position);
+            int utmSrid = SridInfo.GetUtmSRID(SridInfo.WGS84, point, geoTrfFactory);
+            DoublePoint utmPoint = geoTrfFactory.CreateProjector(SridInfo.WGS84, utmSrid).Trf(point);
 
             //UTM wgs84 [zone] [X] [Y]
             string message = String.Format(MSG_POSITION, e.Position, position.Latitude, position.Longitude, SridInfo.GetUtmZoneFromSRID(utmSrid), Math.Round(utmPoint.X, 2), Math.Round(utmPoint.Y, 2), GpsDevice.Nmea.HorizontalDilutionOfPrecision);
