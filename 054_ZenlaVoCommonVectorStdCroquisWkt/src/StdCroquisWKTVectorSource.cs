@@ -553,6 +553,12 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
                 if (retValue != null)
                 {
                     FieldInfo propEn = retValue.GetType().GetField("enumeration", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (propEn == null)
+                    {
+                        // Mono's System.Data names the field _enumeration.
+                        propEn = retValue.GetType().GetField("_enumeration", BindingFlags.NonPublic | BindingFlags.Instance);
+                    }
+
                     if (propEn != null)
                     {
                         try

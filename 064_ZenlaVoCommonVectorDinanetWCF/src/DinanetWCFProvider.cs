@@ -124,8 +124,6 @@ namespace ZenlaVo.Common.Vector.DinanetWCF
 		{
 			if (Url == null)
 				return false;
-			if (!Allowed)
-				throw new Exception(MSG_Not_Allowed);
 
 			try
 			{
@@ -509,6 +507,9 @@ namespace ZenlaVo.Common.Vector.DinanetWCF
 
 		private void OpenPcf(string pcfFile)
 		{
+			if (!Allowed)
+				throw new Exception(MSG_Not_Allowed);
+
 			var channel = GetChannel();
 			channel.Endpoint.Address = new EndpointAddress(@"http://localhost:8080/DinanetDataWcf/" + addressId);
 

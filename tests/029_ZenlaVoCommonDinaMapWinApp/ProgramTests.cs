@@ -190,18 +190,26 @@ namespace Tests.DinaMapWinApp
         }
 
         [Fact]
-        public void WithNoVersionCheckServiceTheStartDisablesTheDinaNetLayers()
+        public void WithNoVersionCheckServiceTheStartRefusesDinaNetProjectFiles()
         {
+            // The provider starts the hosting program that the registry names (Mono's own registry) before opening the .pcf.
+            var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Sigpac\DinanetData.WcfService");
+            object hosting = key.GetValue("AppHosting");
+            key.SetValue("AppHosting", "/bin/true");
             Program.CheckVersion(container);
             try
             {
                 var provider = container.Resolve<IVectorProvider>("DinanetWCFVectorProvider");
-                provider.Url = new Uri("http://localhost:8080/DinanetData");
+                provider.Url = new Uri(Path.Combine(dir, "project.pcf"));
                 Assert.StartsWith("Se ha deshabilitado", Assert.Throws<Exception>(() => provider.Open()).Message);
             }
             finally
             {
                 DinanetWCFProvider.Allowed = true;
+                if (hosting == null)
+                    key.DeleteValue("AppHosting");
+                else
+                    key.SetValue("AppHosting", hosting);
             }
         }
 

@@ -7,6 +7,7 @@ using ZenlaVo.Common.Geography;
 using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
+using ZenlaVo.Common.Vector.Sources.Store;
 using ZenlaVo.Common.Vector.StdCroquisWktVectorSource;
 using ZenlaVo.Common.WindsorDependencyResolver;
 
@@ -92,6 +93,29 @@ namespace Tests.StdCroquisWkt
             var saved = reopened.GetAllGeometries("LINEA_DECLARACION", null);
             Assert.Equal(new object[] { "Trigo", "Vid" }, saved.Select(l => metadata.GetValue(l.Attributes, "CULTIVO")));
             Assert.Equal(new[] { 500200.0, 4400000, 500250, 4400050 }, new[] { saved[1].Shape.Box.XMin, saved[1].Shape.Box.YMin, saved[1].Shape.Box.XMax, saved[1].Shape.Box.YMax });
+        }
+
+        [Fact]
+        public void AValueOutsideTheSchemasAllowedValuesIsRefused()
+        {
+            string xml = Path.Combine(dir, "declaracion.xml");
+            File.WriteAllText(Path.Combine(dir, "Declaracion.xsd"), Schema.Replace(@"<xs:element name=""CULTIVO"" type=""xs:string"" minOccurs=""0""/>",
+                @"<xs:element name=""CULTIVO"" minOccurs=""0""><xs:simpleType><xs:restriction base=""xs:string""><xs:enumeration value=""OV""/><xs:enumeration value=""TA""/><xs:enumeration value=""VI""/></xs:restriction></xs:simpleType></xs:element>"));
+            File.WriteAllText(xml, Data);
+
+            var provider = Open(xml);
+            LayerMetadata metadata = provider.GetMetadata("LINEA_DECLARACION");
+            var lines = provider.GetAllGeometries("LINEA_DECLARACION", null);
+            provider.NewEditStep(1);
+            metadata.SetValue(lines[1], "CULTIVO", "XX");
+            var refused = Assert.Throws<ApplicationException>(() => provider.UpdateGeometry("LINEA_DECLARACION", lines[1]));
+            Assert.Equal(string.Format(GeometryStore.MSG_RestrictionValue, "CULTIVO", "LINEA_DECLARACION"), refused.Message);
+
+            metadata.SetValue(lines[1], "CULTIVO", "VI");
+            Assert.True(provider.UpdateGeometry("LINEA_DECLARACION", lines[1]));
+            provider.CommitEditStep(new EditStepChanges());
+            Assert.True(provider.Save("LINEA_DECLARACION"));
+            Assert.Equal(new object[] { "Trigo", "VI" }, Open(xml).GetAllGeometries("LINEA_DECLARACION", null).Select(l => metadata.GetValue(l.Attributes, "CULTIVO")));
         }
 
         [Fact]

@@ -64,6 +64,7 @@ namespace Tests.DinanetWCF
             {
                 var provider = new DinanetWCFProvider(null, new GeoTrfFactory(), new WindsorDependencyResolver(), null, new DefaultPreferencesManager());
                 provider.Url = new Uri("http://127.0.0.1:" + port + "/dinanet");
+                DinanetWCFProvider.Allowed = false; // checked for .pcf files only
                 Assert.True(provider.Open());
 
                 Assert.Equal(new[] { "RECINTO" }, provider.Layers);
