@@ -272,15 +272,15 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
         {
             // After each committed edit, the geometries are re-read by ID so the stored selection
             // holds the edited shapes. The viewer is reloaded when lines come or go (and on undo);
-            // a commit that only changes lines updates those lines in place (their surface too), as
-            // the grid may still be ending the cell edit that made it.
+            // a commit that only changes lines updates those lines in place (their surface too) once
+            // the grid has ended the cell edit that made it (and moved on, as Enter does).
             this.StoreSelectedEntities();
             var guideLayer = this.document.GuideLayer;
             var operations = guideLayer == null || changes == null ? null : changes.GetOperations(guideLayer.Metadata);
             if (action != UndoRedoManagerAction.Commit || operations != null && operations.Created.Count + operations.Deleted.Count > 0)
                 this.LoadData();
             else if (operations != null && this.query != null)
-                this.form.ControlDataViewer.UpdateEntities(operations.Updated, false);
+                this.form.ControlDataViewer.BeginInvoke(new Action<IEnumerable<IGeometryEntity>, bool>(this.form.ControlDataViewer.UpdateEntities), operations.Updated, false);
             SelectedEntitiesChanged(this, EventArgs.Empty);
         }
 

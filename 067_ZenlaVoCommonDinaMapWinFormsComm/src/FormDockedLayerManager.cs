@@ -35,6 +35,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			this.logger = logger;
 			this.statusMessage = statusMessage;
 			this.command = command;
+			HideOnClose = true;
 
 			grid = new DataGridView
 			{

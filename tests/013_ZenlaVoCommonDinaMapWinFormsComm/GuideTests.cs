@@ -50,6 +50,11 @@ namespace Tests.Commands
         private const string EmptyDeclaration = @"<?xml version=""1.0"" encoding=""ISO-8859-1""?>
 <DECLARACION><METADATA><VERSION>1.00</VERSION><SRID>25830</SRID></METADATA></DECLARACION>";
 
+        private const string TwoLines = @"<?xml version=""1.0"" encoding=""ISO-8859-1""?>
+<DECLARACION><METADATA><VERSION>1.00</VERSION><SRID>25830</SRID></METADATA>
+<LINEA_DECLARACION><WKT>POLYGON ((0 0, 0 100, 100 100, 100 0, 0 0))</WKT><NUM_PARCELA>1</NUM_PARCELA><DN_SURFACE>1</DN_SURFACE></LINEA_DECLARACION>
+<LINEA_DECLARACION><WKT>POLYGON ((200 0, 200 50, 250 50, 250 0, 200 0))</WKT><NUM_PARCELA>2</NUM_PARCELA><DN_SURFACE>1</DN_SURFACE></LINEA_DECLARACION></DECLARACION>";
+
         /// <summary>What the user picks in the data source editor: the parent layer and its key.</summary>
         private class ParentLayerEditor : IDataSourceTableEditor
         {
@@ -109,6 +114,33 @@ namespace Tests.Commands
         }
 
         [Fact]
+        public void AGridEditEndedWithEnterMovesToTheNextLineAndShowsTheNewSurface()
+        {
+            string file = Path.Combine(dir, "declaracion.xml");
+            File.WriteAllText(Path.Combine(dir, "Declaracion.xsd"), Schema);
+            File.WriteAllText(file, TwoLines);
+
+            CommandOpenVectorFile open;
+            using (var f = Session(out open))
+            {
+                open.AddGuideLayer(file);
+                var grid = CommandFixture.Descendants((Control)f.Map.Resolve<IGuideLayerManager>().DataViewer).OfType<DataGridView>().Single();
+                Func<string, int> column = caption => grid.Columns.Cast<DataGridViewColumn>().Single(c => c.HeaderText == caption).Index;
+                grid.CurrentCell = grid.Rows[0].Cells[column("NUM_PARCELA")];
+                grid.BeginEdit(true);
+                grid.EditingControl.Text = "8";
+                // Enter as the grid's editing box hands it on: the edit ends and the next line is entered.
+                typeof(DataGridView).GetMethod("ProcessDialogKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { Keys.Enter });
+                Application.DoEvents();
+
+                Assert.Equal(1, grid.CurrentCell.RowIndex);
+                Assert.Equal("8", Convert.ToString(grid.Rows[0].Cells[column("NUM_PARCELA")].Value));
+                // The surface read from the file (1) is worked out again from the square of side 100.
+                Assert.True(Convert.ToDouble(grid.Rows[0].Cells[column("DN_SURFACE")].Value) > 9000);
+            }
+        }
+
+        [Fact]
         public void AGuideLineAndItsPolygonAreAddedSavedAndOpenedAgain()
         {
             string file = Path.Combine(dir, "declaracion.xml");
@@ -154,6 +186,7 @@ namespace Tests.Commands
                 line = guide.GetAllGeometries(MapFixture.Srid).Single();
                 Assert.Equal(new DoubleBox(10, 10, 60, 100).ToString(), line.Shape.Box.ToString());
                 // The line's surface in the grid follows its new polygon.
+                Application.DoEvents();
                 var grid = CommandFixture.Descendants((Control)manager.DataViewer).OfType<DataGridView>().Single();
                 object surface = guide.Metadata.GetValue(line, "DN_SURFACE");
                 Assert.True(Convert.ToDouble(surface) > 4000);

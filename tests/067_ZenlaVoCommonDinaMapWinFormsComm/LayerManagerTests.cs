@@ -23,7 +23,7 @@ namespace Tests.Commands
                 DockedForm.DefaultDockPanel = dockPanel;
                 try
                 {
-                    new CommandLayerManager(f.Viewer.Commands, f.Map.Logger, f.Viewer.Status);
+                    var command = new CommandLayerManager(f.Viewer.Commands, f.Map.Logger, f.Viewer.Status);
                     f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
                     var layer = f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(20, 0));
                     bool warned = false;
@@ -51,6 +51,12 @@ namespace Tests.Commands
                     Assert.True(pane.Visible);
                     Assert.False(pane.InvokeRequired);
                     Assert.True(warned);
+
+                    // Closed by its close button, the pane is only hidden: Capas > Gestor de capas shows it again with its rows.
+                    pane.Pane.CloseActiveContent();
+                    command.OnActivated();
+                    Assert.True(pane.Visible);
+                    Assert.Equal(2, CommandFixture.Descendants(pane).OfType<DataGridView>().Single().Rows.Count);
                 }
                 finally
                 {
