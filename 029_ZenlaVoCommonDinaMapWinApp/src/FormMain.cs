@@ -16,6 +16,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 	using ZenlaVo.Common.DinaMap.WinForms.CommandSupport;
 	using ZenlaVo.Common.DinaMap.WinForms.Viewer;
 	using ZenlaVo.Common.Types;
+	using ZenlaVo.Common.Types.Geometry;
 	using ZenlaVo.Common.Types.Interfaces;
 	using ZenlaVo.Common.Types.Interfaces.Viewers;
 	using ZenlaVo.Common.WinControls;
@@ -50,6 +51,8 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 		private readonly IViewerCollection viewerCollection;
 		private readonly IApp app;
 		private readonly Dictionary<Visualization, FormView> views = new Dictionary<Visualization, FormView>();
+		// The states of the views a project load shows, applied once the document is loaded.
+		private readonly Dictionary<FormView, FormWindowState> savedStates = new Dictionary<FormView, FormWindowState>();
 		private readonly Gui gui;
 		private readonly string guiFolder;
 
@@ -124,9 +127,40 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			document.VisualizationNameChanged += document_VisualizationNameChanged;
 			// A view opened from a file takes its name with its settings.
 			document.VisualizationLoadedSettings += document_VisualizationNameChanged;
-			// A loaded view gets its layers after its viewer's first refresh, and the viewers skip
-			// layer changes while loading: a view with no saved extent takes its layers' one here.
-			document.DocumentLoaded += delegate { viewerCollection.Refresh(false); };
+			// Mono maximizes a view shown while another is maximized and drops its bounds when it is
+			// restored: the loaded views are all shown with their saved bounds first, and their saved
+			// states applied here, the maximized view selected. A loaded view gets its layers after its
+			// viewer's first refresh, and the viewers skip layer changes while loading: the views read
+			// their layers for their final sizes here, and a view with no saved extent takes its layers' one.
+			document.DocumentLoaded += delegate
+			{
+				foreach (var pair in views)
+					if (savedStates.ContainsKey(pair.Value))
+					{
+						// Mono maximizes a view window only while it is the active one.
+						if (savedStates[pair.Value] == FormWindowState.Maximized)
+							pair.Value.Activate();
+						pair.Value.WindowState = savedStates[pair.Value];
+					}
+				savedStates.Clear();
+				foreach (var pair in views)
+				{
+					if (pair.Value.WindowState == FormWindowState.Maximized)
+						document.SelectedVisualization = pair.Key;
+					// The viewer takes its window's final size (it sees a new size only once idle).
+					if (pair.Value.WindowState != FormWindowState.Minimized)
+						pair.Key.Trf.ViewerBox = new IntBox(0, 0, pair.Value.ClientSize.Width, pair.Value.ClientSize.Height);
+				}
+				viewerCollection.Refresh(true);
+			};
+			// The selected view follows the active view window, also when the MDI area activates another
+			// one in place of a closed view.
+			MdiChildActivate += delegate
+			{
+				foreach (var pair in views)
+					if (pair.Value == ActiveMdiChild)
+						document.SelectedVisualization = pair.Key;
+			};
 			document.SelectedVisualizationChanged += document_SelectedVisualizationChanged;
 			document.ProjectFileNameChanged += delegate { Text = string.IsNullOrEmpty(document.ProjectFileName) ? app.Title : app.Title + " - " + document.ProjectFileName; };
 
@@ -268,18 +302,16 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			views.Add(visualization, form);
 			form.Show();
 			if (layout != null && !string.IsNullOrEmpty(layout.State))
-				form.WindowState = (FormWindowState)Enum.Parse(typeof(FormWindowState), layout.State);
-			// The views shown or selected after it take the maximize away: a maximized view is
-			// selected and maximized again once they are done.
-			if (layout != null && layout.State == FormWindowState.Maximized.ToString())
-				BeginInvoke((Action)(() => { document.SelectedVisualization = visualization; form.WindowState = FormWindowState.Maximized; }));
+				savedStates.Add(form, (FormWindowState)Enum.Parse(typeof(FormWindowState), layout.State));
 
 			var viewer = new LayerViewer(commandManager, framework, form, visualization, layerReaderManager);
 			viewerCollection.AddViewer(viewer);
 			form.KeyDown += (s, k) => commandManager.OnKeyDown(viewer, form, viewer.Painter, visualization.Trf, k);
 			form.KeyUp += (s, k) => commandManager.OnKeyUp(viewer, form, viewer.Painter, visualization.Trf, k);
 			form.KeyPress += (s, k) => commandManager.OnKeyPress(viewer, form, viewer.Painter, visualization.Trf, k);
-			form.Activated += delegate { document.SelectedVisualization = visualization; };
+			// The view that gets the focus is selected: Mono raises no Activated for a view activated
+			// by its title bar once the focus was outside the views.
+			form.GotFocus += delegate { document.SelectedVisualization = visualization; };
 			// The layout is kept on the visualization, where the document saves it: the state, and
 			// the bounds the window last had in the normal state.
 			EventHandler keepLayout = delegate
@@ -323,10 +355,6 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 				return;
 			views.Remove(e.Visualization);
 			form.Dispose();
-			// The view the MDI area activates in its place raises no Activated: it is selected here.
-			foreach (var pair in views)
-				if (pair.Value == ActiveMdiChild)
-					document.SelectedVisualization = pair.Key;
 		}
 
 		private void document_VisualizationNameChanged(object sender, VisualizationEventArgs e)

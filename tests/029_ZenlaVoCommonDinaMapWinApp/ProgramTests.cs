@@ -86,7 +86,7 @@ namespace Tests.DinaMapWinApp
         }
 
         [Fact]
-        public void AViewSavedMaximizedIsTheMaximizedAndSelectedOneOnceTheProjectLoads()
+        public void AViewSavedMaximizedIsTheMaximizedAndSelectedOneOnceTheProjectLoadsAndTheViewAfterItKeepsItsBounds()
         {
             formMain.MainForm.Show();
             var document = container.Resolve<Document>();
@@ -94,6 +94,7 @@ namespace Tests.DinaMapWinApp
             for (int i = 0; i < 3; i++)
                 ambientSettings.Visualizations.Add(document.CreateVisualization().GetAmbientSettings());
             ambientSettings.Visualizations[1].ViewerLayout = new VisualizationLayoutSettings { State = "Maximized" };
+            ambientSettings.Visualizations[2].ViewerLayout = new VisualizationLayoutSettings { State = "Normal", X = 300, Y = 10, Width = 200, Height = 150 };
             string project = Path.Combine(dir, "tres.dmprj");
             document.SaveDocument(project);
 
@@ -102,6 +103,7 @@ namespace Tests.DinaMapWinApp
 
             Assert.Equal(document.Visualizations[1].ToString(), formMain.Children.Single(view => view.WindowState == FormWindowState.Maximized).Text);
             Assert.Same(document.Visualizations[1], document.SelectedVisualization);
+            Assert.Equal(new System.Drawing.Rectangle(300, 10, 200, 150), formMain.Children.Single(view => view.Text == document.Visualizations[2].ToString()).Bounds);
         }
 
         [Fact]

@@ -1730,10 +1730,13 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                     currentGroup.GroupName = visualization.GroupName;
                     return;
                 }
-                // Otherwise a new group is created around the visualization.
+                // Otherwise a new group is created around the visualization, at the extension it
+                // shows (the zoom reads the selected view's extension), when its old group has one.
                 group = new VisualizationGroup(visualization);
                 visualization.Group = group;
                 visualizationGroups.Add(group);
+                if (currentGroup != null && currentGroup.CurrentExtension != null)
+                    group.CurrentExtension = currentGroup.CurrentExtension;
                 if (currentGroup != null)
                 {
                     currentGroup.RemoveVisualization(visualization);
