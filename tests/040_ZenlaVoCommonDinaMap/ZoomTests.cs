@@ -53,6 +53,21 @@ namespace Tests.DinaMap
         }
 
         [Fact]
+        public void AViewMovedIntoANewGroupKeepsItsExtensionAndZooms()
+        {
+            using (var map = new MapFixture())
+            {
+                map.CreateView(new DoubleBox(0, 0, 800, 600));
+                var view = map.CreateView(new DoubleBox(0, 0, 800, 600));
+
+                view.GroupName = "G3";
+                Zoom.linearZoom(view, null, 400, 300, -1);
+
+                Assert.Equal(new DoubleBox(200, 150, 600, 450), (DoubleBox)view.CurrentExtension);
+            }
+        }
+
+        [Fact]
         public void AnExtensionBelowTheMinimumAreaIsRefused()
         {
             using (var map = new MapFixture())
