@@ -19,6 +19,7 @@ using ZenlaVo.Common.DinaMap.Preferences;
 using ZenlaVo.Common.DinaMap.WinApp;
 using ZenlaVo.Common.DinaMap.WinApp.MdiCommands;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.Document;
+using ZenlaVo.Common.DinaMap.WinForms.Viewer;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
@@ -138,6 +139,43 @@ namespace Tests.DinaMapWinApp
             Application.DoEvents();
 
             Assert.NotNull(document.Visualizations.Single().CurrentExtension);
+        }
+
+        [Fact]
+        public void ANewViewDrawsTheLayersItTakesFromTheLastViewAsItOpens()
+        {
+            formMain.MainForm.Show();
+            var document = container.Resolve<Document>();
+            if (!container.ResolveAll<IProviderSettings>().OfType<ShapeProviderSettings>().Any())
+                container.AddComponent("ShapeProviderSettings", typeof(IProviderSettings), typeof(ShapeProviderSettings), Lifestyle.Transient);
+            string shp = Path.Combine(dir, "norte.shp");
+            using (var writer = Shapefile.OpenWrite(shp, new ShapefileWriterOptions(ShapeType.Polygon, new DbfNumericInt32Field("ID"))))
+            {
+                writer.Geometry = new GeometryFactory().CreatePolygon(new[] { new Coordinate(440000, 4470000), new Coordinate(440000, 4470100), new Coordinate(440100, 4470100), new Coordinate(440000, 4470000) });
+                writer.Fields[0].Value = 1;
+                writer.Write();
+            }
+            PrjFile.WriteSRID(shp, 25830);
+            var provider = container.Resolve<IVectorProvider>("ShapeVectorProvider");
+            provider.Url = new Uri(shp);
+            Assert.True(provider.Open());
+            document.CreateVectorLayer(provider, provider.Layers.Single(), "", "", true);
+            document.SelectedVisualization = document.CreateVisualization();
+            document.SelectedVisualization.VectorLayers.Cast<VisualElement>().Single().Visible = true;
+
+            // The new view's first refresh, before its layers arrive, clears its painter: that clear
+            // must not drop the drawing of the layers, which the painter's thread may run after it.
+            for (int i = 0; i < 3; i++)
+            {
+                container.Resolve<ICommandManager>().ExecuteCommand(container.Resolve<CommandNewView>());
+                var painter = (LayerPainter)document.SelectedVisualization.Painter;
+                for (int wait = 0; wait < 100 && painter.GetImageBitmap() == null; wait++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Assert.NotNull(painter.GetImageBitmap());
+            }
         }
 
         [Fact]

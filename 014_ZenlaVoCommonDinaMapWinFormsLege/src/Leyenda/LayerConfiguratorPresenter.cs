@@ -106,6 +106,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
             document.VisualizationExtensionChanged += this.VisualizationExtensionChanged;
             document.VisualizationNameChanged += this.VisualizationNameChanged;
             document.VisualizationGroupChanged += this.VisualizationNameChanged;
+            // A view opened from a file takes its name with its settings.
+            document.VisualizationLoadedSettings += this.VisualizationNameChanged;
             document.VisualizationLayerAdded += this.VisualizationLayerAdded;
             document.VisualizationLayerRemoved += this.VisualizationLayerRemoved;
             document.VisualizationLayerNameChanged += this.VisualizationLayerNameChanged;

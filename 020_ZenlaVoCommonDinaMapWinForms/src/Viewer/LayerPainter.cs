@@ -150,6 +150,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			if (this.canvas.IsDisposed)
 				return;
 
+			// The drawing started so far is dropped here, as StartDrawing drops it: the queued
+			// clear runs later and must not drop a drawing started after it.
+			Dispose(ref this.pendingState);
 			LayerPainterTask task = new LayerPainterTask(PaintTaskType.Clear);
 			this.EnqueueTask(task);
 		}
@@ -387,8 +390,6 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 
 		private void PerformTaskClear(LayerPainterTask task)
 		{
-			Dispose(ref this.pendingState);
-
 			Dispose(ref this.currentState);
 
 			// Borramos
