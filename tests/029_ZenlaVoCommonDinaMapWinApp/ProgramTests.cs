@@ -113,25 +113,8 @@ namespace Tests.DinaMapWinApp
             formMain.MainForm.Show();
             var document = container.Resolve<Document>();
             document.SelectedVisualization = document.CreateVisualization();
-            // The provider registers its settings in the first container of the process only.
-            if (!container.ResolveAll<IProviderSettings>().OfType<ShapeProviderSettings>().Any())
-                container.AddComponent("ShapeProviderSettings", typeof(IProviderSettings), typeof(ShapeProviderSettings), Lifestyle.Transient);
-            foreach (string name in new[] { "norte", "sur" })
-            {
-                string shp = Path.Combine(dir, name + ".shp");
-                using (var writer = Shapefile.OpenWrite(shp, new ShapefileWriterOptions(ShapeType.Polygon, new DbfNumericInt32Field("ID"))))
-                {
-                    double x = name == "norte" ? 440000 : 440200;
-                    writer.Geometry = new GeometryFactory().CreatePolygon(new[] { new Coordinate(x, 4470000), new Coordinate(x, 4470100), new Coordinate(x + 100, 4470100), new Coordinate(x + 100, 4470000), new Coordinate(x, 4470000) });
-                    writer.Fields[0].Value = 1;
-                    writer.Write();
-                }
-                PrjFile.WriteSRID(shp, 25830);
-                var provider = container.Resolve<IVectorProvider>("ShapeVectorProvider");
-                provider.Url = new Uri(shp);
-                Assert.True(provider.Open());
-                document.CreateVectorLayer(provider, provider.Layers.Single(), "", "", true);
-            }
+            AddSquareLayer(document, "norte", 440000);
+            AddSquareLayer(document, "sur", 440200);
             string project = Path.Combine(dir, "dos.dmprj");
             document.SaveDocument(project);
 
@@ -146,20 +129,7 @@ namespace Tests.DinaMapWinApp
         {
             formMain.MainForm.Show();
             var document = container.Resolve<Document>();
-            if (!container.ResolveAll<IProviderSettings>().OfType<ShapeProviderSettings>().Any())
-                container.AddComponent("ShapeProviderSettings", typeof(IProviderSettings), typeof(ShapeProviderSettings), Lifestyle.Transient);
-            string shp = Path.Combine(dir, "norte.shp");
-            using (var writer = Shapefile.OpenWrite(shp, new ShapefileWriterOptions(ShapeType.Polygon, new DbfNumericInt32Field("ID"))))
-            {
-                writer.Geometry = new GeometryFactory().CreatePolygon(new[] { new Coordinate(440000, 4470000), new Coordinate(440000, 4470100), new Coordinate(440100, 4470100), new Coordinate(440000, 4470000) });
-                writer.Fields[0].Value = 1;
-                writer.Write();
-            }
-            PrjFile.WriteSRID(shp, 25830);
-            var provider = container.Resolve<IVectorProvider>("ShapeVectorProvider");
-            provider.Url = new Uri(shp);
-            Assert.True(provider.Open());
-            document.CreateVectorLayer(provider, provider.Layers.Single(), "", "", true);
+            AddSquareLayer(document, "norte", 440000);
             document.SelectedVisualization = document.CreateVisualization();
             document.SelectedVisualization.VectorLayers.Cast<VisualElement>().Single().Visible = true;
 
@@ -251,6 +221,26 @@ namespace Tests.DinaMapWinApp
                 else
                     key.SetValue("AppHosting", hosting);
             }
+        }
+
+        /// <summary>A shapefile layer (UTM 30) holding one square of side 100 at x.</summary>
+        private void AddSquareLayer(Document document, string name, double x)
+        {
+            // The provider registers its settings in the first container of the process only.
+            if (!container.ResolveAll<IProviderSettings>().OfType<ShapeProviderSettings>().Any())
+                container.AddComponent("ShapeProviderSettings", typeof(IProviderSettings), typeof(ShapeProviderSettings), Lifestyle.Transient);
+            string shp = Path.Combine(dir, name + ".shp");
+            using (var writer = Shapefile.OpenWrite(shp, new ShapefileWriterOptions(ShapeType.Polygon, new DbfNumericInt32Field("ID"))))
+            {
+                writer.Geometry = new GeometryFactory().CreatePolygon(new[] { new Coordinate(x, 4470000), new Coordinate(x, 4470100), new Coordinate(x + 100, 4470100), new Coordinate(x + 100, 4470000), new Coordinate(x, 4470000) });
+                writer.Fields[0].Value = 1;
+                writer.Write();
+            }
+            PrjFile.WriteSRID(shp, 25830);
+            var provider = container.Resolve<IVectorProvider>("ShapeVectorProvider");
+            provider.Url = new Uri(shp);
+            Assert.True(provider.Open());
+            document.CreateVectorLayer(provider, provider.Layers.Single(), "", "", true);
         }
 
         private static IEnumerable<string> Commands(IEnumerable<GuiItem> items)
