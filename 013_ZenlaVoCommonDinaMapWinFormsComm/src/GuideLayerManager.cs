@@ -280,7 +280,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             if (action != UndoRedoManagerAction.Commit || operations != null && operations.Created.Count + operations.Deleted.Count > 0)
                 this.LoadData();
             else if (operations != null && this.query != null)
-                this.form.ControlDataViewer.BeginInvoke(new Action<IEnumerable<IGeometryEntity>, bool>(this.form.ControlDataViewer.UpdateEntities), operations.Updated, false);
+                this.form.ControlDataViewer.BeginInvoke(new Action<IEnumerable<IGeometryEntity>, bool>(this.form.ControlDataViewer.UpdateEntities), operations.Updated.Select(e => e.Clone()).ToList(), false);
             SelectedEntitiesChanged(this, EventArgs.Empty);
         }
 

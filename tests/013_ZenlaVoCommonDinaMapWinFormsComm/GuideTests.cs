@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Tests.DinaMap;
 using ZenlaVo.Common.DinaMap.Data;
@@ -16,6 +17,7 @@ using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
 using ZenlaVo.Common.Types.Providers;
+using ZenlaVo.Common.Vector.Sources.Store;
 using Xunit;
 
 namespace Tests.Commands
@@ -40,6 +42,7 @@ namespace Tests.Commands
             <xs:element name=""WKT"" type=""xs:string"" minOccurs=""0""/>
             <xs:element name=""NUM_PARCELA"" type=""xs:int"" minOccurs=""0""/>
             <xs:element name=""DN_SURFACE"" type=""xs:double"" minOccurs=""0""/>
+            <xs:element name=""CULTIVO"" minOccurs=""0""><xs:simpleType><xs:restriction base=""xs:string""><xs:enumeration value=""OV""/><xs:enumeration value=""TA""/><xs:enumeration value=""VI""/></xs:restriction></xs:simpleType></xs:element>
           </xs:sequence></xs:complexType>
         </xs:element>
       </xs:choice>
@@ -126,17 +129,40 @@ namespace Tests.Commands
                 open.AddGuideLayer(file);
                 var grid = CommandFixture.Descendants((Control)f.Map.Resolve<IGuideLayerManager>().DataViewer).OfType<DataGridView>().Single();
                 Func<string, int> column = caption => grid.Columns.Cast<DataGridViewColumn>().Single(c => c.HeaderText == caption).Index;
-                grid.CurrentCell = grid.Rows[0].Cells[column("NUM_PARCELA")];
-                grid.BeginEdit(true);
-                grid.EditingControl.Text = "8";
-                // Enter as the grid's editing box hands it on: the edit ends and the next line is entered.
-                typeof(DataGridView).GetMethod("ProcessDialogKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { Keys.Enter });
-                Application.DoEvents();
+                Action<string, string> enter = (caption, text) =>
+                {
+                    grid.CurrentCell = grid.Rows[0].Cells[column(caption)];
+                    grid.BeginEdit(true);
+                    grid.EditingControl.Text = text;
+                    // Enter as the grid's editing box hands it on: the edit ends and the next line is entered.
+                    typeof(DataGridView).GetMethod("ProcessDialogKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { Keys.Enter });
+                    Application.DoEvents();
+                };
+                enter("NUM_PARCELA", "8");
 
                 Assert.Equal(1, grid.CurrentCell.RowIndex);
                 Assert.Equal("8", Convert.ToString(grid.Rows[0].Cells[column("NUM_PARCELA")].Value));
                 // The surface read from the file (1) is worked out again from the square of side 100.
                 Assert.True(Convert.ToDouble(grid.Rows[0].Cells[column("DN_SURFACE")].Value) > 9000);
+
+                // A second edit of that line, refused by the schema, leaves the store and the saved file as the first made them.
+                Exception refused = null;
+                ThreadExceptionEventHandler handler = (s, e) => refused = e.Exception;
+                Application.ThreadException += handler;
+                try
+                {
+                    enter("CULTIVO", "XX");
+                }
+                finally
+                {
+                    Application.ThreadException -= handler;
+                }
+                Assert.Equal(string.Format(GeometryStore.MSG_RestrictionValue, "CULTIVO", "LINEA_DECLARACION"), refused.Message);
+                var guide = f.Map.Document.GuideLayer;
+                var line = guide.GetAllGeometries(MapFixture.Srid).Single(l => Convert.ToInt32(guide.Metadata.GetValue(l, "NUM_PARCELA")) == 8);
+                Assert.NotEqual("XX", Convert.ToString(guide.Metadata.GetValue(line, "CULTIVO")));
+                f.Run(f.Command<CommandGuideSave>());
+                Assert.DoesNotContain("XX", File.ReadAllText(file));
             }
         }
 
