@@ -31,7 +31,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
             if (string.IsNullOrEmpty(ConfigFile))
             ConfigFile = Util.GetOpenFile(MSG_ReadingViewConfig, "*.dmcfg");
 
-            if (string.IsNullOrEmpty(ConfigFile))
+            // Cleared before loading, so the next activation prompts again whether this load
+            // succeeds or fails.
+            string configFile = ConfigFile;
+            ConfigFile = null;
+            if (string.IsNullOrEmpty(configFile))
                 return;
 
             // Reuses the selected visualization only when it is empty, so loading never overwrites
@@ -39,9 +43,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
             if (Document.SelectedVisualization == null || !Document.SelectedVisualization.IsEmpty())
                 Document.SelectedVisualization = Document.CreateVisualization();
 
-            Document.SelectedVisualization.Load(ConfigFile);
-            // Cleared so the next activation prompts again instead of reloading the same file.
-            ConfigFile = null;
+            Document.SelectedVisualization.Load(configFile);
         }
 
         /// <summary>

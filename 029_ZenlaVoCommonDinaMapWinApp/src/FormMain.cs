@@ -355,6 +355,11 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 				return;
 			views.Remove(e.Visualization);
 			form.Dispose();
+			// With the focus outside the views (a docked pane), Mono raises neither MdiChildActivate nor
+			// GotFocus for the view left active in place of the closed one: it is selected here.
+			foreach (var pair in views)
+				if (pair.Value == ActiveMdiChild)
+					document.SelectedVisualization = pair.Key;
 		}
 
 		private void document_VisualizationNameChanged(object sender, VisualizationEventArgs e)

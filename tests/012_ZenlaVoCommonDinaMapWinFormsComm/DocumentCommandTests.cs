@@ -47,5 +47,27 @@ namespace Tests.Commands
                 File.Delete(project);
             }
         }
+
+        [Fact]
+        public void AViewFileThatFailsToLoadIsNotKeptForTheNextActivation()
+        {
+            string view = Path.Combine(Path.GetTempPath(), "view-" + Guid.NewGuid().ToString("N") + ".dmcfg");
+            try
+            {
+                File.WriteAllText(view, "not a view");
+                using (var f = new CommandFixture())
+                {
+                    var load = f.Command<CommandLoadViewConfig>();
+                    load.ConfigFile = view;
+
+                    Assert.ThrowsAny<Exception>(() => f.Run(load));
+                    Assert.True(string.IsNullOrEmpty(load.ConfigFile));
+                }
+            }
+            finally
+            {
+                File.Delete(view);
+            }
+        }
     }
 }

@@ -18,7 +18,9 @@ using ZenlaVo.Common.DinaMap.Interfaces.DocumentModel;
 using ZenlaVo.Common.DinaMap.Preferences;
 using ZenlaVo.Common.DinaMap.WinApp;
 using ZenlaVo.Common.DinaMap.WinApp.MdiCommands;
+using ZenlaVo.Common.DinaMap.WinForms;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.Document;
+using ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda;
 using ZenlaVo.Common.DinaMap.WinForms.Viewer;
 using ZenlaVo.Common.Types;
 using ZenlaVo.Common.Types.Interfaces;
@@ -84,6 +86,26 @@ namespace Tests.DinaMapWinApp
             Application.DoEvents();
             Assert.Single(formMain.Children);
             Assert.Same(document.Visualizations.Single(), document.SelectedVisualization);
+        }
+
+        [Fact]
+        public void ClosingTheActiveViewWithTheFocusInTheLegendSelectsTheViewLeftActive()
+        {
+            formMain.MainForm.Show();
+            var commandManager = container.Resolve<ICommandManager>();
+            var document = container.Resolve<Document>();
+            container.Resolve<ILayerConfigurator>().Show();
+            for (int i = 0; i < 3; i++)
+                commandManager.ExecuteCommand(container.Resolve<CommandNewView>());
+            Application.DoEvents();
+            // As a click in the legend's tree: the focus leaves the views, and no view takes it back on the close.
+            ((Form)container.Resolve<ILayerConfigurator>()).Controls.OfType<ControlLayerConfigurator>().Single().TreeView.Select();
+
+            formMain.MainForm.ActiveMdiChild.Close();
+            Application.DoEvents();
+
+            Assert.Equal(2, formMain.Children.Length);
+            Assert.Equal(formMain.MainForm.ActiveMdiChild.Text, document.SelectedVisualization?.ToString());
         }
 
         [Fact]
