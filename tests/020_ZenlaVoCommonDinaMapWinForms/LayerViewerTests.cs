@@ -1,8 +1,13 @@
+using System.Diagnostics;
 using System.Drawing;
 using System.Threading;
+using System.Windows.Forms;
 using Tests.DinaMap;
+using ZenlaVo.Common.DinaMap.LayerReaders;
 using ZenlaVo.Common.DinaMap.WinForms.DrawingProperties;
+using ZenlaVo.Common.DinaMap.WinForms.Viewer;
 using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.Types.Viewer;
 using Xunit;
 
 namespace Tests.DinaMapWinForms
@@ -53,6 +58,32 @@ namespace Tests.DinaMapWinForms
 
                 Assert.Equal("Blue", visualLayer.Settings.LineSettings.Color);
                 Assert.True(fixture.WaitForColor(LeftSide(fixture), Color.Blue));
+            }
+        }
+
+        [Fact]
+        public void AViewerRefreshedFromAProvidersThreadTakesItsExtensionOnTheCanvasThread()
+        {
+            using (var fixture = new ViewerFixture())
+            {
+                fixture.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                var view = fixture.Map.Document.CreateVisualization();
+                fixture.Viewer = new LayerViewer(fixture.Commands, fixture.Framework, fixture.Canvas, view, fixture.Map.Resolve<ILayerReaderManager>());
+                var viewers = new ViewerCollection();
+                viewers.AddViewer(fixture.Viewer);
+                Thread extensionThread = null;
+                fixture.Map.Document.VisualizationExtensionChanged += delegate { extensionThread = Thread.CurrentThread; };
+
+                // As the WMS provider does once its capabilities are read on its own thread.
+                var provider = new Thread(() => viewers.Refresh(true));
+                provider.Start();
+                provider.Join();
+                var watch = Stopwatch.StartNew();
+                while (extensionThread == null && watch.ElapsedMilliseconds < 10000)
+                    Application.DoEvents();
+
+                Assert.Same(Thread.CurrentThread, extensionThread);
+                Assert.NotNull(view.CurrentExtension);
             }
         }
 

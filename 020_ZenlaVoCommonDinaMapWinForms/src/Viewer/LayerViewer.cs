@@ -95,6 +95,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 		#region Public Methods
 		public void Refresh(bool reloadData)
 		{
+			// A provider refreshes the viewers from its own thread (the WMS capabilities): the
+			// refresh runs on the canvas's thread, where the document's events and the legend are used.
+			if (Canvas.InvokeRequired)
+			{
+				Canvas.BeginInvoke(new Action<bool>(Refresh), reloadData);
+				return;
+			}
 			if (document.Exiting || visualization == null)
 				return;
 			// Until the transformation has a vector box, the first refresh only computes the

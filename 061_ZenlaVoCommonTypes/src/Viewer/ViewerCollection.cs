@@ -11,7 +11,11 @@ namespace ZenlaVo.Common.Types.Viewer {
         /// Refreshes viewers in the order they were added.
         /// </summary>
         public void Refresh(bool reloadData) {
-            foreach (var v in viewers) {
+            List<IViewer> copy;
+            lock (viewers) {
+                copy = new List<IViewer>(viewers);
+            }
+            foreach (var v in copy) {
                 v.Refresh(reloadData);
             }
         }
@@ -20,7 +24,9 @@ namespace ZenlaVo.Common.Types.Viewer {
             // A closing viewer removes itself. OnViewerClosing also unsubscribes, so the
             // collection keeps no reference to it.
             v.ViewClosing += OnViewerClosing;
-            viewers.Add(v);
+            lock (viewers) {
+                viewers.Add(v);
+            }
         }
 
         public void OnViewerClosing(IViewer v) {
@@ -29,7 +35,9 @@ namespace ZenlaVo.Common.Types.Viewer {
         }
 
         public void RemoveViewer(IViewer viewer) {
-            viewers.Remove(viewer);
+            lock (viewers) {
+                viewers.Remove(viewer);
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator() {
