@@ -506,10 +506,10 @@ namespace ValteBex.FlatControls
 		private void SetValue(int x)
 		{
 			// The upper bound keeps the thumb's far edge inside the range. With Maximum 100 and
-			// LargeChange 10, the highest value is 91. The lower bound is 0. ValueChanged fires
+			// LargeChange 10, the highest value is 91. The lower bound is Minimun. ValueChanged fires
 			// only when the value really changes, and Update() repaints before handlers run.
 			if(x>this.Maximum-this.LargeChange+1){x=(this.Maximum-this.LargeChange+1);}
-			if(x<0){x=0;}
+			if(x<this.Minimun){x=this.Minimun;}
 
 			if(this.Value!=x)
 			{
@@ -564,7 +564,7 @@ namespace ValteBex.FlatControls
 
 				// The thumb offset scales the value to the track. With a track of 200 px, value 50
 				// and max 101, the offset is 99 px.
-				this.button3.Left = ((int)(((double)this.panelRange.Width*(double)this.value)/(double)max));
+				this.button3.Left = ((int)(((double)this.panelRange.Width*(double)(this.value-this.minimun))/(double)max));
 				this.button3.Top = 0;
 				// The thumb is stretched one pixel across the track.
 				this.button3.Height = this.panelRange.Height+1;
@@ -588,7 +588,7 @@ namespace ValteBex.FlatControls
 				this.panel1.Height = 16;
 				this.panel2.Height = 16;
 
-				this.button3.Top = ((int)(((double)this.panelRange.Height*(double)this.value)/(double)max));
+				this.button3.Top = ((int)(((double)this.panelRange.Height*(double)(this.value-this.minimun))/(double)max));
 				this.button3.Left = -1;
 				this.button3.Width = this.panelRange.Width+1;
 				if(this.largeChange>=max)
@@ -708,15 +708,15 @@ namespace ValteBex.FlatControls
 				if(this.Orientation==Orientation.Horizontal)
 				{
 					// The new thumb edge is the pointer position plus the current edge minus the
-					// grab offset. It is scaled to a value by Maximum over the track length. Edge
-					// 60 on a 200 px track with Maximum 100 gives 30.
+					// grab offset. It is scaled by the range over the track length, from Minimun. Edge
+					// 60 on a 200 px track with range 0..100 gives 30.
 					int left = e.X + this.button3.Left-this.b3MousePos.X;
-					this.SetValue(left*this.maximum/this.panelRange.Width);
+					this.SetValue(this.minimun+left*(this.maximum-this.minimun)/this.panelRange.Width);
 				}
 				else
 				{
 					int top = e.Y + this.button3.Top-this.b3MousePos.Y;
-					this.SetValue(top*this.maximum/this.panelRange.Height);
+					this.SetValue(this.minimun+top*(this.maximum-this.minimun)/this.panelRange.Height);
 				}
 			}
 		}
