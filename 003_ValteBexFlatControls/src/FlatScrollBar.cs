@@ -44,7 +44,8 @@ namespace ValteBex.FlatControls
         // Different code depending on where the user pressed on the scrollbar
         // If user pressed a scroll button or the track up/down (left/right)
         ValteBex.BaseControls.Button button3 = this.FlatScrollBar.Button3;
-        Rectangle button3Location = button3.RectangleToScreen(button3.ClientRectangle);
+        Rectangle button3Location = Rectangle.Empty;
+        FlatScrollBar.Invoke((MethodInvoker)delegate { button3Location = button3.RectangleToScreen(button3.ClientRectangle); });
         Point button3Center = new Point(button3Location.Left + button3Location.Width/2, button3Location.Top + button3Location.Height/2);
         // A step equal to LargeChange means the track was pressed rather than an arrow. In that
         // case repetition stops once the thumb centre has passed the pointer in the scrolling
