@@ -160,8 +160,8 @@ namespace ZenlaVo.Common.Image.StdRemoteImageSource
         /// <param name="callback">Callback a llamar una vez terminada la operación</param>
         public void OpenAsync(object userData, OpenAsyncCallback callback)
         {
-            Open();
-            callback(new OpenAsyncState { UserData = userData, Provider = this, Result = true });
+            var result = Open();
+            callback(new OpenAsyncState { UserData = userData, Provider = this, Result = result });
         }
 
         /// <summary>

@@ -275,14 +275,14 @@ namespace ZenlaVo.Common.Vector.Spatialite
 
         public void OpenAsync(object userData, OpenAsyncCallback callback)
         {
-            // Open runs synchronously on the caller's thread, and the callback always reports
-            // success whatever Open returned.
-            Open();
+            // Open runs synchronously on the caller's thread, and the callback reports what Open
+            // returned.
+            var result = Open();
             callback(new OpenAsyncState
             {
                 UserData = userData,
                 Provider = this,
-                Result = true
+                Result = result
             });
         }
 

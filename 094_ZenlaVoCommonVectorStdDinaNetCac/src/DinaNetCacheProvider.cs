@@ -206,10 +206,10 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
 
         public void OpenAsync(object userData, OpenAsyncCallback callback)
         {
-            // Runs synchronously, and the callback always reports Result = true, even when Open()
-            // returned false because Url is null.
-            Open();
-            callback(new OpenAsyncState { UserData = userData, Provider = this, Result = true });
+            // Runs synchronously, and the callback reports what Open() returned (false when Url is
+            // null).
+            var result = Open();
+            callback(new OpenAsyncState { UserData = userData, Provider = this, Result = result });
         }
 
         public void CancelRequest()
