@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using ZenlaVo.Common.GeoDataServices;
@@ -297,7 +298,7 @@ namespace ZenlaVo.Common.Image.StdRemoteImageSource
             ds = DoubleSignature.SignDoubleArr(ds);
 
             string query = String.Format(GetRequestUrl(uri, (usesNewFormat ? IMAGE_REQUEST_FORMAT : OLD_IMAGE_REQUEST_FORMAT)), "Name={0}&x1={1}&y1={2}&x2={3}&y2={4}&Width={5}&Height={6}&Zone={7}");
-            string result = String.Format(query, imageName, ds[0], ds[1], ds[2], ds[3], width, height, zone);
+            string result = String.Format(CultureInfo.InvariantCulture, query, imageName, ds[0], ds[1], ds[2], ds[3], width, height, zone);
             if (!string.IsNullOrEmpty(imageFormat))
             {
                 result = result + "&format=" + imageFormat;
@@ -315,7 +316,10 @@ namespace ZenlaVo.Common.Image.StdRemoteImageSource
                 {
                     try
                     {
-                        result = (Bitmap)System.Drawing.Image.FromStream(resultStream);
+                        using (System.Drawing.Image streamImage = System.Drawing.Image.FromStream(resultStream))
+                        {
+                            result = new Bitmap(streamImage);
+                        }
                     }
                     catch (ArgumentException)
                     {

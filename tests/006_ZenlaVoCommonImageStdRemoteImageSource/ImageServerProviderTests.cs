@@ -51,5 +51,20 @@ namespace Tests.RasterSources
                 Assert.InRange(double.Parse(query["y2"], System.Globalization.CultureInfo.InvariantCulture), 4470750, 4470750.01);
             }
         }
+
+        [Fact]
+        public void UnderACommaCultureTheBoxIsStillSentWithDecimalPoints()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-ES");
+            try
+            {
+                RequestsTheBoxFromTheImageServerAndReturnsItsImage();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }
