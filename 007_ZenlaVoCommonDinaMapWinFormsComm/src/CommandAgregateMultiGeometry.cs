@@ -138,6 +138,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                 // Otherwise the command stops before any change.
                 if (principal.Parent != null) return;
                 var p = 0;
+                // The shapes as they were before any part moved, put back on a cancel.
+                var originals = new List<KeyValuePair<IGeometryEntity, IGeometryShape>>
+                {
+                    new KeyValuePair<IGeometryEntity, IGeometryShape>(principal, principal.Shape == null ? null : principal.Shape.Clone())
+                };
                 foreach (var entity in list)
                 {
                     // Parts that already belong to the principal entity are skipped, both when
@@ -150,10 +155,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         // messages read 1 of 3 and 2 of 3.
                         message = string.Format(MSG_FussionGeometry, p, list.Count);
                         region.SendMessage(message);
-                        // When the user cancels part-way, the parts already added stay on the
-                        // in-memory principal shape, but no edit step is recorded.
+                        // When the user cancels part-way, the parts already added are taken off
+                        // the in-memory principal shape, and no edit step is recorded.
                         if (region.Cancelled)
+                        {
+                            RevertParts(originals);
                             return;
+                        }
                         // Parts are added to the principal before any edit step is opened. Only
                         // the later removals and updates are recorded inside the step.
                         geometryEdit.AddShapeToMultiShape(principal, entity.Shape);
@@ -170,6 +178,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         {
                             if (entity.Parent.ID != principal.ID)
                             {
+                                if (!originals.Any(o => ReferenceEquals(o.Key, entity.Parent)))
+                                    originals.Add(new KeyValuePair<IGeometryEntity, IGeometryShape>(entity.Parent, entity.Parent.Shape.Clone()));
                                 geometryEdit.RemoveShapeFromMultiShape(entity.Parent, entity.Shape);
                                 var shape = entity.Parent.Shape;
                                 // A source entity left with no parts is deleted. One with parts
@@ -187,12 +197,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         if (!layer.PerformEditOperations(editOperation, notification))
                         {
                             step.Cancel();
+                            RevertParts(originals);
                             return;
                         }
                     }
                     catch
                     {
                         step.Cancel();
+                        RevertParts(originals);
                         throw;
                     }
                 }
@@ -202,6 +214,12 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             Terminate();
             layer.Selection.Clear();
             layer.SelectionSubGeometries.Clear();
+        }
+
+        private static void RevertParts(List<KeyValuePair<IGeometryEntity, IGeometryShape>> originals)
+        {
+            foreach (var original in originals)
+                original.Key.Shape = original.Value;
         }
 
         #endregion

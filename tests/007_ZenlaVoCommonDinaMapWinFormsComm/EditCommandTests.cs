@@ -47,6 +47,28 @@ namespace Tests.Commands
         }
 
         [Fact]
+        public void AVetoedAggregationLeavesBothEntitiesAsTheyWere()
+        {
+            using (var f = new CommandFixture())
+            {
+                var aggregate = f.Command<CommandAgregateMultiGeometry>();
+                var layer = f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0), new DoublePoint(20, 0));
+                f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50));
+                f.Map.Document.SelectedVectorLayer = layer;
+                var entities = layer.GetAllGeometries(MapFixture.Srid).OrderBy(e => e.Shape.Box.XMin).ToList();
+                layer.Selection.Add(entities[0], true);
+                var part = new SubGeometryEntity { Parent = entities[1], Shape = entities[1].Shape.GetShapes()[0], NumShape = 0 };
+                layer.SelectionSubGeometries.AddSubGeometries(part);
+                f.Map.Document.UpdatingGeometries += (s, e) => e.Cancel = true;
+
+                f.Run(aggregate);
+
+                Assert.Equal("0 0, 10 10", layer.Selection[0].Shape.Box.ToString());
+                Assert.Equal("20 0, 30 10", part.Parent.Shape.Box.ToString());
+            }
+        }
+
+        [Fact]
         public void TheBufferOfTheSelectedPolygonReplacesIt()
         {
             using (var f = new CommandFixture())
