@@ -146,10 +146,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         public override void OnActivated()
         {
             base.OnActivated();
-            // Points and mobilePoint are reset, but pc1 is not, so a circle left unfinished can
-            // carry over into the next activation.
+            // Points, mobilePoint and pc1 are reset, so a circle left unfinished does not carry
+            // over into the next activation.
             Points.Clear();
             mobilePoint = null;
+            pc1 = null;
 
             CommandManager.OnUserDataChanged(EditOperation.Start);
         }
@@ -181,10 +182,6 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         {
             base.OnSRIDChanged(fromSRID, toSRID);
 
-            // A suspended command draws nothing, so its points keep their old SRID here.
-            if (State == CommandState.Suspended)
-                return;
-
             IGeoTrf geoTrf = Framework.GeoTrfFactory.CreateProjector(fromSRID, toSRID, Mallas.NETWORK);
             foreach (DoublePoint point in Points)
             {
@@ -197,7 +194,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                 mobilePoint.ChangeSRID(geoTrf);
             }
 
-            Paint();
+            // A suspended command draws nothing, so it is repainted only when not suspended.
+            if (State != CommandState.Suspended)
+                Paint();
         }
 
         #endregion
