@@ -191,19 +191,20 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                             additionalShapes.Add(new GeometryEntity(entity.Shape, metadata, (object[]) entity.Parent.Attributes));
                         }
                         IGeometryShape[] shapes = additionalShapes.Select(e => e.Shape).ToArray();
-                        // All created entities get the attributes of the first segregated part.
-                        // When parts come from different parents, the other parents' attributes
-                        // are not used.
+                        // A merged entity gets the attributes of the first segregated part.
+                        // Otherwise each created entity keeps its own parent's attributes.
                         object[] attributes = additionalShapes.Any() ? (object[]) additionalShapes.First().Attributes : null;
                         // With the JoinSegregated preference set, all segregated parts are merged
                         // into one new entity instead of one entity per part.
-                        if (preferencesManager.Preferences.Commands.SegregateMultigeometries.JoinSegregated)
+                        bool joinSegregated = preferencesManager.Preferences.Commands.SegregateMultigeometries.JoinSegregated;
+                        if (joinSegregated)
                         {
                             shapes = new[] { geometryEdit.Union(additionalShapes) };
                         }
-                        foreach (var shape in shapes)
+                        for (int i = 0; i < shapes.Length; i++)
                         {
-                            geometryEdit.CreateGeometry(editOperation, vectorLayer, shape, attributes);
+                            geometryEdit.CreateGeometry(editOperation, vectorLayer, shapes[i],
+                                joinSegregated ? attributes : (object[]) additionalShapes[i].Attributes);
                         }
 
                         // Deletes, updates and creates are applied together in one undoable step.
