@@ -174,10 +174,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             var editOperation = new GeometryEditOperations();
             foreach (var e in layer.Selection.GetEntities())
             {
-                // The entity's shape is reprojected into the SRID of the digitized shape before
-                // the split, so both geometries share one reference system.
-                e.Shape.ChangeSRID(geoTrfFactory.CreateProjector(e.Shape.SRID, shape.SRID, Mallas.ETRS89));
-                var shapes = new NTS.GeometryLibrary(geoTrfFactory).PoligonizeGAreaWithAdditionalSegments(e.Shape, shape, e.Type);
+                // A copy of the digitized shape is reprojected into the SRID of the entity's shape
+                // before the split, so both geometries share one reference system.
+                var cutter = shape.Clone();
+                cutter.ChangeSRID(geoTrfFactory.CreateProjector(cutter.SRID, e.Shape.SRID, Mallas.ETRS89));
+                var shapes = new NTS.GeometryLibrary(geoTrfFactory).PoligonizeGAreaWithAdditionalSegments(e.Shape, cutter, e.Type);
                 // Attributes are copied to the new pieces only when the layer metadata asks for
                 // it. Otherwise the new entities are created with null attributes.
                 var attributes = metadata.CopyOnDivide ? (object[]) e.Attributes : null;
