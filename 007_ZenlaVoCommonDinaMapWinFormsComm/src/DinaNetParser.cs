@@ -285,9 +285,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit {
 		#endregion
 
 		private static bool ValidDataSection(GeometryType geometryType, int dataLength) {
-			// Lines and polygons carry a leading count, so one pair's worth is taken off; a line
-			// with 6 parts gives 2 points.
-			int numPoints = geometryType == GeometryType.Point ? dataLength / 2 : dataLength / 2 - 1;
+			// Lines and polygons carry a leading count, so that one part is taken off; a line
+			// with 5 parts gives 2 points.
+			int numPoints = geometryType == GeometryType.Point ? dataLength / 2 : (dataLength - 1) / 2;
 
 			return MinPointsNeeded[geometryType] <= numPoints;
 		}
