@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace ZenlaVo.Common.IO
 {
@@ -63,7 +64,7 @@ namespace ZenlaVo.Common.IO
             using (var writer = SerializationWriter.GetWriter())
             {
                 writer.WriteObject(version);
-                writer.WriteObject(geometries.Count);
+                writer.WriteObject(geometries.Count(g => g != null));
 
                 foreach (var entity in geometries)
                 {

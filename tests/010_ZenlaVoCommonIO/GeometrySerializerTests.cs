@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using ZenlaVo.Common.IO;
 using ZenlaVo.Common.Types.Geometry;
@@ -33,6 +34,17 @@ namespace Tests.IO
             Assert.Equal(new object[] { new DateTime(2020, 1, 2), "parcela" }, (object[])back[0].Attributes);
             Assert.Equal(Entities()[1].Shape.ToWKT(), back[1].Shape.ToWKT());
             Assert.Equal(new object[] { null, "pozo" }, (object[])back[1].Attributes);
+        }
+
+        [Fact]
+        public void BinaryWriteSkipsANullEntryAndReadsTheOthers()
+        {
+            var entities = Entities();
+            entities.Insert(1, null);
+
+            List<IGeometryEntity> back = BinaryGeometrySerializer.Read(BinaryGeometrySerializer.Write(entities, null));
+
+            Assert.Equal(new long[] { 7, 8 }, back.Select(e => e.ID));
         }
 
         [Fact]
