@@ -66,7 +66,7 @@ namespace ZenlaVo.Common.IO
 			var lstData = new List<object>();
 			foreach (var geom in geometries)
 			{
-				var obj = GetProperties((object[])geom.Attributes, attributes);
+				var obj = GetProperties((object[])geom.Attributes, attributes) ?? new Dictionary<string, object>();
 				// The "wkt" and "srid" keys appear only for features that have a shape.
 				if (geom.Shape != null)
 				{
