@@ -124,11 +124,11 @@ namespace ZenlaVo.Common.Data
                         table = query.DataSource.GetTable((query as DataSourceView).Name);
                     }
 
-                    // This return ends the whole loop, so later table layers are not filled
-                    // either.
+                    // A layer whose query maps to no table is skipped; later table layers are
+                    // still filled.
                     if (table == null)
                     {
-                        return;
+                        continue;
                     }
 
                     var criteria = new Dictionary<string, string>();
