@@ -51,5 +51,47 @@ namespace Tests.DataSourceProvidersPostgreSQL
             Assert.Equal("Luis", rows.Single()["nombre"]);
             source.Close();
         }
+
+        private static DataSourceRow Row(PostgreSQLDataSource source, string name)
+        {
+            var dataSourceTable = new DataSourceTable { Name = name };
+            dataSourceTable.AddColumn("id");
+            dataSourceTable.AddColumn("nombre");
+            return source.GetValues(dataSourceTable, null, null, new[] { "id", "nombre" }, new Dictionary<string, string> { { "id", "1" } }).Single();
+        }
+
+        [Fact]
+        public void EditsOfATableStayPendingWhenTheSaveOfTheNextTableFails()
+        {
+            string other = table + "_b";
+            using (ISqlConnection con = database.OpenConnection())
+            {
+                con.Execute("CREATE TABLE " + other + " (id integer PRIMARY KEY, nombre varchar(20) CHECK (nombre <> 'Nadie'))");
+                con.Execute("INSERT INTO " + other + " VALUES (1, 'Eva')");
+                con.Execute("ALTER TABLE " + table + " ADD CHECK (nombre <> 'Nadie')");
+            }
+            try
+            {
+                var source = new PostgreSQLDataSource(null) { ConnectionString = ConnectionString };
+                Assert.True(source.Open());
+                // The tables are saved in the order the source lists them; the later one's edit breaks its check.
+                string[] names = source.GetTables().Where(n => n == table || n == other).ToArray();
+                DataSourceRow first = Row(source, names[0]), second = Row(source, names[1]);
+                first["nombre"] = "Ana Mar\u00eda";
+                source.UpdateValues((DataSourceTable)first.Table, first);
+                second["nombre"] = "Nadie";
+                source.UpdateValues((DataSourceTable)second.Table, second);
+
+                Assert.ThrowsAny<Exception>(() => source.SaveChanges());
+
+                Assert.Equal("Ana Mar\u00eda", Row(source, names[0])["nombre"]);
+                source.Close();
+            }
+            finally
+            {
+                using (ISqlConnection con = database.OpenConnection())
+                    con.Execute("DROP TABLE " + other);
+            }
+        }
     }
 }

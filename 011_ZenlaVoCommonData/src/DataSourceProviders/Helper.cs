@@ -298,13 +298,16 @@ namespace ZenlaVo.Common.Data.DataSourceProviders
                                 }
                             }
 
-                            // Edits are cleared per table before the commit, so after a rollback
-                            // the cleared tables' pending edits are already gone.
-                            general.DictRows.Clear();
                         }
                     }
 
                     con.CommitTransaction();
+
+                    // Edits are cleared only after the commit, so a rollback keeps them pending.
+                    foreach (var general in dictTables.Values)
+                    {
+                        general.DictRows.Clear();
+                    }
                 }
                 catch
                 {
