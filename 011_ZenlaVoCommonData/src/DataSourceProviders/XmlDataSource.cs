@@ -246,9 +246,14 @@ namespace ZenlaVo.Common.Data.DataSourceProviders
 
             this.RemoveColumnIDFromAllTables();
 
-            this.ds.WriteXml(this.xmlFile);
-
-            this.AddColumnIDToAllTables();
+            try
+            {
+                this.ds.WriteXml(this.xmlFile);
+            }
+            finally
+            {
+                this.AddColumnIDToAllTables();
+            }
 
             this.ds.AcceptChanges();
         }
