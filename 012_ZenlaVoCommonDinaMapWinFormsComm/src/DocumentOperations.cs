@@ -210,6 +210,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
 
                 // The whole file is rewritten from the merged dictionary, keeping other projects'
                 // entries read earlier.
+                Directory.CreateDirectory(Path.GetDirectoryName(fileAmbientConfig));
                 File.Delete(fileAmbientConfig);
                 ListAmbientSettings list = new ListAmbientSettings();
 
@@ -263,7 +264,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
                     return false;
 
                 if (res == DialogResult.Yes)
+                {
                     SaveDocument(document, framework);
+                    if (string.IsNullOrEmpty(document.ProjectFileName))
+                        return false;
+                }
             }
             return true;
         }

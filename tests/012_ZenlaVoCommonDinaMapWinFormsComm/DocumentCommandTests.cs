@@ -49,6 +49,35 @@ namespace Tests.Commands
         }
 
         [Fact]
+        public void ViewSettingsOfANamedProjectAreSavedOnAFirstRun()
+        {
+            string project = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N") + ".dmprj");
+            // A user who never ran the program: no folder of its own under the application data.
+            string appData = Path.Combine(Path.GetTempPath(), "appdata-" + Guid.NewGuid().ToString("N"));
+            string oldAppData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            try
+            {
+                using (var f = new CommandFixture())
+                {
+                    f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                    f.Map.Document.SaveDocument(project, true);
+
+                    DocumentOperations.SaveDocumentAmbientSettings(f.Map.Document);
+
+                    Assert.Contains(project, DocumentOperations.LoadAmbientSettings().Keys);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldAppData);
+                File.Delete(project);
+                if (Directory.Exists(appData))
+                    Directory.Delete(appData, true);
+            }
+        }
+
+        [Fact]
         public void AViewFileThatFailsToLoadIsNotKeptForTheNextActivation()
         {
             string view = Path.Combine(Path.GetTempPath(), "view-" + Guid.NewGuid().ToString("N") + ".dmcfg");
