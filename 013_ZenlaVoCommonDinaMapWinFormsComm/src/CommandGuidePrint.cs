@@ -122,6 +122,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
                     // An empty name means the dialog was cancelled, so nothing is generated.
                     if (string.IsNullOrEmpty(templateFile))
                     {
+                        Terminate();
                         return;
                     }
                 }
@@ -156,9 +157,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
                     {
                         dlgProgress.SendMessage($"{MSG_ProcessingEntity} {++contador} de {entities.Count}");
 
-                        // Cancelling returns before Close, so no PDF is opened.
+                        // Cancelling closes the document and returns, so no PDF is opened.
                         if (dlgProgress.Cancelled)
                         {
+                            printDocument.Close();
+                            Terminate();
                             return;
                         }
 
