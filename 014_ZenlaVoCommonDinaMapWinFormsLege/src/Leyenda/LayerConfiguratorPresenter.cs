@@ -986,9 +986,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
                             // Se eliminan las que tengan la capa como capa linkada
                             foreach (VisualVectorLayer vvlayer in GetAllVisualVectorLayers(visualization.VectorLayers))
                             {
-                                // This reads vvlayer.Layer without a null check, unlike the branch
-                                // that removes a single layer.
-                                if (vvlayer.Layer.LinkedLayer == layer)
+                                // Elements without a layer are skipped, as in the branch that
+                                // removes a single layer.
+                                if ((vvlayer.Layer != null) && (vvlayer.Layer.LinkedLayer == layer))
                                 {
                                     // Links are detached here with unloadLayer set to false, while
                                     // the layer itself is removed with unloadLayer set to true.
@@ -1658,6 +1658,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
                 }
 
                 DateTime? date = this.selectDate.SelectDate(null);
+                if (!date.HasValue)
+                {
+                    return;
+                }
 
                 foreach (VisualVectorLayer vvLayer in usefulVectorLayers)
                 {

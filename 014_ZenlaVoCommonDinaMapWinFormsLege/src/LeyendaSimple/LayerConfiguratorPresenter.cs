@@ -922,6 +922,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
                     if (!visualVectorArray.Any())
                         return;
                     DateTime? date = selectDate.SelectDate(null);
+                    if (date == null)
+                        return;
                     foreach (VisualVectorLayer visualVector in visualVectorArray)
                     {
                         visualVector.Settings.SetDate(date);
