@@ -40,7 +40,14 @@ namespace ZenlaVo.Common.Net.AsyncSockets
 
         public void Close()
         {
-            Socket.Shutdown(DEFAULT_SOCKETSHUTDOWN);
+            try
+            {
+                Socket.Shutdown(DEFAULT_SOCKETSHUTDOWN);
+            }
+            catch (SocketException)
+            {
+                // A socket that is not connected, such as a listening one, has nothing to shut down.
+            }
             Socket.Close();
         }
 
