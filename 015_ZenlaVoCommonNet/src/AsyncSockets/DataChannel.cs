@@ -33,6 +33,8 @@ namespace ZenlaVo.Common.Net.AsyncSockets
         private byte[] dataBuffer = new byte[DEFAULT_BUFFER_SIZE];
 
         private string data = string.Empty;
+
+        private readonly Decoder decoder = Encoding.UTF8.GetDecoder();
         #endregion
 
         #region Events
@@ -45,17 +47,14 @@ namespace ZenlaVo.Common.Net.AsyncSockets
 
         private void CheckResponse(string response)
         {
-            int indexOfEof = response.IndexOf(EOF);
-            if (indexOfEof >= 0)
+            this.data += response;
+            int indexOfEof = this.data.IndexOf(EOF);
+            while (indexOfEof >= 0)
             {
-                int lngthOfEof = response.Length - indexOfEof;
-                this.data += response.Remove(indexOfEof, lngthOfEof);
-                OnDataReceived(new DataReceivedEventArgs(this.data));
-                this.data = string.Empty;
-            }
-            else
-            {
-                this.data += response;
+                string message = this.data.Substring(0, indexOfEof);
+                this.data = this.data.Substring(indexOfEof + EOF.Length);
+                OnDataReceived(new DataReceivedEventArgs(message));
+                indexOfEof = this.data.IndexOf(EOF);
             }
         }
 
@@ -76,7 +75,13 @@ namespace ZenlaVo.Common.Net.AsyncSockets
                 if (this.Connected)
                 {
                     int length = this.asyncSocket.Socket.EndReceive(asyncResult);
-                    string response = GetResponse(dataBuffer, length);
+                    if (length == 0)
+                    {
+                        return;
+                    }
+                    char[] chars = new char[this.decoder.GetCharCount(dataBuffer, 0, length)];
+                    int charCount = this.decoder.GetChars(dataBuffer, 0, length, chars, 0);
+                    string response = new string(chars, 0, charCount);
                     CheckResponse(response);
                     this.WaitForData();
                 }
