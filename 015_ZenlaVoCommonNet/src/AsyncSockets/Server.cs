@@ -47,8 +47,16 @@ namespace ZenlaVo.Common.Net.AsyncSockets
 
         private void OnNewConnection(IAsyncResult result)
         {
-            var socket = this.asyncSocket.EndAccept(result);
-            IDataChannel dataChannel = AsyncSocketsFactory.GetDataChannel(socket);
+            IDataChannel dataChannel;
+            try
+            {
+                var socket = this.asyncSocket.EndAccept(result);
+                dataChannel = AsyncSocketsFactory.GetDataChannel(socket);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
             lock (this.locker)
             {
                 this.dataChannels.Add(dataChannel);
@@ -76,7 +84,19 @@ namespace ZenlaVo.Common.Net.AsyncSockets
             {
                 this.dataChannels.RemoveAll(dc => !dc.Connected);
 
-                this.dataChannels.ForEach(dc => dc.Send(message));
+                this.dataChannels.ForEach(dc =>
+                {
+                    try
+                    {
+                        dc.Send(message);
+                    }
+                    catch (SocketException)
+                    {
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
+                });
             }
         }
 
