@@ -25,6 +25,7 @@ namespace ZenlaVo.Common.Net
             WebResponse response = null;
             WebRequest webRequest = Request;
             int retries = 0; // initial request
+            bool proxyAuthenticated = false;
 
             do {
                 try {
@@ -36,8 +37,9 @@ namespace ZenlaVo.Common.Net
                     }
                     else if (ex.Status == WebExceptionStatus.ProtocolError )
                     {
-                        if ( ((HttpWebResponse)ex.Response).StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+                        if (!proxyAuthenticated && ((HttpWebResponse)ex.Response).StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
                         {
+                            proxyAuthenticated = true;
                             webRequest = (Factory.Create(Request.RequestUri) as StdWebRequest).Request;
                             Authenticate(ex.Response, webRequest);
                         }
