@@ -61,7 +61,9 @@ namespace Dapper
             {
                 param.Size = Length;
             }
-            param.DbType = IsFixedLength ? System.Data.DbType.AnsiStringFixedLength : System.Data.DbType.AnsiString;
+            param.DbType = IsAnsi
+                ? (IsFixedLength ? System.Data.DbType.AnsiStringFixedLength : System.Data.DbType.AnsiString)
+                : (IsFixedLength ? System.Data.DbType.StringFixedLength : System.Data.DbType.String);
             command.Parameters.Add(param);
         }
     }
