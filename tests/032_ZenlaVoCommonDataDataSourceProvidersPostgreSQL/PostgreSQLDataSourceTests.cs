@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Tests.DinaMap;
 using Xunit;
 using ZenlaVo.Common.Data.DataSourceProviders;
 using ZenlaVo.Common.Data.Sql;
 using ZenlaVo.Common.Data.Sql.Postgre;
 using ZenlaVo.Common.DinaMap.Data;
+using ZenlaVo.Common.Types;
+using ZenlaVo.Common.Types.Interfaces;
+using ZenlaVo.Common.WindsorDependencyResolver;
 using ZenlaVo.Common.Types.Cryptography;
 
 namespace Tests.DataSourceProvidersPostgreSQL
@@ -35,6 +39,18 @@ namespace Tests.DataSourceProvidersPostgreSQL
         {
             using (ISqlConnection con = database.OpenConnection())
                 con.Execute("DROP TABLE " + table);
+        }
+
+        [Fact]
+        public void AStatementLongerThanTheCommandTimeoutInSecondsIsStopped()
+        {
+            // The connections log slow and failed statements through the program's logger.
+            var container = new WindsorDependencyResolver();
+            container.AddComponentInstance(typeof(ILogger), typeof(RecordingLogger), new RecordingLogger());
+            IoC.Initialize(container);
+            database.CommandTimeout = 1;
+            using (ISqlConnection con = database.OpenConnection())
+                Assert.ThrowsAny<Exception>(() => con.Execute("SELECT pg_sleep(3)"));
         }
 
         [Fact]

@@ -331,9 +331,9 @@ namespace ZenlaVo.Common.Data.Sql
             // default timeout in place.
             if (Database.CommandTimeout > 0)
             {
-                // The stored value is multiplied by 1000 before assignment: a CommandTimeout of 30
-                // gives 30000.
-                cmd.CommandTimeout = 1000 * Database.CommandTimeout;
+                // The stored value is assigned as is, in seconds: a CommandTimeout of 30
+                // gives 30.
+                cmd.CommandTimeout = Database.CommandTimeout;
             }
         }
         /// <summary>
@@ -407,8 +407,8 @@ namespace ZenlaVo.Common.Data.Sql
                 }
 
                 // Same rule as SetCommandTimeout: null lets Dapper keep the provider default, and
-                // 30 becomes 30000.
-                var timeout = Database.CommandTimeout > 0 ? 1000 * Database.CommandTimeout : (int?)null;
+                // 30 stays 30 seconds.
+                var timeout = Database.CommandTimeout > 0 ? Database.CommandTimeout : (int?)null;
                 // Runs on Connection and inside the current Transaction when one is open.
                 var result = Dapper.SqlMapper.Query<T>(Connection, sql, param, Transaction, commandTimeout: timeout);
 
@@ -522,7 +522,7 @@ namespace ZenlaVo.Common.Data.Sql
                     watch = Stopwatch.StartNew();
                 }
 
-                var timeout = Database.CommandTimeout > 0 ? 1000 * Database.CommandTimeout : (int?)null;
+                var timeout = Database.CommandTimeout > 0 ? Database.CommandTimeout : (int?)null;
                 // The affected-row count is whatever the provider reports for the statement.
                 var result = Dapper.SqlMapper.Execute(Connection, sql, param, Transaction, commandTimeout: timeout);
 
