@@ -85,7 +85,7 @@ namespace ZenlaVo.Common.Data.Sql
         }
 
         /// <summary>
-        /// Maps CLR types to SQL Server types; strings map to VarChar, and any type not listed
+        /// Maps CLR types to SQL Server types; strings map to NVarChar, and any type not listed
         /// falls back to Binary.
         /// </summary>
         public SqlDbType GetSqlType(System.Type type)
@@ -133,7 +133,23 @@ namespace ZenlaVo.Common.Data.Sql
             }
             else if (type == typeof(string))
             {
-                sqlType = SqlDbType.VarChar;
+                sqlType = SqlDbType.NVarChar;
+            }
+            else if (type == typeof(System.Guid))
+            {
+                sqlType = SqlDbType.UniqueIdentifier;
+            }
+            else if (type == typeof(System.DateTimeOffset))
+            {
+                sqlType = SqlDbType.DateTimeOffset;
+            }
+            else if (type == typeof(System.TimeSpan))
+            {
+                sqlType = SqlDbType.Time;
+            }
+            else if (type == typeof(char))
+            {
+                sqlType = SqlDbType.NChar;
             }
             else
             {
