@@ -211,6 +211,7 @@ namespace ZenlaVo.Common.Vector.KML
                         //Schemas y Fierders.
                         //Por cada schema encontrado asumimos que hay al menos un placemark que lo utiliza.
                         var schemaPlaceMarksmap = new Dictionary<string, List<Placemark>>();
+                        var firstLayerOfFile = this.kmlFiles.Count;
                         foreach (var schema in listaSchema)
                         {
                             msg = $"{MSG_Opening} {uristring}";
@@ -236,7 +237,7 @@ namespace ZenlaVo.Common.Vector.KML
                                 // exactly "#" plus the layer name. A placemark with no match, or
                                 // with no extended data, goes to the file-named catch-all layer.
                                 var file = this.kmlFiles.Find(
-                                    auxFile => $"#{auxFile.Name}" == placemark.ExtendedData.SchemaData.schemaUrl);
+                                    auxFile => $"#{auxFile.Name}" == placemark.ExtendedData.SchemaData?.schemaUrl);
                                 if (file != null)
                                     schemaPlaceMarksmap[file.Name].Add(placemark);
                                 else
@@ -260,10 +261,10 @@ namespace ZenlaVo.Common.Vector.KML
                             this.kmlFiles.Add(file);
                         }
 
-                        // This loop runs over layers from every file opened so far, but only names
+                        // This loop runs only over the layers added for this file, and only names
                         // present in this file's schema map receive placemarks. A schema with no
                         // placemarks is left empty.
-                        foreach (var file in this.kmlFiles)
+                        foreach (var file in this.kmlFiles.Skip(firstLayerOfFile))
                         {
                             if (schemaPlaceMarksmap.ContainsKey(file.Name) && schemaPlaceMarksmap[file.Name].Count > 0)
                                 file.SetPlacemark(schemaPlaceMarksmap[file.Name]);
@@ -303,14 +304,14 @@ namespace ZenlaVo.Common.Vector.KML
         /// <param name="callback">Método del llamador a llamar al finalizar la operación</param>
         public void OpenAsync(object userData, OpenAsyncCallback callback)
         {
-            // The file is read synchronously on the calling thread, and the callback always
-            // reports Result = true, whatever Open returned.
-            this.Open();
+            // The file is read synchronously on the calling thread, and the callback reports
+            // what Open returned.
+            var result = this.Open();
             callback(new OpenAsyncState
             {
                 UserData = userData,
                 Provider  = this,
-                Result = true
+                Result = result
             });
         }
 
@@ -398,6 +399,8 @@ namespace ZenlaVo.Common.Vector.KML
                 // reference. Later saves pair them with the current Url by position.
                 if (this.settingsPaths == null)
                     this.settingsPaths = pathTokens;
+                else if (this.settingsPaths.Count < pathTokens.Count)
+                    this.settingsPaths = this.settingsPaths.Concat(pathTokens.Skip(this.settingsPaths.Count)).ToList();
 
                 // Without a project name the reference directory is an empty string.
                 string referencePath = string.IsNullOrEmpty(projectName)?string.Empty:
@@ -405,7 +408,7 @@ namespace ZenlaVo.Common.Vector.KML
                      ;
                 // A stored path containing '%' is written back unchanged, so environment-variable
                 // paths survive a save. Any other path is rewritten relative to the project
-                // folder. Zip stops at the shorter list, so extra current paths are dropped.
+                // folder. Paths added since the reference was taken are appended to it first.
                 paths = this.settingsPaths.Zip(pathTokens, (path, fileName) => path.Contains("%")?path
                     :Helpers.RelativePath(referencePath, fileName)).ToList();
             }

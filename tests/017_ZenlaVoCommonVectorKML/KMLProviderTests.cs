@@ -82,5 +82,35 @@ namespace Tests.VectorKML
             Assert.Equal(-3.9, point.X);
             Assert.Equal(40.8, point.Y);
         }
+
+        [Fact]
+        public void PlacemarkWithPlainDataGoesToTheLayerNamedAfterTheFile()
+        {
+            string kml = Path.Combine(dir, "cuenca.kml");
+            File.WriteAllText(kml, Rivers.Replace("</Document>", @"<Placemark><name>Presa</name><ExtendedData><Data name=""NOTA""><value>cerrada</value></Data></ExtendedData>
+    <Point><coordinates>-3.8,40.6</coordinates></Point></Placemark>
+</Document>"));
+
+            var provider = Open(kml);
+            Assert.Equal(new[] { "cuenca", "rios" }, provider.Layers.OrderBy(l => l));
+            Assert.Equal(2, provider.GetAllGeometries("rios", null).Count);
+            Assert.Equal(-3.8, ((DoublePoint)provider.GetAllGeometries("cuenca", null).Single().Shape).X);
+        }
+
+        [Fact]
+        public void TwoFilesWithTheSameSchemaKeepTheirOwnPlacemarks()
+        {
+            string first = Path.Combine(dir, "norte.kml");
+            string second = Path.Combine(dir, "sur.kml");
+            File.WriteAllText(first, Rivers.Replace(@"<Placemark><ExtendedData><SchemaData schemaUrl=""#rios""><SimpleData name=""NOMBRE"">Duero</SimpleData></SchemaData></ExtendedData>
+    <LineString><coordinates>-4.7,41.6 -4.5,41.7</coordinates></LineString></Placemark>
+", ""));
+            File.WriteAllText(second, Rivers.Replace("Tajo", "Guadiana").Replace("Duero", "Guadalquivir"));
+
+            var provider = Open(first + ";" + second);
+            Assert.Equal(new[] { "rios", "rios" }, provider.Layers);
+            var rivers = provider.GetAllGeometries("rios", null);
+            Assert.Equal(new[] { "Tajo" }, rivers.Select(r => provider.GetMetadata("rios").GetValue(r.Attributes, "NOMBRE")));
+        }
     }
 }
