@@ -1305,7 +1305,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
             var val = new System.Data.SqlClient.SqlParameter("pDate", date.Value);
             dbParameterCollection.Add(val);
 
-            foreach (string code in dateTimeService.GetAllCodes())
+            foreach (string code in (dateTimeService != null ? dateTimeService.GetAllCodes() : null) ?? new string[0])
             {
                 val = new System.Data.SqlClient.SqlParameter("filter" + code, code);
                 dbParameterCollection.Add(val);
@@ -1649,10 +1649,9 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
             {
                 if (0 == string.Compare(schemaTableRows[i]["ColumnName"] as string, geomColumnName, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    // Assumes the geometry value is a byte array. A NULL geometry (DBNull) would
-                    // make this cast throw.
-                    var wkb = (byte[])reader.GetValue(i);
-                    geomShape = new OpenGis.PostGisReader().Read(wkb);
+                    // A NULL geometry (DBNull) leaves the shape null.
+                    var wkb = reader.IsDBNull(i) ? null : (byte[])reader.GetValue(i);
+                    geomShape = wkb == null ? null : new OpenGis.PostGisReader().Read(wkb);
                     if (geomShape != null && geomShape.SRID < 1 && null != tableInfo)
                     {
                         geomShape.SRID = tableInfo.SRID;
@@ -1679,7 +1678,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
             // generated on every read.
             DataTable schemaTable = reader.GetSchemaTable();
             if ((null != tableInfo) && (!string.IsNullOrEmpty(tableInfo.IdColumn)) &&
-                (null != schemaTable) && (schemaTable.Columns.Contains(tableInfo.IdColumn)))
+                (null != schemaTable) && (ContainsColumn(schemaTable, tableInfo.IdColumn)))
             {
                 int i = reader.GetOrdinal(tableInfo.IdColumn);
                 if (i >= 0)
@@ -1688,6 +1687,16 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
                 }
             }
             return Int32Generator.Generate("SQLServerProvider");
+        }
+
+        private static bool ContainsColumn(DataTable schemaTable, string columnName)
+        {
+            foreach (DataRow row in schemaTable.Rows)
+            {
+                if (0 == string.Compare(row["ColumnName"] as string, columnName, StringComparison.InvariantCultureIgnoreCase))
+                    return true;
+            }
+            return false;
         }
 
         #region Messages
