@@ -179,12 +179,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
                 {
                     // La geometría es la misma que la actual.
                     if (rGeometry != null && rGeometry.ID == geometry.ID)
-                        break;
+                        return;
                     // Es una geometría distinta a la actual.
                     rGeometry = geometry;
                     return;
                 }
             }
+            // Ninguna geometría bajo el cursor.
+            rGeometry = null;
         }
 
         public override void OnVisualizationEndPaint(LayerPainterEventArgs e)
