@@ -178,6 +178,12 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
             SetCurrentSourceAndTable();
             if (currentQuery == null)
             {
+                // Cancela la lectura en curso.
+                if (reader != null)
+                {
+                    reader.Cancel();
+                    reader = null;
+                }
                 viewer.ConfigureLayer(null, null);
                 // The guide layer never gets a query here, so it shows a note pointing to its own
                 // panel instead of an empty grid.

@@ -105,7 +105,15 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
         {
             SetCurrentQuery();
             if (currentQuery == null)
+            {
+                // Cancela la lectura en curso.
+                if (reader != null)
+                {
+                    reader.Cancel();
+                    reader = null;
+                }
                 viewer.ConfigureLayer(null, null);
+            }
             else
                 ShowData(layer.Selection);
         }
