@@ -125,6 +125,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
                 currentQuery = dataSourceManager.GetQuery(tableLayer, true);
             if (viewer.IsHidden || currentQuery == null)
             {
+                if (reader != null)
+                {
+                    reader.Cancel();
+                    reader = null;
+                }
                 viewer.ConfigureTable(null, null);
                 return;
             }
