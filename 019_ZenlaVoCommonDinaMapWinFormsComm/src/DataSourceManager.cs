@@ -60,7 +60,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
 
         public DataSource GetDataSource(string fileName)
         {
-            fileName = document.ConvertFileToAbsolute(fileName);
+            fileName = document.ConvertFileToRelative(fileName);
             DataSource result;
             if (!sources.TryGetValue(fileName, out result))
                 return null;
