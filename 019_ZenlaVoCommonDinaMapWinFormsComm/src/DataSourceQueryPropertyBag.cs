@@ -64,7 +64,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
                     {
                         if (number != 0)
                         {
-                            number *= col.Factor;
+                            if (col.Factor != 0)
+                                number *= col.Factor;
                             e.Value = number.ToString(col.Format);
                         }
                     }
