@@ -121,7 +121,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
         /// <summary>
         /// Throws ApplicationException when the provider is not editable. Otherwise the entity is
         /// written inside one undo step. If UpdateAttributes throws, the step is cancelled and the
-        /// exception is not rethrown.
+        /// exception is rethrown.
         /// </summary>
         public void Commit()
         {
@@ -139,6 +139,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
                 catch (Exception)
                 {
                     step.Cancel();
+                    throw;
                 }
             }
         }
