@@ -108,12 +108,19 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components.DataSourceEditor {
     private void SelectBackupProvider(object sender, EventArgs e) {
       var selectedProvider = GetProvider();
       if (selectedProvider == null) return;
-      provider = selectedProvider;
-      if (!provider.ConfigureOpen() || !provider.Open()) return;
-      providerName = provider.DisplayName;
+      if (!selectedProvider.ConfigureOpen() || !selectedProvider.Open()) return;
       // Choosing a provider leads straight into layer and id selection. Cancelling any step keeps
       // the earlier values.
-      SelectBackupLayer(sender, e);
+      string layerName = GetBackupLayer(selectedProvider);
+      if (string.IsNullOrWhiteSpace(layerName)) return;
+      string idColumnName = GetAttribute(selectedProvider, layerName);
+      if (string.IsNullOrWhiteSpace(idColumnName)) return;
+      provider = selectedProvider;
+      providerName = provider.DisplayName;
+      backupLayerName = layerName;
+      idColumn = idColumnName;
+      ShowBackupLayer();
+      Table.BackupProviderSettings = GetProviderSettings(provider);
     }
 
     private void SelectBackupLayer(object sender, EventArgs e) {
