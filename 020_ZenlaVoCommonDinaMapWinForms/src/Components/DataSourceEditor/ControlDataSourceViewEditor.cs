@@ -254,6 +254,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components.DataSourceEditor
 
         void dataGridView_CellFormatting(Object sender, DataGridViewCellFormattingEventArgs e)
         {
+            if (e.RowIndex == -1)
+                return;
+
             if (e.ColumnIndex == this.colIndexFactor) // columnFactor
             {
                 // si la columna no es numérica la pinta de gris
@@ -435,9 +438,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components.DataSourceEditor
             // Only layers with no LinkedLayer are offered, sorted by name.
             var list = this.Document.VectorLayers.Where(vlayer => vlayer.LinkedLayer == null).OrderBy(vlayer => vlayer.LayerName).ToList();
 
-            this.layer = (VectorLayer)SelectLayerFromList(list);
-            if (this.layer == null)
+            VectorLayer selected = (VectorLayer)SelectLayerFromList(list);
+            if (selected == null)
                 return;
+            this.layer = selected;
 
             String name = this.layer.LayerName;
 
