@@ -212,11 +212,15 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
 			}
 			set
 			{
-				// Zero or negative ports leave the text box unchanged, so 0 means "no port" in
+				// Zero or negative ports clear the text box, so 0 means "no port" in
 				// both directions.
 				if (value > 0)
 				{
 					textBoxPort.Text = value.ToString();
+				}
+				else
+				{
+					textBoxPort.Text = string.Empty;
 				}
 			}
 		}
