@@ -122,15 +122,25 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Components
 			if (textBoxPath.Text.EndsWith("?"))
 				textBoxPath.Text = textBoxPath.Text.Remove(textBoxPath.Text.Length - 1);
 
-			// Text that is not an absolute URI makes this constructor throw, so nothing is written
-			// to the history.
-			iProvider.Url = new Uri(textBoxPath.Text);
+			// Text that is not an absolute URI is reported and keeps the dialog open, so nothing
+			// is written to the history.
+			try
+			{
+				iProvider.Url = new Uri(textBoxPath.Text);
+			}
+			catch (UriFormatException ex)
+			{
+				Util.ErrorMsg(ex.Message);
+				e.Cancel = true;
+				return;
+			}
 
 		    // Guardo la url en caso de que no exista
 		    if (!listUrls.Contains(textBoxPath.Text))
 		    {
 		        // Appends a line. The Contains check above is case-sensitive, so URLs differing
 		        // only in case are stored separately.
+		        Directory.CreateDirectory(Path.GetDirectoryName(pathUrls));
 		        using (var writer = new StreamWriter(pathUrls, true))
 		        {
                     writer.WriteLine(textBoxPath.Text);
