@@ -66,9 +66,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
 				this.thematic.Visible = this.originalThematic.Visible;
 				this.thematic.AttributeName = this.originalThematic.AttributeName;
 				this.thematic.VisualLayer = this.originalThematic.VisualLayer;
-				// Editing works on this separate list; add, delete and reorder leave
-				// originalThematic's list untouched.
-				this.thematic.Conditions.AddRange(this.originalThematic.Conditions);
+				// Editing works on this separate list of copied conditions; edits, add, delete and
+				// reorder leave originalThematic untouched.
+				this.thematic.Conditions.AddRange(this.originalThematic.Conditions.Select(c => new ThematicConditionSettingsUI(new ThematicConditionSettings(c.Condition), this.originalThematic.VisualLayer)));
 			}
 
 			this.dataGridView.AutoGenerateColumns = false;

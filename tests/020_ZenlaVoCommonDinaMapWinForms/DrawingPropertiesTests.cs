@@ -1,0 +1,31 @@
+using System.Linq;
+using System.Windows.Forms;
+using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
+using ZenlaVo.Common.DinaMap.WinForms.DrawingProperties;
+using Xunit;
+
+namespace Tests.DinaMapWinForms
+{
+    public class DrawingPropertiesTests
+    {
+        [Fact]
+        public void CancellingTheThematicEditorLeavesTheConditionsAsTheyWere()
+        {
+            var settings = new ThematicSettings { Visible = true, AttributeName = "USO" };
+            settings.Conditions.Add(new ThematicConditionSettings { Op = "=", Value = "Pinar", Active = true });
+            var original = new ThematicSettingsUI(settings, null);
+
+            using (var form = new FormThematicEditor(original))
+            {
+                form.Show();
+                Application.DoEvents();
+                // The user edits the condition in the property grid, then presses Cancel.
+                ((ThematicSettingsUI)form.Value).Conditions[0].Value = "Encinar";
+                form.Controls.Find("buttonCancel", true).OfType<Button>().Single().PerformClick();
+
+                Assert.Same(original, form.Value);
+                Assert.Equal("Pinar", original.Conditions[0].Value);
+            }
+        }
+    }
+}
