@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
@@ -8,6 +9,20 @@ namespace Tests.DinaMapWinForms
 {
     public class DrawingPropertiesTests
     {
+        [Fact]
+        public void ATextureKeepsItsImageWhenTheSameImageIsAssignedAgain()
+        {
+            using (var texture = new TextureBrushFillSettingsUI(new FillSettings()))
+            {
+                texture.Bitmap = new Bitmap(8, 8);
+                // As the property grid does when its editor closes without a new choice.
+                texture.Bitmap = texture.Bitmap;
+
+                Assert.Equal(8, texture.Bitmap.Width);
+                Assert.NotNull(texture.Brush);
+            }
+        }
+
         [Fact]
         public void CancellingTheThematicEditorLeavesTheConditionsAsTheyWere()
         {

@@ -46,7 +46,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
 				// disposed here, and this object takes the new one and disposes it later. The new
 				// image is stored before CreateBrush reads it.
 				ResetBrush();
-				ResetBitmap();
+				if (!ReferenceEquals(bitmap, value))
+					ResetBitmap();
 				bitmap = value;
 				settings.TextureImage = DrawingTool.SaveImage(value);
 				CreateBrush();
