@@ -203,6 +203,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
             {
                 textColor = value;
                 Condition.TextSettings.Color = SaveColor(value);
+                if (textBrush != null)
+                {
+                    textBrush.Dispose();
+                    textBrush = null;
+                }
             }
         }
         #endregion
