@@ -319,12 +319,17 @@ namespace ZenlaVo.Common.DinaMap.WinForms.DrawingProperties
             {
                 return textColor;
             }
-            // TextBrush was built from the old colour and is not rebuilt here, so a brush already
-            // handed out keeps the previous colour.
+            // The cached TextBrush is released here, so the next request builds it with the new
+            // colour.
             set
             {
                 textColor = value;
                 settings.TextSettings.Color = SaveColor(value);
+                if (textBrush != null)
+                {
+                    textBrush.Dispose();
+                    textBrush = null;
+                }
             }
         }
 
