@@ -368,14 +368,14 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer {
         }
 
         /// <summary>
-        /// Null label points are dropped. Only points that fall inside the current clip bounds are
-        /// kept, converted to viewer coordinates using the shape's SRID.
+        /// Null label points are dropped. When ClipLabels is on, only points that fall inside the
+        /// current clip bounds are kept, converted to viewer coordinates using the shape's SRID.
         /// </summary>
         private List<IntPoint> GetLabelPoints(IGeometryEntity entity) {
             return library.LabelPoints(entity.Shape)
                 .Where(labelPoint => labelPoint != null)
                 .Select(labelPoint => Trf.VectorToViewer(labelPoint, entity.Shape.SRID))
-                .Where(p => ClipLabels && Graphics.ClipBounds.Contains(p.X, p.Y)).ToList();
+                .Where(p => !ClipLabels || Graphics.ClipBounds.Contains(p.X, p.Y)).ToList();
         }
 
         /// <summary>
