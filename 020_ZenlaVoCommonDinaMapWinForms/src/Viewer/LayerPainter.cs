@@ -63,6 +63,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 		private LayerPainterState currentState;
 		private LayerPainterState pendingState;
 
+		private readonly object bitmapLock = new object();
+		private readonly object stateLock = new object();
+
 		#endregion
 
 
@@ -139,10 +142,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 
 		public Bitmap GetImageBitmap()
 		{
-			if (this.tempBitmap != null)
-				return new Bitmap(this.tempBitmap);
-			else
-				return null;
+			lock (this.bitmapLock)
+			{
+				if (this.tempBitmap != null)
+					return new Bitmap(this.tempBitmap);
+				else
+					return null;
+			}
 		}
 
 		public void Clear()
@@ -152,7 +158,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 
 			// The drawing started so far is dropped here, as StartDrawing drops it: the queued
 			// clear runs later and must not drop a drawing started after it.
-			Dispose(ref this.pendingState);
+			lock (this.stateLock)
+			{
+				Dispose(ref this.pendingState);
+			}
 			LayerPainterTask task = new LayerPainterTask(PaintTaskType.Clear);
 			this.EnqueueTask(task);
 		}
@@ -195,12 +204,15 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 
 		public int StartDrawing(VisualRasterLayer[] rasterLayers)
 		{
-			int drawingID = nextDrawingID++;
+			lock (this.stateLock)
+			{
+				int drawingID = nextDrawingID++;
 
-			Dispose(ref this.pendingState);
-			this.pendingState = new LayerPainterState(drawingID, rasterLayers);
+				Dispose(ref this.pendingState);
+				this.pendingState = new LayerPainterState(drawingID, rasterLayers);
 
-			return drawingID;
+				return drawingID;
+			}
 		}
 
 		public int ContinueDrawing(VisualRasterLayer[] rasterLayers)
@@ -429,6 +441,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			commandManager.SuspendUIEvents();
 			try
 			{
+				Monitor.Enter(this.bitmapLock);
 				LayerPainterTaskMove pars = (LayerPainterTaskMove)task;
 
 				int x = pars.X;
@@ -464,6 +477,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			}
 			finally
 			{
+				Monitor.Exit(this.bitmapLock);
 				commandManager.ResumeUIEvents();
 			}
 		}
@@ -484,6 +498,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			commandManager.SuspendUIEvents();
 			try
 			{
+				Monitor.Enter(this.bitmapLock);
 				LayerPainterTaskDrawCurrentBitmap pars = (LayerPainterTaskDrawCurrentBitmap)task;
 
 				int x = pars.X;
@@ -528,6 +543,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			}
 			finally
 			{
+				Monitor.Exit(this.bitmapLock);
 				commandManager.ResumeUIEvents();
 			}
 		}
@@ -555,19 +571,22 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			}
 
 			// Si no es de currentState, miramos si es de pendingState.
-			if (this.pendingState != null)
+			lock (this.stateLock)
 			{
-				if (taskDrawID < pendingState.DrawingID)
-					// taskDrawID pertenece a una tarea antigua que ya fue sustituida por el pendingState.
-					return false;
-				else if (taskDrawID == pendingState.DrawingID)
+				if (this.pendingState != null)
 				{
-					// taskDrawID pertenece a una tarea del pendingState.
-					// El pendingState pasa a ser el currentState.
-					Dispose(ref this.currentState);
-					this.currentState = this.pendingState;
-					this.pendingState = null;
-					return true;
+					if (taskDrawID < pendingState.DrawingID)
+						// taskDrawID pertenece a una tarea antigua que ya fue sustituida por el pendingState.
+						return false;
+					else if (taskDrawID == pendingState.DrawingID)
+					{
+						// taskDrawID pertenece a una tarea del pendingState.
+						// El pendingState pasa a ser el currentState.
+						Dispose(ref this.currentState);
+						this.currentState = this.pendingState;
+						this.pendingState = null;
+						return true;
+					}
 				}
 			}
 
@@ -695,50 +714,53 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			if (this.currentState == null || this.canvas.IsDisposed)
 				return;
 
-			// Creamos las imágenes, si no han sido creadas ya.
-			this.tempBitmap = this.CreateBitmap(this.tempBitmap);
-
-			using (Graphics grp = Graphics.FromImage(this.tempBitmap))
+			lock (this.bitmapLock)
 			{
-				this.PaintBackground(grp);
+				// Creamos las imágenes, si no han sido creadas ya.
+				this.tempBitmap = this.CreateBitmap(this.tempBitmap);
 
-				this.FireBeginPaint(grp, reason);
-				try
+				using (Graphics grp = Graphics.FromImage(this.tempBitmap))
 				{
-					foreach (KeyValuePair<VisualRasterLayer, Bitmap> rasterBitmap in this.currentState.RasterBitmaps)
+					this.PaintBackground(grp);
+
+					this.FireBeginPaint(grp, reason);
+					try
 					{
-						Bitmap bitmap = rasterBitmap.Value;
-						if (bitmap != null)
-							grp.DrawImageUnscaled(bitmap, 0, 0);
+						foreach (KeyValuePair<VisualRasterLayer, Bitmap> rasterBitmap in this.currentState.RasterBitmaps)
+						{
+							Bitmap bitmap = rasterBitmap.Value;
+							if (bitmap != null)
+								grp.DrawImageUnscaled(bitmap, 0, 0);
+						}
+
+						if (this.currentState.VectorBitmap != null)
+							grp.DrawImageUnscaled(this.currentState.VectorBitmap, 0, 0);
+
+						if (this.DrawSelectionOnRedraw)
+						{
+							GeometryDrawing dr = new GeometryDrawing(grp, this.visualization.Trf, this.library, this.dataSourceManager, this.preferencesManager);
+							dr.DrawSelection(this.visualization);
+						}
+					}
+					finally
+					{
+						this.FireEndPaint(grp, reason);
 					}
 
-					if (this.currentState.VectorBitmap != null)
-						grp.DrawImageUnscaled(this.currentState.VectorBitmap, 0, 0);
-
-					if (this.DrawSelectionOnRedraw)
-					{
-						GeometryDrawing dr = new GeometryDrawing(grp, this.visualization.Trf, this.library, this.dataSourceManager, this.preferencesManager);
-						dr.DrawSelection(this.visualization);
-					}
+					grp.Flush(FlushIntention.Flush);
 				}
-				finally
+
+				if (this.canvas.IsDisposed)
+					return;
+
+				if (this.tempBitmap == null)
+					return;
+
+				using (Graphics gr = this.canvas.CreateGraphics())
 				{
-					this.FireEndPaint(grp, reason);
+					gr.DrawImageUnscaled(this.tempBitmap, 0, 0);
+					gr.Flush(FlushIntention.Flush);
 				}
-
-				grp.Flush(FlushIntention.Flush);
-			}
-
-			if (this.canvas.IsDisposed)
-				return;
-
-			if (this.tempBitmap == null)
-				return;
-
-			using (Graphics gr = this.canvas.CreateGraphics())
-			{
-				gr.DrawImageUnscaled(this.tempBitmap, 0, 0);
-				gr.Flush(FlushIntention.Flush);
 			}
 		}
 
