@@ -342,9 +342,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			if (IsCovered)
 				return;
 
-			// Control.MousePosition is in screen coordinates, not canvas coordinates, so the
-			// reported position is only as good as that mapping.
-			var worldPosition						= trf.ViewerToVector(Control.MousePosition.X, Control.MousePosition.Y);
+			// Control.MousePosition is in screen coordinates, so it is mapped to canvas
+			// coordinates before the reported position is computed.
+			var mousePosition						= Canvas.PointToClient(Control.MousePosition);
+			var worldPosition						= trf.ViewerToVector(mousePosition.X, mousePosition.Y);
 			document.NotifyVisualizationPositionChanged(visualization, worldPosition);
 			ReadDataAndPaint();
 		}
