@@ -48,7 +48,22 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
 
         public void GetRequest(string url, Dictionary<long, IGeometryEntity> arg2)
         {
-            IWebRequest wrq = WebFactory.Create(url);
+            IWebRequest wrq;
+            try
+            {
+                wrq = WebFactory.Create(url);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.LogException(ex);
+                wrq = null;
+            }
+            if (wrq == null)
+            {
+                if (Interlocked.Decrement(ref conThread) == 0)
+                    autoEvent.Set();
+                return;
+            }
 
             if (wrq != null)
             {

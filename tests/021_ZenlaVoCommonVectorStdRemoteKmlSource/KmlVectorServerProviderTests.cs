@@ -13,6 +13,7 @@ using ZenlaVo.Common.GeoTilesService.Catalog;
 using ZenlaVo.Common.IO;
 using ZenlaVo.Common.Net;
 using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Vector.StdRemoteKmlSource;
 using ZenlaVo.Common.WindsorDependencyResolver;
 
@@ -76,6 +77,21 @@ namespace Tests.StdRemoteKmlSource
             {
                 listener.Close();
             }
+        }
+
+        [Fact]
+        public void TileRequestEndsWhenNoRequestCanBeCreated()
+        {
+            // Internet access is turned off, so the factory refuses to create the tile request.
+            var factory = new StdHttpWebRequestFactory(new StdWebProxyFactory(null)) { AllowCreate = false };
+            var provider = new KmlVectorServerProvider(null, new GeoTrfFactory(), new WindsorDependencyResolver(), factory);
+            VectorData data = null;
+            var request = new Thread(() => provider.RequestTile(new TileData { Url = "http://127.0.0.1/kml/vector/POZOS@25830/10.1.1.gzip" }, "tile", d => data = d)) { IsBackground = true };
+            request.Start();
+
+            Assert.True(request.Join(10000));
+            Assert.Equal("tile", data.UserData);
+            Assert.Empty(data.Geometries);
         }
     }
 }
