@@ -24,8 +24,12 @@ namespace ZenlaVo.Common.AsyncHelper {
             methodCall.BeginInvoke(arg, (result) => Invoke(methodCall, result), null);
         }
         protected virtual void Invoke(MethodCall<TIn> methodCall, IAsyncResult result) {
-            methodCall.EndInvoke(result);
-            // Raised only after EndInvoke returns; if the method threw, no finish event is raised.
+            try {
+                methodCall.EndInvoke(result);
+            } catch (Exception) {
+                // An exception here cannot reach the caller of Call from the pool thread.
+            }
+            // Raised after EndInvoke returns, whether or not the method threw.
             OnFinished(this);
         }
         protected virtual void OnFinished(AsyncCaller<TIn> caller) {
@@ -42,8 +46,12 @@ namespace ZenlaVo.Common.AsyncHelper {
         public void Call(MethodCall<TOut, TIn> methodCall, TIn arg) {
             methodCall.BeginInvoke(arg, (result) => {
                 // Result holds only the most recent completion; overlapping calls overwrite each
-                // other.
-                Result = methodCall.EndInvoke(result);
+                // other. A method that threw leaves the default value.
+                try {
+                    Result = methodCall.EndInvoke(result);
+                } catch (Exception) {
+                    Result = default(TOut);
+                }
                 OnFinished(this);
             }, null);
         }
@@ -53,7 +61,11 @@ namespace ZenlaVo.Common.AsyncHelper {
         public void Call(MethodCall<TOut, TIn, TIn2> methodCall, TIn arg, TIn2 arg2) {
             methodCall.BeginInvoke(arg, arg2,
             (result) => {
-                Result = methodCall.EndInvoke(result);
+                try {
+                    Result = methodCall.EndInvoke(result);
+                } catch (Exception) {
+                    Result = default(TOut);
+                }
                 OnFinished(this);
             }, null);
         }

@@ -22,6 +22,16 @@ namespace Tests.AsyncHelper
         }
 
         [Fact]
+        public void CallOfAMethodThatThrowsStillFinishes()
+        {
+            IAsyncCaller<int> caller = new AsyncCaller<int>();
+            var finished = new ManualResetEvent(false);
+            caller.AsyncMethodFinished += (s, e) => finished.Set();
+            caller.Call(n => { throw new InvalidOperationException("falla " + n); }, 1);
+            Assert.True(finished.WaitOne(5000));
+        }
+
+        [Fact]
         public void BoundedCallerRunsAtMostBoundAndSignalsWhenAllDone()
         {
             var caller = new BoundedAsyncCaller<int>(2);
