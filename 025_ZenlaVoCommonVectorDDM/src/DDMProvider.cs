@@ -143,12 +143,17 @@ namespace ZenlaVo.Common.Vector.DDM
                 settingsPaths = Paths.ToList();
             }
             var referencePath = string.IsNullOrEmpty(projectName) ? string.Empty : Path.GetDirectoryName(projectName);
-            // Zip pairs each stored path with the current path by position; any extra entries in
-            // the longer list are dropped.
-            var paths = settingsPaths
-                        .Zip(Paths, (path, fileName) => path.Contains("%") ? path : Helpers.RelativePath(referencePath, fileName))
+            // Each current path keeps its stored form when a stored entry holding "%" resolves to
+            // it; every other path is stored relative to the project's directory.
+            var storedPaths = Helpers.GetAbsolutePaths(projectName, settingsPaths.Select(Environment.ExpandEnvironmentVariables).ToArray()).ToList();
+            var paths = Paths
+                        .Select(fileName =>
+                        {
+                            var index = storedPaths.FindIndex(path => string.Equals(path, fileName, StringComparison.OrdinalIgnoreCase));
+                            return index >= 0 && settingsPaths[index].Contains("%") ? settingsPaths[index] : Helpers.RelativePath(referencePath, fileName);
+                        })
                         .ToList();
-            var mdb = settingsMdb;
+            var mdb = settingsMdb ?? string.Empty;
             // An MDB setting that holds "%" is kept as written; otherwise it is stored relative to
             // the project's directory.
             if (!mdb.Contains("%"))
@@ -221,11 +226,12 @@ namespace ZenlaVo.Common.Vector.DDM
                 var fileFullName = Path.GetFullPath(fileName);
                 // Files are keyed by their full path, so the same file reached through two
                 // relative paths is opened once; dic is not cleared, so a file already loaded by
-                // an earlier Open is also skipped.
+                // an earlier Open is not opened again, but its map is still used.
                 if (dic.ContainsKey(fileFullName))
                 {
                     var msg2 = MSG_DuplicatedFileIgnored + " " + fileName;
                     logger.Log(LoggerLevel.Warning, msg2);
+                    if (firstMapa == null) firstMapa = dic[fileFullName];
                     continue;
                 }
                 if (emptyMdb)
@@ -301,7 +307,7 @@ namespace ZenlaVo.Common.Vector.DDM
                 using (var con = database.OpenConnection())
                 {
                     // Layer metadata must be created before table metadata, because
-                    // CreateTableMetadatas skips any name that GetMetadata already finds.
+                    // CreateTableMetadatas skips any name already held in metadatas.
                     CreateLayerMetadatas(firstMapa, con);
                     CreateTableMetadatas(con);
                 }
@@ -428,10 +434,11 @@ namespace ZenlaVo.Common.Vector.DDM
                 var type = GeometryType.None;
                 foreach (var mapa in dic.Values)
                 {
-                    // This indexes every map by the first map's layer ID, so each map must contain
-                    // that layer. Arcs take precedence over texts, and the first map holding
+                    // This looks up every map by the first map's layer ID; maps without that layer
+                    // are passed over. Arcs take precedence over texts, and the first map holding
                     // either one decides the type.
-                    var capa2 = mapa.Capas[capa.ID];
+                    var capa2 = mapa.Capas.Values.FirstOrDefault(c => c.ID == capa.ID);
+                    if (capa2 == null) continue;
                     if (capa2.IxA.Count > 0)
                     {
                         type = GeometryType.Line;
@@ -489,7 +496,7 @@ namespace ZenlaVo.Common.Vector.DDM
             {
                 if (!tableInfo.StartsWith("@"))
                 {
-                    if (GetMetadata(tableInfo) == null)
+                    if (!metadatas.ContainsKey(tableInfo))
                     {
                         tables.Add(tableInfo);
                         var metadata = new LayerMetadata
@@ -521,8 +528,8 @@ namespace ZenlaVo.Common.Vector.DDM
 
         public void OpenAsync(object userData, OpenAsyncCallback callback)
         {
-            Open();
-            callback(new OpenAsyncState { UserData = userData, Provider = this, Result = true });
+            var result = Open();
+            callback(new OpenAsyncState { UserData = userData, Provider = this, Result = result });
         }
 
         public void AssignAlias(string internalLayerName, string alias)
@@ -708,7 +715,7 @@ namespace ZenlaVo.Common.Vector.DDM
                         filter = filter + "(" + column + "='" + (pair.Value ?? string.Empty).Replace("'", "''") + "')";
                     }
                 }
-                var sql = "SELECT * FROM [" + tableInfo.TableName + "] WHERE " + filter;
+                var sql = "SELECT * FROM [" + tableInfo.TableName + "]" + (filter == string.Empty ? string.Empty : " WHERE " + filter);
                 using (var cmd = con.CreateAdapter(sql))
                 {
                     using (var t = new DataTable(tableInfo.TableName))

@@ -107,5 +107,26 @@ namespace Tests.VectorDDM
             Assert.Equal("0001", names.GetValue(text.Attributes, "@IDM"));
             Assert.Equal(500300, ((DoublePoint)text.Shape).X);
         }
+
+        [Fact]
+        public void SecondOpenOfTheSameMapKeepsItsLayers()
+        {
+            var provider = new DDMProvider(null, new Tests.DinaMap.RecordingLogger(), new DefaultNotificationComponent(), new GeoTrfFactory(), null, null, new NoFileSelected(), new WindsorDependencyResolver());
+            provider.Url = new Uri(MakeMap());
+            Assert.True(provider.Open());
+            Assert.True(provider.Open());
+
+            Assert.Equal(new[] { "RIOS", "TOPONIMOS" }, provider.Layers);
+            Assert.Equal(2, provider.GetAllGeometries("RIOS", null).Count);
+        }
+
+        [Fact]
+        public void AnAsynchronousOpenWithNoPathReportsFailure()
+        {
+            var provider = new DDMProvider(null, null, new DefaultNotificationComponent(), new GeoTrfFactory(), null, null, new NoFileSelected(), new WindsorDependencyResolver());
+            bool? result = null;
+            provider.OpenAsync(null, state => result = state.Result);
+            Assert.False(result);
+        }
     }
 }
