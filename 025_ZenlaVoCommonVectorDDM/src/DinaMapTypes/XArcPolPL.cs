@@ -19,6 +19,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
 
         // inicializar por copia
         public XArcPolPL(XArcPolPL ap) : base(ap.Nodo, ap.Arco) {
+            m_lpEtiq = ap.LpEtiq == null ? null : new List<XTexto>(ap.LpEtiq);
         }
 
         public List<XTexto> LpEtiq {
