@@ -38,9 +38,10 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
 
             // eliminamos de indice antigua
             if (Envelope != null) {
-                // After removal Envelope still holds the old box, so ixInserta skips the insert
-                // and the entity ends up out of the index.
+                // After removal Envelope is cleared, so ixInserta inserts the new box
+                // and the entity stays in the index.
                 m_ix.Remove(Envelope, this);
+                Envelope = null;
             }
             ixInserta();
         }
