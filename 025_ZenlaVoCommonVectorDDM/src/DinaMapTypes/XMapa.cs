@@ -99,7 +99,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
             // ISO-8859-1 fixes how the length-prefixed strings are decoded; Save side must write
             // with the same encoding.
             Encoding enc = Encoding.GetEncoding("ISO-8859-1");
-            using (FileStream fs = new FileStream(fileName, FileMode.Open))
+            using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             using (BinaryReader br = new BinaryReader(fs, enc))
             {
                 FileName = fileName;
@@ -114,7 +114,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
         public static XProyecto ExtractProyect(string ddm)
         {
             Encoding enc = Encoding.GetEncoding("ISO-8859-1");
-            using (FileStream fs = new FileStream(ddm, FileMode.Open))
+            using (FileStream fs = new FileStream(ddm, FileMode.Open, FileAccess.Read))
             using (BinaryReader br = new BinaryReader(fs, enc))
             {
                 br.ReadDouble();
