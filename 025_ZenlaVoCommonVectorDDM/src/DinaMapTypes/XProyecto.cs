@@ -60,7 +60,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
         /// </summary>
         public void Open(string fileName)
         {
-            using (FileStream fs = new FileStream(fileName, FileMode.Open))
+            using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             using (BinaryReader br = new BinaryReader(fs))
             {
                 Header = br.ReadString();
@@ -158,7 +158,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
             string strfactor = m_factorUni.ToString();
             // Only the separator is swapped back to "."; group separators from the current culture
             // are kept.
-            string decsep = CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator;
+            string decsep = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             if (decsep!=".")
             {
                 strfactor = strfactor.Replace(decsep, ".");
