@@ -16,7 +16,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
 
         public void PonEtiqueta(string texto, double x, double y)
         {
-            XTexto tex = new XTexto(Mapa, Tema.CapaEtiq, new XPunto(x, y), "");
+            XTexto tex = new XTexto(Mapa, Tema.CapaEtiq, new XPunto(x, y), texto);
             tex.ReIndexa();
             tex.Recinto = this;
             ListEtiq.Add(tex);
