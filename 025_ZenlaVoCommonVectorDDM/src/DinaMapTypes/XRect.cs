@@ -180,7 +180,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
 
             // Starting from two opposite corners and extending by the other two gives the min/max
             // of all four.
-            X1 = pa.X; Y1 = pa.Y; X2 = pb.X; Y2 = pb.Y;
+            AsignaEsquinas(pa.X, pa.Y, pb.X, pb.Y);
             Extiende(pd); Extiende(pc);
         }
 
