@@ -57,12 +57,12 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
                 Coseno = Math.Cos(ang);
                 angulo = value;
                 // E.g. 150 degrees: cos<0, so sine and cosine are negated and the stored angle
-                // becomes -150.
+                // becomes -30.
                 if (Coseno < 0)
                 {
                     Coseno = -Coseno;
                     Seno = -Seno;
-                    angulo = -angulo;
+                    angulo = angulo - 180;
                 }
             }
         }
