@@ -1,4 +1,6 @@
+using System.IO;
 using System.Xml;
+using System.Xml.Serialization;
 using ZenlaVo.Common.Types.Interfaces;
 
 namespace ZenlaVo.Common.Xml
@@ -20,7 +22,15 @@ namespace ZenlaVo.Common.Xml
     {
       IXmlSerialization xmlSerialization = CreateXmlSerialization();
       string xmlStr = xmlSerialization.Serialize(obj);
-      return xmlSerialization.Deserialize<T>(xmlStr);
+      if (obj.GetType() == typeof(T))
+        return xmlSerialization.Deserialize<T>(xmlStr);
+      XmlSerializer serializer = new XmlSerializer(obj.GetType());
+      using (StringWriter writer = new StringWriter())
+      {
+        serializer.Serialize(writer, obj);
+        using (StringReader reader = new StringReader(writer.ToString()))
+          return (T)serializer.Deserialize(reader);
+      }
     }
 
     #endregion

@@ -38,5 +38,14 @@ namespace Tests.Xml
             Assert.Equal("ana", clone.User);
             Assert.Equal(8080, clone.Port);
         }
+
+        [Fact]
+        public void CloneAsBaseTypeKeepsTheObjectsOwnType()
+        {
+            object clone = new XmlSerializationFactory().Clone<object>(new WebProxyPreferences { User = "ana", Port = 8080 });
+            var prefs = Assert.IsType<WebProxyPreferences>(clone);
+            Assert.Equal("ana", prefs.User);
+            Assert.Equal(8080, prefs.Port);
+        }
     }
 }
