@@ -440,8 +440,9 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                     adapter.SelectCommand.Parameters.AddRange(parameterArray);
                     // An unresolved geometry table still gets date parameters, because the query
                     // text may reference pDate placeholders. SupportsTemporality is checked on the
-                    // table's layer metadata, not on the query's.
-                    if (tableInfo == null || tableInfo.Metadata.SupportsTemporality)
+                    // table's layer metadata and on the query's.
+                    LayerMetadata queryMetadata = GetQueryMetadata(queryDefinition.Name);
+                    if (tableInfo == null || tableInfo.Metadata.SupportsTemporality || (queryMetadata != null && queryMetadata.SupportsTemporality))
                         AddDateParameters(date, adapter.SelectCommand.Parameters);
                     try
                     {
@@ -1244,7 +1245,8 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             // and AddDateConditionForExcludeValues.
             SQLiteParameter parameter = new SQLiteParameter("pDate", date.Value);
             dbParameterCollection.Add(parameter);
-            foreach (string filterValue in dateTimeService.GetAllCodes())
+            string[] codes = dateTimeService == null ? null : dateTimeService.GetAllCodes();
+            foreach (string filterValue in codes ?? new string[0])
             {
                 parameter = new SQLiteParameter("filter" + filterValue, filterValue);
                 dbParameterCollection.Add(parameter);
