@@ -324,7 +324,12 @@ namespace ZenlaVo.Common.ComponentModel{
                 lbItems.BeginUpdate();
                 // Ascending order lets a contiguous selection move up as a block. For example,
                 // with 2 and 3 selected, 2 swaps with 1, then 3 swaps with the new 2.
+                int edge = 0;
                 foreach (int i in lbItems.SelectedIndices){
+                    if (i == edge){
+                        edge++;
+                        continue;
+                    }
                     SwapItems(i);
                 }
                 lbItems.EndUpdate();
@@ -344,7 +349,12 @@ namespace ZenlaVo.Common.ComponentModel{
                 foreach (int i in selectedIndexes){
                     array.Insert(0, i);
                 }
+                int edge = lbItems.Items.Count - 1;
                 foreach (int i in array){
+                    if (i == edge){
+                        edge--;
+                        continue;
+                    }
                     SwapItems(i + 1);
                 }
                 lbItems.EndUpdate();
