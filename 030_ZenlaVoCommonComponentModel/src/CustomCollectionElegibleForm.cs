@@ -580,7 +580,7 @@ namespace ZenlaVo.Common.ComponentModel
             // SelectedIndices is a live view of the list, so loIndexes[0] is read again after
             // every pass. The loop ends once the first selected item reaches index 0. Example:
             // with selection {2,3}, two passes give {1,2} and then {0,1}.
-            int liIndex = loIndexes[0];
+            int liIndex = loIndexes.Count > 0 ? loIndexes[0] : 0;
             while (liIndex > 0)
             {
                foreach (int loIndex in loIndexes)
@@ -611,7 +611,7 @@ namespace ZenlaVo.Common.ComponentModel
 
             // Items move up only when the topmost selected item is not already first; otherwise
             // the block keeps its spacing instead of collapsing.
-            if (loIndexes[0] > 0)
+            if (loIndexes.Count > 0 && loIndexes[0] > 0)
             {
                foreach (int loIndex in loIndexes)
                {
@@ -650,7 +650,7 @@ namespace ZenlaVo.Common.ComponentModel
 
             // loIndexesList[0] is the last selected index; when it is already the last row,
             // nothing moves.
-            if ((int)loIndexesList[0] < lvItems.Items.Count - 1)
+            if (loIndexesList.Count > 0 && (int)loIndexesList[0] < lvItems.Items.Count - 1)
             {
                foreach (int loIndex in loIndexesList)
                   SwapItems(loIndex + 1);
@@ -684,7 +684,7 @@ namespace ZenlaVo.Common.ComponentModel
             foreach (int loIndex in loIndexes)
                loIndexesList.Insert(0, loIndex);
 
-            int liIndex = (int)loIndexesList[0];
+            int liIndex = loIndexesList.Count > 0 ? (int)loIndexesList[0] : lvItems.Items.Count - 1;
             while (liIndex < lvItems.Items.Count - 1)
             {
                foreach (int loIndex in loIndexesList)
@@ -758,10 +758,10 @@ namespace ZenlaVo.Common.ComponentModel
             Type itemType = lvi.Tag.GetType();
             PropertyInfo propInfo = itemType.GetProperty("ClipAttribute");
             if (propInfo != null)
-               lvi.SubItems[1].Text = propInfo.GetValue(lvi.Tag, null).ToString();
+               lvi.SubItems[1].Text = (propInfo.GetValue(lvi.Tag, null) ?? "").ToString();
             propInfo = itemType.GetProperty("Srid");
             if (propInfo != null)
-               lvi.SubItems[2].Text = propInfo.GetValue(lvi.Tag, null).ToString();
+               lvi.SubItems[2].Text = (propInfo.GetValue(lvi.Tag, null) ?? "").ToString();
          }
       }
 
