@@ -169,7 +169,7 @@ namespace ZenlaVo.Common.ComponentModel
             foreach (object item in source)
             {
                 if (item.GetType().Equals(selectedItemType) ||
-                    item.GetType().IsSubclassOf(selectedItemType))
+                    selectedItemType.IsAssignableFrom(item.GetType()))
                 {
                     dest.Add(item);
                 }
