@@ -175,9 +175,9 @@ namespace ZenlaVo.Common.Data.DataSourceProviders
 
         private string BuildWhere(Dictionary<string, string> criteria, string whereCriteria)
         {
-            // With no criteria, no WHERE clause is added and table.WhereCriteria is ignored as
-            // well.
-            if (criteria == null || criteria.Count == 0) return "";
+            // With no criteria, only table.WhereCriteria is applied, if it is set.
+            if (criteria == null || criteria.Count == 0)
+                return string.IsNullOrEmpty(whereCriteria) ? "" : " WHERE (" + whereCriteria + ")";
 
             // WHERE (percent_code=:p1 AND number=:p2 AND extension=:p3)
             string text = " WHERE (";

@@ -109,5 +109,18 @@ namespace Tests.DataSourceProvidersPostgreSQL
                     con.Execute("DROP TABLE " + other);
             }
         }
+
+        [Fact]
+        public void WithoutCriteriaTheTableFilterStillApplies()
+        {
+            var source = new PostgreSQLDataSource(null) { ConnectionString = ConnectionString };
+            Assert.True(source.Open());
+
+            var dataSourceTable = new DataSourceTable { Name = table, WhereCriteria = "id = 1" };
+            dataSourceTable.AddColumn("nombre");
+            var rows = source.GetValues(dataSourceTable, null, null, new[] { "nombre" }, null);
+            Assert.Equal("Ana", rows.Single()["nombre"]);
+            source.Close();
+        }
     }
 }
