@@ -138,9 +138,9 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
 
         public void OpenAsync(object userData, OpenAsyncCallback callback)
         {
-            Open();
-            // Result is always reported as true, whatever Open returned.
-            callback(new OpenAsyncState { UserData = userData, Provider = this, Result = true });
+            var result = Open();
+            // Result reports what Open returned.
+            callback(new OpenAsyncState { UserData = userData, Provider = this, Result = result });
         }
 
         public void RequestImage(string layerName, object userData, DoubleBox extension,
@@ -175,6 +175,8 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
                         var sridImage = (int)imageInfo.EnumSRID;
                         if (sridImage != srid)
                         {
+                            if (sridImage == 0) continue;
+
                             // The projector is rebuilt only when the source SRID changes from the
                             // previous image, so a folder whose files share one SRID creates a
                             // single projector per request.

@@ -47,5 +47,19 @@ namespace Tests.RasterSources
             Assert.Equal(Math.Max(441000, b.XMax), extension.XMax, 3);
             Assert.Equal(Math.Max(4471000, b.YMax), extension.YMax, 3);
         }
+
+        [Fact]
+        public void AnAsynchronousOpenWithNoReadableFileReportsFailure()
+        {
+            Directory.CreateDirectory(dir);
+            var provider = new EcwJp2Provider(new GeoTrfFactory(), new Resolver());
+            var properties = new RasterProviderProperties { Settings = new EcwJp2ProviderSettings() };
+            ((EcwJp2ProviderSettings)properties.Settings).Settings.Urls = new System.Collections.Generic.List<string> { Path.Combine(dir, "falta.ecw") };
+            provider.LoadSettings(properties);
+
+            bool? result = null;
+            provider.OpenAsync(null, state => result = state.Result);
+            Assert.False(result);
+        }
     }
 }
