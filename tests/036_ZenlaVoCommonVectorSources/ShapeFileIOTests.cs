@@ -51,6 +51,27 @@ namespace Tests.VectorSources
         }
 
         [Fact]
+        public void AnUntypedColumnIsLeftOutAndTheOtherValuesStayInTheirColumns()
+        {
+            var metadata = new LayerMetadata { InternalName = "POZOS", EntityType = GeometryType.Point };
+            // A type name that names no type leaves the attribute without Type.
+            metadata.AddAtributeInfo(new AttributeInfo { Name = "NOTA", TypeFullName = "Desconocido" });
+            metadata.AddAtributeInfo(new AttributeInfo { Name = "NOMBRE", TypeFullName = "System.String" });
+            metadata.AddAtributeInfo(new AttributeInfo { Name = "FOTO", TypeFullName = "System.Byte[]" });
+            metadata.AddAtributeInfo(new AttributeInfo { Name = "PROF", TypeFullName = "System.Double" });
+            var entities = new IGeometryEntity[]
+            {
+                new GeometryEntity(new DoublePoint(25830, 1, 2)) { Attributes = new object[] { "x", "P1", new byte[] { 1 }, 12.5 } },
+            };
+            string shp = Path.Combine(dir, "pozos.shp");
+            new ShapeFileIO(metadata, 25830, new DefaultNotificationComponent()).WriteFile(shp, entities, false);
+
+            var read = new ShapeFileIO(shp, new DefaultNotificationComponent());
+            Assert.Equal(new[] { "NOMBRE", "PROF" }, read.Metadata.AttributeInfos.Select(a => a.Name));
+            Assert.Equal(new object[] { "P1", 12.5 }, read.ReadFile()[0].Attributes);
+        }
+
+        [Fact]
         public void SavedFileKeepsTheFieldSizesAndAnEmptyIdStaysEmpty()
         {
             string shp = Path.Combine(dir, "pozos.shp");

@@ -292,8 +292,8 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             this.notif = this.notification.Begin(NotifID, MSG_Writing + " " + this.Name);
             GeometryType geometryType = this.Metadata.EntityType;
 
-            // Attributes with no Type are left out completely and do not count toward the column
-            // numbers in unsupportedIndex.
+            // Attributes with no Type are left out of the header, and their column numbers are
+            // recorded in unsupportedIndex.
             AttributeInfo[] infos = this.Metadata.AttributeInfos.Where(a => a.Type != null).ToArray();
             if (infos.Length != 0)
             {
@@ -301,12 +301,16 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
                 List<Type> types = new List<Type>();
                 List<int> unsupportedIndex = new List<int>();
                 int col = 0;
-                foreach (var info in infos)
+                foreach (var info in this.Metadata.AttributeInfos)
                 {
                     var name = GetAttributeName(info);
                     var type = info.Type;
 
-                    if (UnsupportedTypes.Contains(type))
+                    if (type == null)
+                    {
+                        unsupportedIndex.Add(col);
+                    }
+                    else if (UnsupportedTypes.Contains(type))
                     {
                         // The column number is recorded so the writer can leave that value out of
                         // each row, keeping the data lined up with the reduced header.
