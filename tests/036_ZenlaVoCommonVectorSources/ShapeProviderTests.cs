@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NetTopologySuite.Geometries;
@@ -10,6 +11,7 @@ using ZenlaVo.Common.Geography;
 using ZenlaVo.Common.Types.Edit;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
+using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Vector.Sources;
 using ZenlaVo.Common.Vector.Sources.Shape;
 using ZenlaVo.Common.WindsorDependencyResolver;
@@ -99,6 +101,29 @@ namespace Tests.VectorSources
             Assert.Equal(new object[] { "Sur editada", 2 }, saved[1].Attributes);
             Assert.Equal(501200, saved[1].Shape.Box.XMin);
             Assert.Equal(501250, saved[1].Shape.Box.XMax);
+        }
+
+        [Fact]
+        public void AFileAddedAfterTheFirstSaveIsStoredToo()
+        {
+            var provider = new ShapeProvider(null, new DefaultNotificationComponent(), new GeoTrfFactory(), null, new WindsorDependencyResolver(), null);
+            string project = Path.Combine(dir, "proyecto.dmp");
+            var properties = new VectorProviderProperties();
+            provider.Url = new Uri(Path.Combine(dir, "a.shp"));
+            provider.StoreSettings(project, properties);
+
+            provider.Url = new Uri(Path.Combine(dir, "a.shp") + ";" + Path.Combine(dir, "b.shp"));
+            provider.StoreSettings(project, properties);
+            Assert.Equal(new[] { "a.shp", "b.shp" }, ((ShapeProviderSettings)properties.Settings).Settings.Paths);
+
+            // A stored path with an environment variable keeps that form beside the added file.
+            Environment.SetEnvironmentVariable("SHP_TEST_DIR", dir);
+            var loaded = new VectorProviderProperties { Settings = new ShapeProviderSettings { Settings = { Paths = new List<string> { "%SHP_TEST_DIR%/a.shp" } } } };
+            provider = new ShapeProvider(null, new DefaultNotificationComponent(), new GeoTrfFactory(), null, new WindsorDependencyResolver(), null);
+            provider.LoadSettings(project, loaded);
+            provider.Url = new Uri(provider.Url.LocalPath + ";" + Path.Combine(dir, "b.shp"));
+            provider.StoreSettings(project, properties);
+            Assert.Equal(new[] { "%SHP_TEST_DIR%/a.shp", "b.shp" }, ((ShapeProviderSettings)properties.Settings).Settings.Paths);
         }
     }
 }

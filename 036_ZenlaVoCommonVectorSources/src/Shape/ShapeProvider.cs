@@ -129,12 +129,13 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             // With no project name the reference path is empty, so paths are made relative to an
             // empty base.
             string referencePath = string.IsNullOrEmpty(projectName) ? string.Empty : Path.GetDirectoryName(projectName);
-            // Zip pairs stored paths with the current Url paths by position and stops at the
-            // shorter list, so files added since the settings were first captured are not saved. A
-            // stored path containing "%" keeps its environment-variable form; every other path is
-            // rewritten relative to the project folder.
-            var paths = settingsPaths.Zip(fileNames, (path, fileName) =>
-                path.Contains("%") ? path : Helpers.RelativePath(referencePath, fileName))
+            // Each current Url path is matched against the stored paths by its expanded form. A
+            // matching stored path containing "%" keeps its environment-variable form; every other
+            // path is rewritten relative to the project folder.
+            var paths = fileNames.Select(fileName =>
+                settingsPaths.FirstOrDefault(path => path.Contains("%") &&
+                    string.Equals(Helpers.AbsolutePath(referencePath, Environment.ExpandEnvironmentVariables(path)), fileName, StringComparison.OrdinalIgnoreCase))
+                ?? Helpers.RelativePath(referencePath, fileName))
                 .ToList();
 
             var metadatas = shapeFiles.Select(file => file.Metadata).ToList();
@@ -315,10 +316,9 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
 
         public void OpenAsync(object userData, OpenAsyncCallback callback)
         {
-            // Runs synchronously on the calling thread and always reports Result = true, even when
-            // Open returned false.
-            Open();
-            callback(new OpenAsyncState() { UserData = userData, Provider = this, Result = true });
+            // Runs synchronously on the calling thread and reports what Open returned.
+            var result = Open();
+            callback(new OpenAsyncState() { UserData = userData, Provider = this, Result = result });
         }
 
         public bool CreateLayer(LayerMetadata layerMetadata)
@@ -455,8 +455,10 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
                 foreach (var file in shapeFiles)
                 {
                     var box2 = file.GetExtension(criteria);
-                    // The first non-null box is later expanded in place with Expand.
-                    if (box == null) box = box2;
+                    if (box2 != null && box2.SRID != SRID)
+                        box2 = new BoxEntity(SRID, geoTrfFactory.CreateProjector(box2.SRID, SRID, Mallas.ED50).Trf(box2));
+                    // A copy of the first non-null box is later expanded in place with Expand.
+                    if (box == null) box = box2 == null ? null : new BoxEntity(box2.SRID, box2);
                     else if (box2 != null) box.Expand(box2);
                 }
             }
