@@ -488,7 +488,7 @@ namespace ZenlaVo.Common.Vector.Sources.Store
         public IGeometryEntity GetGeometry(Int64 ID, bool cloneResult)
         {
             var geoItem = SearchEntityInCurrentStep(ID);
-            if (geoItem == null)
+            if (geoItem == null || geoItem.ItemType == GeometryStoreItemType.Deleted)
                 return null;
             else
             {
@@ -616,9 +616,9 @@ namespace ZenlaVo.Common.Vector.Sources.Store
                 if (currentGeoItem.Envelope != null)
                     currentIndex.Remove(currentGeoItem.Envelope, currentGeoItem);
                 currentGeoItem.Entity = newEntity;
-                // An entity added in this step becomes Modified here, so commit reports an update
-                // instead of an add.
-                currentGeoItem.ItemType = GeometryStoreItemType.Modified;
+                // An entity added in this step stays Added here, so commit reports an add.
+                if (currentGeoItem.ItemType != GeometryStoreItemType.Added)
+                    currentGeoItem.ItemType = GeometryStoreItemType.Modified;
                 if (currentGeoItem.Envelope != null)
                     currentIndex.Insert(currentGeoItem.Envelope, currentGeoItem);
             }

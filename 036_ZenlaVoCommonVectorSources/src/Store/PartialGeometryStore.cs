@@ -432,7 +432,8 @@ namespace ZenlaVo.Common.Vector.Sources.Store
             if (geoItem.EditStep == currentEditStep)
             {
                 geoItem.Entity = entity;
-                geoItem.ItemType = GeometryStoreItemType.Modified;
+                if (geoItem.ItemType != GeometryStoreItemType.Added)
+                    geoItem.ItemType = GeometryStoreItemType.Modified;
             }
             else
             {
