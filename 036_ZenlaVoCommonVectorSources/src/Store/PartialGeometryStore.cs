@@ -443,12 +443,14 @@ namespace ZenlaVo.Common.Vector.Sources.Store
 
         private void DeleteItem(GeometryStoreItem geoItem)
         {
-            // Within the same step, a deleted item is simply dropped from currentItems. Otherwise
-            // a Deleted version is chained, which keeps the prior version available for undo.
+            // Within the same step, the item is marked Deleted, and a new entity is also dropped
+            // from currentItems. Otherwise a Deleted version is chained, which keeps the prior
+            // version available for undo.
             if (geoItem.EditStep == currentEditStep)
             {
                 geoItem.ItemType = GeometryStoreItemType.Deleted;
-                DeleteItemFromCurrent(geoItem);
+                if (geoItem.IsNewEntity)
+                    DeleteItemFromCurrent(geoItem);
             }
             else
             {
