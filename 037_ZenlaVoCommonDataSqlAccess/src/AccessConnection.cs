@@ -67,7 +67,7 @@ namespace ZenlaVo.Common.Data.Sql.Access {
 			if (type == typeof(bool)) {
 				sqlType = OleDbType.Boolean;
 			} else if (type == typeof(byte)) {
-				sqlType = OleDbType.TinyInt;
+				sqlType = OleDbType.UnsignedTinyInt;
 			} else if (type == typeof(short)) {
 				sqlType = OleDbType.SmallInt;
 			} else if (type == typeof(int)) {
@@ -84,6 +84,8 @@ namespace ZenlaVo.Common.Data.Sql.Access {
 				sqlType = OleDbType.Date;
 			} else if (type == typeof(string)) {
 				sqlType = OleDbType.VarChar;
+			} else if (type == typeof(decimal)) {
+				sqlType = OleDbType.Decimal;
 			} else {
 				sqlType = OleDbType.Binary;
 			}
