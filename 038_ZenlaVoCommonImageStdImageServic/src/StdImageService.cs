@@ -484,9 +484,9 @@ namespace ZenlaVo.Common.Image.StdImageService
                         bmp.Save(streamImg, ImageFormat.Png);
                     }
                 }
-                // GetBuffer returns the whole internal buffer, which may be longer than the PNG
-                // written. When the bitmap is null, no PNG is written at all.
-                imgBytes = streamImg.GetBuffer();
+                // ToArray returns only the bytes of the PNG written. When the bitmap is null, no
+                // PNG is written at all and null is returned.
+                imgBytes = streamImg.Length > 0 ? streamImg.ToArray() : null;
             }
             return imgBytes;
         }
@@ -634,11 +634,11 @@ namespace ZenlaVo.Common.Image.StdImageService
             DoubleBox box2;
             DoublePoint[,] points = GetSrcPoints(width, height, box, projector, out box2);
             // The source image is fetched 20% larger than the output to keep detail through
-            // resampling. Offsets are computed against box2, but the image is fetched for srcBbox.
+            // resampling. Offsets are computed against box2, and the image is fetched for box2.
             int borderSize = (int)(width * 1.2);
             int borderHeight = (int)(height * 1.2);
             ConvertToPointOffsets(box2, points, borderSize, borderHeight);
-            using (Bitmap imgSrc = imageSrc.GetImage(srcBbox, borderSize, borderHeight))
+            using (Bitmap imgSrc = imageSrc.GetImage(box2, borderSize, borderHeight))
             {
                 Bitmap imgDst = new Bitmap(width, height);
                 BitmapService.Transform(imgSrc, imgDst, points, interpolationType);
