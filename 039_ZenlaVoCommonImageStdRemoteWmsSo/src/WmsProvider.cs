@@ -93,7 +93,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
         public IWmsFeatureInfo GetFeatureInfo(List<string> layerNames, int x, int y, DoubleBox extension, int srid, int viewWidth, int viewHeight)
         {
             WmsFeatureInfo info = new WmsFeatureInfo { Format = DefaultInfoFormat };
-            if (layerNames != null && layerNames.Count > 0)
+            if (Initialized && layerNames != null && layerNames.Count > 0)
             {
                 // Throws when any name is neither a layer key nor a layer title; the first layer
                 // decides the info format and the map parameters.
@@ -528,7 +528,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
                     if (WmsLayers.TryGetValue(wmsName, out wmsLayer))
                     {
                         box = wmsLayer.Extensions.Find(boxE => boxE.SRID == srid) ??
-                            GetExtension(rasterName: wmsLayer.Parent.Name, srid: srid);
+                            (wmsLayer.Parent != null ? GetExtension(rasterName: wmsLayer.Parent.Name, srid: srid) : null);
                     }
                 }
                 else
@@ -548,7 +548,8 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
                         try
                         {
                             LoadCapabilities();
-                            box = GetExtension(rasterName, srid);
+                            if (Srids.Count > 0)
+                                box = GetExtension(rasterName, srid);
                         }
                         catch
                         {
@@ -595,14 +596,14 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
 
         public void OpenAsync(object userData, OpenAsyncCallback callback)
         {
-            // Reports success even when Url is null, and exceptions from loading propagate to the
-            // caller without the callback running.
-            Open();
+            // Reports what Open returned (false when Url is null), and exceptions from loading
+            // propagate to the caller without the callback running.
+            var result = Open();
             OpenAsyncState state = new OpenAsyncState
             {
                 UserData = userData,
                 Provider = this,
-                Result = true
+                Result = result
             };
             callback(state);
         }

@@ -48,5 +48,20 @@ namespace Tests.RasterSources
                 Assert.Equal("40.25,-3.75,40.5,-3.5", getMap["bbox"]);
             }
         }
+
+        [Fact]
+        public void AServiceWithoutCrsCodesHasNoExtent()
+        {
+            string capabilities = Capabilities.Replace("<CRS>EPSG:25830</CRS><CRS>EPSG:4326</CRS>", "");
+            using (var server = new LocalHttpServer(uri =>
+                HttpUtility.ParseQueryString(uri.Query)["request"] == "GetCapabilities" ? LocalHttpServer.Text("text/xml", capabilities) : null))
+            {
+                var provider = new WmsProvider(null, new StdHttpWebRequestFactory(null), new GeoTrfFactory(), new RecordingLogger(), new Resolver());
+                provider.Url = new Uri(server.BaseUrl + "wms");
+                Assert.True(provider.Open());
+
+                Assert.Null(provider.GetExtension("Ortofoto", 25830));
+            }
+        }
     }
 }
