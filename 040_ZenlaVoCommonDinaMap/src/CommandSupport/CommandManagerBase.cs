@@ -174,9 +174,9 @@ namespace ZenlaVo.Common.DinaMap.CommandSupport
         }
         else
         {
-          // The return value is ignored here, so a disabled command that refuses to deactivate
-          // stays on top and the loop tries it again.
-          PopCommand( null );
+          // A disabled command that refuses to deactivate stays on top and ends the walk.
+          if ( !PopCommand( null ) )
+            return;
         }
       }
       // An empty stack falls back to the default command; if that is null, nothing runs.
