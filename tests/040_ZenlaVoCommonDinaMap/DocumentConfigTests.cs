@@ -67,5 +67,25 @@ namespace Tests.DinaMap
                 Assert.True(map.Document.ReadOnly);
             }
         }
+
+        [Fact]
+        public void AnAsyncLoadEndsWithNoProvidersOrAnUnknownOne()
+        {
+            using (var map = new MapFixture())
+            {
+                int loaded = 0;
+                map.Document.DocumentLoaded += (s, e) => loaded++;
+
+                map.Document.AsyncLoadSettings(null, new DocumentSettings { SRID = MapFixture.Srid });
+                Assert.Equal(1, loaded);
+                Assert.False(map.Document.LoadingSettings);
+
+                var settings = new DocumentSettings { SRID = MapFixture.Srid };
+                settings.VectorProviders.Add(new VectorProviderSettings { ID = 1, Name = "Desconocido" });
+                map.Document.AsyncLoadSettings(null, settings);
+                Assert.Equal(2, loaded);
+                Assert.False(map.Document.LoadingSettings);
+            }
+        }
     }
 }

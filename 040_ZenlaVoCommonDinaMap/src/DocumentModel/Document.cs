@@ -920,8 +920,13 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
             // synchronous load writes settings.SRID directly and raises nothing.
             SRID = documentSettings.SRID;
             var documentLoadData = new DocumentLoadData(documentSettings);
-            // Vector provider errors propagate to the caller. Raster provider errors are only
-            // logged.
+            // With no providers no callback will run, so the load is completed here.
+            if (documentLoadData.Counter == 0)
+            {
+                CompleteAsyncLoad(documentLoadData);
+                return;
+            }
+            // Provider errors are logged, and a failed provider still counts toward completion.
             LoadVectorProviders(fileName, documentSettings, documentLoadData);
             try
             {
@@ -943,16 +948,26 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
         {
             foreach (var providerSettings in documentSettings.VectorProviders)
             {
-                IVectorProvider provider = CreateVectorProvider(providerSettings.Name);
-                NotificationRegion notif = notification.Begin(MSG_Opening + " " + provider.DisplayName);
-                NotifyLoadingVectorProvider(provider);
-                provider.LoadSettings(fileName, providerSettings.Properties);
-                provider.ID = providerSettings.ID;
-                // Keeps globalID at least as large as any persisted provider ID. With IDs 3 and 7
-                // loaded, the next GetID returns 8.
-                if (globalID < provider.ID)
+                IVectorProvider provider;
+                NotificationRegion notif = null;
+                try
                 {
-                    globalID = provider.ID;
+                    provider = CreateVectorProvider(providerSettings.Name);
+                    notif = notification.Begin(MSG_Opening + " " + provider.DisplayName);
+                    NotifyLoadingVectorProvider(provider);
+                    provider.LoadSettings(fileName, providerSettings.Properties);
+                    provider.ID = providerSettings.ID;
+                    // Keeps globalID at least as large as any persisted provider ID. With IDs 3 and 7
+                    // loaded, the next GetID returns 8.
+                    if (globalID < provider.ID)
+                    {
+                        globalID = provider.ID;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ProviderLoadFailed(documentLoadData, notif, ex);
+                    continue;
                 }
                 var loadData = new ProviderLoadData
                                    {
@@ -975,13 +990,23 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
         {
             foreach (var providerSettings in documentSettings.RasterProviders)
             {
-                IRasterProvider provider = CreateRasterProvider(providerSettings.Name);
-                NotificationRegion notif = notification.Begin(MSG_Opening + " " + provider.Name);
-                provider.LoadSettings(providerSettings.Properties);
-                provider.ID = providerSettings.ID;
-                if (globalID < provider.ID)
+                IRasterProvider provider;
+                NotificationRegion notif = null;
+                try
                 {
-                    globalID = provider.ID;
+                    provider = CreateRasterProvider(providerSettings.Name);
+                    notif = notification.Begin(MSG_Opening + " " + provider.Name);
+                    provider.LoadSettings(providerSettings.Properties);
+                    provider.ID = providerSettings.ID;
+                    if (globalID < provider.ID)
+                    {
+                        globalID = provider.ID;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ProviderLoadFailed(documentLoadData, notif, ex);
+                    continue;
                 }
                 var loadData = new ProviderLoadData
                                    {
@@ -1060,11 +1085,30 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
                 // DocumentLoaded and clears LoadingSettings.
                 if (documentLoadData.Counter == 0)
                 {
-                    LoadVisualizations(documentLoadData.DocumentSettings, null);
-                    settings.DataSources.AddRange(documentLoadData.DocumentSettings.DataSources);
-                    DocumentLoaded(this, EventArgs.Empty);
-                    LoadingSettings = false;
+                    CompleteAsyncLoad(documentLoadData);
                 }
+            }
+        }
+
+        private void CompleteAsyncLoad(DocumentLoadData documentLoadData)
+        {
+            LoadVisualizations(documentLoadData.DocumentSettings, null);
+            settings.DataSources.AddRange(documentLoadData.DocumentSettings.DataSources);
+            DocumentLoaded(this, EventArgs.Empty);
+            LoadingSettings = false;
+        }
+
+        private void ProviderLoadFailed(DocumentLoadData documentLoadData, NotificationRegion notif, Exception ex)
+        {
+            ExceptionHandler.LogException(ex);
+            if (notif != null)
+            {
+                notif.Dispose();
+            }
+            documentLoadData.Counter--;
+            if (documentLoadData.Counter == 0)
+            {
+                CompleteAsyncLoad(documentLoadData);
             }
         }
         #endregion
