@@ -564,10 +564,9 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel.Settings
 			if (settings.WmsSettings != null)
 			{
 				newWmsSettings = new VisualWmsSettings(settings.WmsSettings);
-				// ProviderID is the value set by SetLayer, so a positive ID means rLayer and its
-				// layer exist. The saved WMS options are then pushed onto the matching WMS layer
-				// of the provider.
-				if (this.ProviderID > 0)
+				// When rLayer and its layer exist and the ID is positive, the saved WMS options
+				// are pushed onto the matching WMS layer of the provider.
+				if ((this.ProviderID > 0) && (rLayer != null) && (rLayer.Layer != null))
 				{
 					WmsLayer wmsLayer = ((rLayer.Layer.Provider as IWmsProvider).GetLayerByName(rLayer.Layer.LayerName));
 					if (wmsLayer != null)
