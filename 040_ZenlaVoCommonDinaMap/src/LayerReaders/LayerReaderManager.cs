@@ -202,7 +202,7 @@ namespace ZenlaVo.Common.DinaMap.LayerReaders
         /// </summary>
         public void ReadVector(Visualization visualization, ILayerPainter painter)
         {
-            this.Cancel(visualization);
+            this.vectorConsumer.CancelTask(task => task.Visualization == visualization);
             if (visualization.Trf.VectorBox == null)
             {
                 return;
