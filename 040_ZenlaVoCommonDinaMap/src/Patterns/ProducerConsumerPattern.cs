@@ -34,6 +34,7 @@ namespace ZenlaVo.Common.DinaMap.Patterns
             lock (locker)
             {
                 tasks.Add(t);
+                idleHandle.Reset();
             }
 
             // Set outside the lock; an AutoResetEvent remembers one signal, and the consumer
@@ -108,7 +109,13 @@ namespace ZenlaVo.Common.DinaMap.Patterns
                     }
                     else
                     {
-                        idleHandle.Set();
+                        lock (locker)
+                        {
+                            if (tasks.Count == 0)
+                            {
+                                idleHandle.Set();
+                            }
+                        }
 
                         waitHandle.WaitOne();
                     }
