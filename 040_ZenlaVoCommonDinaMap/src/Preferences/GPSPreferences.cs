@@ -23,13 +23,16 @@ namespace ZenlaVo.Common.DinaMap.Preferences
         }
 
         /// <summary>
-        /// Copies only EnableGPS and MaximumSerialPortToScan; the other properties keep their type
-        /// defaults.
+        /// Copies all properties from the given preferences.
         /// </summary>
         public GPSPreferences(GPSPreferences preferences)
         {
             this.EnableGPS = preferences.EnableGPS;
             this.MaximumSerialPortToScan = preferences.MaximumSerialPortToScan;
+            this.Tolerance = preferences.Tolerance;
+            this.WayPointsRegTime = preferences.WayPointsRegTime;
+            this.CenterPercentage = preferences.CenterPercentage;
+            this.GPSSimulator = preferences.GPSSimulator;
         }
 
 		/// <summary>
