@@ -620,9 +620,16 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
             if(table_column.Length > 1)
             {
                 string tableName = table_column[table_column.Length - 2];
-                return GetTableInfo(tableName);           
+                TableInfo qualifiedTableInfo = FindTableInfo(tableName);
+                if (qualifiedTableInfo != null) return qualifiedTableInfo;
             }
-            return spatiaLiteQueryDefinition.Tables.Select(GetTableInfo).FirstOrDefault(layerInfo => layerInfo != null);
+            return spatiaLiteQueryDefinition.Tables.Select(FindTableInfo).FirstOrDefault(layerInfo => layerInfo != null);
+        }
+        private TableInfo FindTableInfo(string layerName)
+        {
+            TableInfo tableInfo;
+            tableInfos.TryGetValue(GetInternalName(layerName), out tableInfo);
+            return tableInfo;
         }
         #endregion
 

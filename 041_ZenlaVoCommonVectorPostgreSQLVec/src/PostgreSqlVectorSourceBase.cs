@@ -330,8 +330,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 		public bool UpdateGeometry(string layerName, IGeometryEntity entity)
 		{
 			var tableInfo = GetTableInfo(layerName);
-			if (tableInfo != null && tableInfo.Store != null) tableInfo.Store.UpdateGeometry(entity);
-			return false;
+			return tableInfo != null && tableInfo.Store != null && tableInfo.Store.UpdateGeometry(entity);
 		}
 
 		public IGeometryEntity CreateGeometry(string layerName, IGeometryEntity newEntity)
@@ -1296,9 +1295,17 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 			if (parts.Length > 1)
 			{
 				var tableName = parts[parts.Length - 2];
-				return GetTableInfo(tableName);
+				var qualifiedTableInfo = FindTableInfo(tableName);
+				if (qualifiedTableInfo != null) return qualifiedTableInfo;
 			}
-			return postgreSqlQueryDefinition.Tables.Select(GetTableInfo).FirstOrDefault(layerInfo => layerInfo != null);
+			return postgreSqlQueryDefinition.Tables.Select(FindTableInfo).FirstOrDefault(layerInfo => layerInfo != null);
+		}
+
+		private TableInfo FindTableInfo(string layerName)
+		{
+			TableInfo tableInfo;
+			tableInfos.TryGetValue(GetInternalName(layerName), out tableInfo);
+			return tableInfo;
 		}
 
 		private static string GetGeometryColumnName(DataTable schemaTable)
@@ -1321,9 +1328,9 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 			{
 				if (string.Equals(schemaTableRows[i]["ColumnName"] as string, geomColumnName, StringComparison.InvariantCultureIgnoreCase))
 				{
-					var bytes = (byte[]) reader.GetValue(i);
+					var bytes = reader.IsDBNull(i) ? null : (byte[]) reader.GetValue(i);
 					var r = new PostGisReader();
-					shape = r.Read(bytes);
+					shape = bytes == null ? null : r.Read(bytes);
 					if (shape != null && shape.SRID < 1 && tableInfo != null)
 					{
 						shape.SRID = tableInfo.SRID;
@@ -1342,7 +1349,8 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 		private static long GetId(IDataReader reader, TableInfo tableInfo)
 		{
 			var schemaTable = reader.GetSchemaTable();
-			if (tableInfo != null && !string.IsNullOrEmpty(tableInfo.IdColumn) && schemaTable != null && schemaTable.Columns.Contains(tableInfo.IdColumn))
+			if (tableInfo != null && !string.IsNullOrEmpty(tableInfo.IdColumn) && schemaTable != null &&
+			    schemaTable.Rows.Cast<DataRow>().Any(row => string.Equals(row["ColumnName"] as string, tableInfo.IdColumn, StringComparison.InvariantCultureIgnoreCase)))
 			{
 				var idIndex = reader.GetOrdinal(tableInfo.IdColumn);
 				if (idIndex >= 0)

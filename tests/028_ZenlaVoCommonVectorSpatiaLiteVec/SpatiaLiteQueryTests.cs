@@ -54,5 +54,20 @@ namespace Tests.VectorSpatiaLiteSource
 
             Assert.Equal(new object[] { "Ana" }, rows.Select(r => r.Attributes[0]));
         }
+
+        [Fact]
+        public void QueryWithATableAliasReadsItsRows()
+        {
+            var provider = new SpatialiteProvider(null, new GeoTrfFactory(), new DefaultPreferencesManager(), new WindsorDependencyResolver(),
+                                                  new DefaultNotificationComponent(), new DefaultDateTimeService());
+            provider.Url = new Uri(file);
+            Assert.True(provider.Open());
+            provider.AddQuery("parcelas", "SELECT p.id, AsBinary(p.geometry) AS geom FROM parcela p");
+
+            var rows = provider.GetGeometries("parcelas", new object[0], new DateTime(2010, 6, 1));
+
+            Assert.Equal(new object[] { 1L }, rows.Select(r => r.Attributes[0]));
+            Assert.NotNull(rows[0].Shape);
+        }
     }
 }
