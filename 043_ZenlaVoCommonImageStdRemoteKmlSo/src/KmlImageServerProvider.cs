@@ -708,11 +708,12 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
                 return;
             }
             
-            // The exception is thrown on the completion thread and the callback is not called, so
-            // the caller is never told of the error.
+            // The error is passed to the caller through the callback state.
             if (e.Error != null)
             {
-                throw new ExternalException(this.sourceUrl[0], e.Error);
+                state.Exception = new ExternalException(this.sourceUrl[0], e.Error);
+                parameter.Callback(state);
+                return;
             }
            
             // El resultado es un un fichero xml
@@ -805,7 +806,7 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
            
             rasterLayer.ProgressPercent = 0;
 
-            var url = this.sourceUrl;
+            var url = this.sourceUrl ?? new[] { this.Url.AbsoluteUri };
             // Levels finer than the catalog's detail go to the alternative server addresses, when
             // any are set.
             if (level > layerCatalog.LevelOfDetail && this.urlNoGenerated != null && this.urlNoGenerated.Length > 0)
@@ -863,9 +864,8 @@ namespace ZenlaVo.Common.Image.StdRemoteKmlSource
                     }
                     else
                     {
-                        // This synchronous branch still goes through the asynchronous GetTile, so
-                        // the list holds nulls for started requests.
-                        var image = this.GetTile(requestUrl, userData, groundBox);
+                        // Petición síncrona del tile
+                        var image = this.GetTile(new TileData { Url = requestUrl, Box = groundBox }, userData);
                         rasterList.Add(image);
                     }
                 }
