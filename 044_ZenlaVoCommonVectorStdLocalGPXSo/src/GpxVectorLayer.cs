@@ -146,6 +146,9 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
 			                    mHeader = currAttr.Value;
 			            }
 			        }
+			        foreach (var element in xDocument.Root.DescendantsAndSelf())
+			            if (element.Name.Namespace == XNamespace.None)
+			                element.Name = XNamespace.Get(MSG_Header) + element.Name.LocalName;
 
 			        var objXml = xDocument.ToString();
 			        if (!String.IsNullOrEmpty(mHeader) )
@@ -169,9 +172,11 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
             var geometries = new List<IGeometryEntity>();
             var dbLine = new DoubleLine();
             // A null result tells the provider that this file did not load. A file that loaded but
-            // has no trk or wpt throws NullReferenceException below.
+            // has no trk or wpt returns only the geometries it has.
             if (gpxFile == null)
                 return null;
+            if (gpxFile.trk != null)
+            {
             foreach(var point in gpxFile.trk.trkseg)
             {
                 var newPoint= geoTrf.Trf(new DoublePoint((double)point.lon, (double)point.lat));
@@ -186,7 +191,9 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
             };
 
             geometries.Add(dbLineEntity);
+            }
 
+            if (gpxFile.wpt != null)
             foreach (var point in gpxFile.wpt)
             {
                 var newPoint = geoTrf.Trf(new DoublePoint((double)point.lon, (double)point.lat));

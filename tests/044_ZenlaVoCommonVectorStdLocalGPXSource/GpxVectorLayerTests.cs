@@ -40,5 +40,22 @@ namespace Tests.StdLocalGPXSource
             Assert.Equal(-400750.2, fountain.X, 1);
             Assert.StartsWith("Nombre: Fuente - Desc: Agua", (string)entities[1].Attributes[0]);
         }
+
+        [Fact]
+        public void AFileWithoutNamespaceOrTrackGivesItsWaypoints()
+        {
+            // No namespace at all and no track, only waypoints.
+            var layer = new GpxVectorLayer(@"<?xml version=""1.0""?>
+<gpx version=""1.1"" creator=""test"">
+  <wpt lat=""40.5"" lon=""-3.6""><name>Fuente</name></wpt>
+  <wpt lat=""40.6"" lon=""-3.5""><name>Collado</name></wpt>
+</gpx>");
+
+            var entities = layer.GetGeometries(layer.Extension);
+            Assert.NotNull(entities);
+            Assert.Equal(2, entities.Count);
+            Assert.Equal(-400750.2, ((DoublePoint)entities[0].Shape).X, 1);
+            Assert.StartsWith("Nombre: Collado", (string)entities[1].Attributes[0]);
+        }
     }
 }
