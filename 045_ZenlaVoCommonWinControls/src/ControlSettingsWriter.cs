@@ -56,6 +56,11 @@ namespace ZenlaVo.Common.WinControls
       {
          try
          {
+            if (regKey != null)
+            {
+               regKey.Close();
+               regKey = null;
+            }
             string path = FormSettingsWriter.GetRegistryFormPath(control);
             if (!string.IsNullOrEmpty(path))
                Registry.CurrentUser.DeleteSubKey(path, false);
