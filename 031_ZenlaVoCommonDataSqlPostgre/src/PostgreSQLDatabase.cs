@@ -76,8 +76,8 @@ namespace ZenlaVo.Common.Data.Sql.Postgre
 
         /// <summary>
         /// Returns true at once when the stored string already has host, database, user and
-        /// password. Otherwise it prompts through Authentication, which must be set, or this line
-        /// throws.
+        /// password. Otherwise it prompts through Authentication; without one (the parameterless
+        /// constructor leaves it null) it returns false.
         /// </summary>
         public bool InitializeConnectionString()
         {
@@ -106,7 +106,7 @@ namespace ZenlaVo.Common.Data.Sql.Postgre
                 databaseUserAuthenticationData.Port = builder.Port;
 
             // A cancelled or failed prompt returns false and leaves connectionString as it was.
-            if (!Authentication.Authenticate(databaseUserAuthenticationData))
+            if (Authentication == null || !Authentication.Authenticate(databaseUserAuthenticationData))
                 return false;
 
             builder.Host = databaseUserAuthenticationData.Server;

@@ -107,9 +107,9 @@ namespace ZenlaVo.Common.Data.Sql.Oracle
 		{
 			var builder = new SqlConnectionStringBuilder(connectionString);
 
-			// Credentials are asked for only when data source, user id or password is blank; the
-			// authentication object must then be set, as the parameterless constructor leaves it
-			// null.
+			// Credentials are asked for only when data source, user id or password is blank; without
+			// an authentication object (the parameterless constructor leaves it null) Open returns
+			// false.
 			if (RequestConnectionData(builder))
 			{
 				var data = new DatabaseUserAuthenticationData
@@ -120,7 +120,7 @@ namespace ZenlaVo.Common.Data.Sql.Oracle
 					Password = builder.Password,
 				};
 
-				if (!Authentication.Authenticate(data))
+				if (Authentication == null || !Authentication.Authenticate(data))
 					return false;
 
 				builder.DataSource = data.Database;
