@@ -132,10 +132,12 @@ namespace ZenlaVo.Common.KmlLibrary
 
                 var text = new StringBuilder();
 
-                var count = 0;
+                // Without an XML declaration the count starts at 1, so only the root start tag is
+                // skipped.
+                var count = new string(kmlbuffer).TrimStart().StartsWith("<?xml", StringComparison.Ordinal) ? 0 : 1;
                 var index = 0;
                 // Copies up to the end of the second '>' is reached, normally the XML declaration
-                // and the root start tag; only the first tag is kept, and the root tag is then
+                // and the root start tag; only the declaration is kept, and the root tag is then
                 // replaced by Header.
                 while (count < 2)
                 {

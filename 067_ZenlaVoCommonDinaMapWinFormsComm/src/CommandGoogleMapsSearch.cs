@@ -279,7 +279,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 				var tr = new StreamReader(stream);
 				var str = tr.ReadToEnd();
 
-				// Locate KML header
+				// Locate KML header; without an XML declaration only the root start tag is replaced.
+				if (!str.TrimStart().StartsWith("<?xml", StringComparison.Ordinal))
+					str = "<?xml version=\"1.0\"?>" + str;
 				var a = str.Split(new[] { '>' }, 3);
 				if (a.Length < 3)
 				{

@@ -73,5 +73,13 @@ namespace Tests.KmlLibrary
             Assert.Equal(GeometryType.GeometryCollection, islas.GetGeometryType());
             Assert.False(islas.IsUnique);
         }
+
+        [Fact]
+        public void AFileWithoutXmlDeclarationIsRead()
+        {
+            var file = Path.Combine(dir, "in.kml");
+            File.WriteAllText(file, Text.Substring(Text.IndexOf("<kml", StringComparison.Ordinal)));
+            Assert.Equal(new[] { "Sol", "Calle", "Parque", "Islas" }, reader.ReadKml(file).GetPlacemarks().Select(p => p.name));
+        }
     }
 }
