@@ -206,7 +206,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
 				var im = printDoc.Thumbnail as Image;
 
 				if (pictureBox.Image != null) pictureBox.Image.Dispose();
-				if (im != null) pictureBox.Image = im;
+				pictureBox.Image = im;
 			}
 			catch (Exception exc)
 			{
