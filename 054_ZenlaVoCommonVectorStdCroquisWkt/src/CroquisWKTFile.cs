@@ -197,11 +197,11 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 
 		private void SaveEntity(IGeometryEntity entity)
 		{
+			if (readOnlyAttr != null)
+				Metadata.SetValue(entity, readOnlyName, entity.ReadOnly);
 			DataRow row = dataTable.NewRow();
 			CroquisWKTGeometry.Save(entity, row, Metadata);
 			dataTable.Rows.Add(row);
-			if (readOnlyAttr != null)
-				Metadata.SetValue(entity, readOnlyName, entity.ReadOnly);
 		}
 
 		private BoxEntity GetExtensionForValues(IDictionary<string, string> filter)
@@ -646,7 +646,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 				if (croquisLayer.TableName.Compare("METADATA", true) == 0)
 					continue;
 
-				var metadata = GetLayerMetadata(croquisLayer.TableName);
+				var metadata = Metadatas.FirstOrDefault(m => String.Compare(m.InternalName, croquisLayer.TableName, true) == 0);
 				if (metadata == null)
 				{
                     // A table with no matching metadata is logged and skipped rather than aborting
