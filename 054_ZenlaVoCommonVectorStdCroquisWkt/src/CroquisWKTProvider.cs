@@ -144,9 +144,9 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 			// taken against that empty folder.
 			string referencePath = string.IsNullOrEmpty( projectName ) ? string.Empty : System.IO.Path.GetDirectoryName( projectName );
 
-			// Zip pairs saved paths with current paths by position and stops at the shorter list,
-			// so if the Url has gained files since loading, the extra ones are not stored.
-			List<string> fixedPath = settingsPaths.Zip( listPath, ( p, p1 ) =>
+			// Zip pairs saved paths with current paths by position; files added to the Url since
+			// loading have no saved entry and are paired with their own current path.
+			List<string> fixedPath = settingsPaths.Concat( listPath.Skip( settingsPaths.Count ) ).Zip( listPath, ( p, p1 ) =>
 			{
 				// An entry containing '%' is an unexpanded environment-variable path and is
 				// written back unchanged; any other entry is rebuilt from the current path,
@@ -567,10 +567,9 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 			// preferences ask for it.
 			if ( result && preferencesManager.Preferences.ProjectPreferences.GenerateShapefile )
 			{
-				// layerName is already internal here, yet GetMetadata matches by display name;
-				// after an alias this may find no metadata.
-				var metadata = GetMetadata( layerName );
-				var fullpath = source.GetCroquisFile( metadata.LayerName ).FilePath;
+				// layerName is already internal here, so the metadata is matched by internal name.
+				var metadata = metadatas.FirstOrDefault( m => Helpers.Compare( m.InternalName, layerName, true ) == 0 );
+				var fullpath = source.GetCroquisFile( layerName ).FilePath;
 				source.SaveToShape( metadata, metadata.SRID, fullpath );
 			}
 			return result;
@@ -598,7 +597,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
 
 			if ( preferencesManager.Preferences.ProjectPreferences.GenerateShapefile )
 			{
-				var metadata = GetMetadata( layerName );
+				var metadata = metadatas.FirstOrDefault( m => Helpers.Compare( m.InternalName, layerName, true ) == 0 );
 				source.SaveToShape( metadata, metadata.SRID, fileName );
 			}
 			// After SaveAs the provider points at the new file, but the source created earlier

@@ -302,7 +302,7 @@ namespace ZenlaVo.Common.Vector.StdCroquisWktVectorSource
         public void SaveToShape(LayerMetadata metadata, int srid, string fileName)
         {
             var saver = new SaveToShape(notification, geoTrfFactory, srid);
-            var entities = GetAllGeometries(metadata.LayerName);
+            var entities = GetAllGeometries(metadata.InternalName);
 
             // The extension is forced to .shp, so "out.dbf" is written as "out.shp".
             string outFilename = Path.ChangeExtension(fileName, ".shp");

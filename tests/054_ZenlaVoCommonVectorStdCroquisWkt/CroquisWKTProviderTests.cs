@@ -133,5 +133,41 @@ namespace Tests.StdCroquisWkt
             Assert.Equal(2, lines.Count);
             Assert.Equal(3857, lines[0].Shape.SRID);
         }
+
+        /// <summary>Preferences that ask for a shapefile beside each saved croquis.</summary>
+        private class ShapefilePreferences : IPreferencesManager
+        {
+            private readonly ApplicationPreferences preferences = new ApplicationPreferences { ProjectPreferences = { GenerateShapefile = true } };
+            public ApplicationPreferences Preferences { get { return preferences; } }
+            public ApplicationPreferences ClonePreferences() { return preferences; }
+            public bool EqualPreferences(IPreferences otherPreferences) { return false; }
+            public string GetPreferencesDirectory() { return string.Empty; }
+            public void LoadPreferences(string file = null) { }
+            public void SavePreferences() { }
+            public void SavePreferences(string file) { }
+            public void SetPreferences(IPreferences newPreferences) { }
+            public bool FunctionalLimitation { get; set; }
+            public event EventHandler PreferencesChanged { add { } remove { } }
+        }
+
+        [Fact]
+        public void ALayerWithAnAliasIsSavedWithItsShapefile()
+        {
+            string xml = Path.Combine(dir, "declaracion.xml");
+            File.WriteAllText(Path.Combine(dir, "Declaracion.xsd"), Schema);
+            File.WriteAllText(xml, Data);
+
+            var preferences = new ShapefilePreferences();
+            var resolver = new WindsorDependencyResolver();
+            var provider = new CroquisWKTProvider(null, new GeoTrfFactory(), resolver, resolver, null, new DefaultNotificationComponent(), null, preferences);
+            provider.Url = new Uri(xml);
+            Assert.True(provider.Open());
+            provider.AssignAlias("LINEA_DECLARACION", "Lineas");
+
+            Assert.True(provider.Save("Lineas"));
+            Assert.True(File.Exists(Path.Combine(dir, "declaracion.shp")));
+            provider.SaveAs("Lineas", Path.Combine(dir, "copia.xml"));
+            Assert.True(File.Exists(Path.Combine(dir, "copia.shp")));
+        }
     }
 }
