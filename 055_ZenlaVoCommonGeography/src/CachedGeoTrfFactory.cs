@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using ZenlaVo.Common.Types.Geometry;
@@ -12,12 +13,12 @@ namespace ZenlaVo.Common.Geography
     public class CachedGeoTrfFactory<T> : IGeoTrfFactory where T : IGeoTrfFactory, new()
     {
         private readonly IGeoTrfFactory geoTrfFactory;
-        private readonly ConcurrentDictionary<int, IGeoTrf> Cache;
+        private readonly ConcurrentDictionary<Tuple<object, object, Mallas>, IGeoTrf> Cache;
 
         public CachedGeoTrfFactory()
         {
             geoTrfFactory = new T();
-            Cache = new ConcurrentDictionary<int, IGeoTrf>();
+            Cache = new ConcurrentDictionary<Tuple<object, object, Mallas>, IGeoTrf>();
         }
 
         public int Count
@@ -36,12 +37,12 @@ namespace ZenlaVo.Common.Geography
         }
 
         /// <summary>
-        /// Projectors are cached by an int hash, not by the inputs, so two distinct requests that
-        /// collide in hash get the same cached projector.
+        /// Projectors are cached by the inputs themselves, so only equal requests share a cached
+        /// projector.
         /// </summary>
         public IGeoTrf CreateProjector(int fromSRID, int toSRID, Mallas malla = Mallas.Malla2009)
         {
-            var key = GetHash(fromSRID, toSRID, malla);
+            var key = Tuple.Create<object, object, Mallas>(fromSRID, toSRID, malla);
             // GetOrAdd may run the factory more than once under contention, but only one result is
             // kept and returned to every caller.
             return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toSRID, malla)));
@@ -49,21 +50,21 @@ namespace ZenlaVo.Common.Geography
 
         public IGeoTrf CreateProjector(string fromWkt, string toWkt, Mallas malla = Mallas.Malla2009)
         {
-            var key = GetHash(fromWkt, toWkt, malla);
-            // String WKT is hashed by content, so textually different WKT for the same system
+            var key = Tuple.Create<object, object, Mallas>(fromWkt, toWkt, malla);
+            // String WKT is compared by content, so textually different WKT for the same system
             // produce separate cache entries.
             return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromWkt, toWkt, malla)));
         }
 
         public IGeoTrf CreateProjector(string fromWkt, int toSRID, Mallas malla = Mallas.Malla2009)
         {
-            var key = GetHash(fromWkt, toSRID, malla);
+            var key = Tuple.Create<object, object, Mallas>(fromWkt, toSRID, malla);
             return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromWkt, toSRID, malla)));
         }
 
         public IGeoTrf CreateProjector(int fromSRID, string toWkt, Mallas malla = Mallas.Malla2009)
         {
-            var key = GetHash(fromSRID, toWkt, malla);
+            var key = Tuple.Create<object, object, Mallas>(fromSRID, toWkt, malla);
             return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toWkt, malla)));
         }
 

@@ -67,5 +67,42 @@ namespace Tests.Geography
             Assert.Equal(-1.8, ed.X, 9);
             Assert.Equal(42.8, ed.Y, 9);
         }
+
+        [Fact]
+        public void TheCachedFactoryKeepsRequestsApartWhoseCodesHashAlike()
+        {
+            // (1*397)^0 and (0*397)^397 are the same int, so the two pairs once shared one entry.
+            var cached = new CachedGeoTrfFactory<PairFactory>();
+            Assert.Equal(1, cached.CreateProjector(1, 0).FromSRID);
+            var second = cached.CreateProjector(0, 397);
+            Assert.Equal(0, second.FromSRID);
+            Assert.Equal(397, second.ToSRID);
+        }
+
+        /// <summary>Hands out projectors that only tell the pair they were made for.</summary>
+        public class PairFactory : IGeoTrfFactory
+        {
+            public IGeoTrf CreateProjector() { return null; }
+            public IGeoTrf CreateProjector(int fromSRID, int toSRID, Mallas malla = Mallas.Malla2009) { return new Pair(fromSRID, toSRID); }
+            public IGeoTrf CreateProjector(string fromWkt, string toWkt, Mallas malla = Mallas.Malla2009) { return null; }
+            public IGeoTrf CreateProjector(string fromWkt, int toSRID, Mallas malla = Mallas.Malla2009) { return null; }
+            public IGeoTrf CreateProjector(int fromSRID, string toWkt, Mallas malla = Mallas.Malla2009) { return null; }
+        }
+
+        private class Pair : IGeoTrf
+        {
+            public Pair(int from, int to) { FromSRID = from; ToSRID = to; }
+            public int FromSRID { get; }
+            public int ToSRID { get; }
+            public Mallas Malla { get { return Mallas.Malla2009; } }
+            public void CreateProjector(int fromSRID, int toSRID, Mallas malla = Mallas.Malla2009) { }
+            public void CreateProjector(string fromWkt, string toWkt, Mallas malla = Mallas.Malla2009) { }
+            public void CreateProjector(string fromWkt, int toSRID, Mallas malla = Mallas.Malla2009) { }
+            public void CreateProjector(int fromSRID, string toWkt, Mallas malla = Mallas.Malla2009) { }
+            public DoublePoint Trf(DoublePoint x) { return x; }
+            public DoublePoint TrfInv(DoublePoint point) { return point; }
+            public DoubleBox Trf(DoubleBox box) { return box; }
+            public DoubleBox TrfInv(DoubleBox box) { return box; }
+        }
     }
 }
