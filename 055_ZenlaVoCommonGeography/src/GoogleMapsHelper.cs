@@ -41,7 +41,7 @@ namespace ZenlaVo.Common.Geography
         public static void GetYahooMapsIndex(int i, int j, int r, out int x, out int y, out int z)
         {
             x = i;
-            y = (j - (((int) (Math.Pow(2, r) - j)) - 1))/2 - 1;
+            y = (int) Math.Ceiling((j - (((int) (Math.Pow(2, r) - j)) - 1))/2.0) - 1;
             // This zoom numbering runs the other way, counting down from 18.
             z = 18 - r;
         }
