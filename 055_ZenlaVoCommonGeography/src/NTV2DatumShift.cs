@@ -32,9 +32,8 @@ namespace ZenlaVo.Common.Geography
 
         private void CheckGrids()
         {
-            // Skips the lock once either set is loaded, so if only one set exists the other will
-            // never be loaded later.
-            if (grids != null || ancientGrids != null)
+            // Skips the lock once both sets are loaded.
+            if (grids != null && ancientGrids != null)
                 return;
             lock (locker)
             {
@@ -215,9 +214,11 @@ namespace ZenlaVo.Common.Geography
                         if (iGrid.UsePolygon != null)
                         {
                             var testPoint = new DoublePoint(lonED, latED);
-                            // A grid whose use polygon box holds the point wins at once,
-                            // regardless of resolution.
-                            if (iGrid.UsePolygon.Box != null && iGrid.UsePolygon.Box.Contains(testPoint))
+                            // A grid whose use polygon box and node extent hold the point wins at
+                            // once, regardless of resolution.
+                            if (iGrid.UsePolygon.Box != null && iGrid.UsePolygon.Box.Contains(testPoint) &&
+                                rowIndex >= 0 && columnIndex >= 0 &&
+                                rowIndex < iGrid.NY - 1 && columnIndex < iGrid.NX - 1)
                             {
                                 minlatinc = (int)iGrid.LAT_INC;
                                 subGrid = iGrid;
