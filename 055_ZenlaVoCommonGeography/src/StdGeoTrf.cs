@@ -273,14 +273,14 @@ namespace ZenlaVo.Common.Geography
             }
 
             // The datum test compares the authority codes of the geographic systems. Two systems
-            // with the same code, including two without a code, get no shift.
+            // with the same code get no shift; systems without a code go through the library transform.
             var datum1 = geographicCS1.AuthorityCode;
             var datum2 = geographicCS2.AuthorityCode;
 
             // ETRS89 and WGS84 are treated as the same datum, so no shift is applied between them.
             if (!((datum1 == ETRS89 && datum2 == WGS84) ||
                 (datum1 == WGS84 && datum2 == ETRS89) ||
-                (datum1 == datum2)))
+                (datum1 == datum2 && datum1 > 0)))
             {
                 // Going from ED50 to ETRS89 or WGS84 uses the grid shift for the chosen Malla. The
                 // reverse direction uses the inverse grid shift.

@@ -69,6 +69,18 @@ namespace Tests.Geography
         }
 
         [Fact]
+        public void TwoTextDefinitionsWithoutCodesButOfDifferentDatumsGetTheDatumShift()
+        {
+            const string ed50 = "GEOGCS[\"ED50\",DATUM[\"European_Datum_1950\",SPHEROID[\"International 1924\",6378388,297],TOWGS84[-87,-98,-121,0,0,0,0]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]]";
+            const string wgs84 = "GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\",SPHEROID[\"WGS 84\",6378137,298.257223563],TOWGS84[0,0,0,0,0,0,0]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]]";
+            var trf = factory.CreateProjector(ed50, wgs84);
+            var p = trf.Trf(new DoublePoint(-3.7038, 40.4168));
+            // The three-parameter shift moves Madrid about 110 m south-west.
+            Assert.InRange(p.X, -3.7038 - 0.002, -3.7038 - 0.0005);
+            Assert.InRange(p.Y, 40.4168 - 0.002, 40.4168 - 0.0005);
+        }
+
+        [Fact]
         public void TheCachedFactoryKeepsRequestsApartWhoseCodesHashAlike()
         {
             // (1*397)^0 and (0*397)^397 are the same int, so the two pairs once shared one entry.
