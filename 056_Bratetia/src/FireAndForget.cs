@@ -26,7 +26,7 @@ namespace Bratetia
   
 		public void Add (ThreadEx tex)
 		{
-			lock (this)
+			lock (locker)
 			{
 				requests.Add (tex);
 			}
