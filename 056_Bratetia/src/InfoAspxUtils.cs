@@ -237,7 +237,7 @@ namespace Bratetia
 			for (int i=0; i<furtherInfo.Count;i++)
 			{
 				string key			= furtherInfo.GetKey (i). ToString ();
-				string val			= furtherInfo.GetByIndex (i). ToString ();
+				string val			= furtherInfo.GetByIndex (i) as string;
 
 				// Entries with an empty key or an empty value produce no row.
 				if ((key!=null) && (!key.Equals("")) && (val!=null) && (!val.Equals("")))
