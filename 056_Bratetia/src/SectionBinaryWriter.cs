@@ -43,7 +43,7 @@ namespace Bratetia
 			if(!this.disposed)
 			{
 				bw.Write(sectionName);
-				buf = mStm.GetBuffer();
+				buf = mStm.ToArray();
 				bw.Write(buf.Length);
 				bw.Write(buf);
 				
