@@ -72,7 +72,7 @@ namespace Bratetia
             {
                 string colName = dr.Table.Columns[i].ColumnName.ToUpper();
 
-                if (colName.Substring(0, 3) != "DN_")
+                if (!colName.StartsWith("DN_", StringComparison.Ordinal))
                     if (dr[colName, DataRowVersion.Original].ToString() != dr[colName, DataRowVersion.Current].ToString())
                         return false;
             }
@@ -89,7 +89,7 @@ namespace Bratetia
             {
                 string colName = drOld.Table.Columns[i].ColumnName.ToUpper();
 
-                if (colName.Substring(0, 3) != "DN_")
+                if (!colName.StartsWith("DN_", StringComparison.Ordinal))
                     if (drOld[colName].ToString() != drNew[colName].ToString())
                         return false;
             }
@@ -842,7 +842,10 @@ namespace Bratetia
                 Type t = o.GetType();
 				PropertyInfo pi = t.GetProperty(propName);
                 if (pi == null)
+                {
+                    SkipItem(stm, br);
                     continue;
+                }
 
                 Code c = (Code)br.ReadByte();
                 if (c == Code.Serial)
@@ -893,6 +896,26 @@ namespace Bratetia
                     break;
             }
             throw new Exception("Codigo desconocido");
+        }
+
+        private static void SkipItem(Stream stm, BinaryReader br)
+        {
+            Code c = (Code)br.ReadByte();
+            if (c == Code.Serial)
+                new BinaryFormatter().Deserialize(stm);
+            else if (c == Code.BeginOfProp)
+            {
+                while (br.ReadString() != "")
+                    SkipItem(stm, br);
+            }
+            else if (c == Code.BeginOfArray)
+            {
+                int numObjs = br.ReadInt32();
+                for (int i = 0; i < numObjs; i++)
+                    ReadObjectOld(stm);
+            }
+            else if (c != Code.NullValue)
+                throw new Exception("Codigo desconocido");
         }
 
         public static void WriteVersion(Stream stream, string fileExtension)
@@ -987,7 +1010,7 @@ namespace Bratetia
                 bw.Write(o.GetType().FullName);
                 bw.Write(l.Count);
                 if (l.Count > 0)
-                    bw.Write(array.GetValue(0).GetType().FullName);
+                    bw.Write(array.GetValue(0) != null ? array.GetValue(0).GetType().FullName : o.GetType().GetElementType().FullName);
 
                 bool isTypeCoded = (l.Count > 0 && l[0] is System.IConvertible);
                 if (isTypeCoded)
@@ -1194,12 +1217,13 @@ namespace Bratetia
                     {
                         string typeName = br.ReadString();
                         count = br.ReadInt32();
+                        string arrayElemTypeName = typeName.Substring(0, typeName.Length - 2);
 
                         if (count > 0)
                         {
                             string elemTypeName = br.ReadString();
                             bool isTypeCoded = br.ReadBoolean();
-                            o = Utils.CreateObject(elemTypeName, count);
+                            o = Utils.CreateObject(arrayElemTypeName, count);
                             Array array = (Array)o;
                             if (isTypeCoded)
                             {
@@ -1218,6 +1242,11 @@ namespace Bratetia
                                     array.SetValue(io, i);
                                 }
                             }
+                        }
+                        else
+                        {
+                            br.ReadBoolean();
+                            o = Utils.CreateObject(arrayElemTypeName, 0);
                         }
                         break;
                     }
