@@ -125,7 +125,7 @@ namespace ZenlaVo.Common.GeoDataServices {
 		{
 			if (cfg is RasterLayerCfg) {
 				var layerCfg = cfg as RasterLayerCfg;
-				var bmp = new Bitmap(cfg.TileSize, cfg.TileSize);
+				using (var bmp = new Bitmap(cfg.TileSize, cfg.TileSize)) {
 				using (var gfx = Graphics.FromImage(bmp)) {
 					gfx.Clear(layerCfg.BackgroundColor);
 
@@ -134,6 +134,7 @@ namespace ZenlaVo.Common.GeoDataServices {
 					// Save expects a format such as "png", not a full content type.
 					Save(memstr, bmp, cfg.DataFormat.ToLowerInvariant());
 					return memstr.ToArray();
+				}
 				}
 			} else {
 				return GetDefaultBitmapBytes(cfg.TileSize, cfg.TileSize, cfg.DataFormat.ToLowerInvariant());
@@ -146,7 +147,7 @@ namespace ZenlaVo.Common.GeoDataServices {
 		const long JpgQuality = 60L;
 
 		public static byte[] GetDefaultBitmapBytes(int width, int height, string dataFormat) {
-			var bmp = GetDefaultBitmap(width, height, dataFormat);
+			using (var bmp = GetDefaultBitmap(width, height, dataFormat))
 			using (var memstr = new MemoryStream()) {
 				Save(memstr, bmp, dataFormat);
 				return memstr.ToArray();
