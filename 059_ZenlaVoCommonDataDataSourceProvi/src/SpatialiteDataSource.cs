@@ -193,7 +193,7 @@ namespace ZenlaVo.Common.Data.DataSourceProviders
         private string BuildWhere(Dictionary<string, string> criteria, string whereCriteria)
         {
             if (criteria == null || criteria.Count == 0)
-                return string.Empty;
+                return string.IsNullOrEmpty(whereCriteria) ? string.Empty : " WHERE (" + whereCriteria + ")";
 
             string qFilter = " WHERE (";
             var i = 0;

@@ -22,6 +22,31 @@ namespace Tests.DataSourceProvidersSpatialite
         [Fact]
         public void RowsOfATableAreReadByTheirColumnValues()
         {
+            var source = OpenHolders();
+            Assert.Equal(new[] { "titular" }, source.GetTables());
+
+            var table = new DataSourceTable { Name = "titular" };
+            table.AddColumn("nombre");
+            // Criteria values come as text, whatever the type of the column.
+            var rows = source.GetValues(table, null, null, new[] { "nombre" }, new Dictionary<string, string> { { "id", "2" } });
+            Assert.Equal("Luis", rows.Single()["nombre"]);
+            source.Close();
+        }
+
+        [Fact]
+        public void TheTableFilterAppliesWhenNoCriteriaAreGiven()
+        {
+            var source = OpenHolders();
+            var table = new DataSourceTable { Name = "titular", WhereCriteria = "id > 1" };
+            table.AddColumn("nombre");
+            var rows = source.GetValues(table, null, null, new[] { "nombre" }, null);
+            Assert.Equal("Luis", rows.Single()["nombre"]);
+            source.Close();
+        }
+
+        // A file with a table of two holders, opened through the data source.
+        private SpatialiteDataSource OpenHolders()
+        {
             var db = new SpatialiteDatabase(file);
             using (ISqlConnection con = db.OpenConnection())
             {
@@ -32,14 +57,7 @@ namespace Tests.DataSourceProvidersSpatialite
 
             var source = new SpatialiteDataSource(file);
             Assert.True(source.Open());
-            Assert.Equal(new[] { "titular" }, source.GetTables());
-
-            var table = new DataSourceTable { Name = "titular" };
-            table.AddColumn("nombre");
-            // Criteria values come as text, whatever the type of the column.
-            var rows = source.GetValues(table, null, null, new[] { "nombre" }, new Dictionary<string, string> { { "id", "2" } });
-            Assert.Equal("Luis", rows.Single()["nombre"]);
-            source.Close();
+            return source;
         }
     }
 }
