@@ -475,7 +475,7 @@ namespace ZenlaVo.Common.Vector.Oracle
             if (valueString == null)
             {
                 return valueEnumerable == null
-                           ? value.ToString()
+                           ? (value is IFormattable ? ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture) : value.ToString())
                            : string.Join(",", valueEnumerable.Cast<object>().Select(GetNewValue));
             }
             return "'" + EscapeLiteral(valueString) + "'";
@@ -611,7 +611,7 @@ namespace ZenlaVo.Common.Vector.Oracle
             return new GeometryEntity(shape)
             {
                 ID = GetEntityId(tableInfo, row),
-                Attributes = row.ItemArray.Take(row.ItemArray.Length - 1).ToArray()
+                Attributes = row.ItemArray.Take(tableInfo.EntityType != GeometryType.None && !string.IsNullOrWhiteSpace(tableInfo.GeomColumn) ? row.ItemArray.Length - 1 : row.ItemArray.Length).ToArray()
             };
         }
 
@@ -643,13 +643,14 @@ namespace ZenlaVo.Common.Vector.Oracle
         /// <summary>
         /// The parameters are pDate, then filter plus the code for each code, then pDate plus the
         /// code with the date the service gives for that code. These names must match the ones
-        /// built in GetDateCondition. DateTimeService is dereferenced here without a null check.
+        /// built in GetDateCondition. Without a DateTimeService only pDate is bound.
         /// </summary>
         private void AddDateParameters(DateTime? date, DbParameterCollection dbParameterCollection)
         {
             var dateParameter = new Devart.Data.Oracle.OracleParameter(DateParameter, date.Value);
             dbParameterCollection.Add(dateParameter);
-            var dateCodes = DateTimeService.GetAllCodes();
+            if (DateTimeService == null) return;
+            var dateCodes = DateTimeService.GetAllCodes() ?? new string[0];
             var filterValueParameters = dateCodes.Select(value => new Devart.Data.Oracle.OracleParameter(FilterPrefix + value, value)).ToArray();
             dbParameterCollection.AddRange(filterValueParameters);
             var dateValueParameters = dateCodes.Select(value =>
