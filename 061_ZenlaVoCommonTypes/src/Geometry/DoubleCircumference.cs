@@ -83,14 +83,13 @@ namespace ZenlaVo.Common.Types.Geometry
             double d7 = c.X - b.X;
             double d8 = -(c.Y - b.Y);
 
-            // Collinear points make the denominator zero. Only the NaN case is caught below, so a
-            // result of infinity is not caught there.
+            // Collinear points make the denominator zero. Both NaN and infinity are caught below.
             double x = (d2 * d4 * d8 + d5 * d4 * d7 - d1 * d3 * d8 - d6 * d4 * d8) / (d4 * d7 - d3 * d8);
             // If d4 is zero (a and b share Y), the a-b bisector is vertical, so y comes from the
             // b-c bisector.
             double y = (d4 != 0) ? (x - d1) * d3 / d4 + d2 : (x - d5) * d7 / d8 + d6;
 
-            if (double.IsNaN(x) || double.IsNaN(y))
+            if (double.IsNaN(x) || double.IsNaN(y) || double.IsInfinity(x) || double.IsInfinity(y))
             {
                 throw new Exception("Los puntos deben ser distintos y no colineales.");
             }
