@@ -77,6 +77,19 @@ namespace Tests.ZenlaVoCommonTypes
         }
 
         [Fact]
+        public void MultiLineWktWithZOrMReadsBack()
+        {
+            var z = DoubleMultiLine.FromWKT("MULTILINESTRING Z ((1 2 3, 4 5 6), (7 8 9, 10 11 12))");
+            Assert.Equal(2, z.Count);
+            Assert.Equal(12, z[1][1].Z);
+            Assert.Equal(z.ToWKT(), DoubleMultiLine.FromWKT(z.ToWKT()).ToWKT());
+
+            var m = DoubleMultiLine.FromWKT("MULTILINESTRING M ((1 2 3, 4 5 6))");
+            Assert.True(m.HasM);
+            Assert.Equal(m.ToWKT(), DoubleMultiLine.FromWKT(m.ToWKT()).ToWKT());
+        }
+
+        [Fact]
         public void LineCleaningDropsNearPointsAndBacktracks()
         {
             var line = new DoubleLine(0) { { 0, 0 }, { 0.001, 0 }, { 5, 0 }, { 5, 5 }, { 5, 0 }, { 9, 0 } };

@@ -81,7 +81,11 @@ namespace ZenlaVo.Common.Types.Geometry
             // Trim takes away any of the keyword's letters from both ends, not the keyword as a
             // whole. This works because what follows the keyword is a parenthesis.
             wktMultiLineString = wktMultiLineString.ToUpper().Trim(WktType.ToCharArray());
-            wktMultiLineString = wktMultiLineString.Trim();
+            // A Z, M or ZM tag after the keyword is taken off and handed to each line, so a third
+            // value stays a measure where the tag says M.
+            string tagged = wktMultiLineString.Trim();
+            wktMultiLineString = tagged.TrimStart('Z', 'M').Trim();
+            string dimension = tagged.Substring(0, tagged.Length - wktMultiLineString.Length);
 
             if (wktMultiLineString != "EMPTY")
             {
@@ -90,7 +94,7 @@ namespace ZenlaVo.Common.Types.Geometry
                 wktMultiLineString = wktMultiLineString.Substring(1, wktMultiLineString.Length - 2);
                 wktMultiLineString = wktMultiLineString.Replace("),", ");");
 
-                IEnumerable<DoubleLine> lines = wktMultiLineString.Split(new[] { ';' }).Select(DoubleLine.FromWKT);
+                IEnumerable<DoubleLine> lines = wktMultiLineString.Split(new[] { ';' }).Select(line => DoubleLine.FromWKT(dimension + line));
                 retval.AddRange(lines);
             }
 
