@@ -590,11 +590,15 @@ namespace ZenlaVo.Common.Types.Geometry
             }
             // The polygon is cleared before the result is copied in. The result's lines go through
             // AddRange, so they are closed.
-            Clear();
-            if (!geometryShape.IsEmpty)
+            if (geometryShape.IsEmpty)
+            {
+                Clear();
+            }
+            else
             {
                 if (geometryShape is DoublePolygon)
                 {
+                    Clear();
                     AddRange((DoublePolygon)geometryShape);
                 }
             }
@@ -677,9 +681,9 @@ namespace ZenlaVo.Common.Types.Geometry
                     RemoveAt(i);
                     continue;
                 }
-                // The ring is closed again with a copy of the point that was first before the
+                // The ring is closed again with a copy of the point that is first after the
                 // scan.
-                var point = first.Clone() as DoublePoint;
+                var point = line[0].Clone() as DoublePoint;
                 line.Add(point);
             }
             return (numPointsGuess > NumPoints);
