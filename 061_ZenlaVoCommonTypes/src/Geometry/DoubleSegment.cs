@@ -158,14 +158,19 @@ namespace ZenlaVo.Common.Types.Geometry
             var intersection = IntersectionEx(seg);
             if (intersection != null)
             {
-                // Only X ranges are checked, so for a vertical segment any Y on the infinite line
-                // passes.
-                if (intersection.X < Math.Min(P1.X, P2.X) || intersection.X > Math.Max(P1.X, P2.X))
-                    return null;
-                if (intersection.X < Math.Min(seg.P1.X, seg.P2.X) || intersection.X > Math.Max(seg.P1.X, seg.P2.X))
+                // Each segment is checked along its longer axis: Y for a vertical segment, X for a
+                // horizontal one, where the computed point is off by rounding on the other axis.
+                if (!WithinAlongLongerAxis(intersection, P1, P2) || !WithinAlongLongerAxis(intersection, seg.P1, seg.P2))
                     return null;
             }
             return intersection;
+        }
+
+        private static bool WithinAlongLongerAxis(DoublePoint point, DoublePoint p1, DoublePoint p2)
+        {
+            if (Math.Abs(p2.X - p1.X) >= Math.Abs(p2.Y - p1.Y))
+                return point.X >= Math.Min(p1.X, p2.X) && point.X <= Math.Max(p1.X, p2.X);
+            return point.Y >= Math.Min(p1.Y, p2.Y) && point.Y <= Math.Max(p1.Y, p2.Y);
         }
 
         /// <summary>
@@ -219,10 +224,15 @@ namespace ZenlaVo.Common.Types.Geometry
         /// <returns></returns>
         public double Distance(DoublePoint point)
         {
-            // Twice the triangle area over the base length: distance to the infinite line, not to
-            // the segment. A zero-length segment divides by zero.
+            // Twice the triangle area over the base length when the projection falls inside the
+            // segment; otherwise the distance to the nearest endpoint.
             var nom = Math.Abs(P1.X * P2.Y + P2.X * point.Y + point.X * P1.Y - P2.X * P1.Y - point.X * P2.Y - P1.X * point.Y);
             var den = Math.Sqrt(Math.Pow(P1.X - P2.X, 2) + Math.Pow(P1.Y - P2.Y, 2));
+            var t = den > 0.0 ? ((point.X - P1.X) * (P2.X - P1.X) + (point.Y - P1.Y) * (P2.Y - P1.Y)) / (den * den) : 0.0;
+            if (t <= 0.0)
+                return Math.Sqrt(Math.Pow(point.X - P1.X, 2) + Math.Pow(point.Y - P1.Y, 2));
+            if (t >= 1.0)
+                return Math.Sqrt(Math.Pow(point.X - P2.X, 2) + Math.Pow(point.Y - P2.Y, 2));
             return nom / den;
         }
         /// <summary>
@@ -311,11 +321,9 @@ namespace ZenlaVo.Common.Types.Geometry
         {
             var p1 = segment.P1;
             var p2 = segment.P2;
-            // Length becomes the larger perpendicular distance of the two endpoints from this
-            // segment's line.
-            var d1 = Distance(p1);
-            var d2 = Distance(p2);
-            var length =  Math.Max(d1, d2);
+            // Length becomes the perpendicular extent of the segment relative to this segment's
+            // line.
+            var length = Math.Abs(segment.Length() * Math.Sin(Angle(segment)));
             var rAngle = quadrantAngle + Angle();
             p2.X = p1.X + length * Math.Cos(rAngle);
             p2.Y = p1.Y + length * Math.Sin(rAngle);
