@@ -271,9 +271,9 @@ namespace ZenlaVo.Common.Types.Geometry
         {
             unchecked
             {
-                // Hashes the array reference, not its contents, so equal metadata with different
-                // array instances hash differently.
-                return (((AttributeInfos != null ? AttributeInfos.GetHashCode() : 0) * 397) ^ (LayerName != null ? LayerName.GetHashCode() : 0)) * 397 ^ EntityType.GetHashCode();
+                // Hashes the attribute count rather than the array reference, so equal metadata
+                // held in different array instances hashes alike.
+                return (((AttributeInfos != null ? AttributeInfos.Length : 0) * 397) ^ (LayerName != null ? LayerName.GetHashCode() : 0)) * 397 ^ EntityType.GetHashCode();
             }
         }
         #endregion
