@@ -59,10 +59,10 @@ namespace ZenlaVo.Common.Types.PropertyObject
                 }
             }
 
-            // A null base type makes the generated type derive from object.
+            // A null base type makes the generated type derive from PropertyObjectBase.
             if (objectType == null)
             {
-                objectType = typeof(object);
+                objectType = typeof(PropertyObjectBase);
             }
 
             if(moduleBuilder == null)
@@ -111,6 +111,10 @@ namespace ZenlaVo.Common.Types.PropertyObject
                 ILGenerator ilGenerator= getMbGet.GetILGenerator();
                 ilGenerator.Emit(OpCodes.Ldarg_0);
                 ilGenerator.Emit(OpCodes.Ldfld, fb);
+                if (valor.Type.IsValueType)
+                {
+                    ilGenerator.Emit(OpCodes.Box, valor.Type);
+                }
                 ilGenerator.Emit(OpCodes.Ret);
 
                 _propertyBuilder.SetGetMethod(getMbGet);
@@ -122,6 +126,10 @@ namespace ZenlaVo.Common.Types.PropertyObject
                 ilGenerator = setMbSet.GetILGenerator();
                 ilGenerator.Emit(OpCodes.Ldarg_0);
                 ilGenerator.Emit(OpCodes.Ldarg_1);
+                if (valor.Type.IsValueType)
+                {
+                    ilGenerator.Emit(OpCodes.Unbox_Any, valor.Type);
+                }
                 ilGenerator.Emit(OpCodes.Stfld, fb);
                 ilGenerator.Emit(OpCodes.Ret);
 
