@@ -37,5 +37,17 @@ namespace Tests.ZenlaVoCommonTypes
             type.GetProperty("Superficie").SetValue(item, 300);
             Assert.Equal(300, item.GetProperty("Superficie"));
         }
+
+        [Fact]
+        public void AnEmptyDateOfAFeatureIsStoredAsTheDefaultDate()
+        {
+            var type = BuildRecordType();
+            var item = (PropertyObjectBase)Activator.CreateInstance(type);
+            item.SetProperty("Alta", new DateTime(2020, 1, 2));
+
+            item.SetProperty("Alta", DBNull.Value);
+
+            Assert.Equal(default(DateTime), item.GetProperty("Alta"));
+        }
     }
 }

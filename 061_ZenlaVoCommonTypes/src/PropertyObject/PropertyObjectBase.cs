@@ -98,7 +98,7 @@ namespace ZenlaVo.Common.Types.PropertyObject
 
                 // For numeric, bool and other simple types, a null, DBNull or empty-text value is
                 // stored as 0 converted to the field type. For example "" gives 0 in an int field
-                // and false in a bool field.
+                // and false in a bool field. A date-time field gets its default value instead.
                 switch (typeCode)
                 {
                     case TypeCode.Empty:
@@ -113,7 +113,7 @@ namespace ZenlaVo.Common.Types.PropertyObject
                             fieldInfo.SetValue(this, Convert.ChangeType(value, type, null));
                         } else
                         {
-                            fieldInfo.SetValue(this, Convert.ChangeType(0, type, null));
+                            fieldInfo.SetValue(this, typeCode == TypeCode.DateTime ? (object)default(DateTime) : Convert.ChangeType(0, type, null));
                         }
                         break;
                 }
