@@ -67,6 +67,7 @@ namespace ZenlaVo.Common.Types.Providers
             if (string.IsNullOrEmpty(name))
             {
                 ExceptionHandler.LogException(new Exception(MSG_EmptyName));
+                reader.Skip();
                 return;
             }
 
