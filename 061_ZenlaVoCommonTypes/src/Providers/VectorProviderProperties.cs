@@ -69,9 +69,10 @@ namespace ZenlaVo.Common.Types.Providers
 
             if (string.IsNullOrEmpty(name))
             {
-                // With no name the reader is left where it is and Settings keeps its previous
+                // With no name the element is skipped and Settings keeps its previous
                 // value.
                 ExceptionHandler.LogException(new Exception(MSG_EmptyName));
+                reader.Skip();
                 return;
             }
 
