@@ -246,7 +246,9 @@ namespace ZenlaVo.Common.Types.Providers.Wms
 
         private static List<WmsStyle> GetStyles(XmlNode layerNode)
         {
-            return layerNode.SelectNodes(Wms.STYLE_NODE).Cast<XmlNode>().Select(node => new WmsStyle(node)).ToList();
+            return layerNode.ChildNodes.Cast<XmlNode>()
+                .Where(node => node.NodeType == XmlNodeType.Element && node.LocalName == Wms.STYLE_NODE)
+                .Select(node => new WmsStyle(node)).ToList();
         }
     }
 
