@@ -121,6 +121,9 @@ namespace ZenlaVo.Common.Types {
             if (((object)x) == null) {
                 return (((object)y) == null);
             }
+            if (((object)y) == null) {
+                return false;
+            }
 
             return (x._guid == y._guid);
         }
