@@ -510,6 +510,7 @@ namespace ZenlaVo.Common.SqlSpatial {
             // side. This keeps the box interior on the right of every edge, which is what the
             // inside test in ClipDoubleMultiPoint expects.
             var points = new[] { point0, point1, point2, point3, point0 };
+            ring = (DoubleLine)ring.Clone();
 
             for (int i = 0; i < points.Length - 1; i++) {
                 ring = DoubleLineClip(ring, points[i], points[i + 1]);
