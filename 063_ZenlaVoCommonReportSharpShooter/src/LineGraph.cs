@@ -285,8 +285,8 @@ namespace ZenlaVo.Common.ReportSharpShooter
             }
 
             // Starts at the first multiple of Step not below Min. Example: Min 3, Step 10 gives
-            // 10, 20 and so on. A Step of zero or below would never reach Max.
-            for (double x = AxisX.Step * System.Math.Ceiling(AxisX.Min / AxisX.Step); x <= AxisX.Max; x += AxisX.Step)
+            // 10, 20 and so on. A Step of zero or below draws no ticks.
+            for (double x = AxisX.Step * System.Math.Ceiling(AxisX.Min / AxisX.Step); AxisX.Step > 0 && x <= AxisX.Max; x += AxisX.Step)
             {
 
                 // Min and Max already have labels, so ticks are drawn only strictly between them.
@@ -330,7 +330,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
 
             // Mirrors the X axis, but works in screen Y, which grows downward. minTxHeightY moves
             // upward as labels are placed.
-            for (double y = AxisY.Step * System.Math.Ceiling(AxisY.Min / AxisY.Step); y <= AxisY.Max; y += AxisY.Step)
+            for (double y = AxisY.Step * System.Math.Ceiling(AxisY.Min / AxisY.Step); AxisY.Step > 0 && y <= AxisY.Max; y += AxisY.Step)
             {
                 if (y != AxisY.Min && y != AxisY.Max)
                 {

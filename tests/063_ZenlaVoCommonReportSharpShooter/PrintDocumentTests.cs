@@ -4,6 +4,8 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
+using NineRays.Basics.Drawing;
 using NineRays.Reporting.DOM;
 using NineRays.Reporting.Encoding;
 using Xunit;
@@ -88,6 +90,20 @@ namespace Tests.ReportSharpShooter
             Assert.Equal(Color.White, highlighted.BackColor);
             Assert.IsType<Line>(line);
             Assert.Equal("2;Red;White", converter.ConvertToInvariantString(highlighted));
+        }
+
+        [Fact]
+        public void A_graph_with_a_negative_step_is_painted_without_ticks()
+        {
+            var graph = new LineGraph();
+            graph.InitNew();
+            graph.AxisX = new Axis(0, 100, -10);
+            using (var bitmap = new Bitmap(200, 100))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                var paint = Task.Run(() => graph.Paint(new PaintArguments(g, new VectorRect(0, 0, 100, 50), false)));
+                Assert.True(paint.Wait(10000));
+            }
         }
     }
 }
