@@ -179,6 +179,7 @@ namespace ZenlaVo.Common.ReportSharpShooter
             {
                 //print previous
                 RenderTemplate();
+                rstGenerator = new ReportGenerator();
             }
             else
             {
