@@ -154,8 +154,8 @@ namespace ZenlaVo.Common.Vector.DinanetWCF
 		{
 			// Runs synchronously on the calling thread. If Open throws, the callback is never
 			// invoked.
-			Open();
-			callback.Invoke(new OpenAsyncState { UserData = userData, Provider = this, Result = true });
+			var result = Open();
+			callback.Invoke(new OpenAsyncState { UserData = userData, Provider = this, Result = result });
 		}
 
 		public void RequestData(string layerName, object userData, DoubleBox extension, int srid, DateTime date, Action<VectorData> callback)
@@ -839,7 +839,7 @@ namespace ZenlaVo.Common.Vector.DinanetWCF
 				string column = enumerator.Current.Key;
 				string code = enumerator.Current.Value;
 				IGeometryEntity entity = GetFromCache(layerName, column, code, date);
-				if (entity != null)
+				if (entity != null && entity.Shape != null)
 					return new List<IGeometryEntity> { entity };
 			}
 

@@ -82,5 +82,35 @@ namespace Tests.DinanetWCF
                 host.Close();
             }
         }
+
+        [Fact]
+        public void AnOidTheServiceDidNotReturnGivesNoGeometryWhenAskedForByItsCode()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            var host = new ServiceHost(new DataService());
+            host.AddServiceEndpoint(typeof(IDinanetDataService), new BasicHttpBinding(), "http://127.0.0.1:" + port + "/dinanet/service.svc");
+            host.Open();
+            try
+            {
+                var provider = new DinanetWCFProvider(null, new GeoTrfFactory(), new WindsorDependencyResolver(), null, new DefaultPreferencesManager());
+                provider.Url = new Uri("http://127.0.0.1:" + port + "/dinanet");
+                DinanetWCFProvider.Allowed = false;
+                Assert.True(provider.Open());
+
+                // The prefetch caches an empty entity for oid 7, which the service does not know.
+                var date = new DateTime(2020, 3, 1);
+                provider.PrefetchAttributes("RECINTO", "DN_OID", new List<long> { 7 }, date);
+                var criteria = new Dictionary<string, string> { { "DN_OID", "7" } };
+                Assert.Empty(provider.GetTransformedGeometries("RECINTO", 4258, criteria, date));
+            }
+            finally
+            {
+                host.Close();
+            }
+        }
     }
 }
