@@ -64,7 +64,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			// here first.
 			if (!Canvas.Focused)
 			{
-				((Form)(object)Canvas).Activate();
+				Form form = Canvas.FindForm();
+				if (form != null)
+					form.Activate();
 				Canvas.Parent.Focus();
 			}
 

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Tests.DinaMap;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.View;
 using ZenlaVo.Common.Types.Geometry;
@@ -70,6 +72,22 @@ namespace Tests.Commands
                 double length = f.Map.Resolve<IGeometryLibrary>().Perimeter(line);
                 Assert.InRange(length, 49, 51);
                 Assert.Equal(length.ToString("N2") + " m", measure.Tip);
+            }
+        }
+
+        [Fact]
+        public void AMiddleButtonPressOnTheUnfocusedCanvasStartsPanning()
+        {
+            using (var f = new CommandFixture())
+            {
+                f.Command<CommandZoomByWheel>();
+                f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50));
+                Assert.False(f.Viewer.Canvas.Focused);
+
+                // The canvas is a panel on the form, as the viewer's canvas is in the program.
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(f.Viewer.Canvas, new object[] { new MouseEventArgs(MouseButtons.Middle, 1, 100, 100, 0) });
+                Assert.Equal(Cursors.NoMove2D, f.Viewer.Canvas.Cursor);
             }
         }
     }
