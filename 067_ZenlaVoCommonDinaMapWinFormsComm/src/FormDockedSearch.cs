@@ -389,12 +389,19 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 
 		private void Search()
 		{
-			// A running search is cancelled before anything else, including when the filter turns
-			// out to be empty.
+			// A running search is cancelled and no new search is started.
 			if (searcher != null)
 			{
-				searcher.Cancel();
+				bool running = !searcher.Finished;
+				if (running)
+				{
+					searcher.Cancel();
+				}
 				searcher = null;
+				if (running)
+				{
+					return;
+				}
 			}
 			// Comprobamos si el control activo es válido
 			if (ActiveControl is TextBox || ActiveControl is ComboBox)
@@ -623,6 +630,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			private readonly IStatusMessage statusMessage;
 			private readonly IGeoTrfFactory geoTrfFactory;
 			private int cancelled = 0;
+			private int finished = 0;
 			NotificationRegion notif;
 
 			public DataSearcher(VectorLayer layer, Dictionary<string, string> dic, ToolStripButton buttonSearch, INotification notification, IStatusMessage statusMessage, IGeoTrfFactory geoTrfFactory)
@@ -634,6 +642,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 				this.statusMessage = statusMessage;
 				this.geoTrfFactory = geoTrfFactory;
 				Helpers.BeginThread(this.Search);
+			}
+
+			public bool Finished
+			{
+				get { return finished == 1; }
 			}
 
 			private bool Cancelled
@@ -692,6 +705,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 					// so the button always reads "Search" again.
 					DisposeNotif();
 					Util.SetText(this.buttonSearch, MSG_Search);
+					Interlocked.Exchange(ref finished, 1);
 				}
 			}
 
