@@ -79,7 +79,7 @@ namespace ZenlaVo.Common.Data.DataSourceProviders
 						return false;
 
 					connectionBuilder.MdbFile = dlg.MDbFile;
-					connectionBuilder.Password = dlg.Password;
+					connectionBuilder.Password = string.IsNullOrEmpty(dlg.Password) ? dlg.Password : Passwords.Encrypt(dlg.Password);
 					// Goes through the property setter so the database's OLE DB string is
 					// refreshed before the connection opens.
 					ConnectionString = connectionBuilder.ConnectionString;
