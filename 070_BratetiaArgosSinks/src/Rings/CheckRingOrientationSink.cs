@@ -51,9 +51,9 @@ namespace Bratetia.Argos.Sinks.Rings
             {
                 throw new ArgumentException("Geometry must be LINESTRING");
             }
-            // Clears an earlier answer, but the point list is not cleared, so reusing the sink
-            // adds the new points after the old ones.
+            // Clears an earlier answer and the point list, so the sink can be reused.
             isCounterClockWise = null;
+            ring.Clear();
         }
 
         public void EndFigure()
