@@ -20,8 +20,9 @@ namespace Bratetia.Argos.Sinks.Stretching
 
             VectorizeSink vSink = new VectorizeSink();
             Rings = new List<List<Vector>>();
-            // Rings[0] is always the exterior ring, with interior rings following in order.
-            geometry.STExteriorRing().Populate(vSink);
+            // Rings[0] is the exterior ring (or a non-polygon's own edges), with interior rings following in order.
+            SqlGeometry exterior = geometry.STExteriorRing();
+            (exterior.IsNull ? geometry : exterior).Populate(vSink);
             Rings.Add(vSink.Vectores);
 
             // Interior rings are numbered from 1 in SqlGeometry.
