@@ -127,7 +127,7 @@ namespace Bratetia.Argos.Sinks.Transformations.Dock {
                     if (originalRings[i].STContains(ring)) targetRing = i + 1;
                 }
                 // Index starts at 1 since STPointN is 1-based.
-                for (int i = 1; (SqlInt32)i < ring.STNumPoints(); i++) {
+                for (int i = 1; touches && (bool)((SqlInt32)i <= ring.STNumPoints()); i++) {
                     Points[targetRing].Add(ring.STPointN(i));
                 }
             }
