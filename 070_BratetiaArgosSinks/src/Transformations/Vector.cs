@@ -327,7 +327,7 @@ namespace Bratetia.Argos.Sinks.Transformations
             if (value2 == v) { return new KeyValuePair<int, double>(i2, v); }
 
             // On an exact tie in distance the upper index is chosen.
-            if (i2 - i1 == 1)
+            if (i2 - i1 <= 1)
             {
                 double valueDistance1 = Math.Abs(v - value1);
                 double valueDistance2 = Math.Abs(v - value2);
