@@ -514,13 +514,13 @@ namespace Bratetia.Data
             urlTrabajar = urlTrabajar.Trim();
             if (urlTrabajar.Substring(0, 5).ToUpper() == "HTTP:")
             {
-                _urlSeg = urlTrabajar;
+                // The first 5 characters are replaced by "HTTPS:".
+                _urlSeg = "HTTPS:" + urlTrabajar.Substring(5);
                 return;
             }
             else
             {
-                // The first 4 characters are replaced by "HTTPS:".
-                _urlSeg = "HTTPS:" + urlTrabajar.Substring(4);
+                _urlSeg = urlTrabajar;
                 return;
             }
         }
@@ -663,11 +663,17 @@ namespace Bratetia.Data
             {
                 {
                     cargadoPorUnaSolaHebra = true;
-                    LoadServerInformation(SecurityMessage.strObtainingMasterConectionInformation);
-                    // The catalog is fetched only when none is held. ReleaseLocks clears it to
-                    // force a reload.
-                    if (dsCatalogos == null) dsCatalogos = GetCatalog();
-                    cargadoPorUnaSolaHebra = false;
+                    try
+                    {
+                        LoadServerInformation(SecurityMessage.strObtainingMasterConectionInformation);
+                        // The catalog is fetched only when none is held. ReleaseLocks clears it to
+                        // force a reload.
+                        if (dsCatalogos == null) dsCatalogos = GetCatalog();
+                    }
+                    finally
+                    {
+                        cargadoPorUnaSolaHebra = false;
+                    }
                     if (manejadorPermisos == null)
                     {
                         manejadorPermisos = new SecurityManagerAspx(this);
@@ -2043,6 +2049,10 @@ namespace Bratetia.Data
                             }
                             break;
                         }
+                        else
+                        {
+                            throw new XmlException("Respuesta del servidor no reconocida");
+                        }
                     }
                     catch (System.Net.WebException e)
                     {
@@ -2786,9 +2796,10 @@ namespace Bratetia.Data
                     if (dt.TableName != SecurityUtilities.getSelectListKey())
                     {
                         // Removing while iterating by index shifts the following tables down one
-                        // place, so the table after a removed one is not examined in this pass.
+                        // place, so the index is stepped back to examine the table moved here.
                         ds.Tables.Remove(dt);
                         dsRespuesta.Merge(dt);
+                        i--;
                     }
                 }
             }
@@ -3053,6 +3064,7 @@ namespace Bratetia.Data
                         {
                             ds.Tables.Remove(dt);
                             dsRespuesta.Merge(dt);
+                            i--;
                         }
                     }
                 }
