@@ -337,9 +337,8 @@ namespace Bratetia.Data
                                         // begins with a space.
                                         sortt = whereClause.Substring(po + 9);
                                     }
-                                    // The filter keeps only the text before the ORDER BY, dropping
-                                    // the character just before it.
-                                    whereClause = whereClause.Substring(0, po - 1);
+                                    // The filter keeps only the text before the ORDER BY.
+                                    whereClause = whereClause.Substring(0, po);
                                 }
 
                                 dv.RowFilter = whereClause;
@@ -368,6 +367,8 @@ namespace Bratetia.Data
                         // exact ", " separator that GetColumnList writes.
                         campos = campos.Replace(", pk", "");
                         string[] columnNames = campos.Split(sep);
+                        for (int c = 0; c < columnNames.Length; c++)
+                            columnNames[c] = columnNames[c].Trim();
 
                         DataTable table = dv.ToTable(data.Tables[i].TableName, false, columnNames);
 
@@ -942,9 +943,9 @@ namespace Bratetia.Data
         {
             try
             {
-                // The catalog is cleared first, so opening it is tested again. A failure is shown
-                // to the user instead of being thrown.
-                dsCatalogos = null;
+                // The manager and catalog are cleared first, so opening them is tested again. A
+                // failure is shown to the user instead of being thrown.
+                ReleaseLocks();
                 VerifyConnection();
             }
 
@@ -956,7 +957,7 @@ namespace Bratetia.Data
                 else
                     title = "Error abriendo la Base";
                 DialogResult dr = MessageBox.Show(string.Format(Translator.T("No se puede abrir está base de datos\n\n{0}\n\nDetalles:\n\n{1}"),
-                    Directorios[0].ToString(), ex.Message), title);
+                    (Directorios != null && Directorios.Length > 0 ? Directorios[0] : ""), ex.Message), title);
                 return false;
             }
             return true;
