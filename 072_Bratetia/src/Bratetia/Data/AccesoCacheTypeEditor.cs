@@ -22,6 +22,8 @@ namespace Bratetia.Data
         {
             IWindowsFormsEditorService edSvc = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
 
+            object valorOriginal = value;
+
             //Si el valor es nulo, lo instanciamos en un AccesoCache
             if (value == null){value = new AccesoCache();}
             
@@ -30,6 +32,9 @@ namespace Bratetia.Data
 
             //Mostramos el formulario
             DialogResult dlgres = fm.ShowDialog();
+
+            //Si se cancela, se conserva el valor original
+            if (dlgres == DialogResult.Cancel){return valorOriginal;}
 
             //Retornamos el resultado
             return fm.Directorios;
