@@ -200,9 +200,10 @@ namespace Bratetia.Data
                                                 DatoCapaAdministrativa dca = new DatoCapaAdministrativa(cla.nombreCampoGeo, cla.nombreCampoSelector, x1, y1, x2, y2);
                                                 // When two features share a key, the first one read
                                                 // keeps its bounds and z-code.
-                                                if (ht.Contains(dtrow[cla.nombreCampoSelector].ToString() + "_" + dtrow[cla.nombreCampoGeo].ToString()) == false)
+                                                string valorSelector = cla.nombreCampoSelector.Length == 0 ? "" : dtrow[cla.nombreCampoSelector].ToString();
+                                                if (ht.Contains(valorSelector + "_" + dtrow[cla.nombreCampoGeo].ToString()) == false)
                                                 {
-                                                    ht.Add(dtrow[cla.nombreCampoSelector].ToString() + "_" + dtrow[cla.nombreCampoGeo].ToString(), dca);
+                                                    ht.Add(valorSelector + "_" + dtrow[cla.nombreCampoGeo].ToString(), dca);
                                                 }
                                             }
                                         }
