@@ -31,13 +31,15 @@ namespace Bratetia.Data
 		}
 
 		/// <summary>
-		/// Casting anything other than an ArrayString2 throws; a null argument also throws, since
-		/// its fields are read.
+		/// Anything other than an ArrayString2, including a null argument, compares as not equal.
 		/// </summary>
 		public override bool Equals(object as2)
 		{
-			if (this.string1 == ((ArrayString2) as2).string1)
-				if (this.string2 == ((ArrayString2) as2).string2)
+			ArrayString2 other = as2 as ArrayString2;
+			if (other == null)
+				return false;
+			if (this.string1 == other.string1)
+				if (this.string2 == other.string2)
 					return true;
 			return false;
 		}
