@@ -32,5 +32,11 @@ namespace Internals
 			lock (ht)
 				ht[key] = value;
 		}
+
+		internal static void Remove(string key)
+		{
+			lock (ht)
+				ht.Remove(key);
+		}
 	}
 }

@@ -129,14 +129,14 @@ namespace Bratetia.Data
                         {
                             layerData = new DataSet();
                             DataSet found = Data(layerIds, bounds, Date, dcb, parameters);
-                            DataTable table = found.Tables[layer.ToString()];
+                            DataTable table = found != null ? found.Tables[layer.ToString()] : null;
                             // Walks the rows backwards so that RemoveAt(k) does not shift rows
                             // that have not been visited yet. The key is the layer id, a separator
                             // and the row's key column. A row whose key was already seen, for this
                             // layer or in an earlier oid pass, is removed before the merge. For
                             // example, layer 5 reached from oid 10 and again from oid 11 keeps
                             // only the first copy of each row.
-                            for (int k = table.Rows.Count - 1; k > -1; k--)
+                            for (int k = (table != null ? table.Rows.Count : 0) - 1; k > -1; k--)
                             {
                                 DataRow row = table.Rows[k];
                                 string rowKey = string.Concat(layer, StringTable.GetString(1648), row[StringTable.GetString(1827)].ToString());
@@ -180,13 +180,12 @@ namespace Bratetia.Data
             resultVersions = arrayVersion.createArray(layers.Count);
             versions = arrayVersion.createArray(layers.Count);
             // Copies the source version of each layer that appears in sourceLayers. Matching uses
-            // ArrayList reference equality (==) on boxed values, so only the very same boxed
-            // object matches. Equal long values boxed separately do not.
+            // value equality on boxed values, so equal long values boxed separately match.
             for (int r = 0; r < sourceLayers.Count; r++)
             {
                 for (int s = 0; s < layers.Count; s++)
                 {
-                    if (sourceLayers[r] == layers[s])
+                    if (Equals(sourceLayers[r], layers[s]))
                     {
                         versions[s].copy(sourceVersions[r]);
                     }
@@ -295,7 +294,7 @@ namespace Bratetia.Data
             {
                 for (int r = 0; r < sourceLayers.Count; r++)
                 {
-                    // == compares boxed objects by reference here, as in ResolveVersions.
+                    // == compares boxed objects by reference here.
                     if (sourceLayers[r] == layers[n])
                     {
                         versions[n].copy(sourceVersions[r]);
@@ -572,6 +571,7 @@ namespace Bratetia.Data
                 }
             }
             RemoveCachedCatalog(configuration.DataConfigurationId);
+            catalog.DsExternalCatalog = null;
             GetCatalog();
         }
 
@@ -1007,9 +1007,9 @@ namespace Bratetia.Data
 
         private void RemoveCachedCatalog(long idConfiguration)
         {
-            if (catalogCache != null && HasCachedCatalog(idConfiguration))
+            if (HasCachedCatalog(idConfiguration))
             {
-                catalogCache.Remove(idConfiguration);
+                ObjectCache.Remove(idConfiguration.ToString());
             }
         }
 
