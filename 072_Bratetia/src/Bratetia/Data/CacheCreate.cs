@@ -363,7 +363,7 @@ namespace Bratetia.Data
 
             ntabCabec++;
 
-			if(modTableName == string.Empty && type == 1)
+			if(type == 1)
 			{				
 				IDbCommand nvC = GetCommand(conn);
 				nvC.CommandText = Internal.StringTable.di(3165);
@@ -374,7 +374,7 @@ namespace Bratetia.Data
 				if(dsNv.Tables[0].Rows.Count==0)
                     throw new Exception(Internal.StringTable.di(3311));
 
-				long	  cacVersion = Convert.ToInt64(dsEx.Tables[0].Rows[0][0]);
+				long	  cacVersion = Convert.ToInt64(dsNv.Tables[0].Rows[0][0]);
 				
 				dsNv = new DataSet();
                 IDbCommand ordenEx = GetCommand(conn);
@@ -396,8 +396,13 @@ namespace Bratetia.Data
 			{
                 if (type == 1)
                 {
-                    if (eArr[j].FieldsByName[Internal.StringTable.di(1827)] == null) continue;
-                    if (eArr[j].FieldsByName[Internal.StringTable.di(1838)] == null) continue;
+                    if (eArr[j].FieldsByName[Internal.StringTable.di(1827)] == null || eArr[j].FieldsByName[Internal.StringTable.di(1838)] == null)
+                    {
+                        adapter.SelectCommand.CommandText = eArr[j].genSelect(0,wher,wherCac,Internal.StringTable.di(3770));
+                        adapter.FillSchema(dsEx,SchemaType.Source);
+                        dsEx.Tables[j+ntabCabec].TableName=eArr[j].tableName;
+                        continue;
+                    }
                 }
 
                 this.reportProgress(string.Concat(Internal.StringTable.di(3747), eArr[j].tableName, System.DateTime.Now));
@@ -765,15 +770,12 @@ namespace Bratetia.Data
 
             if (nNames > 0)
             {
-                for (int m = nNames; m >= 0; m--)
+                for (int n = 0; n < nNames; n++)
                 {
-                    for (int n = 0; n < m; n++)
-                    {
-                        table.Rows.Add(new Object[] { index + nNames, layer, (short)3, pass, names[n], label });
-                    }
-
-                    index = index + 1;
+                    table.Rows.Add(new Object[] { index, layer, (short)3, pass, names[n], label });
                 }
+
+                index = index + 1;
             }
         }
 
