@@ -738,7 +738,7 @@ namespace Bratetia.Data
 			if ((r = (CacheUnit)instances[hashSet]) != null)
 			{
 				
-				if (r.hList.Equals(r.hList))
+				if (sameBytes(r.hList, hList))
 				{
 					return r;
 				}
@@ -756,9 +756,11 @@ namespace Bratetia.Data
 					DataTable cm = m.Tables[ki];
 					if (cm.Columns["DN_OID"] != null || cm.Columns["DN_ENTITYID"] != null)
 					{
+						DataTable src = cm;
 						cm = cm.Clone();
 						if (cm.Columns["DN_OID"] != null) cm.Columns["DN_OID"].DataType = System.Type.GetType("System.Int64");
 						if (cm.Columns["DN_ENTITYID"] != null) cm.Columns["DN_ENTITYID"].DataType = System.Type.GetType("System.Int64");
+						foreach (DataRow srcRow in src.Rows) cm.ImportRow(srcRow);
 					}
 					dsDat.Tables.Add(cm.Copy());
 				}
@@ -767,6 +769,13 @@ namespace Bratetia.Data
 				dsDat = Bratetia.Data.DataUtils.DataTableStream.ReadDataSet(ms.GetBuffer());
 
 			return null;
+		}
+
+		private static bool sameBytes(byte[] a, byte[] b)
+		{
+			if (a == null || b == null || a.Length != b.Length) return false;
+			for (int i = 0; i < a.Length; i++) if (a[i] != b[i]) return false;
+			return true;
 		}
 
 		private void addRelations(DataSet dst)
