@@ -523,8 +523,10 @@ Description("Lista de las agrupaciones de capas")]
             {
                 Hashtable ret = new Hashtable();
                 // Table ids come from the first origin, in key order, that reports it is ready to
-                // distribute. If none is ready this is null and the next line throws.
+                // distribute. If none is ready the table is returned empty.
                 ProxyServer srv = ObtenerServidorListo(listaOrigenes);
+                if (srv == null)
+                    return ret;
                 DataTable tablaLayers = srv.dsCatalogos.Tables[StringTable.di(195)];
                 for (int i = 0; i < tablaLayers.Rows.Count; i++)
                 {
