@@ -228,7 +228,7 @@ namespace Bratetia.Data {
 						if (IsCodelistLayer((long)Layer2[i])) {
 							s=this.FetchLayerData((long[])LayerAlias2[i],(arrayVersion[])lastVersion[i],out newVersion,out dtProcessedComandsEvents,parameters2[i],out result,server,onLineDi,(long)Layer2[i],versionsRecover[i],BadVersion[i],ref alreadyTreated);
 						} else {
-							s=this.FetchVersionFromServer(onLineDi,(long)Layer2[i],(long[])LayerAlias2[i],out newVersion,server,out result);
+							s=this.FetchVersionFromServer((long)Layer2[i],onLineDi,(long[])LayerAlias2[i],out newVersion,server,out result);
 							dtProcessedComandsEvents=null;
 						}
 						if (s) {
@@ -402,7 +402,9 @@ namespace Bratetia.Data {
 				if (newVersions) 
 				{
 					if (!versions[0].onlyVersion()) {
-						NoCacheLayers.Clear();
+						for (int k=0;k<aliases.Count;k++) {
+							NoCacheLayers.Remove(aliases[k]);
+						}
 					}
 					DataTable dtEvents;
 					// -1 asks the server for the whole alias group instead of a single layer.
@@ -630,9 +632,9 @@ namespace Bratetia.Data {
 			// gives "03". FileMode.Append creates the file if it is missing.
 			path=path+now.Year.ToString().PadLeft(2,'0')+now.Month.ToString().PadLeft(2,'0')+now.Day.ToString().PadLeft(2,'0')+Internal.StringTable.di(13039);
 			path=path.Replace(Internal.StringTable.di(13048),Internal.StringTable.di(7544));
-			errorLogStream=new FileStream(path,FileMode.Append,FileAccess.Write);
-			errorLogWriter=new StreamWriter(errorLogStream);
-			lock (errorLogStream) {
+			lock (typeof(DataDispatcher)) {
+				errorLogStream=new FileStream(path,FileMode.Append,FileAccess.Write);
+				errorLogWriter=new StreamWriter(errorLogStream);
 				errorLogWriter.WriteLine(Internal.StringTable.di(13053)+now.Hour.ToString()+Internal.StringTable.di(13064)+now.Minute.ToString().PadLeft(2,'0')+Internal.StringTable.di(13064)+now.Second.ToString().PadLeft(2,'0'));
 				errorLogWriter.WriteLine(Internal.StringTable.di(13067)+ex.Message);
 				errorLogWriter.WriteLine(Internal.StringTable.di(13084)+ex.StackTrace);
