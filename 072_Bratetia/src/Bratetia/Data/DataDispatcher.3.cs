@@ -791,6 +791,7 @@ namespace Bratetia.Data
                 throw new Exception("USR_CUSTOM_MSG_NOT_SUPPORTED_LAYERS_WITH_JOIN_MODE (Fmod 4.0.37900)");
 
             IDataReader ans = null;
+            DataTable merged = null;
             UtilidadesBD utils = new UtilidadesBD();
 
             if (codelistOid == null)
@@ -831,20 +832,32 @@ namespace Bratetia.Data
                         if (arrGeographicTableAttribVal != null)
                             realAttributes[1] = (string)arrGeographicTableAttribVal[i];
 
-                        ans = DataReaderDataByAttributes(layer, idColumns, realAttributes, Date, string.Empty, string.Empty);
+                        AppendReader(ref merged, DataReaderDataByAttributes(layer, idColumns, realAttributes, Date, string.Empty, string.Empty));
                     }
                 }
                 else if (utils.IsActiveRecord(layer, catalog.DsInternalCatalog))
                 {
-                    ans = DataReaderDataByAttributes(layer, idColumns, realAttributes, Date, string.Empty, string.Empty);
+                    AppendReader(ref merged, DataReaderDataByAttributes(layer, idColumns, realAttributes, Date, string.Empty, string.Empty));
                 }
                 else if (lstBoxes != null)
                 {
                     XBox box = new XBox(lstBoxes[0], lstBoxes[1], lstBoxes[2], lstBoxes[3]);
-                    ans = DataReaderData(layer, box, Date, string.Empty);
+                    AppendReader(ref merged, DataReaderData(layer, box, Date, string.Empty));
                 }
             }
+            if (merged != null)
+                ans = merged.CreateDataReader();
             return ans;
+        }
+
+        private static void AppendReader(ref DataTable merged, IDataReader reader)
+        {
+            if (reader == null) return;
+            using (reader)
+            {
+                if (merged == null) merged = new DataTable();
+                merged.Load(reader);
+            }
         }
         #endregion
     }
