@@ -589,7 +589,7 @@ namespace Bratetia.Data
 			if (idLayerChilds == null || idLayerChilds.Length == 0) {
 				if (dcb != null) {
 					c = new DataCallBack(this.InvokeRowCallback);
-					GeoData(area, c, parameters, false);
+					GeoData(area, c, new object[] {parameters, dcb, null}, false);
 				} else {
 					GeoData(area, null, null, false);
 				}
@@ -679,7 +679,7 @@ namespace Bratetia.Data
 			if (idLayerChilds == null || idLayerChilds.Length == 0) {
 				if (dcb != null) {				
 					DataCallBack c = new DataCallBack(this.InvokeRowCallback);					
-					GeoData(area, c, parameters, t);
+					GeoData(area, c, new object[] {parameters, dcb, null}, t);
 				} else {
 					GeoData(area, null, null, t);
 				}
@@ -917,7 +917,7 @@ namespace Bratetia.Data
 						{
 							long[] capaProxy = {vdaux[i]};
 							thinClients[0].SendChangesWithCallback(capaProxy, keys, values, date, dcb, parameters, columns, condition, maxnumrows);
-							return null;
+							continue;
 						}
 
 						for (int j=0;j<thinClients.Length;j++)
@@ -951,6 +951,8 @@ namespace Bratetia.Data
 							{
 								long[] lclax = {vdaux[i]};
 								disTot = thinClients[j].GetChangesDataSet(lclax, keys, values, date, columns, condition, maxnumrows);
+								if (disTot == null)
+									continue;
 								if (disTotCache.Tables.Count == 0)
 									disTotCache = disTot;
 								else
@@ -977,6 +979,8 @@ namespace Bratetia.Data
 					{
 						foreach (long idlayeraux in vdaux)
 						{
+							if (!disTotCache.Tables.Contains(idlayeraux.ToString()))
+								continue;
 							foreach (DataRow dr in disTotCache .Tables[idlayeraux.ToString()].Rows) 
 							{
 								dcb(parameters, dr);
@@ -1031,6 +1035,8 @@ namespace Bratetia.Data
 					if(dt.DataSet!=null)
 						dt.DataSet.Tables.Remove(dt);
 				}
+				if (dt == null)
+					continue;
 				dt.TableName = idLayerChildren[i].ToString();
 				ds.Tables.Add(dt);
 				// Each child table is linked to the parent by oid to oidma, one parent to many
