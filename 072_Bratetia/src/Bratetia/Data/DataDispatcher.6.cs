@@ -1365,6 +1365,10 @@ namespace Bratetia.Data
                                 if (utilidadesDB.HasCascadeDependency(layers[j], keys, sVal, catalog.DsInternalCatalog))
                                 {
                                     msg = DeleteByAttributes(layers[j], keys, sVal, dropHistory);
+                                    if (msg.Trim() != "")
+                                    {
+                                        break;
+                                    }
                                     continue;
                                 }
                             }
