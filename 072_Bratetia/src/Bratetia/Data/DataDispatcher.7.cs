@@ -725,7 +725,7 @@ namespace Bratetia.Data
 
                                 // Every row copied in distributed mode is assigned to the single
                                 // distributed domain.
-                                drNew["IDDOMAIN"] = distributedId;
+                                drNew["IDSCOPEML"] = distributedId;
                                 dsExternal.Tables["IMAGENES"].Rows.Add(drNew);
                             }
                         }
