@@ -495,9 +495,9 @@ namespace Bratetia.Data
 
             DataInfo[] result = new DataInfo[localLayers.Count];
             int index = 0;
-            foreach (DataRow row in catalog.DsExternalCatalog.Tables[StringTable.Get(195)].Rows)
+            foreach (DictionaryEntry entry in localLayers)
             {
-                result[index++] = ToDataInfo(row);
+                result[index++] = ToDataInfo(FindLayerRow((long)entry.Key));
             }
             return result;
         }
