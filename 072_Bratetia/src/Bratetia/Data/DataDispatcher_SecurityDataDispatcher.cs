@@ -32,7 +32,7 @@ namespace Bratetia.Data
                     string tipo = rowView.Row["DD81_Campo_Tipo"].ToString().Trim();
 
                     DataColumn newDataColumn;
-                    if ((rowView.Row["DD81_Campo_Nombre"].ToString().ToUpper().Trim() == "ID Multivalor") || (rowView.Row["DD81_Campo_Nombre"].ToString().ToUpper().Trim() == "BOOLEAN"))
+                    if ((rowView.Row["DD81_Campo_Nombre"].ToString().ToUpper().Trim() == "ID MULTIVALOR") || (rowView.Row["DD81_Campo_Nombre"].ToString().ToUpper().Trim() == "BOOLEAN"))
                     {
                         newDataColumn = new DataColumn(rowView.Row["DD81_Campo_Nombre"].ToString().Trim(), Type.GetType("System.Int64"));
                     }
@@ -173,7 +173,7 @@ namespace Bratetia.Data
             internal bool ExistsInDistribution(long id)
             {
                 // With no parameter table loaded, no layer counts as distributed.
-                if (this.distributedCatalog.Tables["Parametros_BBDD_Distribuida"] == null)
+                if (this.distributedCatalog == null || this.distributedCatalog.Tables["Parametros_BBDD_Distribuida"] == null)
                     return false;
 
                 DataRow[] filas = this.distributedCatalog.Tables["Parametros_BBDD_Distribuida"].Select("ID_Capa = " + id.ToString());
