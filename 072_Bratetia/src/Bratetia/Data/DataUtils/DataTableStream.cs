@@ -349,7 +349,7 @@ namespace Bratetia.Data.DataUtils
 			{
 				colName = br.ReadString();
 				colTypeXml = br.ReadString();
-				dc = new DataColumn(colName, System.Type.GetType(colTypeXml));
+				dc = new DataColumn(colName, ObtenerTipo(colTypeXml));
 				TypeCodeCols[i] = br.ReadInt16();
 				dt.Columns.Add(dc);
 			}
@@ -382,6 +382,20 @@ namespace Bratetia.Data.DataUtils
 			{
 				ReadDtHeader_Version3(br, dt);
 			}
+		}
+
+		private static System.Type ObtenerTipo(string nombreTipo)
+		{
+			System.Type t = System.Type.GetType(nombreTipo);
+			if (t != null)
+				return t;
+			foreach (System.Reflection.Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				t = asm.GetType(nombreTipo);
+				if (t != null)
+					return t;
+			}
+			return null;
 		}
 
 		private void ReadDtHeader_Version3(System.IO.BinaryReader br, DataTable dt)
