@@ -581,10 +581,14 @@ namespace Bratetia.Data
                         {
                             defaultValue = column.DefaultValue.ToString();
 
-                            // Drops the first and last character of the default, then trims, for
-                            // example "(0)" becomes "0" and "( 'A' )" becomes "'A'".
-                            defaultValue = defaultValue.Remove(0, 1);
-                            defaultValue = defaultValue.Remove(defaultValue.Length - 1, 1);
+                            // When the default has at least two characters, drops its first and
+                            // last character, then trims, for example "(0)" becomes "0" and
+                            // "( 'A' )" becomes "'A'".
+                            if (defaultValue.Length > 1)
+                            {
+                                defaultValue = defaultValue.Remove(0, 1);
+                                defaultValue = defaultValue.Remove(defaultValue.Length - 1, 1);
+                            }
                             defaultValue = defaultValue.TrimStart();
                             defaultValue = defaultValue.TrimEnd();
                         }
@@ -614,9 +618,9 @@ namespace Bratetia.Data
 
         private long GetColumnNum(long sourceNum, string col)
         {
-            // If DN_COLUMN is still empty, the whole catalog is rebuilt first. This clears every
-            // catalog table and repopulates columnNumbers.
-            if ((this.catalog.Tables["DN_COLUMN"] == null) || (this.catalog.Tables["DN_COLUMN"].Rows.Count == 0))
+            // If no column numbers exist yet and DN_COLUMN is still empty, the whole catalog is
+            // rebuilt first. This clears every catalog table and repopulates columnNumbers.
+            if ((this.columnNumbers == null) && ((this.catalog.Tables["DN_COLUMN"] == null) || (this.catalog.Tables["DN_COLUMN"].Rows.Count == 0)))
             {
                 this.FillCatalog();
             }
