@@ -522,7 +522,7 @@ namespace Bratetia.Data
 							break;
 						case cteByteString:
 							// Byte strings carry a 4-byte length prefix. When the length is 0,
-							// val[j] is not assigned here.
+							// val[j] is an empty array.
 							this.longScratch[0] = BitConverter.ToUInt32(bufele, p);
 							if (tC.extractOnly != 3)
 							{
@@ -531,6 +531,10 @@ namespace Bratetia.Data
 									btTemp = new byte[this.longScratch[0]];
 									Buffer.BlockCopy(this.bufele, p + 4, btTemp, 0, (int)this.longScratch[0]);
 									this.val[j] = btTemp;
+								}
+								else
+								{
+									this.val[j] = new byte[0];
 								}
 							}
 							size = 4 + (int)this.longScratch[0];
@@ -545,7 +549,7 @@ namespace Bratetia.Data
 
 				// nProv is only taken when a per-province date table exists. IsValidAtDate uses it
 				// to pick that province's date.
-				if (tC == this.FieldProvincia && this.val[j] != null && ManCache.dateProv != null)
+				if (tC == this.FieldProvincia && this.val[j] != null && this.val[j] != System.DBNull.Value && ManCache.dateProv != null)
 				{
 					this.nProv = System.Convert.ToInt16 (this.val[j]);
 				}
@@ -1143,7 +1147,7 @@ namespace Bratetia.Data
 			this.bufele[4] = this.nTable;
 			this.bufele[5] = 5;
 			this.bufele[6] = 0;
-			Buffer.BlockCopy(this.maskNull, 0, this.bufele, 7, (int)this.sizeMaskNull); // No necesario en baja. 
+			Buffer.BlockCopy(this.maskNull, 0, this.bufele, 7, 0); // No necesario en baja. 
 			return 0;
 		}
 		public short procRegDat(Cuad iCuad, HeadBlock hbnoGraf, HeadCache hC, StreamPag fDat, ManHash mH)
