@@ -855,7 +855,7 @@ namespace Bratetia.Data
         }
 
         private long GetIdxCapaCatastro(long idxLayer)
-        { DataRow[] dr = _catalogs.Tables[ProxyServer.CAP_CATALOG].Select(FieldsTable.PKCatalog+"=" + idxLayer.ToString() + FieldsTable.orderEndsLayer);
+        { DataRow[] dr = _catalogs.Tables[ProxyServer.CAP_CATALOG].Select(FieldsTable.PKCatalog+"=" + idxLayer.ToString());
             if (dr.Length > 0)
             {
                 return Convert.ToInt64(dr[0][FieldsTable.BlockReferenceLayer]);
