@@ -125,7 +125,7 @@ namespace Bratetia.Data
         {
             IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), 1024);
             matCache = new CacheUnit[1];
-            matCache[0] = new CacheUnit(nameFile, io, cacheGlob, this, opModo);
+            baseUnit = matCache[0] = new CacheUnit(nameFile, io, cacheGlob, this, opModo);
             nunit = 1;
         }
 
@@ -286,8 +286,7 @@ namespace Bratetia.Data
         internal void BeginLogEntry(short stage)
         {
             long elapsed = 0;
-            // Needs baseUnit to be set; the constructors that build the unit with the opModo
-            // argument never assign it.
+            // Needs baseUnit to be set; every constructor assigns it.
             IOdisk disk = baseUnit.pageStream.Disk;
             if (stage == 0)
             {
@@ -1024,11 +1023,11 @@ namespace Bratetia.Data
             {
                 if (man.head.incremental == 0)
                 {
-                    if (man.head.version >= version && n++ != 1) continue;
+                    if (n++ != 1 && man.head.version >= version) continue;
                 }
                 else
                 {
-                    if (man.head.version <= version && n++ != 1) continue;
+                    if (n++ != 1 && man.head.version <= version) continue;
                 }
                 version = man.head.version;
             }
@@ -1059,6 +1058,7 @@ namespace Bratetia.Data
         {
             tabCampos field = null;
             typeIndex = -1;
+            rangeIndex = null;
             byte pos = 0;
 
             for (short i = 0; i < values.Count; i++)
@@ -1624,6 +1624,7 @@ namespace Bratetia.Data
             {
                 if (dsm.Tables[i].Rows.Count > 0)
                 {
+                    fid = -1;
                     short j = 0;
                     while (fid == -1 && j < dsm.Tables[i].Columns.Count)
                     {
@@ -1636,7 +1637,7 @@ namespace Bratetia.Data
                     int j1 = 0;
                     while (j1 < dsm.Tables[i].Rows.Count)
                     {
-                        int npos = borras.Add (dsm.Tables[i].Rows[j1].ItemArray[fid]);
+                        int npos = borras.Add (System.Convert.ToString(dsm.Tables[i].Rows[j1].ItemArray[fid]));
                         j1++;
                     }
                     DataById (dsm.Tables[i].TableName, borras, -1, d1, StringTable.di(1827), null, null); 
@@ -2726,8 +2727,8 @@ namespace Bratetia.Data
                 return;
             }
 
-            // Only the first five units are scanned, so fewer than five units would throw.
-            for (short i = 0; i < 5; i++)
+            // Every unit is scanned.
+            for (short i = 0; i < nunit; i++)
             {     
                 CacheUnit man = matCache[i];
                 tablas.Clear();
