@@ -294,7 +294,7 @@ namespace Bratetia.Data
         {
             string strSql;
             DataSet dsRet = new DataSet();
-            DataTable dtRetTmp = new DataTable();
+            DataTable dtRetTmp = null;
             DataTable dtRet = new DataTable();
             VerifyConnection();
 
@@ -332,6 +332,7 @@ namespace Bratetia.Data
                         capas[i], iver[i],
                         Fver[i], bounds[i], totchang[i]);
                     strSql += DictEsp._46744;
+                    dtRet.Clear();
                     System.Data.IDataAdapter myDataAdapter1 = CreateAdapter(strSql);
                     FillTable(myDataAdapter1, dtRet);
 
@@ -341,10 +342,10 @@ namespace Bratetia.Data
                     else
                         //concatenamos las tablas efectivas con las anteriores
                         for (int x = 0; x < dtRet.Rows.Count; x++)
-                            dtRetTmp.Rows.Add(dtRet.Rows[x]);
+                            dtRetTmp.ImportRow(dtRet.Rows[x]);
                 }
             }
-            dsRet.Tables.Add(dtRetTmp);
+            dsRet.Tables.Add(dtRetTmp ?? new DataTable());
             return dsRet;
         }
         public override long GetCatalogHashCode()
@@ -914,7 +915,7 @@ namespace Bratetia.Data
                 }
             }
 
-            if (dsRet.Tables.Count != 0)
+            if (numCapas != 0)
             {
                 int siguiente = GetWorkingVersion() + 1;
                 for (short i = 0; i < capas.Count; i++)
