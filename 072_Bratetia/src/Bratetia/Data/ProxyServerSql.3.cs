@@ -39,7 +39,7 @@ namespace Bratetia.Data
 					"KHALKEIONsec.SECTTRABAJOSHISTORICOsec th " +
 					"where s.id_trabajo = c.ID and k.id_inventario = s.id and th.id_trabajo= c.id " +
 					"and k.ID_TRABAJOELIMINAR = th.ID_TRABAJO and th.FINALIZADO is not null and s.Gestionado is not null " +
-					"and k.ID_CAPA = " + capa1 + " or k.ID_CAPA = " + capa2;
+					"and (k.ID_CAPA = " + capa1 + " or k.ID_CAPA = " + capa2 + ")";
 			}
 			else
 			{
@@ -154,12 +154,13 @@ namespace Bratetia.Data
 					register = EstableceNumFilas(maxnumfilas, numMaximoPuntuales);
 					if (sTipoUbicacion == "Local" || sTipoUbicacion == "LocalGeo")
 					{
-                        sSql += " where rownum <" + register.ToString() + " " + sColumns;
+                        sSql += sColumns;
+                        sRestriccion = " rownum <" + register.ToString() + " and ";
 					}
 					else
 					{
 						sSql += sColumns;
-						sRestriccion = " where rownum <" + register.ToString() + " and ";
+						sRestriccion = " rownum <" + register.ToString() + " and ";
 					}
 				}
 				else
@@ -175,12 +176,13 @@ namespace Bratetia.Data
 					register = EstableceNumFilas(maxnumfilas, numMaximoOtros);
 					if (sTipoUbicacion == "Local" || sTipoUbicacion == "LocalGeo")
 					{
-						sSql += " where rownum <" + register.ToString() + sColumns;
+						sSql += sColumns;
+						sRestriccion = " rownum <" + register.ToString() + " and ";
 					}
 					else 
 					{
 						sSql += sColumns;
-						sRestriccion = " where rownum <" + register.ToString() + " and ";
+						sRestriccion = " rownum <" + register.ToString() + " and ";
 					}
 				}
 				else
