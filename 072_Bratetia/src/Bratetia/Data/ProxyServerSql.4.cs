@@ -676,14 +676,14 @@ namespace Bratetia.Data
                 {
                     // buscamos el bbox de los entes geográficos para ver que capas de datos son afectadas
                     int minPtoX = int.MaxValue;
-                    int maxPtoX = int.MaxValue;
-                    int minPtoY = int.MinValue;
+                    int maxPtoX = int.MinValue;
+                    int minPtoY = int.MaxValue;
                     int maxPtoY = int.MinValue;
                     for (i = 0; i < hstRows.Rows.Count; i++)
                     {
                         minPtoX = System.Math.Min(minPtoX, int.Parse(hstRows.Rows[i][Internal.StringTable.di(1733)].ToString()));
-                        maxPtoX = System.Math.Min(maxPtoX, int.Parse(hstRows.Rows[i][Internal.StringTable.di(1744)].ToString()));
-                        minPtoY = System.Math.Max(minPtoY, int.Parse(hstRows.Rows[i][Internal.StringTable.di(1755)].ToString()));
+                        maxPtoX = System.Math.Max(maxPtoX, int.Parse(hstRows.Rows[i][Internal.StringTable.di(1744)].ToString()));
+                        minPtoY = System.Math.Min(minPtoY, int.Parse(hstRows.Rows[i][Internal.StringTable.di(1755)].ToString()));
                         maxPtoY = System.Math.Max(maxPtoY, int.Parse(hstRows.Rows[i][Internal.StringTable.di(1766)].ToString()));
                     }
                     XBox bxUnion = new XBox(double.Parse(minPtoX.ToString()), double.Parse(maxPtoX.ToString()), double.Parse(minPtoY.ToString()), double.Parse(maxPtoY.ToString()));
