@@ -250,6 +250,8 @@ namespace Bratetia.Data
       System.Collections.Hashtable hashMaxValues = new System.Collections.Hashtable();
       for (int r = 0; r < dtRED_TRAMO.Rows.Count; r++)
       {
+        if (dtRED_TRAMO.Rows[r].RowState == System.Data.DataRowState.Deleted)
+          continue;
         int rowid = System.Convert.ToInt32(dtRED_TRAMO.Rows[r][Internal.StringTable.di(6927)]);
         long id = System.Convert.ToInt64(dtRED_TRAMO.Rows[r][Internal.StringTable.di(6864)]);
         string geom = dtRED_TRAMO.Rows[r][Internal.StringTable.di(18161)].ToString();
@@ -286,6 +288,8 @@ namespace Bratetia.Data
       }
       for (int r = 0; r < dtFEATURE.Rows.Count; r++)
       {
+        if (dtFEATURE.Rows[r].RowState == System.Data.DataRowState.Deleted)
+          continue;
         int rowid = System.Convert.ToInt32(dtFEATURE.Rows[r][Internal.StringTable.di(6927)]);
         long id = System.Convert.ToInt64(dtFEATURE.Rows[r][Internal.StringTable.di(6864)]);
         if (hashLayer.ContainsKey(rowid))
@@ -298,7 +302,7 @@ namespace Bratetia.Data
             dtFEATURE.Rows[r][Internal.StringTable.di(6864)] = id;
           }
         }
-        else if (dtRED_TRAMO.Rows.Count > 0)
+        else if (dtRED_TRAMO.Rows.Count > 0 && dtRED_TRAMO.Rows[0].RowState != System.Data.DataRowState.Deleted)
         {
           dtFEATURE.Rows[r][Internal.StringTable.di(6864)] = System.Convert.ToInt64(dtRED_TRAMO.Rows[0][Internal.StringTable.di(6864)]);
         }
