@@ -266,14 +266,14 @@ namespace Bratetia.Data
 			int maxId = 1;
             
 			try {
-				// MAX over an empty table gives NULL, and Convert.ToInt32 on DBNull throws; maxId
-				// stays 1 only when the reader returns no row at all.
+				// MAX over an empty table gives NULL; maxId stays 1 when the value is null or the
+				// reader returns no row at all.
 				query = "SELECT MAX(EDAT_ID) MAXID FROM " + Constants.TABLE_UPDATE_HISTORY_PG;
 				cons = CreateCommand();
 				cons.CommandText = query;
 				dr = cons.ExecuteReader();
 
-				if (dr.Read()) {
+				if (dr.Read() && dr[0] != System.DBNull.Value) {
 					maxId = Convert.ToInt32(dr[0]);
 				}
 				return maxId;
