@@ -127,7 +127,7 @@ namespace Bratetia.Data
 			{
 				// Comprobamos que la capa existe en el catalogo
 				DataRow[] dr = dsCatalogos.Tables[StringTable.di(195)].Select(StringTable.di(212) + capas[i].ToString());
-				if (dr == null)
+				if (dr == null || dr.Length == 0)
 					resultado[i] = false;
 				else{
 					if (isCache)
@@ -296,7 +296,7 @@ namespace Bratetia.Data
 			IDataAdapter n = this.CreateAdapter(e);
 			this.FillTable(n, i);
 
-			if (i == null || i.Rows.Count == 0)
+			if (i == null || i.Rows.Count == 0 || i.Rows[0][0] == System.DBNull.Value)
 				return -1;
 			else if (i.Rows.Count != 0)
 				{
@@ -757,6 +757,7 @@ namespace Bratetia.Data
 				try
 				{
 					IDbDataAdapter da1 = (IDbDataAdapter)CreateAdapter("Select data_row_structure from catalogo_estructura_tabla");
+					ds = new DataSet();
 					int b = da1.Fill(ds);
 					//creamos la estructura de tablas
 					this.AttributeSource = new Internals.LockRowIndex(ds.Tables[0]);

@@ -1417,7 +1417,7 @@ namespace Bratetia.Data.Server.SpatialLite
             IDataAdapter adapter = CreateAdapter(sqlMaxGVr);
             FillTable(adapter, dttablaMaximaVersionGeneracion);
 
-            if (dttablaMaximaVersionGeneracion == null || dttablaMaximaVersionGeneracion.Rows.Count == 0)
+            if (dttablaMaximaVersionGeneracion == null || dttablaMaximaVersionGeneracion.Rows.Count == 0 || dttablaMaximaVersionGeneracion.Rows[0][0] == System.DBNull.Value)
                 return -1;
             if (dttablaMaximaVersionGeneracion.Rows.Count != 0)
             {
