@@ -116,6 +116,9 @@ namespace Bratetia.Data
 							// If the parent key is not among the relation fields, the first upper
 							// field is used.
 							auxLayerName=layerKeys[0];
+							if (idCapaCampo == "") {
+								idCapaCampo=auxLayerName;
+							}
 						}
 
 						// The layer field comes first so that it lines up with values[0], which
@@ -513,6 +516,9 @@ namespace Bratetia.Data
 		private static DataTable GetDataTable(object data, object className, long Class, string sqlCmd, string NombreCampoId, string[] codeoids) {
 			// obtenemos los datos
 			DataSet ds=new DataSet();
+			if (codeoids.Length==0) {
+				return new DataTable();
+			}
 			IDbCommand dbCmd;
 			// A connection runs SQL directly, while a dispatcher is queried per codeoid by
 			// attribute.
@@ -532,7 +538,7 @@ namespace Bratetia.Data
 			} else {
 				foreach (string sCodeoid in codeoids) {
 					// The dispatcher path sends one request per codeoid and merges the results
-					// into a single DataSet. An empty codeoids array leaves ds with no tables.
+					// into a single DataSet.
 					DataSet tmp=((DataDispatcher)data).DataByAttributes(new long[] {Class}, new string[] {NombreCampoId}, new string[] {sCodeoid}, DateTime.Now);
 					ds.Merge(tmp);
 				}
