@@ -969,7 +969,7 @@ namespace Bratetia.Data
 				}
 				else
 				{
-					DataRow[] array = pkTable.Select("COD_SUBPARCELA=" + dtLayer.Rows[i]["cod_subparcela"].ToString());
+					DataRow[] array = pkTable.Select("COD_SUBPARCELA=" + dataRow["cod_subparcela", (dataRow.RowState == DataRowState.Deleted) ? DataRowVersion.Original : DataRowVersion.Current].ToString());
 					if (array.GetLength(0) < 1)
 					{
 						if (dataRow.RowState == DataRowState.Deleted)
