@@ -56,6 +56,9 @@ namespace Internals {
       // Offsets into extraColumns from innerRecord.FieldCount, not from nCountBaseFields().
       int iRelative = i - innerRecord.FieldCount;
       byte[] bytes = ( byte[] ) getPseudocolumn( extraColumns[ iRelative ].Name );
+      if( buffer == null ) {
+        return bytes.Length;
+      }
       // Buffer.BlockCopy throws if fieldOffset+length runs past the source or bufferoffset+length
       // runs past the destination.
       Buffer.BlockCopy( bytes, ( int ) fieldOffset, buffer, bufferoffset, length );
@@ -76,6 +79,9 @@ namespace Internals {
 
       int iRelative = i - innerRecord.FieldCount;
       char[] resArray = ( char[] ) getPseudocolumn( extraColumns[ iRelative ].Name );
+      if( buffer == null ) {
+        return resArray.Length;
+      }
       // Buffer.BlockCopy counts bytes, not chars.
       Buffer.BlockCopy( resArray, ( int ) fieldoffset, buffer, bufferoffset, length );
       if( length > resArray.Length ) {

@@ -77,6 +77,10 @@ namespace Bratetia.Data.Server.AccesoCache
             {
                 bytes = (byte[])itemArray[i];
             }
+            if (buffer == null)
+            {
+                return bytes.Length;
+            }
             // Copies at most length bytes from fieldOffset onward. Example: 10 bytes, offset 4,
             // length 100 gives count 6.
             int count = Math.Min(length, Convert.ToInt32(bytes.Length - fieldOffset));
@@ -99,6 +103,10 @@ namespace Bratetia.Data.Server.AccesoCache
             CheckState();
             CheckIndex(i);
             string text = itemArray[i].ToString();
+            if (buffer == null)
+            {
+                return text.Length;
+            }
             // The value is read as its ToString text; with 5 characters and fieldoffset 2, at most
             // 3 characters are copied.
             int count = Math.Min(length, Convert.ToInt32(text.Length - fieldoffset));
