@@ -729,9 +729,9 @@ namespace Bratetia.Data.Server.SpatialLite
 
         internal override string FormatDate(DateTime date)
         {
-            // Produces an SQLite unixepoch call with sub-second precision, for example
-            // unixepoch('2000/01/31 13:05:00','subsec').
-            return "unixepoch('" + date.ToString("yyyy/MM/dd") + " " + date.ToString("HH:mm:ss") + "','subsec')";
+            // Produces an SQLite unixepoch call in whole seconds, for example
+            // unixepoch('2000-01-31 13:05:00'). SQLite before 3.42 gives NULL for 'subsec'.
+            return "unixepoch('" + date.ToString("yyyy-MM-dd") + " " + date.ToString("HH:mm:ss") + "')";
         }
 
         internal override IDataAdapter CreateAdapter(string cmdText)
@@ -770,12 +770,12 @@ namespace Bratetia.Data.Server.SpatialLite
 
         internal override string GetCurrentTimestamp()
         {
-            return "SELECT ";
+            return "@";
         }
 
         internal override string GetParameterPrefix()
         {
-            return "SELECT ";
+            return "@";
         }
 
         internal override string FormatIdentifier(string name)
