@@ -68,33 +68,6 @@ namespace ZenlaVo.Common.Geography
             return new CachedGeoTrf(this, Cache.GetOrAdd(key, _ => geoTrfFactory.CreateProjector(fromSRID, toWkt, malla)));
         }
 
-        private static int GetHash(int from, int to, Mallas malla)
-        {
-            // Combines the two codes with the usual multiply-by-397 and XOR; for example from
-            // 4230, to 4326 gives (4230*397)^4326 before the grid is mixed in.
-            return (@from*397^to)*397^malla.GetHashCode();
-        }
-
-        private static int GetHash(string fromWkt, string toWkt, Mallas malla)
-        {
-            // A null WKT hashes as 0, so a null string and SRID 0 share a key.
-            var hashFrom = fromWkt != null ? fromWkt.GetHashCode() : 0;
-            var hashTo = toWkt != null ? toWkt.GetHashCode() : 0;
-            return GetHash(hashFrom, hashTo, malla);
-        }
-
-        private static int GetHash(string fromWkt, int to, Mallas malla)
-        {
-            var hashFrom = fromWkt != null ? fromWkt.GetHashCode() : 0;
-            return GetHash(hashFrom, to, malla);
-        }
-
-        private static int GetHash(int from, string toWkt, Mallas malla)
-        {
-            var hashTo = toWkt != null ? toWkt.GetHashCode(): 0;
-            return GetHash(from, hashTo, malla);
-        }
-
         /// <summary>
         /// What the cache hands out: it projects with the shared projector, and re-aiming it takes
         /// the cached projector of the new pair instead of changing the shared one.
