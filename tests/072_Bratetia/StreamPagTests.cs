@@ -43,5 +43,17 @@ namespace Tests.BratetiaData
             sp.close(1);
             File.Delete(path);
         }
+
+        [Fact]
+        public void StringWriteStoresItsLength()
+        {
+            string path = NewFile();
+            StreamPag sp = new StreamPag(path, -1, 0, new IOdisk(64 * 1024, 512, 2));
+            ulong pos = sp.reserve(64, 1);
+            sp.writeD(pos, "abcd");
+            Assert.Equal(4, sp.readD(pos));
+            sp.close(1);
+            File.Delete(path);
+        }
     }
 }

@@ -67,7 +67,7 @@ namespace Bratetia.Data {
 
       Buffer = new MemoryStream (16000); // para leer, siempre se abre
       Reader = new BinaryReader (Buffer);
-      Writer = new BinaryWriter (new MemoryStream (8000));
+      Writer = new BinaryWriter (Buffer);
       utConver = new Util ();
 
       if (ioPag != null) {
@@ -189,7 +189,7 @@ namespace Bratetia.Data {
       ulong pos1 = (ulong) pos;
       byte[] buffer;
       if (reg == null)
-        buffer = ms.GetBuffer ();
+        buffer = null;
       else
         buffer = reg;
       return readD (pos1, buffer, lon, ms);
