@@ -18,7 +18,7 @@ namespace Bratetia.Data
 
         internal String ValidateFormat( String nombreColumna )
         {
-            Regex regularExp = new Regex(@"[^\W\d][\w\p{Alnum}]");
+            Regex regularExp = new Regex(@"[^\W\d][\w]");
             Match match = regularExp.Match(nombreColumna);
 
             if (!match.Success)
@@ -116,6 +116,10 @@ namespace Bratetia.Data
 
             if( condicionExtra != null && condicionExtra.Trim() != "" )
             {
+                if( strBuilder.Length > 0 )
+                {
+                    append = Internal.StringTable.di( 30091 );
+                }
                 strBuilder.Append( ConcatClause( append, condicionExtra ) );
             }
             return strBuilder.ToString();
@@ -322,6 +326,10 @@ namespace Bratetia.Data
                 numKeysEachStatement = 100;
             }
             string[] sentencias = GetBetweenStatements( keyColumnName, claves, numKeysEachStatement );
+            if( sentencias == null )
+            {
+                return new string[0];
+            }
             for( int c = 0; c < sentencias.Length; c++ )
             {
                 sentencias[c] = preStatement + Internal.StringTable.di( 2289 ) + sentencias[c] + Internal.StringTable.di( 2289 ) + postStatement;
@@ -889,7 +897,7 @@ namespace Bratetia.Data
                 }
                 else
                 {
-                    dt.Rows[e]["dc_type"] = (int)dt.Rows[e]["dc_type"] & mascara;
+                    dt.Rows[e]["dc_type"] = Convert.ToInt32( dt.Rows[e]["dc_type"] ) & mascara;
                 }
             }
         }
@@ -901,7 +909,7 @@ namespace Bratetia.Data
                 dr["dc_type"] = mascara;
                 return;
             }
-            dr["dc_type"] = (int)dr["dc_type"] & mascara;
+            dr["dc_type"] = Convert.ToInt32( dr["dc_type"] ) & mascara;
         }
 
         public static  System.Data.DataTable DameEstructutaTablaParametros()
