@@ -87,11 +87,10 @@ namespace Bratetia.Data {
     }
 
     /// <summary>
-    /// The array has Count+1 elements but is filled with 2*Count+1 values, so any entry past the
-    /// first overflows it.
+    /// The array has 2*Count+1 elements: the count followed by each key/value pair.
     /// </summary>
     public long[] serial () {
-      long[] rlong = new long[asoVersion.Count + 1];
+      long[] rlong = new long[2 * asoVersion.Count + 1];
       short num = 1;
       rlong[0] = asoVersion.Count;
       foreach (DictionaryEntry siguiente in asoVersion) {
@@ -106,7 +105,9 @@ namespace Bratetia.Data {
     /// </summary>
     public static int[] getVersiones32 (arrayVersion[] asl) {
       short num = 0;
-      int[] int1 = new int[asl.Length];
+      int total = 0;
+      foreach (arrayVersion sig in asl) total += sig.asoVersion.Count;
+      int[] int1 = new int[Math.Max (asl.Length, total)];
       foreach (arrayVersion sig in asl) {
         foreach (DictionaryEntry siguiente in sig.asoVersion) {
           int1[num++] = Convert.ToInt32 (siguiente.Value);
@@ -145,7 +146,7 @@ namespace Bratetia.Data {
     }
 
     /// <summary>
-    /// Layout: count, then for each layer its pair count followed by key/value pairs. A flagged
+    /// Layout: count, then for each layer its value count followed by key/value pairs. A flagged
     /// layer is written as 2, -2, -2.
     /// </summary>
     private static ArrayList _serialarray (arrayVersion[] alp) {
@@ -162,7 +163,7 @@ namespace Bratetia.Data {
           arrayList.Add (-2);
           arrayList.Add (-2);
         } else {
-          arrayList.Add ((long) av1.asoVersion.Count);
+          arrayList.Add ((long) (2 * av1.asoVersion.Count));
           foreach (DictionaryEntry siguiente in av1.asoVersion) {
             if (alp[num].onlyVersionFlag) {
               arrayList.Add ((long) siguiente.Key);
