@@ -123,7 +123,8 @@ namespace Bratetia.Data
 				if(catalog.Tables["Layer_Field"] != null)
 				templateTable = catalog.Tables["Layer_Field"].Copy();
 			}
-			linkChildRows(templateTable,dd);
+			if(templateTable != null)
+				linkChildRows(templateTable,dd);
 
 			int speTam =0;
 			long minutos = 0;
