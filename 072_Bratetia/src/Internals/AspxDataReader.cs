@@ -126,10 +126,11 @@ namespace Internals
 			}
 		}
 
-		// Debe ser el usuario el que se encargue de cerrarlo con Close().
+		// Cierra el lector con Close() si sigue abierto.
 		public void Dispose()
 		{
-			
+			if( Open )
+				Close();
 		}
 
 		// resumen:
