@@ -11,8 +11,9 @@ namespace Internals {
   internal partial class OracleServerSettings {
     internal override void VerifyConnection() {
       if( Connection == null ) {
-        Connection = new OracleConnection( ConnectionStringWithCredentials );
-        Connection.Open();
+        OracleConnection oracleConnection = new OracleConnection( ConnectionStringWithCredentials );
+        oracleConnection.Open();
+        Connection = oracleConnection;
         if( CatalogBuilder != null )
           CatalogBuilder.ICon = Connection;
         BatchCounter = GetDbCatalogVersion();

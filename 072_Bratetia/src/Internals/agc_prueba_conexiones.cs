@@ -259,15 +259,17 @@ namespace Bratetia.Data {
           // is used in GetConnectionString and SupportsCodelistCache, so they must stay in step.
           Bratetia.Preferences.PasswordData passwordData = Bratetia.Preferences.PasswordManager.GetPasswordData(Internals.EmbeddedDataLoader.di(75787), ToString(), ServerBD + Internals.EmbeddedDataLoader.di(13064) + DB);
           connectionString = connectionString + Internals.EmbeddedDataLoader.di(78994) + passwordData.User + Internals.EmbeddedDataLoader.di(11111) + passwordData.Password;
-          Connection = new System.Data.SqlClient.SqlConnection(connectionString);
-          Connection.Open();
+          System.Data.SqlClient.SqlConnection sqlConnection = new System.Data.SqlClient.SqlConnection(connectionString);
+          sqlConnection.Open();
+          Connection = sqlConnection;
           if (CatalogBuilder != null) {
             CatalogBuilder.ICon = Connection;
           }
         }
         else {
-          Connection = new System.Data.SqlClient.SqlConnection(connectionString);
-          Connection.Open();
+          System.Data.SqlClient.SqlConnection sqlConnection = new System.Data.SqlClient.SqlConnection(connectionString);
+          sqlConnection.Open();
+          Connection = sqlConnection;
           if (CatalogBuilder != null) {
             CatalogBuilder.ICon = Connection;
           }

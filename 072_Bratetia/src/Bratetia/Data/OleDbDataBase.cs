@@ -65,8 +65,9 @@ namespace Bratetia.Data
             if (Connection == null)
             {
                 string s = GetConnectionString;
-                Connection = new OleDbConnection(GetConnectionString);
-                Connection.Open();
+                OleDbConnection oleDbConnection = new OleDbConnection(GetConnectionString);
+                oleDbConnection.Open();
+                Connection = oleDbConnection;
 
                 if (CatalogBuilder != null)
                 {
