@@ -43,12 +43,11 @@ namespace Bratetia.DataModel
         }
 
         /// <summary>
-        /// Hashes the alias while Equals compares LyrId, so two wrappers with the same id must also
-        /// resolve to the same alias.
+        /// Hashes LyrId, the same field that Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return this.Alias.GetHashCode();
+            return this.LyrId.GetHashCode();
         }
     }
 }
