@@ -619,9 +619,9 @@ namespace Bratetia.DataModel
         public void LoadAllCodeList()
         {
             // The cache is rebuilt from scratch so LoadCodeList can add every table without a
-            // duplicate-name error. The description cache is not cleared, so a second call adds
-            // the same table names there again.
+            // duplicate-name error. The description cache is rebuilt the same way.
             codeList = new DataSet();
+            codeListDescription = new DataSet();
             long[] ids = dataModel.CodeListIds();
             foreach (long id in ids)
                 LoadCodeList(id);
