@@ -273,11 +273,10 @@ namespace Bratetia.DataModel
                     if (filaHist["dn_enddate"] != System.DBNull.Value)
                         tmpHistFin = Convert.ToDateTime(filaHist["dn_enddate"]).Date;
 
-                    // A missing end date becomes Ticks 0, which is always <= the display date, so
-                    // a row with no end date goes in when its start date is not later than the
-                    // display date. Duplicate dn_pk values among the rows that qualify make Add
-                    // throw.
-                    if (tmpHistIni <= fechaVisualizacion && tmpHistFin <= fechaVisualizacion)
+                    // A missing end date becomes Ticks 0 and counts as still open, so a row with
+                    // no end date goes in when its start date is not later than the display date.
+                    // Duplicate dn_pk values among the rows that qualify make Add throw.
+                    if (tmpHistIni <= fechaVisualizacion && (tmpHistFin.Ticks == 0 || tmpHistFin > fechaVisualizacion))
                         dicDifData.Add(Convert.ToInt64(filaHist["dn_pk"]), filaHist);
                 }
                 else
@@ -706,7 +705,7 @@ namespace Bratetia.DataModel
 
                 DataSet ds;
                 using (PoolDataDisp pool = new PoolDataDisp()) {
-                    ds = pool.DataDispatcher.DataByAttributes(layers, keys, values, date, dcb, parameters, columns, condition, maxNumRows);
+                    ds = pool.DataDispatcher.DataByAttributes(layers, keys, values, DinaNetDataPump.Fix(date), dcb, parameters, columns, condition, maxNumRows);
                 }
 
                 this.ApplyChangesDif(layers, keys, values, date, dcb, parameters, columns, condition, maxNumRows, ds);
