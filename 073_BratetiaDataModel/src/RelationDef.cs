@@ -42,9 +42,9 @@ namespace Bratetia.DataModel
             // A DBNull value passes the null check and makes the bool cast throw, so the column
             // must hold a value.
             optional = ob != null && (bool) ob;
-            // The cast runs before the null test, so DBNull throws here too.
-            ob = (bool)dr["dr_repetible"];
-            repeatable = ob != null && (bool)ob;
+            // A DBNull value here leaves repeatable false.
+            ob = dr["dr_repetible"];
+            repeatable = ob != null && !(ob is System.DBNull) && (bool)ob;
 
 			// Type 1 links on DN_OID in both tables. Type 2 adds no link columns. Any other value
 			// is Generic and reads the explicit column pairs.
