@@ -433,7 +433,6 @@ namespace Bratetia.DataServer.Shape
                     break;
                 case "System.String":
                     tipoCampo = OleDbType.Char;
-                    tipoCampo = OleDbType.Numeric;
                     break;
                 case "System.Int64":
                     tipoCampo = OleDbType.Integer;
