@@ -166,6 +166,7 @@ namespace Bratetia.DataServer.Shape
  
 
                                 valor = valorNumerico.ToString("N" + decimales, nfi);
+                                valor = valor.Substring(0, Math.Min(valor.Length, definiciones[keyColSrc].Maxlen));
                             }
                             
                             if (valor.EndsWith("."))
@@ -197,11 +198,11 @@ namespace Bratetia.DataServer.Shape
 
                                 // Writes yyyyMMdd with the month and day padded to two digits, for
                                 // example month 3 becomes "03". A value that does not convert to a
-                                // date is written as its plain text.
+                                // date is written as its plain text, cut to the field width.
                                 valor = dt.Year+"" + dt.Month.ToString().PadLeft(2,'0') + dt.Day.ToString().PadLeft(2, '0');
                                 
                             }
-                            catch (Exception ex) { valor = registro[keyColSrc].ToString(); }
+                            catch (Exception ex) { valor = registro[keyColSrc].ToString(); valor = valor.Substring(0, Math.Min(valor.Length, definiciones[keyColSrc].Maxlen)); }
                         }
                         break;
                     default:

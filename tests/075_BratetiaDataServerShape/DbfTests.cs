@@ -1,5 +1,6 @@
 using System.Data;
 using System.IO;
+using Bratetia.Data;
 using Bratetia.DataServer.Shape;
 using NetTopologySuite.IO.Esri.Dbf.Fields;
 using Xunit;
@@ -30,6 +31,24 @@ namespace Tests.BratetiaDataServerShape
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal("Sur", dt.Rows[1]["Nombre"]);
             Assert.Equal(9.0, dt.Rows[1]["CODIGO"]);
+        }
+
+        [Fact]
+        public void ALargeNumberLeavesTheNextFieldInPlace()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "Puntos.shp");
+            DataTable dt = new DataSet().Tables.Add("7");
+            dt.Columns.Add("DN_X", typeof(double));
+            dt.Columns.Add("DN_Y", typeof(double));
+            dt.Columns.Add("VALOR", typeof(double));
+            dt.Columns.Add("NOMBRE", typeof(string));
+            dt.Rows.Add(440000.0, 4470000.0, 123456789012345.0, "Norte");
+            GenericDataProvider.DataFileInfo dfi = new GenericDataProvider.DataFileInfo(file);
+            dfi.OptionalFileInfo = new GenericDataProvider.TableSchemasItem { Tipo = 1 };
+
+            ShapeFile.SaveShapeFromDinanetDataset(file, dt.DataSet, dfi);
+
+            Assert.Equal("Norte", new Dbf(Path.ChangeExtension(file, "dbf")).getDbfTable().Rows[0]["NOMBRE"]);
         }
     }
 }
