@@ -52,17 +52,20 @@ namespace Bratetia.DataServer.Shape
             }
             else
             {
-                int repeatName = (int)names[(name.ToUpper())];
-
-                repeatName++;
-                names[(name.ToUpper())] = repeatName;
+                string key = name.ToUpper();
+                int repeatName = (int)names[key];
 
                 //NOMBRE1_3DIGITOS
-                name = name.ToUpper().Substring(0, Math.Min(name.Length, lenght - 3));
-                name += repeatName.ToString().PadLeft(3, '0');
+                string prefix = key.Substring(0, Math.Min(name.Length, lenght - 3));
+                do
+                {
+                    repeatName++;
+                    name = prefix + repeatName.ToString().PadLeft(3, '0');
+                } while (names.ContainsKey(name));
+                names[key] = repeatName;
 
-                // The generated name is registered too. Add throws if that name is already
-                // present.
+                // The generated name is registered too. The counter advances until the name is
+                // not already present.
                 names.Add(name,0);
             }
             
@@ -91,12 +94,16 @@ namespace Bratetia.DataServer.Shape
             }
             else
             {
-                int repeatName = (int)h[(name.ToUpper())];
-                repeatName++;
-                h[(name.ToUpper())] = repeatName;
+                string key = name.ToUpper();
+                int repeatName = (int)h[key];
                 // NOMBRE_2DIGITOS
-                name = name.ToUpper().Substring(0, Math.Min(name.Length, length - 2));
-                name += repeatName.ToString().PadLeft(2, '0');
+                string prefix = key.Substring(0, Math.Min(name.Length, length - 2));
+                do
+                {
+                    repeatName++;
+                    name = prefix + repeatName.ToString().PadLeft(2, '0');
+                } while (h.ContainsKey(name));
+                h[key] = repeatName;
 
                 h.Add(name, 0);
             }

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Data;
 using System.IO;
 using Bratetia.Data;
@@ -49,6 +50,15 @@ namespace Tests.BratetiaDataServerShape
             ShapeFile.SaveShapeFromDinanetDataset(file, dt.DataSet, dfi);
 
             Assert.Equal("Norte", new Dbf(Path.ChangeExtension(file, "dbf")).getDbfTable().Rows[0]["NOMBRE"]);
+        }
+
+        [Fact]
+        public void NamesCutToTheSamePrefixStayDistinct()
+        {
+            Hashtable names = new Hashtable();
+            foreach (string name in new[] { "DESCRIPCION_1", "DESCRIPCION_2", "DESCRIPCXYZ_1", "DESCRIPCXYZ_2" })
+                NamesLength8Manager.CheckNameIntegrity(name, names, 10);
+            Assert.Equal(4, names.Count);
         }
     }
 }
