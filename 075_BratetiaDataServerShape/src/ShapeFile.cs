@@ -263,7 +263,7 @@ namespace Bratetia.DataServer.Shape{
                     throw new Exception(string.Format("Existe un tipo de datos {0} no soportado en el fichero {1}. La cabecera del fichero indica que solo se esperaban elementos de tipo {2}", tipo, filename, ShapeType));
                 }
 
-                if (tipo == (int)EntidadipoCapa.Linea || tipo == (int)EntidadipoCapa.Area || ShapeType == (int)EntidadipoCapa.LineaM || tipo == (int)EntidadipoCapa.AreaM)
+                if (tipo == (int)EntidadipoCapa.Linea || tipo == (int)EntidadipoCapa.Area || tipo == (int)EntidadipoCapa.LineaM || tipo == (int)EntidadipoCapa.AreaM)
                 {
                     // The record header is 8 bytes and the type 4 more, so the bounding box of a
                     // line or polygon starts at offset + 12 and holds four doubles (Xmin, Ymin,
@@ -277,7 +277,7 @@ namespace Bratetia.DataServer.Shape{
                     fsShp.Seek(offset + 36, SeekOrigin.Begin);
                     Box[3] = brShp.ReadDouble();
                 }
-                else if ((tipo == (int)EntidadipoCapa.Punto) || (ShapeType == (int)EntidadipoCapa.PuntoM))
+                else if ((tipo == (int)EntidadipoCapa.Punto) || (tipo == (int)EntidadipoCapa.PuntoM))
                 {
                     //Sólo aplica a puntos
                     fsShp.Seek(offset + 12, SeekOrigin.Begin);
@@ -406,7 +406,7 @@ namespace Bratetia.DataServer.Shape{
                 }
                 else
                 {
-                    sql.MakeValid();
+                    sql = sql.MakeValid();
                     if (sql.STIsValid())
                     {
                         GAreaCollection newAreaCol = PolyBoolOp.SqlGeometryToGAreaCollection(sql, false);

@@ -3,7 +3,10 @@ using System.Data;
 using System.IO;
 using Bratetia.Data;
 using Bratetia.DataServer.Shape;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.IO.Esri;
 using NetTopologySuite.IO.Esri.Dbf.Fields;
+using NetTopologySuite.IO.Esri.Shapefiles.Writers;
 using Xunit;
 using EsriDbfWriter = NetTopologySuite.IO.Esri.Dbf.DbfWriter;
 
@@ -59,6 +62,23 @@ namespace Tests.BratetiaDataServerShape
             foreach (string name in new[] { "DESCRIPCION_1", "DESCRIPCION_2", "DESCRIPCXYZ_1", "DESCRIPCXYZ_2" })
                 NamesLength8Manager.CheckNameIntegrity(name, names, 10);
             Assert.Equal(4, names.Count);
+        }
+
+        [Fact]
+        public void ALineFileWithHeightsEndingInANullShapeIsRead()
+        {
+            // LeeFichero lower-cases the path to find the .dbf and .shx.
+            string file = Path.Combine(Path.GetTempPath(), "lineasz.shp");
+            using (ShapefileWriter writer = Shapefile.OpenWrite(file, new ShapefileWriterOptions(ShapeType.PolyLineZM, new DbfCharacterField("Nombre", 10))))
+                foreach (Geometry line in new Geometry[] { new LineString(new[] { new CoordinateZM(440000, 4470000, 0, 0), new CoordinateZM(440100, 4470100, 0, 0) }), MultiLineString.Empty })
+                {
+                    writer.Geometry = line;
+                    writer.Write();
+                }
+
+            DataTable dt = null;
+            Assert.Equal(2, ShapeFile.LeeFichero(file, ref dt, 25830, "7", true, 25830));
+            Assert.Single(dt.Rows);
         }
     }
 }
