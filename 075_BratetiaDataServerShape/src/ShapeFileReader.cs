@@ -20,6 +20,11 @@ namespace Bratetia.DataServer.Shape
             // The array holds one slot per field after the first, so field j goes into slot j - 1.
             object[] valores= new object[shapeFile.ShapeFields.Count - 1];
 
+            for (j = 1; j < shapeFile.ShapeFields.Count; j++)
+            {
+                dt.Columns.Add();
+            }
+
             for (i = 1; i < shapeFile.RecordCount; i++)
             {
                 for (j = 1; j < shapeFile.ShapeFields.Count; j++)
