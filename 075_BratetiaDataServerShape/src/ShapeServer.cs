@@ -461,12 +461,12 @@ namespace Bratetia.DataServer.Shape
             catch (Exception err)
             {
                 // If the save fails, the file is closed and read again from disk, so the in-memory
-                // changes are thrown away and the error is not passed on.
+                // changes are thrown away and the error is passed on.
                 this.CloseFile(filename);
                 long idCapa = ((GenericDataProvider.TableSchemasItem)dfi.OptionalFileInfo).IdLayer;
-                short huso = dfi.Huso;
-                // The stored Huso value is passed in as the source SRID for the reload.
-                this.ReadFile(idCapa, filename, huso);
+                // The stored source SRID is passed in for the reload.
+                this.ReadFile(idCapa, filename, dfi.SRID);
+                throw;
             }
         }
 
