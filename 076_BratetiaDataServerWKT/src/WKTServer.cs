@@ -857,6 +857,7 @@ namespace Bratetia.DataServer.WKT {
                         }
                         return croquiAREA;
                     }
+                    return areaCollection;
                 }
                 if (!SRID.SRIDpeninsula.Equals(Srid)) {
                     foreach (GArea geomWKT in areaCollection) {
