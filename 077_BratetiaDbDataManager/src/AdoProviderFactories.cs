@@ -48,8 +48,8 @@ namespace Bratetia.Db_DataManager
                     // from machine configuration otherwise, so the name is added only once.
                     if (knownProviders.ContainsKey(invarName))
                     {
-                        // If the dll exists but holds no factory type, RegisterAdditionalProvider
-                        // throws here and the whole type fails to initialise.
+                        // If the dll exists but fails to load or holds no factory type,
+                        // RegisterAdditionalProvider returns false and machine configuration is used.
                         if (!RegisterAdditionalProvider(appDirectory, invarName, knownProviders[invarName]))
                         {
                             // Register from providers machine configuration
@@ -147,12 +147,25 @@ namespace Bratetia.Db_DataManager
                 return false;
             }
 
-            var providerAssembly = Assembly.LoadFrom(fInfo.FullName);
-            var providerFacType = typeof(DbProviderFactory);
+            Type factoryType;
+            try
+            {
+                var providerAssembly = Assembly.LoadFrom(fInfo.FullName);
+                var providerFacType = typeof(DbProviderFactory);
 
-            // Takes the first type in the dll assignable to DbProviderFactory; if there is none,
-            // factoryType is null and the next line throws.
-            var factoryType = providerAssembly.GetTypes().FirstOrDefault(t => providerFacType.IsAssignableFrom(t));
+                // Takes the first type in the dll assignable to DbProviderFactory; if there is none,
+                // factoryType is null and false is returned.
+                factoryType = providerAssembly.GetTypes().FirstOrDefault(t => providerFacType.IsAssignableFrom(t));
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            if (factoryType == null)
+            {
+                return false;
+            }
 
             // Add throws on a duplicate name, so each invariant name must reach this only once.
             providers.Add(iName, factoryType.AssemblyQualifiedName);
