@@ -52,6 +52,15 @@ namespace Tests.DbDataManagerTests
             Assert.Equal(40, nombre.Size);
         }
 
+        [Fact]
+        public void CompositeForeignKeyIsListedOnce()
+        {
+            db.ExecuteSql("CREATE TABLE P(A INT, B INT, PRIMARY KEY(A, B))");
+            db.ExecuteSql("CREATE TABLE Q(X INT, Y INT, FOREIGN KEY(X, Y) REFERENCES P(A, B))");
+            DbForeingKey fk = Assert.Single(db.GetInfoProvider().GetTableFKs("Q"));
+            Assert.Equal(new[] { "X", "Y" }, fk.Columns);
+        }
+
         private static object Normalize(object o)
         {
             return o is long || o is short ? Convert.ToInt32(o) : o;

@@ -70,10 +70,9 @@ namespace Bratetia.Db_DataManager.DBInfoProvider
             if (fkInfoRows.Count()==0) return fks.ToArray();
 
             DbForeingKey fk;
-            // The schema returns one row per foreign key column and each row becomes an entry
-            // here. A key over two columns therefore yields two entries with the same Name, each
-            // with the full Columns list.
-            foreach (DataRow dr in fkInfoRows)
+            // The schema returns one row per foreign key column. Only the first row of each
+            // constraint becomes an entry here, and BuildFk fills in the full Columns list.
+            foreach (DataRow dr in fkInfoRows.GroupBy(r => r["Constraint_name"].ToString()).Select(g => g.First()))
             {                
                 fk = BuildFk(dr);
                 fks.Add(fk);
