@@ -633,10 +633,9 @@ namespace Bratetia.Db_DataManager
             // Output values are only available after the command has run.
             int fil = cmd.ExecuteNonQuery();
             
-            // With no output parameters the result is a single element holding the affected-row
-            // count. This holds even when input/output parameters were passed; their values are
-            // then not returned.
-            if(parametersNameOutput == null || parametersNameOutput.Length == 0)
+            // With no input/output or output parameters the result is a single element holding
+            // the affected-row count.
+            if(numVariables == 0)
             {
                 result = new Object[1];
                 result[0] = fil;
