@@ -440,11 +440,10 @@ namespace Bratetia.Db_DataManager
 
         private string GetAddColumnQuery(DbColumn dc)
         {
-            // The length check reads NetType, the .NET type name, not the native type string; with
-            // DataColumnToDbColumn that is a name like System.String, which matches none of the
-            // three values.
+            // The length check reads the native type string mapped from NetType, the .NET type name.
             string sql = "ALTER TABLE " + dc.ParentTable + " ADD COLUMN " + dc.Name + " " + data.GetNativeType(dc.NetType);
-            if (dc.NetType.ToUpper() == "VARCHAR" || dc.NetType.ToUpper() == "CHAR" || dc.NetType.ToUpper() == "VARCHAR2")
+            string strType = data.GetNativeTypeString(dc.NetType).ToString().ToUpper();
+            if (strType == "VARCHAR" || strType == "CHAR" || strType == "VARCHAR2" || strType == "NVARCHAR" || strType == "NCHAR")
             {
                 // A Size of zero or less falls back to 255 characters.
                 if (dc.Size > 0)
@@ -499,7 +498,7 @@ namespace Bratetia.Db_DataManager
         public virtual int CreateTable(string name, DataTable dt,string logicFile, DbPrimaryKey pk)
         {
             // Script shape: CREATE TABLE name(col TYPE[(len)][ NOT NULL], ... [ ,CONSTRAINT pk
-            // PRIMARY KEY (col)])[location].
+            // PRIMARY KEY (col, ...)])[location].
             String strSQL = "CREATE TABLE " + this.getDecorateTableName(name) + "(";
             String strType = "";
             String strSize = "";
@@ -541,9 +540,8 @@ namespace Bratetia.Db_DataManager
             {
                 return "";
             }
-            // Only the first key column is written, so a composite key ends up with a single
-            // column.
-            return string.Format(" ,CONSTRAINT {0} PRIMARY KEY ({1})",pk.Name,pk.Columns[0]);
+            // Every key column is written, so a composite key keeps all its columns.
+            return string.Format(" ,CONSTRAINT {0} PRIMARY KEY {1}",pk.Name,addColumnsToKey(pk.Columns));
         }
 
         public int CreateTable(string tableName, DbColumn[] Columns, string logicFile)

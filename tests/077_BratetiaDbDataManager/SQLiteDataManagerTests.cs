@@ -61,6 +61,25 @@ namespace Tests.DbDataManagerTests
             Assert.Equal(new[] { "X", "Y" }, fk.Columns);
         }
 
+        [Fact]
+        public void CompositePrimaryKeyTakesEveryColumn()
+        {
+            db.GetInfoProvider().CreateTable(Cities(), new DbPrimaryKey("PK_CIUDADES", "CIUDADES", new[] { "ID", "NOMBRE" }, false, ""));
+            db.ExecuteSql("INSERT INTO CIUDADES VALUES (1, 'Madrid', 657)");
+            db.ExecuteSql("INSERT INTO CIUDADES VALUES (1, 'Soria', 1063)");
+        }
+
+        [Fact]
+        public void AddedTextColumnKeepsItsLength()
+        {
+            DbInfoProvider info = db.GetInfoProvider();
+            DataTable dt = Cities();
+            info.CreateTable(dt);
+            dt.Columns.Add("PROVINCIA", typeof(string)).MaxLength = 30;
+            info.AddColumn(dt.Columns["PROVINCIA"]);
+            Assert.Equal(30, info.GetTableColumns("CIUDADES").Single(c => c.Name == "PROVINCIA").Size);
+        }
+
         private static object Normalize(object o)
         {
             return o is long || o is short ? Convert.ToInt32(o) : o;
