@@ -22,7 +22,10 @@ namespace Bratetia.Db_DataManager
             : base(conn)
         {
             _dbType = "OleDb";
-            Open();
+            if (ICon.State != ConnectionState.Open)
+            {
+                Open();
+            }
         }
 
         private static string ConnectionStringBuilder(string server, string user, string password)
@@ -189,6 +192,9 @@ namespace Bratetia.Db_DataManager
             p.ParameterName = GetColDelimiterForSP() + paramName;
 
             p.Direction = pd;
+            // Output strings need a buffer size; 8000 is the VARCHAR maximum.
+            if (p.OleDbType == OleDbType.VarChar && p.Direction != ParameterDirection.Input)
+                p.Size = 8000;
             // Output and return parameters get no value, only a direction.
             if (p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput)
                 p.Value = val;
@@ -231,7 +237,6 @@ namespace Bratetia.Db_DataManager
         {
             int j, k;
             int size = 0;
-            Object[] varray = null;
             OleDbCommand comando = (OleDbCommand)ICon.CreateCommand();
             string delim = GetArgDelimiterForSP();
 
@@ -252,17 +257,14 @@ namespace Bratetia.Db_DataManager
                 toRow = fromRow + maxInsertArray;
                 if (toRow > parametersValue.Length) toRow = parametersValue.Length;
                 size = (toRow - fromRow);
-                // Parameters are cleared per batch because each batch binds new value arrays of
-                // its own size.
-                comando.Parameters.Clear();
-                for (j = 0; j < parametersName.Length; j++)
+                // Parameters are cleared per row because each row binds single values of its own.
+                for (k = 0; k < size; k++)
                 {
-                    varray = new Object[size];
-                    for (k = 0; k < size; k++)
-                        varray[k] = ((Object[])parametersValue[k + fromRow])[j];
-                    AddParameter(comando, netType[j], parametersName[j], varray);
+                    comando.Parameters.Clear();
+                    for (j = 0; j < parametersName.Length; j++)
+                        AddParameter(comando, netType[j], parametersName[j], ((Object[])parametersValue[k + fromRow])[j]);
+                    comando.ExecuteNonQuery();
                 }
-                comando.ExecuteNonQuery();
                 // Progress is reported after every batch, and the final call repeats the total.
                 // With 2500 rows the reports are 1000, 2000, 2500 and 2500.
                 NotificarProgresoInsertArray(toRow, parametersValue.Length);
@@ -285,7 +287,6 @@ namespace Bratetia.Db_DataManager
         {
             int j, k;
             int size = 0;
-            Object[] varray = null;
             OleDbCommand comando = (OleDbCommand)ICon.CreateCommand();
             string delim = GetArgDelimiterForSP();
 
@@ -303,18 +304,15 @@ namespace Bratetia.Db_DataManager
                 toRow = fromRow + maxInsertArray;
                 if (toRow > dt.Rows.Count) toRow = dt.Rows.Count;
                 size = (toRow - fromRow);
-                comando.Parameters.Clear();
-                for (j = 0; j < parametersName.Length; j++)
+                for (k = 0; k < size; k++)
                 {
-                    varray = new Object[size];
-                    for (k = 0; k < size; k++)
-                        varray[k] = dt.Rows[k + fromRow][parametersName[j]];
-
+                    comando.Parameters.Clear();
                     // The parameter type comes from the DataTable column type, and each name must
                     // exist as a column in dt.
-                    AddParameter(comando, dt.Columns[parametersName[j]].DataType.ToString(), parametersName[j], varray);
+                    for (j = 0; j < parametersName.Length; j++)
+                        AddParameter(comando, dt.Columns[parametersName[j]].DataType.ToString(), parametersName[j], dt.Rows[k + fromRow][parametersName[j]]);
+                    comando.ExecuteNonQuery();
                 }
-                comando.ExecuteNonQuery();
                 NotificarProgresoInsertArray(toRow, dt.Rows.Count);
             }
             NotificarProgresoInsertArray(dt.Rows.Count, dt.Rows.Count);
@@ -354,13 +352,13 @@ namespace Bratetia.Db_DataManager
         public ArrayList getAllTables()
         {
             ArrayList tablesName = new ArrayList();
-            // The fourth restriction selects the table type. Only the first column of each row is
+            // The fourth restriction selects the table type. Only the TABLE_NAME column of each row is
             // collected.
             DataTable dtt = ((System.Data.OleDb.OleDbConnection)ICon).GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
 
             foreach (DataRow dr in dtt.Rows)
             {
-                tablesName.Add(dr[0].ToString());
+                tablesName.Add(dr["TABLE_NAME"].ToString());
             }
             return tablesName;
         }
@@ -376,13 +374,13 @@ namespace Bratetia.Db_DataManager
         public ArrayList getAllViews()
         {
             ArrayList ViewsName = new ArrayList();
-            // The view list uses the same restriction layout with an empty type, and the first
+            // The view list uses the same restriction layout with an empty type, and the TABLE_NAME
             // column is read.
             DataTable dtt = ((System.Data.OleDb.OleDbConnection)ICon).GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Views, new object[] { null, null, null, "" });
 
             foreach (DataRow dr in dtt.Rows)
             {
-                ViewsName.Add(dr[0].ToString());
+                ViewsName.Add(dr["TABLE_NAME"].ToString());
             }
             return ViewsName;
         }
