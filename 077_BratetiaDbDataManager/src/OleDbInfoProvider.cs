@@ -99,7 +99,11 @@ namespace Bratetia.Db_DataManager
         {
             OleDbConnection myConnection = (OleDbConnection)(data as OleDbDataManager).GetIdbConnection();
                 DataTable dt = myConnection.GetOleDbSchemaTable(OleDbSchemaGuid.Foreign_Keys, new object[] { null, null, table, null });
-                return ConvertToDbFk(dt)[0];
+                DataTable filtered = dt.Clone();
+                foreach (DataRow r in dt.Select("fk_name = '" + fkName + "'"))
+                    filtered.ImportRow(r);
+                DbForeingKey[] fks = ConvertToDbFk(filtered);
+                return fks.Length > 0 ? fks[0] : null;
         }
 
         public override DbForeingKey GetFK(string table, string fkName)
@@ -196,6 +200,7 @@ namespace Bratetia.Db_DataManager
                             if (dr[j]["index_name"].ToString() == ixName)
                             {
                                 cols.Add(dr[j]["column_name"].ToString());
+                                i = j;
                             }
                             else
                             {
@@ -285,7 +290,7 @@ namespace Bratetia.Db_DataManager
                         Convert.ToInt32(dr["ordinal_position"])
                         );
                     col.Nullable = Convert.ToBoolean(dr["is_nullable"]);
-                    col.DefaultValue = dr["column_default"].ToString();
+                    col.DefaultValue = dr["column_default"] == DBNull.Value ? null : dr["column_default"].ToString();
                     col.MinValue = min;
                     if (max.Trim().Length == 0)
                     {
@@ -329,7 +334,7 @@ namespace Bratetia.Db_DataManager
         private String[] GetAllUserTablesNamesByQuery()
         {
             List<String> names = new List<String>();
-            DataTable dt = ((OleDbConnection)(data as OleDbDataManager).GetIdbConnection()).GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
+            DataTable dt = ((OleDbConnection)(data as OleDbDataManager).GetIdbConnection()).GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
             foreach (DataRow dr in dt.Rows)
             {
                 names.Add(dr["TABLE_NAME"].ToString());
