@@ -37,7 +37,10 @@ namespace Bratetia.Db_DataManager
         public OracleDataManager(IDbConnection conn) : base(conn)
         {
             _dbType = "Oracle";
-            Open();
+            if (ICon.State != ConnectionState.Open)
+            {
+                Open();
+            }
         }
         public static OracleDataManager FactoryFromUserPassword(string server, string user, string password)
         {
@@ -328,6 +331,11 @@ namespace Bratetia.Db_DataManager
             }
             param.ParameterName = GetColDelimiterForSP() + paramName;
             param.Direction = pd;
+            // Output strings need a buffer size; 32767 is the PL/SQL VARCHAR2 maximum.
+            if (param.OracleDbType == OracleDbType.Varchar2 && param.Direction != ParameterDirection.Input)
+            {
+                param.Size = 32767;
+            }
             // Only input and input/output parameters get a value; output and return parameters are
             // filled by the call.
             if (param.Direction == ParameterDirection.Input || param.Direction == ParameterDirection.InputOutput)

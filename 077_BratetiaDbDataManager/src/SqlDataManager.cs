@@ -137,6 +137,9 @@ namespace Bratetia.Db_DataManager
             p.ParameterName = GetColDelimiterForSP() + paramName;
             p.SourceColumn = paramName;
             p.Direction = pd;
+            // Output strings need a buffer size; 8000 is the VARCHAR maximum.
+            if (p.SqlDbType == SqlDbType.VarChar && p.Direction != ParameterDirection.Input)
+                p.Size = 8000;
             if (p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput)
                 p.Value = val ?? DBNull.Value;
             cmd.Parameters.Add(p);
