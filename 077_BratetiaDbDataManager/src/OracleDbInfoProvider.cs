@@ -104,7 +104,7 @@ namespace Bratetia.Db_DataManager
         public override int CreateOrReplaceView(string name, string viewScript)
         {
             String sql;
-            sql = "CREATE OR REPLACE VIEW dbo.NombreVista AS " + viewScript;
+            sql = "CREATE OR REPLACE VIEW NombreVista AS " + viewScript;
             sql = sql.Replace("NombreVista", name);
             return (data.ExecuteSql(sql));
         }
@@ -214,7 +214,7 @@ namespace Bratetia.Db_DataManager
                 else
                     s += "(" + "255" + ")"; //Por defecto entendemos que son de 255 de longitud
             }
-            if (t.Type.ToUpper().IndexOf("NUMBER") != -1)
+            if (t.Type.ToUpper().IndexOf("NUMBER") != -1 && t.Precision > 0)
             {
                 s += "(" + t.Precision.ToString();
                 if (t.Scale > 0)
