@@ -35,10 +35,13 @@ namespace Bratetia.Db_DataManager
         /// <param name="con"></param>
         public SQLiteDataManager(IDbConnection con) : base(con)
         {
-            // Always opens the connection, so every constructor path leaves the manager open,
-            // including one built from an already-open connection.
+            // Opens the connection unless it is already open, so every constructor path leaves the
+            // manager open and an already-open connection is kept as it is.
             _dbType = "SQLITE";
-            Open();
+            if (ICon.State != ConnectionState.Open)
+            {
+                Open();
+            }
         }
 
         /// <summary>

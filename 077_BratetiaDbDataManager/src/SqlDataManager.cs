@@ -14,7 +14,10 @@ namespace Bratetia.Db_DataManager
             : base(conn)
         {
             _dbType = "SQLServer";
-            Open();
+            if (ICon.State != ConnectionState.Open)
+            {
+                Open();
+            }
         }
 
         public override DbInfoProvider GetNewDbInfoProvider()

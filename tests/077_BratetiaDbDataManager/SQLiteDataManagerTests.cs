@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Bratetia.Db_DataManager;
@@ -78,6 +79,17 @@ namespace Tests.DbDataManagerTests
             dt.Columns.Add("PROVINCIA", typeof(string)).MaxLength = 30;
             info.AddColumn(dt.Columns["PROVINCIA"]);
             Assert.Equal(30, info.GetTableColumns("CIUDADES").Single(c => c.Name == "PROVINCIA").Size);
+        }
+
+        [Fact]
+        public void OpenInMemoryConnectionKeepsItsTables()
+        {
+            SQLiteConnection con = new SQLiteConnection("Data Source=:memory:");
+            con.Open();
+            new SQLiteCommand("CREATE TABLE T(A INT)", con).ExecuteNonQuery();
+            DbDataManager mem = DbDataManager.GetDbDataManager(con);
+            Assert.Contains("T", mem.GetInfoProvider().GetAllUserTableNames());
+            mem.Close();
         }
 
         private static object Normalize(object o)
