@@ -22,6 +22,7 @@ namespace Bratetia.DinaMap
 		public DDMWriter(){}
 
         private OleDbConnection conn;
+        private OleDbTransaction trans;
         public void WriteDdm(DDMReader rdIn, string strConn, string orgTema, string dstView)
 		{
             LogItem = "Procesando Mapa: IDM = " + rdIn.Idm + ", IDM1 = " + rdIn.Idm1;
@@ -67,10 +68,26 @@ namespace Bratetia.DinaMap
 				colInfo = GetColumnsInfo(ds, da, dstView);
 
 				CheckRequiredDestFields(colInfo);
-				DeleteDestRowsWithSameIDM(dstView, ddmRdr.Idm, ddmRdr.Idm1);
-				FillDataSet(orgTema, ds);
+				this.trans = this.conn.BeginTransaction();
+				da.SelectCommand.Transaction = this.trans;
+				try
+				{
+					DeleteDestRowsWithSameIDM(dstView, ddmRdr.Idm, ddmRdr.Idm1);
+					FillDataSet(orgTema, ds);
 
-				InsertRecordsIntoDestTable(ds, da);
+					InsertRecordsIntoDestTable(ds, da);
+					this.trans.Commit();
+				}
+				catch
+				{
+					this.trans.Rollback();
+					throw;
+				}
+				finally
+				{
+					this.trans.Dispose();
+					this.trans = null;
+				}
 			}
 			finally 
 			{
@@ -159,6 +176,7 @@ namespace Bratetia.DinaMap
 			}
 			OleDbCommand cmd = new OleDbCommand(sql, this.conn);
 			cmd.CommandText = sql;
+			cmd.Transaction = this.trans;
 			cmd.Parameters.AddWithValue("@IDM", idm);
 			if (colInfo.Contains("IDM1")) 
 			{
