@@ -56,11 +56,11 @@ namespace Bratetia.DinaMap
 		private void HeaderRead(BinaryReader brd) 
 		{
 			string hd = brd.ReadString(); // WARNING: hay que probar el texto es de 10 palabras
-            version = hd.Split(':')[1];
-			if (!IsDM(hd)) 
+			if (!IsDM(hd) || hd.IndexOf(':') < 0) 
 			{
 				throw new System.FormatException();  // WARNING: NEW EXCEPTION CLASS
 			}
+            version = hd.Split(':')[1];
 			hdIdentify = brd.ReadString(); //hdIdentify
 			brd.ReadDouble(); //sBase
 			brd.ReadString(); //hdSName
