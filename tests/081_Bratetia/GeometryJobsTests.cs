@@ -197,5 +197,18 @@ namespace Tests.BratetiaGeometry
             Assert.Single(found);
             Assert.Same(far, found[0]);
         }
+
+        [Fact]
+        public void NeighbourContactInUtmIsMeasuredOnceProjected()
+        {
+            GArea a = new GArea(GeoRing(300000, 4640000, 301000, 4641000, true));
+            GArea b = new GArea(GeoRing(301000, 4640000, 302000, 4641000, true));
+            b.PK = 1;
+
+            System.Collections.ArrayList found = new CalculateAdjacent(new GAreaCollection(new[] { a, b })).NeighborsReturn(a, 0.5, true);
+
+            Assert.Same(b, ((Neighbor)found[1]).AREA);
+            Assert.Equal(1000, ((Neighbor)found[1]).LengthUnion, 1);
+        }
     }
 }

@@ -138,6 +138,7 @@ namespace Bratetia.Geometry
                 for (int i =0; i <= ring.Count-2; i++)
                 {
                     seg = new GSegment(ring[i],ring[i+1]);
+                    GSegment segGeo = seg;
                     s1= (SortedList<long,GArea>)dicIndexador[seg];
                     if (s1!=null)
                     {
@@ -155,8 +156,8 @@ namespace Bratetia.Geometry
                                 // metres. The key lookup above has already used the geographic
                                 // segment.
                                 if (this.UtmCoor)
-                                    seg = new GSegment(utm.GeoToUtm(seg.P0, utmZone),
-                                                       utm.GeoToUtm(seg.P1, utmZone));
+                                    seg = new GSegment(utm.GeoToUtm(segGeo.P0, utmZone),
+                                                       utm.GeoToUtm(segGeo.P1, utmZone));
                                 if (auxiliar.ContainsKey(areas.PK))
                                 {
                                     nasAux = (Neighbor) auxiliar[areas.PK];
@@ -204,6 +205,7 @@ namespace Bratetia.Geometry
                 for (int i =0; i <= ring.Count-2; i++)
                 {
                     seg = new GSegment(ring[i],ring[i+1]);
+                    GSegment segGeo = seg;
                     s1= (SortedList<long,GArea>)dicIndexador[seg];
                     if (s1!=null)
                     {
@@ -216,8 +218,8 @@ namespace Bratetia.Geometry
                             if (areas.PK == 0 || areas.PK != AreaEstudio.PK)
                             {
                                 if (UtmCoor)
-                                    seg = new GSegment(utm.GeoToUtm(seg.P0, utmZone),
-                                                        utm.GeoToUtm(seg.P1, utmZone));
+                                    seg = new GSegment(utm.GeoToUtm(segGeo.P0, utmZone),
+                                                        utm.GeoToUtm(segGeo.P1, utmZone));
                                 if (auxiliar.ContainsKey(areas.PK))
                                 {
                                     nasAux =(Neighbor)auxiliar[areas.PK];
