@@ -320,7 +320,10 @@ namespace Bratetia.Geometry
             // 0/2π seam.
             angle2 += 2 * Math.PI;
 
-            outCoords.AddRange(GetArcPoints(ia, lastAngle, angle2));
+            // The closing arc starts at the last fixed point, which is already in the output.
+            XPointCollection closingArc = GetArcPoints(ia, lastAngle, angle2);
+            for (int i = 1; i < closingArc.Count; i++)
+                outCoords.Add(closingArc[i]);
 
             return outCoords;
         }
