@@ -522,11 +522,15 @@ namespace Bratetia.Geometry
                     foreach (GArea GAResultado in gacTempResutado)
                     {
                         // The key is the negated surface, so the ascending SortedList yields
-                        // pieces from largest to smallest. Equal surfaces are nudged by 1e-10
+                        // pieces from largest to smallest. Equal surfaces are nudged by 1e-10, or
+                        // to the next lower double when 1e-10 is too small to change the key,
                         // until the key is unique, because SortedList rejects duplicate keys.
                         dindice = GAResultado.Surface * -1;
                         while (slAreasOrdenadas.ContainsKey(dindice))
-                            dindice -= 0.0000000001;
+                        {
+                            double dSiguiente = dindice - 0.0000000001;
+                            dindice = dSiguiente != dindice ? dSiguiente : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(dindice) + 1);
+                        }
                         slAreasOrdenadas.Add(dindice, GAResultado);
                     }
                     gacTempResutado = null;
