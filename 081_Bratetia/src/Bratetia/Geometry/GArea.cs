@@ -1078,9 +1078,9 @@ namespace Bratetia.Geometry
 			for( int i = 0; i < this.Count; i++ )
 			{
 				GRing g = (GRing) this[i];
-				// The loop stops at Count - 2, so the edge from the second-to-last point to the
-				// closing point is never compared.
-				for( int j = 0; j < g.Count - 2; j++ )
+				// The loop stops at Count - 1, so the edge from the second-to-last point to the
+				// closing point is compared as well.
+				for( int j = 0; j < g.Count - 1; j++ )
 				{
 					GSegment mySeg = new GSegment( g[j], g[j + 1] );
 					if( seg.Equals( mySeg ) )
