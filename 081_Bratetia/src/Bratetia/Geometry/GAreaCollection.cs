@@ -1038,7 +1038,7 @@ namespace Bratetia.Geometry
                     }
                 }
             }
-            for (int l = 0; l < line.Count - 2; l++)
+            for (int l = 0; l < line.Count - 1; l++)
             {
                 GSegment linegsegment = new GSegment(line[l], line[l + 1]);
                 for (int r = 0; r < this.Count; r++)
@@ -1049,7 +1049,7 @@ namespace Bratetia.Geometry
                     for (int g = 0; g < gArea.Count; g++)
                     {
                         GRing gRing = gArea[g];
-                        for (int i = 0; i < gRing.Count - 2; i++)
+                        for (int i = 0; i < gRing.Count - 1; i++)
                         {
                             GSegment ring = new GSegment(gRing[i], gRing[i + 1]);
                             // A ring segment identical to the line segment is reported as such and
