@@ -260,10 +260,9 @@ namespace Bratetia.Geometry
                 DeleteOrphanPoints(r, ref lit);
                 return;
             }
-            // Coordinates are written in place on the ring's point rather than replacing the
-            // element.
-            r[lit].X = newPointEquivalent.X;
-            r[lit].Y = newPointEquivalent.Y;
+            // The ring's element is replaced by a new point rather than having its coordinates
+            // written in place.
+            r[lit] = new XPoint(newPointEquivalent.X, newPointEquivalent.Y);
             //Si el punto es el primero o el último del recorrido, se modificarán
             //ambos extremos del mismo a la vez, sobre el nuevo óptimo encontrado.
             if (lit == 0)
@@ -273,8 +272,7 @@ namespace Bratetia.Geometry
                 {
                     // Index 0 and the last index hold the same vertex of the closed ring, so both
                     // copies are moved together to keep the ring closed.
-                    r[r.Count - 1].X = newPointEquivalent.X;
-                    r[r.Count - 1].Y = newPointEquivalent.Y;
+                    r[r.Count - 1] = new XPoint(newPointEquivalent.X, newPointEquivalent.Y);
                 }
             }
             else if (r != null && lit == r.Count - 1)
@@ -282,8 +280,7 @@ namespace Bratetia.Geometry
                 //Se modifica el primero, el mismo que el último.
                 if (r.Count > 0)
                 {
-                    r[0].X = newPointEquivalent.X;
-                    r[0].Y = newPointEquivalent.Y;
+                    r[0] = new XPoint(newPointEquivalent.X, newPointEquivalent.Y);
                 }
             }
         }
