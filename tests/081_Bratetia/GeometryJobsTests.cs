@@ -210,5 +210,14 @@ namespace Tests.BratetiaGeometry
             Assert.Same(b, ((Neighbor)found[1]).AREA);
             Assert.Equal(1000, ((Neighbor)found[1]).LengthUnion, 1);
         }
+
+        [Fact]
+        public void CrossingPointOfTwoSegmentsCanBeHashedAndCompared()
+        {
+            GSegment s1 = new GSegment(new XPoint(0, 0), new XPoint(10, 10));
+            GSegment s2 = new GSegment(new XPoint(0, 10), new XPoint(10, 0));
+
+            Assert.Contains(s2.Intersect(s1), new System.Collections.Generic.HashSet<GSegment> { s1.Intersect(s2) });
+        }
     }
 }

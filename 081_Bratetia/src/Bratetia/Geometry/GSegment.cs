@@ -392,9 +392,9 @@ namespace Bratetia.Geometry
             if (obj is GSegment)
             {
                 GSegment otro = obj as GSegment;
-                if (this.P0.Equals(otro.P0) && this.P1.Equals(otro.P1))
+                if (object.Equals(this.P0, otro.P0) && object.Equals(this.P1, otro.P1))
                     return true;
-                else if (this.P0.Equals(otro.P1) && this.P1.Equals(otro.P0))
+                else if (object.Equals(this.P0, otro.P1) && object.Equals(this.P1, otro.P0))
                     return true;
                 else
                     return false;
@@ -414,7 +414,7 @@ namespace Bratetia.Geometry
         /// </returns>
         public override int GetHashCode()
         {
-            return p0.GetHashCode() + p1.GetHashCode();
+            return (p0 == null ? 0 : p0.GetHashCode()) + (p1 == null ? 0 : p1.GetHashCode());
         }
 
         /// <summary>
