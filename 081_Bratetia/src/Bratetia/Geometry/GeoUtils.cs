@@ -37,11 +37,12 @@ namespace Bratetia.Geometry
             if (ig != null)
             {
                 // The zone is read from after the first ';' up to '|'. Text written by
-                // AsTextED50FromDatabaseSRID has the datum name there too, so a header such as
-                // "1;ED5030" would not convert as a number.
+                // AsTextED50FromDatabaseSRID has the datum name there too, so a leading "ED50"
+                // is dropped before the zone is converted.
                 string[] strings1 = str.Split('|');
                 string[] strings2 = strings1[0].Split(';');
-                Int16 utmZone = Convert.ToInt16(strings2[1]);
+                string zoneText = strings2[1].StartsWith("ED50") ? strings2[1].Substring(4) : strings2[1];
+                Int16 utmZone = Convert.ToInt16(zoneText);
                 ig.FromTextED50ToDatabaseSRID(strings1[1], utmZone);
                 return ig;    
             }
@@ -110,13 +111,12 @@ namespace Bratetia.Geometry
                 if (strings1[0] == "DINANET_WKT")
                 {
                     // Only the second line is checked for a datum prefix. After that, lines
-                    // alternate: an SRID on odd lines and WKT on the following even line.
+                    // alternate: an SRID line followed by a WKT line.
                     if (strings1[1] == "|ED50_UTM_" || strings1[1] == "|WGS84_UTM_" || strings1[1] == "|ETRS89_UTM_")
                     {
-                        for (int i = 2; i < strings1.Length; i += 2)
+                        for (int i = 3; i < strings1.Length; i += 2)
                         {
-                            // Int32.Parse throws if the odd line is not a bare number, for example
-                            // the "|ED50_UTM_" prefix line.
+                            // Int32.Parse throws if the SRID line is not a bare number.
                             SqlGeometry sg = SqlGeometry.STGeomFromText(new System.Data.SqlTypes.SqlChars(strings1[i].ToCharArray()), Int32.Parse(strings1[i - 1]));
                             geometryCollection = PolyBoolOp.SqlGeometryToGeometryCollection(sg, false);
                             foreach (IGeometry geometry in geometryCollection)
@@ -146,6 +146,8 @@ namespace Bratetia.Geometry
                 {
                     for (int i = 1; i < strings.Length; i ++)
                     {
+                        if (strings[i].Length == 0)
+                            continue;
                         geometryCollection.Add(FromTextED50ToDatabaseSRID(strings[i]));
                     }
                 }
