@@ -598,7 +598,7 @@ namespace Bratetia.Geometry
 
 		private static void SetAreaCollectionGeometry(GArea gi, GAreaCollection gac)
 		{
-			if (gac.Count > 1)
+			if (gac.Count > 0)
 			{
 				for (int i = 0; i < gac.Count; i++)
 				{
