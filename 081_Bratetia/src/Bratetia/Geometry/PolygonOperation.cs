@@ -82,9 +82,10 @@ namespace Bratetia.Geometry
             // Discernimos cual es área principal y secundaria
             GArea inArea1;
             GArea inArea2;
-            // The area whose outer ring has more points becomes the main area. Both are cloned, so
+            // The area whose outer ring has more points becomes the main area; for Difference the
+            // first area always stays main. Both are cloned, so
             // the caller's areas are not changed by the dropping, snapping and PK tagging below.
-            if (area1[0].Count >= area2[0].Count)
+            if (area1[0].Count >= area2[0].Count || spatialOperation == SpatialOperation.Difference)
             {
                 inArea1 = (GArea) area1.Clone();
                 inArea2 = (GArea) area2.Clone();
@@ -262,8 +263,8 @@ namespace Bratetia.Geometry
                 // UNION Y DIFFERENCE
                 if (bForwardPolConstructed == false)
                 {
-                    // The outer ring (index 0) that produced nothing is kept together with the
-                    // secondary outer ring, but only for Union and Difference. Intersection gets
+                    // The outer ring (index 0) that produced nothing is kept for Union and
+                    // Difference, and the secondary outer ring only for Union. Intersection gets
                     // nothing from it.
                     if (i == 0)
                     {
@@ -271,7 +272,8 @@ namespace Bratetia.Geometry
                         if (op == SpatialOperation.Union || op == SpatialOperation.Difference)
                         {
                             ways.Add(ringToIterate.Clone());
-                            ways.Add(secTopologyArea[0]);
+                            if (op == SpatialOperation.Union)
+                                ways.Add(secTopologyArea[0]);
                         }
                     }
                     // Por lo visto si no se añade aquí no se añade después y se pierde por
@@ -386,14 +388,15 @@ namespace Bratetia.Geometry
             while (true)
             {
                 // At a shared node the next segment may belong to the other area. At any other
-                // node the walk just moves to the next point of the same ring.
+                // node, or when no turn is chosen, the walk just moves to the next point of the same ring.
+                OperationSegment forwardWayPoints = null;
                 if (ComunPointsIndex.ContainsKey(V1))
                 {
                     // Obtenemos la lista de entering and exiting ways asociados a la pareja "wayIndex" y "ringIndex"
                     List<OperationSegment> WayPointList = ComunPointsIndex[V1];
 
                     // Obtenemos la siguiente way más prometedora
-                    OperationSegment forwardWayPoints= getMostPromising(op, area, ringIndex, nodeIndex, V1, V0, WayPointList);
+                    forwardWayPoints= getMostPromising(op, area, ringIndex, nodeIndex, V1, V0, WayPointList);
                     if (forwardWayPoints != null)
                     {
                         area = forwardWayPoints.Area;
@@ -415,7 +418,7 @@ namespace Bratetia.Geometry
                         }
                     }
                 }
-                else
+                if (forwardWayPoints == null)
                 {
                     // getNext skips the closing copy. For example, in a ring of 5 entries, index 4
                     // (the copy of point 0) moves to 1, not 0.
