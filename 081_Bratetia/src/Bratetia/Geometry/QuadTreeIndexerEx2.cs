@@ -160,6 +160,10 @@ namespace Bratetia.Geometry
 
       for (int i = 0; i < dt.Rows.Count; i++)
       {
+        if (dt.Rows[i].RowState == DataRowState.Deleted)
+        {
+          continue;
+        }
         // The geometry column holds packed GArea bytes; a DBNull value throws on the cast.
         GArea ga = GArea.UnPack((byte[])dt.Rows[i][idPos]);
 
@@ -202,6 +206,10 @@ namespace Bratetia.Geometry
 
       for (int i = 0; i < dt.Rows.Count; i++)
       {
+        if (dt.Rows[i].RowState == DataRowState.Deleted)
+        {
+          continue;
+        }
         GArea ga = GArea.UnPack((byte[])dt.Rows[i][idPos]);
 
         SqlGeometry g = PolyBoolOp.GAreaToSqlGeometry(ga);
@@ -512,8 +520,11 @@ namespace Bratetia.Geometry
     {
       QueryArgs param = (QueryArgs)argument;
 
-      // Node and item boxes that miss the segment's box are rejected before any distance test.
-      if (!param.SegmentBox.Overlaps(box))
+      // Node and item boxes that miss the segment's box, grown by the tolerance, are rejected
+      // before any distance test.
+      XBox reach = new XBox(param.SegmentBox);
+      reach.Inflate(param.Tolerance);
+      if (!reach.Overlaps(box))
       {
         return false;
       }
@@ -531,10 +542,10 @@ namespace Bratetia.Geometry
       if (param.Units == ToleranceUnits.InMeters)
       {
         double distanceSeg = (param.Segment.Distance(boxPt));
-        // 0.71 × width approximates half the diagonal of a square box (√2/2 ≈ 0.707). For a
-        // 10-wide box at distance 20 this gives 12.9, which is compared with the tolerance.
+        // Half the diagonal of the box is subtracted. For a 10 by 10 box at distance 20 this
+        // gives 12.9, which is compared with the tolerance.
         distanceLRLine = distanceSeg - (
-          (box.Width) * 0.71);
+          System.Math.Sqrt(box.Width * box.Width + box.Height * box.Height) / 2);
       }
       else
       {
@@ -542,7 +553,11 @@ namespace Bratetia.Geometry
           param.Segment, boxPt, param.Units);
 
         //El radio de una caja --> Diagonal / 2
-        GSegment diag = new GSegment(box.P1, box.maxCorner);
+        UtmProjector projector = UtmProjector.GetInstance();
+        short huso = projector.GetUtmZone(boxPt);
+        GSegment diag = new GSegment(
+          projector.GeoToUtm(box.P1, huso),
+          projector.GeoToUtm(box.maxCorner, huso));
         double radius = diag.Length() / 2;
         distanceLRLine = distanceSeg - radius;
       }
