@@ -361,7 +361,7 @@ namespace Bratetia.Geometry
 
 			/// <summary>
 			/// Checks that every point of g2 lies in the one buffer piece around g1 that holds g2's
-			/// first point; the loop stops at Count - 1, so the last point is not tested here.
+			/// first point; the loop then tests every remaining point, the last one included.
 			/// </summary>
 			private static bool EqualsOrigUnits(GLine g1, GLine g2, double d)
 			{
@@ -382,7 +382,7 @@ namespace Bratetia.Geometry
 				else
 				{
 					//ahora coprobamos que está dentro los demás puntos
-					for(int i = 1; i < (g2.Count - 1); i++)
+					for(int i = 1; i < g2.Count; i++)
 					{
 						if(!gact.Contains(g2[i]))
 							return false;
@@ -464,8 +464,8 @@ namespace Bratetia.Geometry
 			    XPoint P1, P2;
     
 				// Each segment is first tested against the box cheaply, and only then against the
-				// four box edges; a segment lying fully inside the box meets no edge and gives
-				// false.
+				// four box edges; a segment lying fully inside the box meets no edge, so its ends
+				// are tested against the box first.
 				for (int i=1;i<this.Count;i++)
 				{
 					P1 = this[i-1];
@@ -473,6 +473,7 @@ namespace Bratetia.Geometry
 					GSegment glin = new GSegment(P2, P1);
 					if (glin.Overlaps(gb))
 					{
+						if (gb.Contains(P1) || gb.Contains(P2)) return true;
 						GSegment[] lineas = new GSegment[4];
 						lineas[0] = new GSegment(gb.P1, gb.PA);
 						lineas[1] = new GSegment(gb.PA, gb.P2);
@@ -1079,10 +1080,9 @@ namespace Bratetia.Geometry
 						{						//existe una salida repetida
 							if(line.Count > 3)
 							{
-								// The point removed from this is at i + 2 while the point removed
-								// from line is at i + 1; when line is this, both calls change the
-								// same list.
-								RemoveAt(i + 2);
+								// The point at i + 2 is removed first and then the one at i + 1,
+								// both from line.
+								line.RemoveAt(i + 2);
 								line.RemoveAt(i + 1);
 								bCodigoRepetido = true;
 								//salgo del bucle for para volver a barrer toda la línea

@@ -1,0 +1,22 @@
+using System.Data.SqlTypes;
+using Bratetia.Geometry;
+using Bratetia.Geometry.Sinks;
+using Microsoft.SqlServer.Types;
+using Xunit;
+
+namespace Tests.BratetiaGeometry
+{
+    public class GeometryMendsBTests
+    {
+        private static GRing Square(double x1, double y1, double x2, double y2)
+        {
+            return new GRing(new[] { new XPoint(x1, y1), new XPoint(x1, y2), new XPoint(x2, y2), new XPoint(x2, y1), new XPoint(x1, y1) });
+        }
+
+        [Fact]
+        public void LineInsideABoxOverlapsIt()
+        {
+            Assert.True(new GLine(new[] { new XPoint(2, 2), new XPoint(3, 3) }).Overlaps(new XBox(0, 0, 10, 10)));
+        }
+    }
+}
