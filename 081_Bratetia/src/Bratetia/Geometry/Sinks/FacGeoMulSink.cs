@@ -56,6 +56,9 @@ namespace Bratetia.Geometry.Sinks
                 case 4326:
                     _targetSink.SetSrid(994326);
                     break;
+                default:
+                    _targetSink.SetSrid(srid);
+                    break;
             }
         }
 
