@@ -18,5 +18,12 @@ namespace Tests.BratetiaGeometry
         {
             Assert.True(new GLine(new[] { new XPoint(2, 2), new XPoint(3, 3) }).Overlaps(new XBox(0, 0, 10, 10)));
         }
+
+        [Fact]
+        public void PointsOfAMultiPointAndOfACollectionAreAllBuilt()
+        {
+            foreach (string wkt in new[] { "MULTIPOINT((1 1),(2 2))", "GEOMETRYCOLLECTION(POINT(1 1),POINT(2 2))" })
+                Assert.Equal(2, PolyBoolOp.SqlGeometryToGeometryCollection(SqlGeometry.STGeomFromText(new SqlChars(wkt), 0), false).Count);
+        }
     }
 }

@@ -151,6 +151,9 @@ namespace Bratetia.Geometry.Sinks
                     break;
 
                 case OpenGisGeometryType.Point:
+                    if (_collectionOpen && _multiState == CollectionKind.None)
+                        _multiState = CollectionKind.Mixed;
+
                     _drawingstate = BuilderState.Point;
                     break;
 
@@ -158,6 +161,7 @@ namespace Bratetia.Geometry.Sinks
                     // Points inside a MultiPoint are not collected here; each Point part that
                     // follows switches the state back on.
                     _drawingstate = BuilderState.None;
+                    _collectionOpen = true;
                     _multiState = CollectionKind.Mixed;
                     break;
 
