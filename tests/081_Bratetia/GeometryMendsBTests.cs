@@ -25,5 +25,17 @@ namespace Tests.BratetiaGeometry
             foreach (string wkt in new[] { "MULTIPOINT((1 1),(2 2))", "GEOMETRYCOLLECTION(POINT(1 1),POINT(2 2))" })
                 Assert.Equal(2, PolyBoolOp.SqlGeometryToGeometryCollection(SqlGeometry.STGeomFromText(new SqlChars(wkt), 0), false).Count);
         }
+
+        [Fact]
+        public void AreaCollectionWithASelfCrossingAreaIsWrittenAsPolygons()
+        {
+            GRing bowtie = new GRing(new[] { new XPoint(0, 0), new XPoint(10, 10), new XPoint(10, 0), new XPoint(0, 10), new XPoint(0, 0) });
+            SqlGeometryBuilder builder = new SqlGeometryBuilder();
+
+            new GTypesPopulator(new GAreaCollection(new[] { new GArea(Square(20, 20, 30, 30)), new GArea(bowtie) })).Populate(builder, 25830, true);
+
+            Assert.Equal(3, builder.ConstructedGeometry.STNumGeometries().Value);
+            Assert.Equal(150, builder.ConstructedGeometry.STArea().Value, 6);
+        }
     }
 }

@@ -226,7 +226,7 @@ namespace Bratetia.Geometry.Sinks
                     if (!finalSG.STIsValid())
                     {
                         // MakeValid can return a different type, such as a MultiPolygon or a
-                        // GeometryCollection, and that is what gets streamed into the target.
+                        // GeometryCollection; inside a collection only its polygon parts reach the target.
                         finalSG = finalSG.MakeValid();
 						errorType = Bratetia.Geometry.Sinks.ErrorType.MakeValid;
                     }
@@ -275,7 +275,12 @@ namespace Bratetia.Geometry.Sinks
             // The wrapper forwards every call except SetSrid, which passes through only when
             // setSrid is true.
             ConditionalSridSink ipg = new ConditionalSridSink(this.target, setSrid);
-            sg.Populate(ipg);
+            string type = sg.STGeometryType().Value;
+            if (setSrid || type == "Polygon")
+                sg.Populate(ipg);
+            else if (type == "MultiPolygon" || type == "GeometryCollection")
+                for (int i = 1; i <= sg.STNumGeometries().Value; i++)
+                    this.Populate_SGeometry(sg.STGeometryN(i), setSrid);
         }
 
         private void Populate_Ring(GRing orienting, IGeometrySink target)
