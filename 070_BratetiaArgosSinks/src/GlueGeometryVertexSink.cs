@@ -90,12 +90,12 @@ namespace Bratetia.Argos.Sinks
 
             // Squared tolerance, compared against squared distances so no square root is needed.
             double tol2 = Math.Pow(tolerance, 2);
-            // The search box is taken in whole-unit cells; example: x 10.4 with tolerance 0.5
-            // gives cells 10 to 11.
-            int minX = (int)Math.Round(inX - this.tolerance);
-            int minY = (int)Math.Round(inY - this.tolerance);
-            int maxX = (int)Math.Round(inX + this.tolerance);
-            int maxY = (int)Math.Round(inY + this.tolerance);
+            // The search box is taken in whole-unit cells, truncated as the vertices are stored;
+            // example: x 10.4 with tolerance 0.5 gives cells 9 to 10.
+            int minX = (int)(inX - this.tolerance);
+            int minY = (int)(inY - this.tolerance);
+            int maxX = (int)(inX + this.tolerance);
+            int maxY = (int)(inY + this.tolerance);
 
             List<VertexHash.CoordinateDouble> actualVertexList = new List<VertexHash.CoordinateDouble>();
 

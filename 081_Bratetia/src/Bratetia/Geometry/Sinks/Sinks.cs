@@ -226,12 +226,12 @@ namespace Bratetia.Geometry.Sinks
         private void Latch(double intputX, double inputY, out double outX, out double outY)
         {
             double toleranceSquared = Math.Pow(_tolerance, 2);
-            // Cells to search come from the rounded bounds of the tolerance box; e.g. x=5.3,
+            // Cells to search come from the truncated bounds of the tolerance box; e.g. x=5.3,
             // tolerance 1 searches cells 4 through 6.
-            int coordXmin = (int) Math.Round(intputX - _tolerance);
-            int coordYmin = (int) Math.Round(inputY - _tolerance);
-            int coordXmax = (int) Math.Round(intputX + _tolerance);
-            int coordYmax = (int) Math.Round(inputY + _tolerance);
+            int coordXmin = (int) (intputX - _tolerance);
+            int coordYmin = (int) (inputY - _tolerance);
+            int coordXmax = (int) (intputX + _tolerance);
+            int coordYmax = (int) (inputY + _tolerance);
             if (_invalidVertex != null)
             {
                 // The input is truncated to its cell and compared through HashCoordinate.Equals,
