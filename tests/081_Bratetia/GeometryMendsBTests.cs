@@ -37,5 +37,19 @@ namespace Tests.BratetiaGeometry
             Assert.Equal(3, builder.ConstructedGeometry.STNumGeometries().Value);
             Assert.Equal(150, builder.ConstructedGeometry.STArea().Value, 6);
         }
+
+        [Fact]
+        public void SnapMergesNearbyVerticesOfTheCollection()
+        {
+            GLine a = new GLine(new[] { new XPoint(0, 0), new XPoint(10, 0) });
+            GLine b = new GLine(new[] { new XPoint(10.5, 0.5), new XPoint(20, 0) });
+            GeometryCollection gc = new GeometryCollection();
+            gc.Add(a);
+            gc.Add(b);
+
+            new Snapper(1.5).Snap(gc);
+
+            Assert.Equal(a[1], b[0]);
+        }
     }
 }

@@ -361,6 +361,11 @@ namespace Bratetia.Geometry
 			XPoint nearest = p;
 			foreach (XPoint p1 in ia)
 			{
+				if (object.ReferenceEquals(p1, p))
+				{
+					continue;
+				}
+
 				double dist = p.Distance2(p1);
 				if (dist < toler)
 				{
