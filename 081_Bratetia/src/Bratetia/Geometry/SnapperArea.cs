@@ -270,9 +270,9 @@ namespace Bratetia.Geometry
 				XPoint pfa0 = gl[j];
 
 				ProximityToNode ptn;
-				// Only vertices that were registered as nodes are moved. An exact match is left in
+				// Only vertices that were not registered as nodes are moved. An exact match is left in
 				// place.
-				if (_htNodes.Contains(pfa0))
+				if (!_htNodes.Contains(pfa0))
 				{
 					XPoint ln = _snapNodes(pfa0, _qtiNodes, out ptn);
 					if (ptn == ProximityToNode.InTolerance)
