@@ -51,5 +51,22 @@ namespace Tests.BratetiaGeometry
 
             Assert.Equal(a[1], b[0]);
         }
+
+        [Fact]
+        public void OpenLineSnapsToANodeWithLoopsDisallowedAndKeepsItsEnd()
+        {
+            SnapperEx snapper = new SnapperEx(1.0);
+            GeometryCollection master = new GeometryCollection();
+            master.Add(new GArea(Square(0, 0, 10, 10)));
+            snapper.SetSnapNodes(master, true, false);
+            GLine line = new GLine(new[] { new XPoint(10.3, 10.2), new XPoint(20, 15), new XPoint(30, 5) });
+            GeometryCollection snapped = new GeometryCollection();
+            snapped.Add(line);
+
+            snapper.SnapToNodes(snapped, false);
+
+            Assert.Equal(new XPoint(10, 10), line[0]);
+            Assert.Equal(new XPoint(30, 5), line[line.Count - 1]);
+        }
     }
 }

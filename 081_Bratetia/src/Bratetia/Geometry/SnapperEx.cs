@@ -264,7 +264,7 @@ namespace Bratetia.Geometry
 
             // Rounded nodes are collected here and indexed in one pass at the end, so duplicates
             // within one input are merged first.
-            XPointCollection intNodes = new XPointCollection(pc); // to avoid collisions
+            XPointCollection intNodes = new XPointCollection(); // to avoid collisions
 
             foreach (XPoint xp in pc)   // this sets only the vertices
             {
@@ -829,9 +829,9 @@ namespace Bratetia.Geometry
         }
         private void GetSnapLoopsNODE (GeometryCollection gcc)
         {
-            foreach (GArea gar in gcc)
+            foreach (IGeometry ig in gcc)
             {
-                SetSnapLoopsNODE(gar);
+                SetSnapLoopsNODE(ig as GArea);
             }
         }
         /// <summary>
@@ -1148,7 +1148,7 @@ namespace Bratetia.Geometry
                             // segment is not moved.
                             if (!m_indexedSegments_a.Contains(gs))
                             {
-                                if (!m_allowLoopsWhenSnapping)
+                                if (!m_allowLoopsWhenSnapping && belongingArea != null)
                                 {
                                     // The first operand is always false here because of the
                                     // enclosing test. The move therefore happens only when the
@@ -1213,7 +1213,7 @@ namespace Bratetia.Geometry
                 gl[j].Y = place.Y;
                 // The first and last points of a closed line are one vertex. Moving one without
                 // the other would open the ring.
-                if (j == 0)
+                if (j == 0 && gl is GRing)
                 {
                     if (gl.Count > 0)
                     {
