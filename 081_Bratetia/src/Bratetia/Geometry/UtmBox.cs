@@ -115,7 +115,7 @@ namespace Bratetia.Geometry
 				// zone. Example: base 1234567 with zone 30 gives 456730.
 				if (_Srid == 0)
 				{
-					int sridBase = SRID.GetDinanetSrid(UtmProjector.GetDatum(this.Center.X, this.Center.Y, this.Zone));
+					int sridBase = SRID.GetDinanetSrid(this.Datum);
 					// Si no es cero se hace pues en otro caso da error la conversión
 					if (sridBase != 0)
 						_Srid = Convert.ToInt32(sridBase.ToString().Remove(0, 3) + Zone);
