@@ -68,5 +68,19 @@ namespace Tests.BratetiaGeometry
             Assert.Equal(new XPoint(10, 10), line[0]);
             Assert.Equal(new XPoint(30, 5), line[line.Count - 1]);
         }
+
+        [Fact]
+        public void ClipKeepsTheLastVertexAndLeavesTheInputAlone()
+        {
+            XBox box = new XBox(0, 0, 10, 10);
+            GArea area = new GArea(Square(-5, 2, 5, 8));
+
+            GLine clipped = box.ClipGLine(new GLine(new[] { new XPoint(-5, 5), new XPoint(5, 5) }));
+            box.Clip(area);
+
+            Assert.Equal(new XPoint(0, 5), clipped[0]);
+            Assert.Equal(new XPoint(5, 5), clipped[1]);
+            Assert.Equal(new XPoint(-5, 2), area[0][0]);
+        }
     }
 }

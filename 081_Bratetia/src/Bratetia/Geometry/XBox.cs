@@ -337,9 +337,9 @@ namespace Bratetia.Geometry
 			XPoint[] cox = new XPoint[]{this.P1, this.PB, this.P2, this.PA, this.P1};
 			foreach(GRing r in gArea)
 			{
-				// The ring is clipped in place. Rings left with fewer than three points are
+				// A copy of the ring is clipped. Rings left with fewer than three points are
 				// dropped, and null is returned when none remain.
-				GRing rRec = ClipCohenSutherland(r, cox);
+				GRing rRec = ClipCohenSutherland(new GRing(r), cox);
 				if (rRec != null)
 					if (rRec.Count > 2)
 						ga.Add(rRec);
@@ -395,8 +395,7 @@ namespace Bratetia.Geometry
                 igr2 = ClipCohenSutherland(igr2, p[j], p[j + 1]);
 				if (igr2 == null || igr2.Count < 3)
 					return null;
-                // Re-closes the ring after each edge, since a pass only emits segment starts and
-                // intersections.
+                // Re-closes the ring after each edge, since a pass can leave it open.
                 if (!igr2[0].Equals(igr2[igr2.Count - 1]))
                     igr2.Add((XPoint)igr2[0].Clone());
 			}
@@ -437,7 +436,7 @@ namespace Bratetia.Geometry
 		/// <summary>
 		/// One pass against the line through a and b. A point is kept when the cross product is
 		/// &gt;= 0, so points on the line stay. An intersection is added where a segment changes
-		/// side. Only segment starts are emitted, never the last point itself.
+		/// side. Segment starts are emitted, and the last point when it is kept.
 		/// </summary>
 		private XPointCollection ClipCohenSutherlandEdge(XPointCollection list, XPoint a, XPoint b)
 		{
@@ -492,6 +491,8 @@ namespace Bratetia.Geometry
 				ay = dby;
 				nslNoDentro = mslNoDentro;
 			}
+			if (nslNoDentro)
+				merge.Add(v1);
 			if (merge.Count == 0)
 				return null;
 
