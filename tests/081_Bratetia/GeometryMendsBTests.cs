@@ -82,5 +82,16 @@ namespace Tests.BratetiaGeometry
             Assert.Equal(new XPoint(5, 5), clipped[1]);
             Assert.Equal(new XPoint(-5, 2), area[0][0]);
         }
+
+        [Fact]
+        public void QuadtreeListsTheItemsOfItsMiddleNodes()
+        {
+            QuadTreeIndexerEx2<GArea> index = new QuadTreeIndexerEx2<GArea>(new XBox(0, 0, 100, 100), 100);
+            // Boxes across the vertical midline: the first ones stay in the root, later ones go to a middle node.
+            for (int i = 0; i < 12; i++)
+                index.Insert(new GArea(Square(48, 10 + i, 52, 10.5 + i)), i);
+
+            Assert.Equal(12, index.GetAllItems().Count);
+        }
     }
 }

@@ -548,7 +548,7 @@ namespace Indexing
       }
 
       /// <summary>
-      /// Return the items indexed in this node and its quadrant sons.
+      /// Return the items indexed in this node, its quadrant sons and its middle nodes.
       /// </summary>
       public List<T0> CollectAll()
       {
@@ -561,7 +561,7 @@ namespace Indexing
           }
         }
 
-        // Middle nodes are not visited, so items stored in Subnodes are missing from the result.
+        // Middle nodes are visited as well, because straddling items are stored in Subnodes.
         if (this.IsSubdivided == true)
         {
           if (NorthWestChild != null)
@@ -579,6 +579,13 @@ namespace Indexing
           if (SouthEastChild != null)
           {
             toReturn.AddRange(SouthEastChild.CollectAll());
+          }
+          if (Subnodes != null)
+          {
+            foreach (QuadTreeNode<T0> nSon in Subnodes)
+            {
+              toReturn.AddRange(nSon.CollectAll());
+            }
           }
         }
 
