@@ -93,7 +93,7 @@ namespace Indexing
             if (Entries.Count >= MinPointsToSplit)
             {
               //Se puede desglosar este nodo??
-              if (this.NodeBounds.Width * 400 > minSizeAccepted)
+              if (minSizeAccepted > 0 && this.NodeBounds.Width > minSizeAccepted)
               {
                 this.SplitAndRedistribute(minSizeAccepted);
               }
