@@ -16,8 +16,8 @@ namespace Bratetia.Image
         #region Parámetros
         private static int maxImg = int.MaxValue;
         /// <summary>
-        /// Setting a smaller limit disposes the excess images at once, even if they still have
-        /// users. This setter does not take the pool lock.
+        /// Setting a smaller limit removes the excess images at once; those still in use are
+        /// disposed on their last release if they no longer fit. This setter does not take the pool lock.
         /// </summary>
         public static int MaxImg
         {
@@ -134,7 +134,7 @@ namespace Bratetia.Image
                     EcwObjectsPool.pool.Remove(ecwImage);
                     EcwObjectsPool.pool.Add(ecwImage);
                 }
-                else if (!addImage(ecwImage))
+                else if (!addImage(ecwImage) && ecwImage.UserCount <= 0)
                 {
                     ecwImage.Dispose();
                     ecwImage = null;
@@ -184,7 +184,7 @@ namespace Bratetia.Image
         }
         private static bool addImage(EcwNet img)
         {
-            // Frees one slot first, disposing the oldest image if the pool is full.
+            // Frees one slot first, removing the oldest image (disposing it if unused) if the pool is full.
             EcwObjectsPool.resizePool(EcwObjectsPool.maxImg - 1);
             if (EcwObjectsPool.pool.Count < EcwObjectsPool.maxImg)
             {
@@ -202,7 +202,10 @@ namespace Bratetia.Image
             {
                 EcwNet img = (EcwNet)EcwObjectsPool.pool[0];
                 EcwObjectsPool.pool.RemoveAt(0);
-                img.Dispose();
+                if (img.UserCount <= 0)
+                {
+                    img.Dispose();
+                }
             }
         }
         #endregion
