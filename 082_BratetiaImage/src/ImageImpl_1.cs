@@ -56,7 +56,7 @@ namespace Bratetia.Image
                 if (pathEcw.Contains(@"http://"))
                 {
                     string serverPath;
-                    serverPath = Path.GetDirectoryName(pathEcw);
+                    serverPath = pathEcw.Substring(0, pathEcw.LastIndexOf("/"));
                     // Si no lo resuelve uso el otro método
                     if (string.IsNullOrEmpty(serverPath))
                     {
