@@ -110,11 +110,10 @@ namespace Bratetia.Image.KML
                 if(filteredDic.ContainsKey(crs))
                 {
                     // Placeholder {2} is never used, so the arguments after it fill {3} onward.
-                    // The format has no {10} or {11}, yet the arguments stop at index 9, so
-                    // String.Format would throw FormatException at this point.
-                    string curPattern = "{0}/{1}/json2suelos.aspx?bbox={3}&amp;crs={4}%3A{5}&amp;minx={6}&amp;miny={7}&amp;maxx={8}&amp;maxy={9}&amp;w={10}&amp;h={11}";
-                    requestURL = String.Format(curPattern, cUrlServer, "KMLOpen.aspx", layerName, "crs:" + stringCrace[1], Bbox.X1.ToString(), Bbox.Y1.ToString(),
-                                               Bbox.X2.ToString(), Bbox.Y2.ToString(), bmp.Width.ToString(), bmp.Height.ToString());
+                    // {4} and {5} carry the "crs" prefix and the code, joined by an encoded colon.
+                    string curPattern = "{0}/{1}/json2suelos.aspx?bbox={3}&crs={4}%3A{5}&minx={6}&miny={7}&maxx={8}&maxy={9}&w={10}&h={11}";
+                    requestURL = String.Format(curPattern, cUrlServer, "KMLOpen.aspx", layerName, layerName, "crs", stringCrace[1], Bbox.X1.ToString(Inv), Bbox.Y1.ToString(Inv),
+                                               Bbox.X2.ToString(Inv), Bbox.Y2.ToString(Inv), bmp.Width.ToString(Inv), bmp.Height.ToString(Inv));
 
                     HttpWebRequest hwr = (HttpWebRequest)HttpWebRequest.Create(requestURL);
                     // Cachea la petición de la imagen en la caché disponible
