@@ -175,15 +175,15 @@ namespace Bratetia.Image.KML
 
             try
             {
-                bool result = false;
+                bool result = index > 0;
                 TimeOut = 30000;
 
                 AppInfo.Log("[ INICIO ] KmlImageProvider ThreadPoolTilesImages.Paint " + cLayerName + " esperando." );
 
-                // Each batch gets its own 30-second wait. Only the result of the last batch is
-                // kept, so result reflects that batch alone.
+                // Each batch gets its own 30-second wait. The results of all batches are
+                // combined, so result is true only if every batch completed.
                 for (var i = 0; i < index; i++)
-                    result = WaitHandle.WaitAll(doneEvents[i], TimeOut);
+                    result = WaitHandle.WaitAll(doneEvents[i], TimeOut) && result;
 
                 doneEvents = null;
 
@@ -227,6 +227,7 @@ namespace Bratetia.Image.KML
                             for (var j = 0; j < til; j++)
                             {
                                 var fullImg = images[i][j];
+                                if (fullImg.Img == null) { n++; continue; }
                                 // The column is n - (n / colNumber) * colNumber, which is n %
                                 // colNumber, and the row is n / colNumber, matching the top-down
                                 // key order used in Load.
