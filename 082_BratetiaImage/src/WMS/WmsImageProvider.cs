@@ -73,7 +73,7 @@ namespace Bratetia.Image.WMS
         /// Default namespace of the capabilities root, or empty when the root declares none; every
         /// "wms:" XPath depends on it.
         /// </summary>
-        private string xmlns;
+        private string xmlns = string.Empty;
 
         private string imageFormat = imageJpeg;
         private List<string> infoFormat = new List<string>();
@@ -210,10 +210,9 @@ namespace Bratetia.Image.WMS
             nsmgr.AddNamespace("wms", Xmlns);
             List<string> defaultSrs = new List<string>();
             XmlNodeList nodeList;
-            // This CRS query has no namespace manager, so it only matches CRS elements without a
-            // namespace prefix.
+            // The CRS query resolves its "wms" prefix through the namespace manager.
             if (version != "1.0.0")
-                nodeList = node.SelectNodes(descendantHttpCRS);
+                nodeList = node.SelectNodes(descendantHttpCRS, nsmgr);
             else
                 nodeList = node.SelectNodes(descendantSRS, nsmgr);
             foreach (XmlNode srsNode in nodeList)
@@ -251,11 +250,11 @@ namespace Bratetia.Image.WMS
                             {
                                 if (version == "1.0.0")
                                 {
-                                    actualSrsList.Add(style.Attributes["Title"].Value);
+                                    actualSrsList.Add(style.ParentNode["Title"].InnerText);
                                 }
                                 else
                                 {
-                                    actualSrsList.Add(style.Attributes["Name"].Value);
+                                    actualSrsList.Add(style.InnerText);
                                 }
                             }
                             
@@ -394,7 +393,7 @@ namespace Bratetia.Image.WMS
             string sImageFormat = string.Format(formatStr, ImageFormat);
             SRS SRS_ = SRS.GetSRS(box);
             string systemCoord = string.Empty;
-            if (Version == "1.0.0")
+            if (Version == "1.0.0" || Version == "1.1.0" || Version == "1.1.1")
             {
                 systemCoord = string.Format(srs, SRS_.ID);
             }
