@@ -83,9 +83,9 @@ namespace Bratetia.Image.WMTS
             }
         }
         /// <summary>
-        /// Filled only from elements named Dimensions.
+        /// Filled only from elements named Dimension.
         /// </summary>
-        [System.Xml.Serialization.XmlElement("Dimensions")]
+        [System.Xml.Serialization.XmlElement("Dimension")]
         public System.Collections.Generic.List<Dimension> DimensionItems
         {
             get
