@@ -75,9 +75,12 @@ namespace Bratetia.Image.WMTS
 			}
             // Lanzo la ventana para elegir nuevas capas
             LayerSelectionForm wmtsForm = new LayerSelectionForm(listaCapas, wip);
-            // The result is not checked, so the names left in the dialog are processed even if it
-            // was cancelled.
+            // Si se cancela el diálogo no se añade ninguna capa.
             DialogResult result = wmtsForm.ShowDialog();
+            if (result == DialogResult.Cancel)
+            {
+                return new WmtsImage[0];
+            }
 
             // Recopilar los datos
             Dictionary<string, InfoWmtsLayer> layersNames = new Dictionary<string, InfoWmtsLayer>();
