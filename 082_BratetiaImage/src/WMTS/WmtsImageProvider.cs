@@ -211,7 +211,7 @@ namespace Bratetia.Image.WMTS
                     LlenarInfoBasica(diccionarioTileMatrix, diccionaryTileMatrixLimit, info, LayerItem, catalog); ;
                     foreach (TileMatrixSet item in info.TileMatrixSetList.Values)
                     {
-                        if (ht.ContainsKey(item.SupportedCRS))
+                        if (item.SupportedCRS == FiltroItem.Key)
                         {
                             comunCrs = comunCrs + item.SupportedCRS + "; ";
                         }
@@ -318,8 +318,8 @@ namespace Bratetia.Image.WMTS
                 /*Cálculo de las esquinas del cuadro propuesto por la cach*/
                 double[] pointCach=new double[2];
                 string[] corners = tm.TopLeftCorner.Split(' ');
-                string x = corners[0].Replace(".", ",");
-                string y = corners[1].Replace(".", ",");
+                string x = corners[0];
+                string y = corners[1];
                 pointCach[0] = Convert.ToDouble(x, CultureInfo.InvariantCulture );
                 pointCach[1] = Convert.ToDouble(y, CultureInfo.InvariantCulture);
                 // Orders the two corner values so pointCach[0] is the smaller one. Example:
@@ -350,13 +350,13 @@ namespace Bratetia.Image.WMTS
                     {
                         widthBoundBoxBottom = vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MinTileRow;
                     }                            
-                    if (heightBoundBox > vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MaxTileCol)
+                    if (heightBoundBox > vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MaxTileCol + 1)
                     {
-                        heightBoundBox = vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MaxTileCol;
+                        heightBoundBox = vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MaxTileCol + 1;
                     }
-                    if (heightBoundBoxTop > vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MaxTileRow)
+                    if (heightBoundBoxTop > vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MaxTileRow + 1)
                     {
-                        heightBoundBoxTop = vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MaxTileRow;
+                        heightBoundBoxTop = vmi.InfoLayer.TileMatrixLimits[tm.Identifier].MaxTileRow + 1;
                     }
                 }
                 else
@@ -530,8 +530,9 @@ namespace Bratetia.Image.WMTS
                     req.Request.ServicePoint.ConnectionLimit = 20;
                     WebResponse wr = req.GetResponse();
                     using (Stream strm = wr.GetResponseStream())
+                    using (Bitmap source = new Bitmap(strm))
                     {
-                        Bitmap bitmap = new Bitmap(strm);
+                        Bitmap bitmap = new Bitmap(source);
                         BitmapHelper bitHelper = new BitmapHelper(bitmap, rf, text);
                         // Several download threads add to the list at once, so the list itself is
                         // the lock.
@@ -546,9 +547,12 @@ namespace Bratetia.Image.WMTS
             {
                 // A failing tile is recorded once per URL with its exception message. Recording
                 // errors is what lets CheckingErrors report a total failure.
-                if (!ErrorList.ContainsKey(url))
+                lock (ErrorList)
                 {
-                    ErrorList.Add(url, ex.Message);
+                    if (!ErrorList.ContainsKey(url))
+                    {
+                        ErrorList.Add(url, ex.Message);
+                    }
                 }
             }
             finally
@@ -888,8 +892,8 @@ namespace Bratetia.Image.WMTS
             /*Cálculo de las esquinas del cuadro propuesto por la cach*/
             double[] pointCach = new double[2];
             string[] corners = tm.TopLeftCorner.Split(' ');
-            string x = corners[0].Replace(".", ",");
-            string y = corners[1].Replace(".", ",");
+            string x = corners[0];
+            string y = corners[1];
             pointCach[0] = Convert.ToDouble(x, CultureInfo.InvariantCulture );
             pointCach[1] = Convert.ToDouble(y, CultureInfo.InvariantCulture);
             // Same tile range as in Data, but with only the lower bounds clamped at 0 and the
