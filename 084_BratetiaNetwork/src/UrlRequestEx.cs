@@ -204,7 +204,24 @@ namespace Bratetia.Network
             // it back.
             if (compatibility)
                 System.Net.ServicePointManager.Expect100Continue = false;
-            request.Credentials = cacheCredential;
+            if (prevNameRes)
+            {
+                Uri hostUri=new Uri(url);
+                Uri ipUri=new Uri(urlApp);
+                System.Net.CredentialCache ipCache=new System.Net.CredentialCache();
+                lock (cacheCredential)
+                {
+                    foreach (string scheme in new string[] {"Negotiate","Basic","Digest"})
+                    {
+                        System.Net.NetworkCredential nc=cacheCredential.GetCredential(hostUri,scheme);
+                        if (nc!=null)
+                            ipCache.Add(ipUri,scheme,nc);
+                    }
+                }
+                request.Credentials = ipCache;
+            }
+            else
+                request.Credentials = cacheCredential;
             if (_certificado!=null)
                 request.ClientCertificates.Add(_certificado);
         }
@@ -328,6 +345,8 @@ namespace Bratetia.Network
                             // clearing authentication. A certificate dialog error is not a
                             // WebException either, so it also escapes the loop.
                             ChangeAuthentication(e);
+                            if (e.Response != null)
+                                e.Response.Close();
                                 
                         }
                         else
@@ -340,6 +359,8 @@ namespace Bratetia.Network
                                 throw(e);
                             }
                             ChangeAuthentication(e);
+                            if (e.Response != null)
+                                e.Response.Close();
                             negotiatedWithCustomFunction=true;
                             contador++;
                         }

@@ -108,5 +108,20 @@ namespace Tests.NetworkTests
                 Assert.Equal("ana", UrlRequestEx.GetAuthenticatedUser(server.Url + "datos?capa=1"));
             }
         }
+
+        [Fact]
+        public void CredentialsAreSentWhenTheServerNameIsResolvedFirst()
+        {
+            using (LocalServer server = new LocalServer(Encoding.UTF8.GetBytes("hola"), "eva:clave2"))
+            {
+                string url = server.Url.Replace("127.0.0.1", "localhost") + "datos";
+                UrlRequestEx.SetDefaultPreviousNameResolution(url, true);
+                using (UrlRequestEx request = new UrlRequestEx(url, "GET", 5000, () => new NetworkCredential("eva", "clave2")))
+                using (StreamReader reader = new StreamReader(request.GetResponseStream()))
+                {
+                    Assert.Equal("hola", reader.ReadToEnd());
+                }
+            }
+        }
     }
 }
