@@ -14,8 +14,10 @@ namespace Bratetia.Pools {
             object result = null;
             BorrowBjgectDelegate f = () => {
                 // The stack is LIFO: the most recently returned object is handed out first.
-                if (this.stack.Count>0) result= this.stack.Pop();
-                else result=this.factory.CreateObject();
+                lock (this.stack.SyncRoot) {
+                    if (this.stack.Count>0) result= this.stack.Pop();
+                }
+                if (result == null) result=this.factory.CreateObject();
                 return result;
             };
             result = f();
