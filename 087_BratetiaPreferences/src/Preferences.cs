@@ -125,7 +125,7 @@ namespace Bratetia.Preferences
             string skey = StdKey(scope, key);
             lock (hash)
             {
-                hash.Remove(skey);
+                hash[skey] = new PreferencesObject(null, true);
             }
         }
 

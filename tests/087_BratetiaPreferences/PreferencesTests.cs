@@ -31,6 +31,27 @@ namespace Tests.PreferencesTests
             }
         }
 
+        [Fact]
+        public void RemovedPreferenceStaysRemovedOnceSaved()
+        {
+            string export = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".dtt2");
+            try
+            {
+                Settings.PreferencesTable[Settings.Scope.GLOBAL, "Pruebas.Borrar"] = "rojo";
+                Settings.Save();
+                Settings.PreferencesTable.Remove(Settings.Scope.GLOBAL, "Pruebas.Borrar");
+                Assert.Null(Settings.PreferencesTable[Settings.Scope.GLOBAL, "Pruebas.Borrar"]);
+
+                Settings.Save(export);
+                Settings.OpenPreferencesFile(export);
+                Assert.Null(Settings.PreferencesTable[Settings.Scope.GLOBAL, "Pruebas.Borrar"]);
+            }
+            finally
+            {
+                File.Delete(export);
+            }
+        }
+
         /// <summary>Runs act on the first open form that matches, once it shows.</summary>
         private static void WhenShown(Func<Form, bool> match, Action<Form> act)
         {
