@@ -26,7 +26,11 @@ namespace Bratetia.Preferences
     public bool UseIESettings
     {
       get { return useIESettings; }
-      set { useIESettings = value; }
+      set
+      {
+        useIESettings = value;
+        clearProxyCaches();
+      }
     }
 
     string address = "";

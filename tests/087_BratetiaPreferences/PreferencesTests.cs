@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using Bratetia.Preferences;
 using Xunit;
@@ -50,6 +51,18 @@ namespace Tests.PreferencesTests
             {
                 File.Delete(export);
             }
+        }
+
+        [Fact]
+        public void ProxyGivenByHandIsUsedOnceSystemSettingsAreTurnedOff()
+        {
+            Proxy proxy = new Proxy();
+            proxy.Address = "proxy.local";
+            proxy.Port = 8080;
+            proxy.GetIWebProxyByHostName("servidor");
+            proxy.UseIESettings = false;
+
+            Assert.Equal(new Uri("http://proxy.local:8080/"), ((WebProxy)proxy.GetIWebProxyByHostName("servidor")).Address);
         }
 
         /// <summary>Runs act on the first open form that matches, once it shows.</summary>
