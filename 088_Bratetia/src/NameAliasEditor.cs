@@ -400,6 +400,8 @@ namespace Bratetia
 			// The grid and this form now refer to the rebuilt table, so later edits and the OK
 			// handler read the swapped order.
 			this.dataTable = copiaModificada;
+			this.dataTable.RowDeleting += new System.Data.DataRowChangeEventHandler(this.RowDeleting);
+			this.dataTable.RowDeleted  += new System.Data.DataRowChangeEventHandler(this.RowDeleted);
 
 			this.dataGridLayerAlias.CurrentRowIndex = indice + cambio;
 
@@ -422,21 +424,30 @@ namespace Bratetia
 				if (i == indice + cambio)
 				{
 					copiaModificada.Rows.Add(this.copiaFila(copiaModificada, filaAnt));
-					listaModificados.Add(this.AliasDefinitionList[indice]);
+					if (indice < this.AliasDefinitionList.Count)
+						listaModificados.Add(this.AliasDefinitionList[indice]);
 				}
 				else if (i == indice)
 				{
 					copiaModificada.Rows.Add(this.copiaFila(copiaModificada, filaAct));
-					listaModificados.Add(this.AliasDefinitionList[indice + cambio]);
+					if (indice + cambio < this.AliasDefinitionList.Count)
+						listaModificados.Add(this.AliasDefinitionList[indice + cambio]);
 				}
 				else
 				{
 					copiaModificada.Rows.Add(this.copiaFila(copiaModificada, this.dataTable.Rows[i]));
-					listaModificados.Add(this.AliasDefinitionList[i]);
+					if (i < this.AliasDefinitionList.Count)
+						listaModificados.Add(this.AliasDefinitionList[i]);
 				}
 			}
 
-			DataAliasManager.LayerAliasCollection = listaModificados;
+			this.AliasDefinitionList.Clear();
+			this.AliasDefinitionList.AddRange(listaModificados);
+
+			if (isLayer)
+				DataAliasManager.LayerAliasCollection = listaModificados;
+			else
+				ImageAliasManager.ImageAliasCollection = listaModificados;
 		}
 
 		/// <summary>
