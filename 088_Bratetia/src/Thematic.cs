@@ -177,7 +177,7 @@ namespace Bratetia
 			{
 				objString = ((DateTime)obj).ToShortDateString();
 			}
-			else if (str.ToUpper() == "NULL" && obj == DBNull.Value)
+			else if (obj == DBNull.Value)
 			{
 				objString = "NULL";
 			}

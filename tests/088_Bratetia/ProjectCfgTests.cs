@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Data;
 using System.IO;
 using Bratetia;
 using Bratetia.Image;
@@ -34,6 +35,19 @@ namespace Tests.BratetiaProjectCfg
             Assert.Equal("IIS", ((string[])errors[1])[0]);
             Assert.EndsWith(": http://localhost:1/images", ((string[])errors[1])[1]);
             File.Delete(present);
+        }
+
+        [Fact]
+        public void NullInAListOfValuesMatchesAnEmptyCell()
+        {
+            DataTable table = new DataTable();
+            table.Columns.Add("TIPO");
+            InnerObject caso = new InnerObject();
+            caso.GridColumns["TIPO"] = "A;NULL";
+            Thematic thematic = new Thematic("tipos");
+            thematic.DrawingCases.Add(caso);
+
+            Assert.Same(caso.DrawingCasesTools, thematic.DrawingToolsForValues(table.Rows.Add(System.DBNull.Value)));
         }
     }
 }
