@@ -77,9 +77,10 @@ namespace Bratetia.SimpleControls
             _dateTimePicker.CustomFormat=customFormat;
             
             
-            // CloseUp fires only when the drop-down calendar closes, so this is where picking a
-            // date marks the cell as being edited.
+            // CloseUp fires only when the drop-down calendar closes; ValueChanged also marks typed
+            // and arrow-key changes. Edit clears the mark that filling the picker sets.
             _dateTimePicker.CloseUp+=new EventHandler(dateTimePicker_CloseUp);
+            _dateTimePicker.ValueChanged+=new EventHandler(dateTimePicker_CloseUp);
         }
 
         private bool OldChecked;
@@ -246,11 +247,11 @@ namespace Bratetia.SimpleControls
                     _check.Bounds=c;
                     _dateTimePicker.Bounds=d;
                     _check.Visible=true;
-                    _check.Enabled=!this.ReadOnly;
+                    _check.Enabled=!(ReadOnly || this.ReadOnly);
                 }
 
                 _dateTimePicker.Visible = true;
-                _dateTimePicker.Enabled=!this.ReadOnly;
+                _dateTimePicker.Enabled=!(ReadOnly || this.ReadOnly);
             }
 			else
 			{
@@ -273,7 +274,7 @@ namespace Bratetia.SimpleControls
                         _dateTimePicker.Value=DateTime.Now;
                         _dateTimePicker.Enabled=false;
                         _check.Checked=false;
-                        _check.Enabled=!this.ReadOnly;
+                        _check.Enabled=!(ReadOnly || this.ReadOnly);
                     }
             }
             else
@@ -283,9 +284,9 @@ namespace Bratetia.SimpleControls
                     _dateTimePicker.Value=(DateTime)(cellVal);
                     if (_allowNull)
                     {
-                        _dateTimePicker.Enabled=!this.ReadOnly;
                         _check.Checked=true;
-                        _check.Enabled=!this.ReadOnly;
+                        _dateTimePicker.Enabled=!(ReadOnly || this.ReadOnly);
+                        _check.Enabled=!(ReadOnly || this.ReadOnly);
                     }
             }
 
@@ -315,6 +316,8 @@ namespace Bratetia.SimpleControls
 
 			if (_dateTimePicker.Visible)
 				this.DataGridTableStyle.DataGrid.Invalidate(rect);                         
+            // Filling the controls above is no user change, even while they hold the focus.
+            InEdit = false;
         }
 
         protected override int GetMinimumHeight()
@@ -327,11 +330,11 @@ namespace Bratetia.SimpleControls
         protected override int GetPreferredHeight(Graphics g, object Value)
         {
             int maxLines = 0;
-			int index = 0;
+			int index = -1;
 			string item = GetText(Value);
             do 
 			{
-				index = item.IndexOf("r\n", index + 1);
+				index = item.IndexOf("\r\n", index + 1);
 				maxLines += 1;
 			} while (index != -1);
 
