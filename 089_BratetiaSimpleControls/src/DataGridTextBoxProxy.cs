@@ -54,6 +54,17 @@ namespace Bratetia.SimpleControls
 			// ReadOnly property.
 			ReadOnly = true;
 			_TextBoxProxy.Enabled = !ReadOnly;
+			_TextBoxProxy.TextChanged += new EventHandler(TextBoxProxy_TextChanged);
+		}
+
+		private void TextBoxProxy_TextChanged(object sender, EventArgs e)
+		{
+			// Only typing marks the edit; text filled in from code happens while the box has no focus.
+			if (!InEdit && _TextBoxProxy.Focused)
+			{
+				InEdit = true;
+				ColumnStartedEditing(_TextBoxProxy);
+			}
 		}
 
 		// All the abstract methods/properties of DataGridColumnStyle.
@@ -169,7 +180,7 @@ namespace Bratetia.SimpleControls
 			string Text = GetText(Value);
 			do 
 			{
-				yPos = Text.IndexOf("\r\n", yPos+1);
+				yPos = Text.IndexOf("\r\n", Math.Min(yPos+1, Text.Length));
 				NewLineCount++;
 			} while (yPos != -1);
 

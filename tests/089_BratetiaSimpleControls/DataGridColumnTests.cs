@@ -8,6 +8,14 @@ namespace Tests.SimpleControlsTests
 {
     public class DataGridColumnTests
     {
+        class Proxy : IDataGridProxy
+        {
+            public void SetValue(string columna, object valor, DataGridColumnStyle cs, CurrencyManager cm, int rownum)
+            { ((DataRowView)cm.List[rownum])[columna] = valor; }
+            public object GetValue(string columna, int rownum, object valor, DataGrid dg, DataGridTextBoxProxyColumn textBox)
+            { return valor; }
+        }
+
         static void InGrid(DataTable table, DataGridColumnStyle column, Action<DataGrid> act)
         {
             table.TableName = "T";
@@ -24,6 +32,23 @@ namespace Tests.SimpleControlsTests
                 grid.TableStyles.Add(style);
                 act(grid);
             }
+        }
+
+        [Fact]
+        public void TypedTextIsStoredAndAVisitStoresNothing()
+        {
+            DataTable table = new DataTable();
+            table.Columns.Add("Nombre", typeof(string));
+            table.Rows.Add("a"); table.Rows.Add("b");
+            InGrid(table, new DataGridTextBoxProxyColumn(new Proxy(), null, "Nombre") { ReadOnly = false }, grid =>
+            {
+                grid.CurrentCell = new DataGridCell(0, 0);
+                grid.CurrentCell = new DataGridCell(1, 0);
+                Assert.Equal(DataRowState.Unchanged, table.Rows[0].RowState);
+                grid.Controls[grid.Controls.Count - 1].Text = "Parcela";
+                grid.CurrentCell = new DataGridCell(0, 0);
+                Assert.Equal("Parcela", table.Rows[1][0]);
+            });
         }
 
         [Fact]
