@@ -93,7 +93,7 @@ namespace Bratetia.SimpleControls
 			// Read-only fields hand back the row value, so the edit never reaches the DataRow.
 			if (!ci.ReadOnly)
 			{
-				object val = Parse(e.Value, ci.Format);
+				object val = Parse(e.Value, Convert.ToString(e.Value));
 				// Multiplying by DivisionFactor reverses the division done when the value is
 				// shown.
 				DataRow[ci.ColumnName] = Multiply(val, ci.DivisionFactor);
