@@ -237,6 +237,8 @@ namespace Bratetia.SimpleControls
 		/// <param name="e">Information about this event.</param>
 		protected override void OnClick(System.EventArgs e)
 		{
+			base.OnClick (e);
+
 			EditorServiceProvider provider = null;
 			UITypeEditor _editor = null;
 
