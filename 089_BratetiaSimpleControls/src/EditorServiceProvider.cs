@@ -123,14 +123,15 @@ namespace Bratetia.SimpleControls
 			int maxHeight,  maxWidth;
 		
 		
-			// The limits come from the primary screen's working area.
-			maxHeight = Screen.PrimaryScreen.WorkingArea.Height;
-			maxWidth = Screen.PrimaryScreen.WorkingArea.Width;
+			// The limits come from the working area of the screen that shows the control.
+			Rectangle area = Screen.FromControl(ctl).WorkingArea;
+			maxHeight = area.Bottom;
+			maxWidth = area.Right;
 
 			// Check if form overlap left border of screen
-			if(x < 0)
+			if(x < area.Left)
 			{
-				x = 0;
+				x = area.Left;
 			}
 			// Check if form overlap right border of screen
 			else if(x + w > maxWidth)
@@ -140,9 +141,9 @@ namespace Bratetia.SimpleControls
 				x = maxWidth - w;
 			}
 			// Check if form overlap top border of screen
-			if(y < 0)
+			if(y < area.Top)
 			{
-				y = 0;
+				y = area.Top;
 			}
 			// Check if form overlap bottom border of screen
 			else if(y + h > maxHeight)
