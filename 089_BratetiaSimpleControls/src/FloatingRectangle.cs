@@ -31,9 +31,11 @@ namespace Bratetia.SimpleControls
         internal void DrawFloatingRectangle()
         {
             // Draws on the parent's surface at this control's Location, so a Parent is required.
-            Graphics g = Parent.CreateGraphics();
-            g.SmoothingMode = SmoothingMode.AntiAlias;
-            g.DrawRectangle(pen, Location.X, Location.Y, size.Width, size.Height);
+            using (Graphics g = Parent.CreateGraphics())
+            {
+                g.SmoothingMode = SmoothingMode.AntiAlias;
+                g.DrawRectangle(pen, Location.X, Location.Y, size.Width, size.Height);
+            }
         }
     }
 }
