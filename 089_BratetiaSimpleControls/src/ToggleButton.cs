@@ -75,7 +75,20 @@ namespace Bratetia.SimpleControls
 			{
 				if(value!=pushed)
 				{
-					Push(this);
+					if(value)
+					{
+						Push(this);
+					}
+					else
+					{
+						pushed=false;
+						BackColor=baseColor;
+						if(Tag is Control)
+						{
+							((Control)Tag).Visible=false;
+						}
+						Invalidate();
+					}
 				}
 			}
 		}
