@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using Bratetia.Geometry;
 using System.Text;
+using System.Globalization;
 
 namespace Bratetia.Spatial
 {
@@ -169,9 +170,9 @@ namespace Bratetia.Spatial
 			// tipo 1 tests point columns; any other value tests whether stored boxes intersect the
 			// area.
 			if (tipo==1)
-				sWhere=sWhere+" AND DN_X <= "+x2+" AND DN_Y <= "+y2+" AND DN_X >= "+x1+" AND DN_Y >= "+y1;
+				sWhere=sWhere+" AND DN_X <= "+x2.ToString(CultureInfo.InvariantCulture)+" AND DN_Y <= "+y2.ToString(CultureInfo.InvariantCulture)+" AND DN_X >= "+x1.ToString(CultureInfo.InvariantCulture)+" AND DN_Y >= "+y1.ToString(CultureInfo.InvariantCulture);
 			else
-				sWhere=sWhere+" AND DN_X1 <= "+x2+" AND DN_Y1 <= "+y2+" AND DN_X2 >= "+x1+" AND DN_Y2 >= "+y1;
+				sWhere=sWhere+" AND DN_X1 <= "+x2.ToString(CultureInfo.InvariantCulture)+" AND DN_Y1 <= "+y2.ToString(CultureInfo.InvariantCulture)+" AND DN_X2 >= "+x1.ToString(CultureInfo.InvariantCulture)+" AND DN_Y2 >= "+y1.ToString(CultureInfo.InvariantCulture);
 			return sWhere;
 		}
 
