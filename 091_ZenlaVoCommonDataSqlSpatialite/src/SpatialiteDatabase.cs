@@ -16,6 +16,10 @@ namespace ZenlaVo.Common.Data.Sql.Spatialite
 
         private readonly List<SpatialiteConnection> pool;
 
+        private readonly HashSet<SpatialiteConnection> checkedOut = new HashSet<SpatialiteConnection>();
+
+        private readonly HashSet<SpatialiteConnection> stale = new HashSet<SpatialiteConnection>();
+
         /// <summary>
         /// Get or set the connection string
         /// </summary>
@@ -48,6 +52,11 @@ namespace ZenlaVo.Common.Data.Sql.Spatialite
         public void SetDatabase(string dbFile, bool readOnly = false)
         {
             Close();
+            lock (syncLock)
+            {
+                stale.UnionWith(checkedOut);
+                checkedOut.Clear();
+            }
             ReadOnly = readOnly;
             ConnectionString = GetConnectionString(dbFile, readOnly);
         }
@@ -109,6 +118,7 @@ namespace ZenlaVo.Common.Data.Sql.Spatialite
                     pool.RemoveAt(pool.Count - 1);
                 }
 
+                checkedOut.Add(connection);
                 return connection;
             }
         }
@@ -121,8 +131,13 @@ namespace ZenlaVo.Common.Data.Sql.Spatialite
         {
             lock (syncLock)
             {
+                checkedOut.Remove(connection);
+                if (stale.Remove(connection))
+                {
+                    connection.Connection.Close();
+                }
                 // add to the connection pool up to maximum size
-                if (pool.Count < DEFAULT_CAPACITY)
+                else if (pool.Count < DEFAULT_CAPACITY)
                 {
                     pool.Add(connection);
                 }
