@@ -51,20 +51,15 @@ namespace Internals {
 
     public long GetBytes( int i, long fieldOffset, byte[] buffer, int bufferoffset, int length ) {
       if( i < nCountBaseFields() ) {
-        return innerRecord.GetBytes( i, fieldOffset, buffer, bufferoffset, length );
+        return innerRecord.GetBytes( GetBase( i ), fieldOffset, buffer, bufferoffset, length );
       }
-      // Offsets into extraColumns from innerRecord.FieldCount, not from nCountBaseFields().
-      int iRelative = i - innerRecord.FieldCount;
+      int iRelative = i - nCountBaseFields();
       byte[] bytes = ( byte[] ) getPseudocolumn( extraColumns[ iRelative ].Name );
       if( buffer == null ) {
         return bytes.Length;
       }
-      // Buffer.BlockCopy throws if fieldOffset+length runs past the source or bufferoffset+length
-      // runs past the destination.
+      length = Math.Min( length, bytes.Length - ( int ) fieldOffset );
       Buffer.BlockCopy( bytes, ( int ) fieldOffset, buffer, bufferoffset, length );
-      if( length > bytes.Length ) {
-        return bytes.Length;
-      }
       return length;
     }
 
@@ -74,19 +69,16 @@ namespace Internals {
 
     public long GetChars( int i, long fieldoffset, char[] buffer, int bufferoffset, int length ) {
       if( i < nCountBaseFields() ) {
-        return innerRecord.GetChars( i, fieldoffset, buffer, bufferoffset, length );
+        return innerRecord.GetChars( GetBase( i ), fieldoffset, buffer, bufferoffset, length );
       }
 
-      int iRelative = i - innerRecord.FieldCount;
+      int iRelative = i - nCountBaseFields();
       char[] resArray = ( char[] ) getPseudocolumn( extraColumns[ iRelative ].Name );
       if( buffer == null ) {
         return resArray.Length;
       }
-      // Buffer.BlockCopy counts bytes, not chars.
-      Buffer.BlockCopy( resArray, ( int ) fieldoffset, buffer, bufferoffset, length );
-      if( length > resArray.Length ) {
-        return resArray.Length;
-      }
+      length = Math.Min( length, resArray.Length - ( int ) fieldoffset );
+      Array.Copy( resArray, ( int ) fieldoffset, buffer, bufferoffset, length );
       return length;
     }
 
@@ -173,7 +165,11 @@ namespace Internals {
       if( exists > -1 ) {
         return nCountBaseFields() + iCount;
       }
-      return GetBase( innerRecord.GetOrdinal( name ) );
+      int iInner = innerRecord.GetOrdinal( name );
+      for( int k = 0; ; k++ ) {
+        if( GetBase( k ) == iInner )
+          return k;
+      }
     }
 
     public string GetString( int i ) {
