@@ -18,7 +18,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
     /// Docked panel that hosts the layer tree and exposes it through ILayerConfigurator by
     /// forwarding visibility and Show to the form itself.
     /// </summary>
-    /// <remarks>The ILayerConfigurator members are in FormDockedLayerConfigurator.2.cs.</remarks>
+    /// <remarks>The ILayerConfigurator members are in FormDockedLayerConfigurator.ILayerConfigurator.cs.</remarks>
     public partial class FormDockedLayerConfigurator : DockedForm, ILayerConfigurator
     {
         public LayerConfiguratorPresenter LayerConfigurator { get; private set; }
