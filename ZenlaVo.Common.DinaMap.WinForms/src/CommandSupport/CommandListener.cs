@@ -94,7 +94,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.CommandSupport
                 return;
             // For example, Shortcut.CtrlS is Keys.Control | Keys.S, giving ShortcutKeyCode S and
             // ShortcutKeyModifiers Control.
-            var keys = (int)shortcut & ((int)(uint)Keys.KeyCode);
+            var keys = (int)shortcut & ((int)Keys.KeyCode);
             var modifiers = (int)shortcut & (int)Keys.Modifiers;
             ShortcutKeyCode = (Keys)keys;
             // Only Shift, Control and Alt are carried over; any other modifier bit is dropped.
