@@ -1415,7 +1415,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
                             // Track points are taken as SRID 4326 coordinates. A track with two
                             // points always becomes a line, even when the target layer is a
                             // polygon layer, because a polygon needs at least three points.
-                            DoubleLine line = new DoubleLine(4326, gpx.Trkpts);
+                            DoubleLine line = new DoubleLine(SridInfo.WGS84, gpx.Trkpts);
                             if ((pointsCount < 3) || Helpers.IsLineal(targetEntityType))
                             {
                                 this.geometryEdit.CreateGeometry(operations, layer, line, null);
@@ -1428,7 +1428,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
                                     unclosedPolygons++;
                                 }
 
-                                DoublePolygon polygon = new DoublePolygon(4326);
+                                DoublePolygon polygon = new DoublePolygon(SridInfo.WGS84);
                                 polygon.Add(line);
 
                                 // The polygon is passed through MakeValid before it is created.
@@ -1449,13 +1449,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
                 {
                     foreach (DoublePoint point in gpx.Trkpts)
                     {
-                        DoublePoint p = new DoublePoint(4326, point);
+                        DoublePoint p = new DoublePoint(SridInfo.WGS84, point);
                         this.geometryEdit.CreateGeometry(operations, layer, p, null);
                     }
                 }
                 else if (targetEntityType == GeometryType.MultiPoint)
                 {
-                    DoubleMultiPoint multiPoint = new DoubleMultiPoint(4326, gpx.Trkpts);
+                    DoubleMultiPoint multiPoint = new DoubleMultiPoint(SridInfo.WGS84, gpx.Trkpts);
                     this.geometryEdit.CreateGeometry(operations, layer, multiPoint, null);
                 }
             }
