@@ -891,20 +891,20 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
                     // is null, it is found by case-insensitive name. Dated links made from the
                     // layer are removed too, in every view.
                     IEnumerable<VisualVectorLayer> visualVectorLayers = GetAllVisualVectorLayers(visualization.VectorLayers);
-                    VisualVectorLayer visualVectorLayer3;
+                    VisualVectorLayer visualVectorLayerToRemove;
                     if (visualization != visualVectorLayer.Visualization)
                     {
                         // O por la capa o por el nombre (soporte versiones anteriores)
-                        visualVectorLayer3 = (layer != null)
+                        visualVectorLayerToRemove = (layer != null)
                             ? visualization.SearchVectorLayer(layer)
                             : visualVectorLayers.FirstOrDefault((vvl) => vvl.LayerName.Equals(visualVectorLayer.LayerName, StringComparison.CurrentCultureIgnoreCase));
                     }
                     else
                     {
-                        visualVectorLayer3 = visualVectorLayer;
+                        visualVectorLayerToRemove = visualVectorLayer;
                     }
 
-                    visualVectorLayer3?.Remove(true);
+                    visualVectorLayerToRemove?.Remove(true);
 
                     if (layer != null)
                     {
