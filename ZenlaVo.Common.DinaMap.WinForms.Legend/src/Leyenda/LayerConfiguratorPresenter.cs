@@ -751,8 +751,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
             {
                 Visible = visualElement.Visible,
             };
-            VisualGroup element = group;
-            visualElement.Add(element);
+            visualElement.Add(group);
         }
 
         private void controlLayer_GroupDeleted(object sender, EventArgs e)

@@ -336,11 +336,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
                 return;
             }
 
-            VisualElement element = visualElement;
-            if (element.Visualization != activeVisualization)
+            if (visualElement.Visualization != activeVisualization)
                 return;
 
-            VisualElement parent = element.Parent;
+            VisualElement parent = visualElement.Parent;
             // Only the parent group of the new element is refreshed. If the parent is not in the
             // tree, the addition is not shown until the next full refresh.
             TreeNodeAdv node = SearchVisualElement(parent);
@@ -861,8 +860,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
                 var visualGroup = element as VisualGroup;
                 if (visualGroup != null)
                 {
-                    var group = visualGroup;
-                    IEnumerable<ILayer> layers = GetILayers(group);
+                    IEnumerable<ILayer> layers = GetILayers(visualGroup);
                     // For a group, the candidates are its direct layers that support temporality,
                     // are not links, and have no link among their siblings. Nested groups are not
                     // included. The cast expects only vector layers in the list, because

@@ -822,8 +822,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer {
 
             if(tp == typeof(string)) {
                 string sv = value.ToString();
-                string sExp = expectedValue;
-                int compare = string.Compare(sv, sExp, true);
+                int compare = string.Compare(sv, expectedValue, true);
 
                 if(op == "<")
                     return compare < 0;
