@@ -218,7 +218,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.GPS.Gps
                 Nmea = new NmeaInterpreter
                            {
                                IsFixRequired = true,
-                               MaximumHorizontalDilutionOfPrecision = new DilutionOfPrecision(12f)
+                               MaximumHorizontalDilutionOfPrecision = new DilutionOfPrecision(GpsData.DEFAULT_PRECISION)
                            };
                 Nmea.FixMethodChanged += FixMethodChanged;
                 Nmea.Start(device);
