@@ -422,8 +422,7 @@ namespace ZenlaVo.Common.Geography
             
             // earth circumference
             var metersPerDegreeAprox = 40075016.68557849/(XMax - XMin);
-            var meterPixelSize = (metersPerDegreeAprox*degreePixelSize);
-            return meterPixelSize;
+            return metersPerDegreeAprox*degreePixelSize;
         }
 
         /// <summary>

@@ -89,8 +89,7 @@ namespace ZenlaVo.Common.Geography
             var resRad = x / EARTH_RADIUS / fRad;
             // Wraps the result into [-180, 180), e.g. 190 degrees becomes -170.
             var lon = Math.Floor((resRad + 180) / 360);
-            var res = resRad - lon *  360;
-            return res;
+            return resRad - lon *  360;
         }
 
         /// <summary>

@@ -37,8 +37,7 @@ namespace ZenlaVo.Common.Net
             string user = GetUserDomain(User, out domain);
             string pwd = CryptoService.Decrypt(Password);
             NetworkCredential myCredentials = new NetworkCredential(user, pwd, domain);
-            WebProxy proxy = new WebProxy(GetProxyUri(Address, Port), BypassOnLocal, BypassList, myCredentials);
-            return proxy;
+            return new WebProxy(GetProxyUri(Address, Port), BypassOnLocal, BypassList, myCredentials);
         }
 
         private static Uri GetProxyUri(string address, int port)

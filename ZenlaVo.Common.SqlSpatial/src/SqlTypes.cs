@@ -72,8 +72,7 @@ namespace ZenlaVo.Common.SqlSpatial
         {
             var sqlBuilder = new SqlGeometryBuilder();
             PopulateSql(sqlBuilder, shape);
-            var sqlGeom = sqlBuilder.ConstructedGeometry;
-            return sqlGeom;
+            return sqlBuilder.ConstructedGeometry;
         }
 
         #endregion
