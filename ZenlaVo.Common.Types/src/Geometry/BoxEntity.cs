@@ -34,12 +34,12 @@ namespace ZenlaVo.Common.Types.Geometry
         /// </summary>
         public static BoxEntity SIGPAC_EXTENSION
         {
-            get { return new BoxEntity(4326, -19.0, 27.0, 5.0, 44.0); }
+            get { return new BoxEntity(SridInfo.WGS84, -19.0, 27.0, 5.0, 44.0); }
         }
 
         public static BoxEntity MAX_EXTENSION
         {
-            get { return new BoxEntity(4326, -180.0, -90.0, 180.0, 90.0); }
+            get { return new BoxEntity(SridInfo.WGS84, -180.0, -90.0, 180.0, 90.0); }
         }
 
         public static BoxEntity Union(IEnumerable<BoxEntity> list)

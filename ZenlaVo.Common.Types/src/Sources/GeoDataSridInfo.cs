@@ -11,7 +11,7 @@ namespace ZenlaVo.Common.Types.Sources {
         /// read, and BoxSRID must not be null.
         /// </summary>
         public DoubleBoxSRID FullExtension {
-            get { return new DoubleBoxSRID(4326, DoubleBox.Union(BoxSRID.Select(b => b.LatLonBox))); }
+            get { return new DoubleBoxSRID(SridInfo.WGS84, DoubleBox.Union(BoxSRID.Select(b => b.LatLonBox))); }
         }
 
         /// <summary>
