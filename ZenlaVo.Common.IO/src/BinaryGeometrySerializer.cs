@@ -171,7 +171,7 @@ namespace ZenlaVo.Common.IO
                 // [7].
                 foreach (var at in attributeIndex)
                 {
-                    writer.WriteObject(((object[])entity.Attributes)[at]);
+                    writer.WriteObject(entity.Attributes[at]);
                 }
             }
             else
@@ -252,7 +252,7 @@ namespace ZenlaVo.Common.IO
 
             for (int j = 0; j < countAtt; j++)
             {
-                ((object[])entity.Attributes)[j] = reader.ReadObject();
+                entity.Attributes[j] = reader.ReadObject();
             }
         }
 

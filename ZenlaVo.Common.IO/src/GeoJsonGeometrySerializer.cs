@@ -253,7 +253,7 @@ namespace ZenlaVo.Common.IO
                         { "type", "Feature" },
                         { "id", e.ID},
                         { "geometry", GetGeometry(e) },
-                        { "properties", GetProperties((object[])e.Attributes, attributes, metadata) }
+                        { "properties", GetProperties(e.Attributes, attributes, metadata) }
                     };
                 
                 geometries.Add(obj);
@@ -284,7 +284,7 @@ namespace ZenlaVo.Common.IO
                     if (indexOfAttribute == -1)
                         val = null;
                     else
-                        val = (object)attributes[indexOfAttribute];
+                        val = attributes[indexOfAttribute];
                 }
 
                 // Blank names still use up a position in the attribute array, which keeps later

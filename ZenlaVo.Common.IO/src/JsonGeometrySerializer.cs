@@ -47,7 +47,7 @@ namespace ZenlaVo.Common.IO
 					string name = pinfo.Name;
 					// Values are matched to attribute infos by position, so the first value goes
 					// to the first name.
-					object val = ((object[])geom.Attributes)[index++];
+					object val = geom.Attributes[index++];
 					item.SetProperty(name, val);
 				}
 			}
@@ -66,7 +66,7 @@ namespace ZenlaVo.Common.IO
 			var lstData = new List<object>();
 			foreach (var geom in geometries)
 			{
-				var obj = GetProperties((object[])geom.Attributes, attributes) ?? new Dictionary<string, object>();
+				var obj = GetProperties(geom.Attributes, attributes) ?? new Dictionary<string, object>();
 				// The "wkt" and "srid" keys appear only for features that have a shape.
 				if (geom.Shape != null)
 				{

@@ -52,7 +52,7 @@ namespace ZenlaVo.Common.Types.Geometry
         {
             // The layer id goes in the high 32 bits and the counter in the low bits; e.g. storeID
             // 3, counter 5 gives 12884901893. The counter overflowing would go negative.
-            return (((long)storeID) << 32) + nextGeometryID++;
+            return (storeID << 32) + nextGeometryID++;
         }
 
 	    /// <summary>
