@@ -29,7 +29,7 @@ namespace ZenlaVo.Common.DinaMap.WinApp
 			if (!atacchedToMainForm)
 			{
 				// Requires FormMain.Instance to exist on the first Begin(string) call.
-				FormMain.Instance.NotificationCancelled += delegate(object e, EventArgs m)
+				FormMain.Instance.NotificationCancelled += delegate(object sender, EventArgs e)
 					{
 						Cancel();
 					};

@@ -25,7 +25,7 @@ namespace ZenlaVo.Common.DinaMap.Preferences
         /// The parameter's value is never read; this overload only picks the sub-geometry style,
         /// with a blue line, a hatched fill and no symbol.
         /// </summary>
-        public SelectionPreferences(bool b)
+        public SelectionPreferences(bool subGeometries)
         {
             this.LineSettings.Visible = true;
             this.LineSettings.Color = "Blue";

@@ -223,8 +223,8 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 		/// </summary>
 		protected virtual DoubleBox GetBox(IViewerTransformation trf, DoublePoint point)
 		{
-			double num = trf.ViewerToVectorD(20.0);
-			return new DoubleBox(point, num, num);
+			double tolerance = trf.ViewerToVectorD(20.0);
+			return new DoubleBox(point, tolerance, tolerance);
 		}
 		public List<SubGeometryEntity> SearchSubGeometriesContainingPoint(VectorLayer layer, IViewerTransformation trf, DoublePoint point)
 		{

@@ -171,33 +171,33 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			this.FastTrfGroup = new FastTransformationGroup(this, this.geoTrfFactory);
 			double width = this.vectorBox.Width;
 			double height = this.vectorBox.Height;
-			double num = width / height;
-			int width2 = this.viewerBox.Width;
-			int height2 = this.viewerBox.Height;
-			double num2 = (double)width2 / (double)height2;
+			double vectorAspect = width / height;
+			int viewerWidth = this.viewerBox.Width;
+			int viewerHeight = this.viewerBox.Height;
+			double viewerAspect = (double)viewerWidth / (double)viewerHeight;
 			// The tighter axis decides the scale so the whole extent fits. Example: a 1000x500 map
 			// in an 800x800 viewer has 2 < 1, so scale = 800/1000 = 0.8.
-			if (num < num2)
+			if (vectorAspect < viewerAspect)
 			{
-				this.scaleFactor = (double)height2 / height;
+				this.scaleFactor = (double)viewerHeight / height;
 			}
 			else
 			{
-				this.scaleFactor = (double)width2 / width;
+				this.scaleFactor = (double)viewerWidth / width;
 			}
 			double xMin = this.vectorBox.XMin;
 			double xMax = this.vectorBox.XMax;
 			double yMin = this.vectorBox.YMin;
 			double yMax = this.vectorBox.YMax;
-			this.translateX = ((double)width2 - (xMin + xMax) * this.scaleFactor) / 2.0;
+			this.translateX = ((double)viewerWidth - (xMin + xMax) * this.scaleFactor) / 2.0;
 			// The Y axis is flipped: screen Y grows downward, while map Y grows upward.
-			this.translateY = ((double)height2 + (yMin + yMax) * this.scaleFactor) / 2.0;
-			double num3 = (double)width2 / 2.0 / this.scaleFactor;
-			double num4 = (double)height2 / 2.0 / this.scaleFactor;
+			this.translateY = ((double)viewerHeight + (yMin + yMax) * this.scaleFactor) / 2.0;
+			double halfWidth = (double)viewerWidth / 2.0 / this.scaleFactor;
+			double halfHeight = (double)viewerHeight / 2.0 / this.scaleFactor;
 			DoublePoint center = this.vectorBox.Center;
 			// The adjusted box grows along the looser axis to fill the viewer's aspect ratio; in
 			// the example above it becomes 1000x1000 around the same center.
-			this.vectorBoxAdjusted = new BoxEntity(this.SRID, center.X - num3, center.Y - num4, center.X + num3, center.Y + num4);
+			this.vectorBoxAdjusted = new BoxEntity(this.SRID, center.X - halfWidth, center.Y - halfHeight, center.X + halfWidth, center.Y + halfHeight);
 		}
 		private int VectorToViewerX(double x)
 		{
