@@ -276,7 +276,7 @@ namespace ZenlaVo.Common.DinaMap.LayerReaders
             if (rasterLayers.Any())
             {
                 rasterLayers = rasterLayers.Select(rlayer => new { rlayer, ext = rlayer.Layer.GetExtension(visualization.Document.SRID) })
-                                           .Where(t => t.ext == null || t.ext.Overlaps((DoubleBox)visualization.Trf.VectorBox))
+                                           .Where(t => t.ext == null || t.ext.Overlaps(visualization.Trf.VectorBox))
                                            .Select(t => t.rlayer)
                                            .ToArray();
             }

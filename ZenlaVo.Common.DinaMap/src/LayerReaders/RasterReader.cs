@@ -78,7 +78,7 @@ namespace ZenlaVo.Common.DinaMap.LayerReaders
                     TileData[] tiles = null;
                     var provider = rlayer.Layer.Provider;
                     if (provider.Tiled)
-                        tiles = provider.GetUrlTiles(rlayer.Layer.LayerName, trf.VectorBox, trf.SRID, (int)trf.ViewerBox.Width, (int)trf.ViewerBox.Height);
+                        tiles = provider.GetUrlTiles(rlayer.Layer.LayerName, trf.VectorBox, trf.SRID, trf.ViewerBox.Width, trf.ViewerBox.Height);
 
                     dictTiles.Add(rlayer, tiles);
 

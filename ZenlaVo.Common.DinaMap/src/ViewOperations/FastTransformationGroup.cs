@@ -58,7 +58,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 				{
 					Shape = this.TransformToDocumentSRID(entity.Shape),
 					ID = entity.ID,
-					Attributes = (object[])entity.Attributes
+					Attributes = entity.Attributes
 				};
 			}
 			return entity;

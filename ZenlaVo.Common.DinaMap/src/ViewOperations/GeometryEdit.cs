@@ -261,7 +261,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 					{
 						SRID = entity.Shape.SRID
 					},
-					Attributes = (object[])entity.Attributes
+					Attributes = entity.Attributes
 				})
 				{
 					geo.AddNew(newEntity);
@@ -307,7 +307,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 						{
 							SRID = shape.SRID
 						},
-						Attributes = (object[])entity.Attributes
+						Attributes = entity.Attributes
 					};
 					geo.AddNew(newEntity);
 					list.Add(newEntity);

@@ -148,7 +148,7 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 			else if (box.SRID != this.SridInfo.Srid)
 			{
 				IGeoTrf trf = this.geoTrfFactory.CreateProjector(box.SRID, (int)this.SridInfo, Mallas.ED50_3);
-				box = new BoxEntity((int)this.SridInfo, trf.Trf((DoubleBox)box));
+				box = new BoxEntity((int)this.SridInfo, trf.Trf(box));
 			}
 			// Compared with the adjusted box, so setting the extent the view already shows does
 			// not recalculate.
