@@ -1371,8 +1371,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
             }
             // No table is created here. The lookup returns the TableLayer that AddVectorProvider
             // built from browsable metadata, or null when there is none.
-            var result = SearchTableLayer(tableSettings.InternalName, provider);
-            return result;
+            return SearchTableLayer(tableSettings.InternalName, provider);
         }
 
         /// <summary>

@@ -45,8 +45,7 @@ namespace ZenlaVo.Common.DinaMap.Preferences
 		{
 			IXmlSerialization xmlFactory = xmlSerializationFactory.CreateXmlSerialization();
 			String temp = xmlFactory.Serialize(Preferences);
-			T m2 = xmlFactory.Deserialize<T>(temp);
-			return m2;
+			return xmlFactory.Deserialize<T>(temp);
 		}
 
 		/// <summary>
