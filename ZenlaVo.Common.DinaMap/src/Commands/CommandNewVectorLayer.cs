@@ -49,7 +49,7 @@ namespace ZenlaVo.Common.DinaMap.Commands
                     EntityType = GeometryType.Polygon,
                     ReadOnly = false,
                     CanOverlap = true,
-                    SRID = 23030
+                    SRID = (int)Srid.ED50_30
                 };
 
                 metadata = layerMetadataEditor.Edit(metadata);

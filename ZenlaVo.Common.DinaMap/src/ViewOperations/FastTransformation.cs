@@ -23,9 +23,9 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 
             DoubleBox wgsBox;    
             // Extent is measured in degrees in EPSG 4326 to choose how fine the grid is.
-            if (toSRID != 4326)
+            if (toSRID != SridInfo.WGS84)
             {
-                wgsBox = factory.CreateProjector(toSRID, 4326, Mallas.MAGNA).Trf(toBox);
+                wgsBox = factory.CreateProjector(toSRID, SridInfo.WGS84, Mallas.MAGNA).Trf(toBox);
             }
             else
             {

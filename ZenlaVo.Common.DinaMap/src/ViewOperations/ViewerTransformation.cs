@@ -126,9 +126,9 @@ namespace ZenlaVo.Common.DinaMap.ViewOperations
 				}
 				else if (!this.SridInfo.IsUtmProjected)
 				{
-					double x = this.geoTrfFactory.CreateProjector(this.SRID, 4326, Mallas.ED50_3).Trf(box.Center).X;
+					double x = this.geoTrfFactory.CreateProjector(this.SRID, SridInfo.WGS84, Mallas.ED50_3).Trf(box.Center).X;
 					int restrictedUtmZone = SridInfo.GetRestrictedUtmZone(x);
-					int sRIDProjectedToUtm = SridInfo.GetSRIDProjectedToUtm(4326, restrictedUtmZone);
+					int sRIDProjectedToUtm = SridInfo.GetSRIDProjectedToUtm(SridInfo.WGS84, restrictedUtmZone);
 					box = this.geoTrfFactory.CreateProjector(this.SRID, sRIDProjectedToUtm, Mallas.ED50_3).Trf(box);
 				}
 				return box.Width * box.Height;

@@ -92,7 +92,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel.Settings
         public DocumentSettings()
         {
             // New documents default to SRID 3857; a loaded file overrides it.
-            SRID = 3857;
+            SRID = SridInfo.GOOGLE_MERCATOR;
             VectorProviders = new List<VectorProviderSettings>();
             RasterProviders = new List<RasterProviderSettings>();
             Visualizations = new List<VisualizationSettings>();
