@@ -16,7 +16,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
             : base(visualization)
         {
             this.Enabled = true;
-            this.ElementType = 13;
+            this.ElementType = VisualElement.NodeGroup;
             this.List = new List<VisualElement>();
             this.Settings = new VisualGroupSettings(this, name, visible, exclusive);
         }
@@ -29,7 +29,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
             : base(visualization)
         {
             this.Enabled = true;
-            this.ElementType = 13;
+            this.ElementType = VisualElement.NodeGroup;
             this.List = new List<VisualElement>();
             this.Settings = new VisualGroupSettings(this, settings);
             this.LoadSettings(settings);

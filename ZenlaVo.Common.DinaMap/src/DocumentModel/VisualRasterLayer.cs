@@ -31,7 +31,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
         public VisualRasterLayer(Visualization visualization, RasterLayer layer)
             : base(visualization)
         {
-            ElementType = 16;
+            ElementType = VisualElement.NodeRasterLayer;
             Layer = layer;
             enabled = Layer != null;
             Settings = new VisualRasterLayerSettings(this);
@@ -43,7 +43,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
             // The layer is looked up by provider ID and layer name; when it is not found, the
             // element is still built, logged and left disabled.
             Layer = visualization.Document.SearchRasterLayer(settings.ProviderID, settings.LayerName);
-            ElementType = 16;
+            ElementType = VisualElement.NodeRasterLayer;
             if (Layer == null)
             {
                 ExceptionHandler.LogException(new Exception(MSG_LayerNotFound + " " + settings.LayerName + ", ProviderID " + settings.ProviderID));

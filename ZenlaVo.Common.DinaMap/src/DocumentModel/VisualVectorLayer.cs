@@ -120,7 +120,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
         /// <summary>
         /// The element type is fixed at 14, and assignments are ignored.
         /// </summary>
-        public override int ElementType { get { return 14; } set { } }
+        public override int ElementType { get { return VisualElement.NodeVectorLayer; } set { } }
 
         public override string Name
         {

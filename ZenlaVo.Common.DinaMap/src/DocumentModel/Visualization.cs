@@ -42,8 +42,8 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
             this.Document = document;
             // Root groups start hidden and not exclusive. Their element types 11 and 12 tell them
             // apart from ordinary groups (13).
-            this.VectorLayers = new VisualGroup(this, MSG_GroupVectorLayers, false, false) { ElementType = 11 };
-            this.RasterLayers = new VisualGroup(this, MSG_GroupRasterLayers, false, false) { ElementType = 12 };
+            this.VectorLayers = new VisualGroup(this, MSG_GroupVectorLayers, false, false) { ElementType = VisualElement.NodeVectorLayers };
+            this.RasterLayers = new VisualGroup(this, MSG_GroupRasterLayers, false, false) { ElementType = VisualElement.NodeRasterLayers };
             var number = Int32Generator.Generate("Visualization");
             // Default name is the view prefix followed by a number generated for the key
             // "Visualization".
@@ -88,7 +88,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
 
         public override int ElementType
         {
-            get { return 10; }
+            get { return VisualElement.NodeVisualization; }
             set { }
         }
 
