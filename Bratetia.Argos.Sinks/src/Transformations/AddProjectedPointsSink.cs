@@ -79,7 +79,7 @@ namespace Bratetia.Argos.Sinks.Transformations
         private SqlGeometry GetConstructedGeometry()
         {
             SqlGeometryBuilder builder;
-            SqlGeometry repaS;
+            SqlGeometry segment;
             builder = new SqlGeometryBuilder();
             // Taken once and used for every ring.
             SqlGeometry allP = prPntSink.AllPopulated;
@@ -140,10 +140,10 @@ namespace Bratetia.Argos.Sinks.Transformations
                                     b.AddLine((double)(P.STX),(double)(P.STY));
                                     b.EndFigure();
                                     b.EndGeometry();
-                                    repaS = b.ConstructedGeometry;
+                                    segment = b.ConstructedGeometry;
                                     
-                                    if ( Dock.Relations.SegmentOnlyTouchGeometry(repaS, allP) &&
-                                         Dock.Relations.SegmentOnlyTouchGeometry(repaS, original) )
+                                    if ( Dock.Relations.SegmentOnlyTouchGeometry(segment, allP) &&
+                                         Dock.Relations.SegmentOnlyTouchGeometry(segment, original) )
                                     {
                                         // The key is the distance from the segment's start.
                                         // Example: on (0,0)-(10,0), projections (7,0) and (2,0)

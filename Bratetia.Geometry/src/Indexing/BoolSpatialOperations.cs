@@ -171,7 +171,7 @@ namespace Indexing
 
             GAreaCollection gapp = new GAreaCollection();
 
-            List<SqlGeometry> xg1Arr = PolyBoolOp.zm(gac1, roundCoordinates);
+            List<SqlGeometry> xg1Arr = PolyBoolOp.GAreaCollectionToSqlGeometries(gac1, roundCoordinates);
             SqlGeometry xg2 = PolyBoolOp.GAreaCollectionToSqlGeometry(gac2, roundCoordinates);
 
             GAreaCollection gacCurr = new GAreaCollection();

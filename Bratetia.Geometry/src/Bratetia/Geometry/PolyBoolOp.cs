@@ -84,7 +84,7 @@ namespace Bratetia.Geometry
 		/// <summary>
 		/// One SqlGeometry for each area.
 		/// </summary>
-		public static List<SqlGeometry> zm(GAreaCollection gac, bool roundCoordinates)
+		public static List<SqlGeometry> GAreaCollectionToSqlGeometries(GAreaCollection gac, bool roundCoordinates)
 		{
 			List<SqlGeometry> list = new List<SqlGeometry>(gac.Count);
 			foreach (GArea ga in gac)

@@ -596,11 +596,11 @@ namespace Bratetia.Geometry
         /// <summary>
         /// Calcula el angulo tal como lo haría geocalc en polar_radians
         /// </summary>
-        /// <param name="ewWay"></param>
+        /// <param name="way"></param>
         /// <returns></returns>
-        internal static double SegmentAngle(GSegment ewWay)
+        internal static double SegmentAngle(GSegment way)
         {
-            double dRet = ewWay.Angle();
+            double dRet = way.Angle();
             return NormalizeAngle(dRet);
         }
 

@@ -504,10 +504,10 @@ namespace Bratetia.Geometry
 			// Starts above _tol2, so any candidate that passes the tolerance filter is taken as
 			// the first nearest.
 			double lo_mas_cercano = 10 * _tol2;
-			List<IIndexable> svip = qtiVertices.Overlapping(xb);
-			for (int i = 0; i < svip.Count; ++i)
+			List<IIndexable> nearVertices = qtiVertices.Overlapping(xb);
+			for (int i = 0; i < nearVertices.Count; ++i)
 			{
-				double d0d2 = ctp.Distance2((XPoint)svip[i]);
+				double d0d2 = ctp.Distance2((XPoint)nearVertices[i]);
 				if (d0d2 > _tol2)
 				{
 					continue; // no nos interesa si esta mas lejos de la tolerancia.
@@ -518,7 +518,7 @@ namespace Bratetia.Geometry
 					continue;
 				}
 
-				cp = (XPoint)svip[i];
+				cp = (XPoint)nearVertices[i];
 				lo_mas_cercano = d0d2;
 				ptn = ProximityToNode.InTolerance;
 				if (d0d2 == 0)

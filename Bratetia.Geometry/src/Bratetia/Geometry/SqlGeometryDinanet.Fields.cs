@@ -3,7 +3,7 @@ namespace Bratetia.Geometry {
 		/// <summary>
 		/// STGeometryType of the parts kept by GetSimpleGeometries.
 		/// </summary>
-		private static string strGeomFGD0() {
+		private static string strGeomPolygon() {
 			return "Polygon";
 		}
 		/// <summary>

@@ -211,7 +211,7 @@ namespace Bratetia.Geometry {
 				}
 				if (!isEmptyOrFlat.IsTrue) {
 					SqlString geometryType = geometryN.STGeometryType();
-					if (geometryType.ToString().Equals(strGeomFGD0())) {
+					if (geometryType.ToString().Equals(strGeomPolygon())) {
 						// The SRID is copied from the parent onto the part so that
 						// FromSqlGeometry's positive-SRID check passes.
 						geometryN.STSrid = SqlGeom.STSrid;

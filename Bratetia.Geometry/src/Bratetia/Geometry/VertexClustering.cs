@@ -442,9 +442,9 @@ namespace Bratetia.Geometry
                 // Segments that already end at the point gain nothing from a projection.
                 if (s.P0.EqualsOrVeryVeryNear(xp1)) continue;
                 if (s.P1.EqualsOrVeryVeryNear(xp1)) continue;
-                double xxt = DistanceGeo(s, xp1, tolUnits);
+                double dist2 = DistanceGeo(s, xp1, tolUnits);
                 // DistanceGeo returns a squared distance, hence the comparison against tol2.
-                if (xxt > tol2) continue;
+                if (dist2 > tol2) continue;
                 XPoint closestPoint = s.ClosestPoint(xp1);
                 // A foot of the perpendicular that falls on an end point means the vertex is
                 // beyond the segment's ends; no split is needed.
@@ -1253,7 +1253,7 @@ namespace Bratetia.Geometry
                 double tol2 = tolerance * tolerance;
 
                 this.AddPoints(areaMaster, gacsqlContornoManipulacion, pointCategoryOriginalMaster);
-                var tmqng = new SegmentProjector(areaMaster);
+                var projector = new SegmentProjector(areaMaster);
                 var gacNoMaster1 = gacNoMaster;
                 var rrc = gacNoMaster1.GetEnumerator();
                 try
@@ -1275,7 +1275,7 @@ namespace Bratetia.Geometry
                                     SegmentProjector.ProjectionKind eod;
                                     // Projected points get weight 0 here, while the master
                                     // vertices added above keep their computed weights.
-                                    XPoint cpp = tmqng.ahm(xpp, this.tolerance, tol2, this.tolUnits, false, out eod, out segNearest);
+                                    XPoint cpp = projector.Project(xpp, this.tolerance, tol2, this.tolUnits, false, out eod, out segNearest);
                                     switch (eod)
                                     {
                                         case SegmentProjector.ProjectionKind.NoProjection:

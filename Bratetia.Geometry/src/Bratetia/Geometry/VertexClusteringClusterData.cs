@@ -46,11 +46,11 @@ namespace Bratetia.Geometry
 
             internal SegmentProjector(GArea gaMaster)
             {
-                this.ahm(new GAreaCollection(gaMaster));
+                this.IndexMaster(new GAreaCollection(gaMaster));
             }
             internal SegmentProjector(GAreaCollection gac)
             {
-                this.ahm(gac);
+                this.IndexMaster(gac);
             }
         }
     }

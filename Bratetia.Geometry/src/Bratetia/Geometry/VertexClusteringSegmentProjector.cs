@@ -11,7 +11,7 @@ namespace Bratetia.Geometry
             /// <summary>
             /// Indexes the segments and vertices of the master areas.
             /// </summary>
-            private void ahm(GAreaCollection gac)
+            private void IndexMaster(GAreaCollection gac)
             {
                 XBox box = new XBox(gac.Box);
                 box.Inflate(System.Math.Max(box.Width, box.Height) * 0.5 + 1);
@@ -38,7 +38,7 @@ namespace Bratetia.Geometry
             /// perpendicular), else nowhere. A vertex already seen gets the same answer, as a
             /// mapped point. tol2 is the squared tolerance.
             /// </summary>
-            internal XPoint ahm(XPoint p, double tol, double tol2, ToleranceUnits tolUnits, bool roundNewCoordinates, out ProjectionKind kind, out GSegment segNearest)
+            internal XPoint Project(XPoint p, double tol, double tol2, ToleranceUnits tolUnits, bool roundNewCoordinates, out ProjectionKind kind, out GSegment segNearest)
             {
                 ProjectionResult known;
                 if (hssProyectedCluster.TryGetValue(p, out known))

@@ -483,8 +483,8 @@ namespace Bratetia.Geometry
 					double de_1 = ydelta * ax - xdelta * ay;
 					double de = bx * ydelta - by * xdelta;	
 					double u1 = de_1 / de;
-                    XPoint rdu = new XPoint(v1.X + u1 * bx, v1.Y + u1 * by);
-					merge.Add(rdu);
+                    XPoint crossing = new XPoint(v1.X + u1 * bx, v1.Y + u1 * by);
+					merge.Add(crossing);
 				}
                 v1 = v2;
 				ax = dbx;

@@ -274,10 +274,10 @@ namespace Bratetia.Geometry.Sinks
         {
             // The wrapper forwards every call except SetSrid, which passes through only when
             // setSrid is true.
-            ConditionalSridSink ipg = new ConditionalSridSink(this.target, setSrid);
+            ConditionalSridSink sridSink = new ConditionalSridSink(this.target, setSrid);
             string type = sg.STGeometryType().Value;
             if (setSrid || type == "Polygon")
-                sg.Populate(ipg);
+                sg.Populate(sridSink);
             else if (type == "MultiPolygon" || type == "GeometryCollection")
                 for (int i = 1; i <= sg.STNumGeometries().Value; i++)
                     this.Populate_SGeometry(sg.STGeometryN(i), setSrid);

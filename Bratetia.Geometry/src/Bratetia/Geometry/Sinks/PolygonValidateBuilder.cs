@@ -56,10 +56,10 @@ namespace Bratetia.Geometry.Sinks
                 else
                 {
                     //Descomponer en partes y guardar todas
-                    foreach (SqlGeometry pEptida in construirBloque(primerBloque.MakeValid()))
+                    foreach (SqlGeometry parte in construirBloque(primerBloque.MakeValid()))
                     {
                         // MakeValid may return a collection. Only its polygons are kept as shells.
-                        AnilloInterior.Add(pEptida, new List<SqlGeometry>());
+                        AnilloInterior.Add(parte, new List<SqlGeometry>());
                     }
                 }
                 //El resto de bloques no cerrados pares o islas y excluidos
@@ -78,9 +78,9 @@ namespace Bratetia.Geometry.Sinks
                         }
                         else
                         {//descomponer en partes y guardar todas
-                            foreach (SqlGeometry pEptida in construirBloque(par_isla.MakeValid()))
+                            foreach (SqlGeometry parte in construirBloque(par_isla.MakeValid()))
                             {
-                                pares_islas_potenciales.Add(pEptida);
+                                pares_islas_potenciales.Add(parte);
                             }
                         }
                     }
