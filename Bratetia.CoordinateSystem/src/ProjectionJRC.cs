@@ -183,8 +183,7 @@ namespace Bratetia.CoordinateSystem
         {
             // β is cos^2(fi). The U terms are a polynomial in β, added to r*fi.
             double β = Math.Cos(fi) * Math.Cos(fi);
-            double W1 = fi * r + Math.Sin(fi) * Math.Cos(fi) * (U_0 + U_2 * β + U_4 * (β * β) + U_6 * (β * β * β));
-            return W1;
+            return fi * r + Math.Sin(fi) * Math.Cos(fi) * (U_0 + U_2 * β + U_4 * (β * β) + U_6 * (β * β * β));
         }
 
         #endregion

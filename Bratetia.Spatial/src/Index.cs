@@ -244,8 +244,7 @@ namespace Bratetia.Spatial
 				
 			}
 			sb.Append(')');
-			string ret = sb.ToString();
-			return ret;
+			return sb.ToString();
 		}
 
 		

@@ -302,7 +302,7 @@ namespace Bratetia.Geometry
             {
                 foreach (GArea glaux in gacLaux)
                 {
-                    Int32 dsa = gac_Aux.Add(glaux);
+                    gac_Aux.Add(glaux);
                 }
             }
             gacSalida = PolyBoolOp.Union(gacEntrada, gac_Aux);
@@ -468,11 +468,11 @@ namespace Bratetia.Geometry
                 ArrayList al_sc = ((Neighbor)gAreaAdyacentes[i]).SegmentosColindantes;
                 if (UtmCoor)
                 {
-                    Int32 ojga = al_sc.Add(seg);
+                    al_sc.Add(seg);
                 }
                 else
                 {
-                    Int32 oaij = al_sc.Add(aux);
+                    al_sc.Add(aux);
                 }
                 // The new Neighbor takes the existing segment list, so both hold the same list
                 // instance.

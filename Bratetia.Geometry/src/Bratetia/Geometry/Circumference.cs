@@ -312,7 +312,7 @@ namespace Bratetia.Geometry
             // closing arc.
             XPoint lastPoint = (XPoint)pointAngleList[lastAngle];
 
-            int iterl = outCoords.Add(lastPoint);
+            outCoords.Add(lastPoint);
 
             double angle2 = (double)pointAngleList.GetKey(0);
 

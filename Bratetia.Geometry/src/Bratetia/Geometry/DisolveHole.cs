@@ -52,8 +52,7 @@ namespace Bratetia.Geometry
             GAreaCollection gacHuecos = Bratetia.Geometry.PolyBoolOp.ReturnHoles(gacToDisolve, tipoBusquedaHuecos, true);
             if (geometriaExclusionHuecos != null)
                 gacHuecos = doFiltroGeometriaExcluir(gacHuecos);
-            GAreaCollection gacMerge = DisolverHuecos(gacToDisolve, gacHuecos, oidsIgnore, filtroGARWidth, width, out gacHuecosFueraTolerancia, out gacHuecosNoDisueltos);
-            return gacMerge;
+            return DisolverHuecos(gacToDisolve, gacHuecos, oidsIgnore, filtroGARWidth, width, out gacHuecosFueraTolerancia, out gacHuecosNoDisueltos);
         }
         #endregion
         #region DisolveHoleBySurface
@@ -74,8 +73,7 @@ namespace Bratetia.Geometry
             GAreaCollection gacHuecos = Bratetia.Geometry.PolyBoolOp.ReturnHoles(gacToDisolve, tipoBusquedaHuecos, true);
             if (geometriaExclusionHuecos != null)
                 gacHuecos = doFiltroGeometriaExcluir(gacHuecos);
-            GAreaCollection gacMerge = DisolverHuecos(gacToDisolve, gacHuecos, oidsIgnore, filtroGARSurface, surface, out gacHuecosFueraTolerancia, out gacHuecosNoDisueltos);
-            return gacMerge;
+            return DisolverHuecos(gacToDisolve, gacHuecos, oidsIgnore, filtroGARSurface, surface, out gacHuecosFueraTolerancia, out gacHuecosNoDisueltos);
         }
         #endregion
         #region DisolveHolePatternWidth
@@ -104,8 +102,7 @@ namespace Bratetia.Geometry
                 
             validarGAreas(ref gacToDisolve, ref listaGAreasNuevas);
             GAreaCollection gacHuecos = Bratetia.Geometry.PolyBoolOp.ReturnHolesPattern(gacToDisolve, gacPatron, true);
-            GAreaCollection gacMerge = DisolverHuecos(gacToDisolve, gacHuecos, oidsIgnore, filtroGARWidth, width, out gacHuecosFueraTolerancia, out gacHuecosNoDisueltos);
-            return gacMerge;
+            return DisolverHuecos(gacToDisolve, gacHuecos, oidsIgnore, filtroGARWidth, width, out gacHuecosFueraTolerancia, out gacHuecosNoDisueltos);
         }
         /// <summary>
         /// comprueba que no hay vistas con el mismo poligono maestro

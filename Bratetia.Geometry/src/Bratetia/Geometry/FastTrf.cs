@@ -146,8 +146,7 @@ namespace Bratetia.Geometry
 			float ymin = Math.Min(pb.Y,p2.Y);
 			float width = Math.Max(p2.X,pa.X) - xmin;
 			float height = Math.Max(pa.Y,p1.Y) - ymin;				
-			RectangleF rect = new RectangleF(xmin,ymin,width,height);
-			return rect;
+			return new RectangleF(xmin,ymin,width,height);
 		}
 
 

@@ -230,7 +230,7 @@ namespace Bratetia.Geometry
                 //en el anillo cerrado, pero sólo será uno en memoria.
                 r.RemoveAt(r.Count - 1);
                 r.RemoveAt(0);
-                int irtmp = r.Add(r[0]);
+                r.Add(r[0]);
                 if (lit != 0)
                 {
                     // When the removed vertex was at the end, the index is moved to the new last

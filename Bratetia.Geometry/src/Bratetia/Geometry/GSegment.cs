@@ -133,8 +133,7 @@ namespace Bratetia.Geometry
 
 			double b = c1 / c2;
 			Vector Pb = b * v;
-		    XPoint pt = new XPoint(P0.X + Pb.X, P0.Y + Pb.Y);
-		    return pt;
+		    return new XPoint(P0.X + Pb.X, P0.Y + Pb.Y);
 		}
 
 		public GSegment Intersect(GSegment s)

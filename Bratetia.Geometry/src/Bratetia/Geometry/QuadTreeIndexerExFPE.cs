@@ -207,14 +207,12 @@ namespace Bratetia.Geometry
         }
         public List<T> Overlapping(XBox Rect)
         {
-            List<T> res = Tree.QueryBox(Rect);
-            return res;
+            return Tree.QueryBox(Rect);
         }
 
         public List<T> GetAllItems()
         {
-            List<T> res = Tree.CollectAll();
-            return res;
+            return Tree.CollectAll();
         }
         /// <summary>
         /// Counts ids in the table, which can differ from the tree contents when ids were

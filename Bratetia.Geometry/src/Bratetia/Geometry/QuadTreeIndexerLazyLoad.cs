@@ -121,8 +121,7 @@ namespace Bratetia.Geometry
             // The index result is discarded; the geometry always comes from the loader, even for
             // ids not in the index.
             this.Index.GetItems(idGeom);
-            IIndexable geom = this.LazyLoader(idGeom, LazyLoadArgument);
-            return geom;
+            return this.LazyLoader(idGeom, LazyLoadArgument);
         }
 
         public List<IIndexable> GetAllItems()

@@ -320,8 +320,7 @@ namespace Bratetia.Geometry
 						return bContenida1;
 					else
 					{
-						bool bContenida2 = EqualsOrigUnits( this, (GLine)pIn, tolerance);
-						return bContenida2;
+						return EqualsOrigUnits( this, (GLine)pIn, tolerance);
 					}
 				}
 				else
@@ -422,8 +421,7 @@ namespace Bratetia.Geometry
 				this.Pack(bw);
 				bw.Close();
 				ms.Close();
-				byte[] b = ms.ToArray();
-				return b;
+				return ms.ToArray();
 			}
 
 			/// <summary>
@@ -1259,8 +1257,7 @@ namespace Bratetia.Geometry
 					this.Reverse();
 					gr.AddRange((XPointCollection)this);
 					GRing[] gs = {gr};
-					GArea ga = new GArea(gs);
-					return ga;
+					return new GArea(gs);
 				}
 			#endregion
 		#region Métodos para líneas
@@ -1515,8 +1512,7 @@ namespace Bratetia.Geometry
 			bw.Write(Utils.EncodeInt(Justification));
 			bw.Close();
 			ms.Close();
-			byte[] b = ms.ToArray();
-			return b;
+			return ms.ToArray();
 		}
 		public static GLabel UnPack(byte[] buf)
 		{

@@ -110,8 +110,7 @@ namespace Bratetia.Geometry {
 		}
 		internal static int GetProjectedSrid(double lat, double lon, short huso) {
 			Datum datum = UtmProjector.GetDatum(lat, lon, huso);
-			int i_srid = SRID.GetDinanetSrid(datum);
-			return i_srid;
+			return SRID.GetDinanetSrid(datum);
 		}
 		public static int GetDinanetSrid(double lat, double lon) {
 			Datum datum = UtmProjector.GetDatum(lat, lon);
@@ -169,8 +168,7 @@ namespace Bratetia.Geometry {
 			// DinaNet coordinates are stored scaled by Params.FacGeo, so dividing by it gives
 			// degrees; Y is passed as latitude and X as longitude.
 			Datum datum = UtmProjector.GetDatum(p.Y / Params.FacGeo, p.X / Params.FacGeo);
-			int i_srid = SRID.GetDinanetSrid(datum);
-			return i_srid;
+			return SRID.GetDinanetSrid(datum);
 		}
 
 		public static int GetDinanetSrid(Datum datum) {

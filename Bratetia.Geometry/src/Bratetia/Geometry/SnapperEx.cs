@@ -608,8 +608,7 @@ namespace Bratetia.Geometry
             XBox xxx = new XBox(point);
             xxx.Inflate(dist);
 
-            List<IIndexable> lst = indexer.Overlapping(xxx);
-            return lst;
+            return indexer.Overlapping(xxx);
         }
 
         private XPoint GetNearestPointNODE (XPoint pnt, ref ProximityToNode prx, double tol2, List<IIndexable> arr)

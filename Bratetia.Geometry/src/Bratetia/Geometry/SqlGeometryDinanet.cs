@@ -246,8 +246,7 @@ namespace Bratetia.Geometry {
 			}
 			SqlGeometry unionGeom = this.SqlGeom.STUnion(sqlGeom);
 			unionGeom.STSrid = this.SqlGeom.STSrid;
-			SqlGeometryDinanet sqlGeomDinanetList = FromSqlGeometry(unionGeom, this.Oid, this.PK, this.Dn_version, this.Row, this.LyrId);
-			return sqlGeomDinanetList;
+			return FromSqlGeometry(unionGeom, this.Oid, this.PK, this.Dn_version, this.Row, this.LyrId);
 		}
 		#endregion
 

@@ -69,8 +69,7 @@ namespace Bratetia.Geometry
 		{
             get
             {
-                double iRes = 2 * (Width + Height);
-                return iRes;
+                return 2 * (Width + Height);
             }
 		}
         
@@ -78,8 +77,7 @@ namespace Bratetia.Geometry
         {
             get
             {
-                double iRes = Width * Height;
-                return iRes;
+                return Width * Height;
             }
         }
 

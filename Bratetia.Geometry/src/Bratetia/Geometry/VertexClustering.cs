@@ -1254,8 +1254,7 @@ namespace Bratetia.Geometry
 
                 this.AddPoints(areaMaster, gacsqlContornoManipulacion, pointCategoryOriginalMaster);
                 var projector = new SegmentProjector(areaMaster);
-                var gacNoMaster1 = gacNoMaster;
-                var rrc = gacNoMaster1.GetEnumerator();
+                var rrc = gacNoMaster.GetEnumerator();
                 try
                 {
                     while (rrc.MoveNext())
@@ -1383,7 +1382,7 @@ namespace Bratetia.Geometry
                 for (int j = 0; j < listaCategoriasProcesar.Count; j++)
                 {
                     int idCategoria = listaCategoriasProcesar[j];
-                    bool gxx = this.UpdateClusterDataFromIdentificator(minDistanceBetweenNodes, lstInicialK, idCategoria);
+                    this.UpdateClusterDataFromIdentificator(minDistanceBetweenNodes, lstInicialK, idCategoria);
                 }
                 // A vertex belonging to several clusters maps to the first cluster met.
                 dicClusterFinal = new Dictionary<XPoint, ClusterData>();
@@ -1403,7 +1402,7 @@ namespace Bratetia.Geometry
                 List<uint> lstInicialAisladosFinales = FindClustersWithNeighbours(toleranceIsolatedCluster);
                 foreach (UInt32 aa in lstInicialAisladosFinales)
                 {
-                    bool hjk = hsAislatedClusterFinal.Add(aa);
+                    hsAislatedClusterFinal.Add(aa);
                 }
                 // The result is discarded.
                 FindClustersWithNeighbours(tolerance);
@@ -1491,7 +1490,7 @@ namespace Bratetia.Geometry
                     {
                         var v = cd1.vertices[i];
                         if (ha.Contains(v.Point)) continue;
-                        bool xde = ha.Add(v.Point);
+                        ha.Add(v.Point);
                        
                         if (!IsPointInside(gacsqlBuffer, v.Point))
                         {
@@ -1504,7 +1503,7 @@ namespace Bratetia.Geometry
                 }
                 foreach (UInt32 k in lstKident)
                 {
-                    bool rwe = hsCluster.Remove(k);
+                    hsCluster.Remove(k);
                 }
 
             }
@@ -1518,11 +1517,8 @@ namespace Bratetia.Geometry
                 {
                     return true;
                 }
-                double cccc = p.X;
-                double yyy = p.Y;
-                var p1 = Microsoft.SqlServer.Types.SqlGeometry.Point(cccc, yyy, sql2005Geometry.STSrid.Value);
-                var il = sql2005Geometry.STIntersects(p1);
-                return il.Value;
+                var p1 = Microsoft.SqlServer.Types.SqlGeometry.Point(p.X, p.Y, sql2005Geometry.STSrid.Value);
+                return sql2005Geometry.STIntersects(p1).Value;
             }
             internal static bool IntersectsArea(Microsoft.SqlServer.Types.SqlGeometry sql2005Geometry, GArea ga)
             {
@@ -1532,8 +1528,7 @@ namespace Bratetia.Geometry
                 }
                 Microsoft.SqlServer.Types.SqlGeometry area = PolyBoolOp.GAreaToSqlGeometry(ga);
 
-                var il = sql2005Geometry.STIntersects(area);
-                return il.Value;
+                return sql2005Geometry.STIntersects(area).Value;
 
             }
             /// <summary>
@@ -1770,7 +1765,7 @@ namespace Bratetia.Geometry
                 {
                     gr.RemoveAt(gr.Count - 1);
                     gr.RemoveAt(0);
-                    int gfd = gr.Add(gr[0]);
+                    gr.Add(gr[0]);
                     if (j != 0)
                     {
                         j = gr.Count - 1;

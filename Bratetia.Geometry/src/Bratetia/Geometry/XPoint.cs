@@ -197,8 +197,7 @@ namespace Bratetia.Geometry
 		{
 			get
 			{
-				XPoint p = new XPoint(double.NaN, double.NaN);
-				return p;
+				return new XPoint(double.NaN, double.NaN);
 			}
 		}
 
@@ -422,8 +421,7 @@ namespace Bratetia.Geometry
 
 		internal static XPoint UnpackDoubles(BinaryReader br)
 		{
-			XPoint p = new XPoint(br.ReadDouble(), br.ReadDouble());
-			return p;
+			return new XPoint(br.ReadDouble(), br.ReadDouble());
 		}
 
 	
@@ -618,8 +616,7 @@ namespace Bratetia.Geometry
 		{
 			double x = Base64ToDouble(items[i++]);
 			double y = Base64ToDouble(items[i++]);
-			XPoint p = new XPoint( x, y );
-			return p;
+			return new XPoint( x, y );
 		}
 		#endregion
 
