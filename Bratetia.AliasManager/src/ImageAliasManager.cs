@@ -78,7 +78,7 @@ namespace Bratetia.AliasManager
 				i += 1;
 				if ( val.alias.ToUpper().Equals(alias.ToUpper()) ) 
 				{
-					return val.name as string;
+					return val.name;
 				}
 			}
 			return "";

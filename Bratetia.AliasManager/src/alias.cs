@@ -52,7 +52,7 @@ namespace Bratetia.AliasManager
             {
 			    if(pi != null && pi.GetValue( obj, null )!=null && propName.Equals("Layer") ) 
 			    {
-				    object value = (object)pi.GetValue( obj, null );
+				    object value = pi.GetValue( obj, null );
 				    Type vt = value.GetType();
 				    PropertyInfo vpiPathDDM= vt.GetProperty("PathDDM");
 				    PropertyInfo vpiHuso= vt.GetProperty("Huso");
@@ -150,7 +150,7 @@ namespace Bratetia.AliasManager
             {
                 if (pi != null && pi.GetValue(obj, null) != null)
                 {
-                    object value = (object)pi.GetValue(obj, null);
+                    object value = pi.GetValue(obj, null);
                     Type vt = value.GetType();
                     PropertyInfo vpiPathDDM = vt.GetProperty("PathDDM");
 

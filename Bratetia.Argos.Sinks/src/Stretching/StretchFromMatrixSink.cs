@@ -47,12 +47,12 @@ namespace Bratetia.Argos.Sinks.Stretching
             int i2 = i1 + 1;
             double r = v - i1;
             // A negative index or one at or past Count throws here, so v must lie in 0..Count-1.
-            double p = (double)l.Keys[i1];
+            double p = l.Keys[i1];
             // At the last key there is no neighbour, so its value is returned without
             // interpolation.
             if (r > 0 && (i2) < l.Count) {
                 p = (1 - r) * p;
-                p += r * (double)l.Keys[i2];
+                p += r * l.Keys[i2];
             }
             return p;
         }

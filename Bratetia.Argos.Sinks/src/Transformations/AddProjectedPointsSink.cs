@@ -136,7 +136,7 @@ namespace Bratetia.Argos.Sinks.Transformations
                                     SqlGeometryBuilder b = new SqlGeometryBuilder();
                                     b.SetSrid(original.STSrid.Value);
                                     b.BeginGeometry(OpenGisGeometryType.LineString);
-                                    b.BeginFigure((double)(newPoint[0]), (double)(newPoint[1]));
+                                    b.BeginFigure(newPoint[0], newPoint[1]);
                                     b.AddLine((double)(P.STX),(double)(P.STY));
                                     b.EndFigure();
                                     b.EndGeometry();
@@ -149,7 +149,7 @@ namespace Bratetia.Argos.Sinks.Transformations
                                         // Example: on (0,0)-(10,0), projections (7,0) and (2,0)
                                         // get keys 7 and 2 and are written 2 then 7. When two keys
                                         // are equal, only the first point is kept.
-                                        newDist = (double)(v.V.STPointN(1)).STDistance(SqlGeometry.Point((double)(newPoint[0]), (double)(newPoint[1]), original.STSrid.Value));
+                                        newDist = (double)(v.V.STPointN(1)).STDistance(SqlGeometry.Point(newPoint[0], newPoint[1], original.STSrid.Value));
                                         if (!insertList.ContainsKey(newDist))
                                             insertList.Add(newDist, newPoint);
                                     }

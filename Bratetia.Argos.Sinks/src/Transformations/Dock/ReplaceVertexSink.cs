@@ -81,8 +81,8 @@ namespace Bratetia.Argos.Sinks.Transformations.Dock {
                     // touch the original without crossing it.
                     if ((b.STLength() <= tolerance) &&
                         (e.STLength() <= tolerance) &&
-                        ((bool)Relations.SegmentOnlyTouchGeometry(b,original)) &&
-                        ((bool)Relations.SegmentOnlyTouchGeometry(e,original))) {
+                        (Relations.SegmentOnlyTouchGeometry(b,original)) &&
+                        (Relations.SegmentOnlyTouchGeometry(e,original))) {
                         //puntos coincidentes
                         AddPoint(rx, ry, z1, m1);
                         // The first emitted vertex is kept so EndFigure can close the ring with

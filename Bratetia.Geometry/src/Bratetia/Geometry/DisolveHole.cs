@@ -182,7 +182,7 @@ namespace Bratetia.Geometry
 
             foreach (GArea item in gacValidar)
             {
-                gaAux = (GArea)item;
+                gaAux = item;
 
 
                 if (!datos.ContainsKey(gaAux.Oid))

@@ -49,7 +49,7 @@ namespace Bratetia.Geometry
 			
 			foreach(GRing r in garea)
 			{
-				GRing ring = (GRing)r;
+				GRing ring = r;
 				PointF[] pts = ProjectLine(ring);					
 				// Rings that project to fewer than three distinct points are skipped so no
 				// degenerate figure is added.

@@ -1059,7 +1059,7 @@ namespace Bratetia.Geometry
 		{
 			for( int i = 0; i < this.Count; i++ )
 			{
-				GRing g = (GRing) this[i];
+				GRing g = this[i];
 				for( int j = 0; j < g.Count; j++ )
 					if( g[j].Equals( p ) )
 						return true;
@@ -1077,7 +1077,7 @@ namespace Bratetia.Geometry
 		{
 			for( int i = 0; i < this.Count; i++ )
 			{
-				GRing g = (GRing) this[i];
+				GRing g = this[i];
 				// The loop stops at Count - 1, so the edge from the second-to-last point to the
 				// closing point is compared as well.
 				for( int j = 0; j < g.Count - 1; j++ )

@@ -528,7 +528,7 @@ namespace Bratetia.Geometry
                 GRing shell = gArea[0];
                 for (int i = 0; i < shell.Count; i += step)
                 {
-                    XPoint p = (XPoint)shell[i];
+                    XPoint p = shell[i];
                     if (p.X < minX) minX = p.X;
                     if (p.Y < minY) minY = p.Y;
                     if (p.X > maxX) maxX = p.X;

@@ -166,15 +166,15 @@ namespace Bratetia.Geometry
 		#region As Standard / Dinanet SRID
 		public new IGeometry AsStandardGeo()
 		{
-			double newX = (double) (this.X / Params.FacGeo);
-			double newY = (double) (this.Y / Params.FacGeo);
+			double newX = (this.X / Params.FacGeo);
+			double newY = (this.Y / Params.FacGeo);
 			return new GPoint( newX, newY );	
 		}
 
 		public new IGeometry AsDinanetGeo()
 		{
-			double newX = (double) (this.X * Params.FacGeo);
-			double newY = (double) (this.Y * Params.FacGeo);
+			double newX = (this.X * Params.FacGeo);
+			double newY = (this.Y * Params.FacGeo);
 
 			return new GPoint( newX, newY );
 		}

@@ -226,14 +226,14 @@ namespace Bratetia.Geometry
 			{
 				// The indexer setter stamps the date as well, so replacing an entry changes Date
 				// just as Add does.
-				this.createDate((IGeometry)value);
+				this.createDate(value);
 				List[i] = value; 
 			}
 		}
 
 		public int Add(IGeometry ig)
 		{
-			this.createDate((IGeometry)ig);
+			this.createDate(ig);
 			return List.Add(ig);
 		}
 
@@ -292,7 +292,7 @@ namespace Bratetia.Geometry
 
 		public void Insert(int i, IGeometry ig)
 		{
-			this.createDate((IGeometry)ig);
+			this.createDate(ig);
 			List.Insert(i, ig);
 		}
 

@@ -75,8 +75,8 @@ namespace Bratetia.Geometry
 
         public IIndexable Current
         {
-            get{ return ((IndexNode)currentNode).Indexable;}
-            set{((IndexNode)currentNode).Indexable = value;}
+            get{ return currentNode.Indexable;}
+            set{currentNode.Indexable = value;}
         }
         #endregion
 

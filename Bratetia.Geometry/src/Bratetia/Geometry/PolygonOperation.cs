@@ -375,7 +375,7 @@ namespace Bratetia.Geometry
             CurrentWaysIndex.Add(V1, 1);
 
             // Continuamos por el punto final de la way más prometedora
-            int nodeIndex = (int) mostPrometedForwardWay.EndIndex;
+            int nodeIndex = mostPrometedForwardWay.EndIndex;
             V1 = mostPrometedForwardWay.Area[mostPrometedForwardWay.RingIndex][nodeIndex];
 
 
@@ -400,8 +400,8 @@ namespace Bratetia.Geometry
                     if (forwardWayPoints != null)
                     {
                         area = forwardWayPoints.Area;
-                        ringIndex = (int) forwardWayPoints.RingIndex;
-                        nodeIndex = (int) forwardWayPoints.EndIndex;
+                        ringIndex = forwardWayPoints.RingIndex;
+                        nodeIndex = forwardWayPoints.EndIndex;
                         V0 = V1;
                         // After a switch, the walk continues on the ring that owns the chosen
                         // segment. The node indices then refer to that ring.
@@ -422,7 +422,7 @@ namespace Bratetia.Geometry
                 {
                     // getNext skips the closing copy. For example, in a ring of 5 entries, index 4
                     // (the copy of point 0) moves to 1, not 0.
-                    nodeIndex = (int)getNext(area[ringIndex], nodeIndex);
+                    nodeIndex = getNext(area[ringIndex], nodeIndex);
                     V0 = V1;
                     V1 = area[ringIndex][nodeIndex];
                     pol.Add(V1);

@@ -1378,7 +1378,7 @@ namespace Bratetia.Geometry
                 // The search box is twice the tolerance; the actual join test uses the squared
                 // tolerance.
                 double minDistanceBetweenNodes = tolerance * 2;
-                List<uint> lstInicialK = FindClustersWithNeighbours((double)minDistanceBetweenNodes);
+                List<uint> lstInicialK = FindClustersWithNeighbours(minDistanceBetweenNodes);
                 for (int j = 0; j < listaCategoriasProcesar.Count; j++)
                 {
                     int idCategoria = listaCategoriasProcesar[j];

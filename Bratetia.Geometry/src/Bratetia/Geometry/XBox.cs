@@ -169,7 +169,7 @@ namespace Bratetia.Geometry
 			// (P1.X + P2.X)/2
 			get
 			{
-				return new XPoint((double)(P2.X+P1.X)/2, (double)(P2.Y+P1.Y)/2);
+				return new XPoint((P2.X+P1.X)/2, (P2.Y+P1.Y)/2);
 			}
 			set
 			{
@@ -397,7 +397,7 @@ namespace Bratetia.Geometry
 					return null;
                 // Re-closes the ring after each edge, since a pass can leave it open.
                 if (!igr2[0].Equals(igr2[igr2.Count - 1]))
-                    igr2.Add((XPoint)igr2[0].Clone());
+                    igr2.Add(igr2[0].Clone());
 			}
 			return igr2;
 		}

@@ -467,15 +467,15 @@ namespace Bratetia.Geometry
 
 		public XPoint AsStandardGeo()
 		{
-			double newX = (double) (this.X / Params.FacGeo);
-			double newY = (double) (this.Y / Params.FacGeo);
+			double newX = (this.X / Params.FacGeo);
+			double newY = (this.Y / Params.FacGeo);
 			return new XPoint( newX, newY );	
 		}
 
 		public XPoint AsDinanetGeo()
 		{
-			double newX = (double) (this.X * Params.FacGeo);
-			double newY = (double) (this.Y * Params.FacGeo);
+			double newX = (this.X * Params.FacGeo);
+			double newY = (this.Y * Params.FacGeo);
 
 			return new XPoint( newX, newY );
 		}

@@ -98,7 +98,7 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary {
 			sink.BeginGeometry(OpenGisGeometryType.LineString);
 			// A line string with a count of zero gives an empty geometry: BeginGeometry and
 			// EndGeometry with no figure between them.
-			uint count = (uint)this.ParseInt32(byteOrder);
+			uint count = this.ParseInt32(byteOrder);
 			if (count > 0) {
 				this.ParsePointFigure(byteOrder);
 				for (uint i = 1; i < count; i++) {
@@ -110,7 +110,7 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary {
 		}
 		private void ParsePolygonText(ByteOrder byteOrder) {
 			sink.BeginGeometry(OpenGisGeometryType.Polygon);
-			uint count = (uint)this.ParseInt32(byteOrder);
+			uint count = this.ParseInt32(byteOrder);
 			if (count > 0) {
 				// The first ring is the exterior and every later ring is an interior, and the sink
 				// receives them in stream order.
@@ -123,7 +123,7 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary {
 		}
 		private void ParseMultiPointText(ByteOrder byteOrder) {
 			sink.BeginGeometry(OpenGisGeometryType.MultiPoint);
-			uint count = (uint)this.ParseInt32(byteOrder);
+			uint count = this.ParseInt32(byteOrder);
 			for (uint i = 0; i < count; i++) {
 				this.ParseWkb((int)OpenGisGeometryType.Point);
 			}
@@ -131,7 +131,7 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary {
 		}
 		private void ParseMultiLineStringText(ByteOrder byteOrder) {
 			sink.BeginGeometry(OpenGisGeometryType.MultiLineString);
-			uint count = (uint)this.ParseInt32(byteOrder);
+			uint count = this.ParseInt32(byteOrder);
 			for (uint i = 0; i < count; i++) {
 				this.ParseWkb((int)OpenGisGeometryType.LineString);
 			}
@@ -139,7 +139,7 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary {
 		}
 		private void ParseMultiPolygonText(ByteOrder byteOrder) {
 			sink.BeginGeometry(OpenGisGeometryType.MultiPolygon);
-			uint count = (uint)this.ParseInt32(byteOrder);
+			uint count = this.ParseInt32(byteOrder);
 			for (uint i = 0; i < count; i++) {
 				this.ParseWkb((int)OpenGisGeometryType.Polygon);
 			}
@@ -147,7 +147,7 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary {
 		}
 		private void ParseGeometryCollectionText(ByteOrder byteOrder) {
 			sink.BeginGeometry(OpenGisGeometryType.GeometryCollection);
-			uint count = (uint)this.ParseInt32(byteOrder);
+			uint count = this.ParseInt32(byteOrder);
 			for (uint i = 0; i < count; i++) {
 				this.ParseWkb(AnyGeometryType);
 			}
@@ -190,7 +190,7 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary {
 			return byteOrder;
 		}
 		private void ParsePolygonRing(ByteOrder byteOrder, RingRole ringRole, uint ringNumber) {
-			uint numberOfVertices = (uint)this.ParseInt32(byteOrder);
+			uint numberOfVertices = this.ParseInt32(byteOrder);
 			// Every ring needs at least one vertex; an empty ring throws whether it is the
 			// exterior or an interior.
 			if (numberOfVertices == 0) {
@@ -212,7 +212,7 @@ namespace Bratetia.Geometry.Sinks.WellKnownBinary {
 			sink.AddLine(this.ParseDouble(byteOrder), this.ParseDouble(byteOrder), null, null);
 		}
 		private uint ParseInt32(ByteOrder byteOrder) {
-			return (uint)System.BitConverter.ToUInt32(this.ReadBytes(4, byteOrder), 0);
+			return System.BitConverter.ToUInt32(this.ReadBytes(4, byteOrder), 0);
 		}
 		private static void FixByteOrder(byte[] bytes, ByteOrder byteOrder) {
 			// Bytes are reversed only when the stream's order differs from the machine's. For
