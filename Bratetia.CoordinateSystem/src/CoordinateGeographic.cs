@@ -254,7 +254,7 @@ namespace Bratetia.CoordinateSystem
             // unitOfMeasure is never changed here, so a second call multiplies the values again.
             if (unitOfMeasure == Unidades.Radians)
             {
-                double g = 57.295779513082320;
+                double g = Projection.F_GRADOS;
                 Latitude = latitude * g;
                 Longitude = longitude * g;
             }
@@ -269,7 +269,7 @@ namespace Bratetia.CoordinateSystem
             // down again.
             if (unitOfMeasure == Unidades.Degrees)
             {
-                double r = 1 / 57.295779513082320;
+                double r = 1 / Projection.F_GRADOS;
                 Latitude = latitude * r;
                 Longitude = longitude * r;
             }
