@@ -967,7 +967,7 @@ namespace Bratetia.Geometry
             GArea gcc = (GArea)g.Clone();
             int num = CountTotalVertices(gcc);
             GRing greg = gcc[idx];
-            SortedillsRingLoop((GLine)greg, ref j, p1);
+            MoveVertex((GLine)greg, ref j, p1);
             if (CountTotalVertices(gcc) > num) 
             {
                 return true;
@@ -1155,12 +1155,12 @@ namespace Bratetia.Geometry
                                     // reports no extra loop points.
                                     if (gl[i].Equals(nxp) || !m_snapLoopsIndexerNumSnapGeom_a.ContainsKey(gs) && !this.FormsNewRing(belongingArea, indexOfGline, i, nxp))
                                     {
-                                        this.SortedillsRingLoop(gl, ref i, nxp);
+                                        this.MoveVertex(gl, ref i, nxp);
                                     }
                                 }
                                 else
                                 {
-                                    this.SortedillsRingLoop(gl, ref i, nxp);
+                                    this.MoveVertex(gl, ref i, nxp);
                                 }
                             }
                         }
@@ -1198,13 +1198,13 @@ namespace Bratetia.Geometry
             }
             return isIndexed;
         }
-        private void SortedillsRingLoop (GLine gl, ref int j, XPoint place)
+        private void MoveVertex (GLine gl, ref int j, XPoint place)
         {
             // Moving the vertex onto its own neighbour would create a zero-length edge, so the
             // vertex is removed instead.
             if (SelfIntersects(gl, j, place))
             {
-                this.SortedillsRing(gl, ref j);
+                this.RemoveVertex(gl, ref j);
             }
             else
             {
@@ -1269,7 +1269,7 @@ namespace Bratetia.Geometry
         /// </summary>
         /// <param name="gl"></param>
         /// <param name="j"></param>
-        private void SortedillsRing (GLine gl, ref int j)
+        private void RemoveVertex (GLine gl, ref int j)
         {
             // Removing the shared start/end vertex of a ring means dropping both copies and
             // re-closing on the new first point. For example, A B C D A becomes B C D B.

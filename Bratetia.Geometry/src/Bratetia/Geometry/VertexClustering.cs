@@ -1704,7 +1704,7 @@ namespace Bratetia.Geometry
                     i++;
                 }
             }
-            private void AjustarXPointSegmentodley(GLine gr, ref int j, XPoint xp2)
+            private void AjustarXPoint(GLine gr, ref int j, XPoint xp2)
             {
                 if (EliminarXPoint(gr, j, xp2))
                 {
