@@ -264,7 +264,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         }
                         // Each new shape receives attributes from both the selected entity and the
                         // source entity it came from.
-                        geometryEdit.CreateGeometry(geometryEditOperations, destLayer, geometryShape, selectedVectorLayer, (object[])geometryEntity.Attributes, sourceLayer, (object[])geometryEntity2.Attributes);
+                        geometryEdit.CreateGeometry(geometryEditOperations, destLayer, geometryShape, selectedVectorLayer, geometryEntity.Attributes, sourceLayer, geometryEntity2.Attributes);
                     }
                 }
                 // All edits are collected first, so no undo step is created when nothing would

@@ -188,12 +188,12 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                                 editOperation.Update(entity.Parent);
                             }
                             // Each new entity carries its parent's attributes.
-                            additionalShapes.Add(new GeometryEntity(entity.Shape, metadata, (object[]) entity.Parent.Attributes));
+                            additionalShapes.Add(new GeometryEntity(entity.Shape, metadata, entity.Parent.Attributes));
                         }
                         IGeometryShape[] shapes = additionalShapes.Select(e => e.Shape).ToArray();
                         // A merged entity gets the attributes of the first segregated part.
                         // Otherwise each created entity keeps its own parent's attributes.
-                        object[] attributes = additionalShapes.Any() ? (object[]) additionalShapes.First().Attributes : null;
+                        object[] attributes = additionalShapes.Any() ? additionalShapes.First().Attributes : null;
                         // With the JoinSegregated preference set, all segregated parts are merged
                         // into one new entity instead of one entity per part.
                         bool joinSegregated = preferencesManager.Preferences.Commands.SegregateMultigeometries.JoinSegregated;
@@ -204,7 +204,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         for (int i = 0; i < shapes.Length; i++)
                         {
                             geometryEdit.CreateGeometry(editOperation, vectorLayer, shapes[i],
-                                joinSegregated ? attributes : (object[]) additionalShapes[i].Attributes);
+                                joinSegregated ? attributes : additionalShapes[i].Attributes);
                         }
 
                         // Deletes, updates and creates are applied together in one undoable step.

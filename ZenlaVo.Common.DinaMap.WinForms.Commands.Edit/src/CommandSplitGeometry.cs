@@ -181,7 +181,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                 var shapes = new NTS.GeometryLibrary(geoTrfFactory).PoligonizeGAreaWithAdditionalSegments(e.Shape, cutter, e.Type);
                 // Attributes are copied to the new pieces only when the layer metadata asks for
                 // it. Otherwise the new entities are created with null attributes.
-                var attributes = metadata.CopyOnDivide ? (object[]) e.Attributes : null;
+                var attributes = metadata.CopyOnDivide ? e.Attributes : null;
                 // The first piece replaces the original entity's geometry. Each further piece
                 // becomes a new entity. For example, a split into 3 pieces gives 1 update and 2
                 // creates.

@@ -129,7 +129,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit {
 						IGeoTrf trf = Framework.GeoTrfFactory.CreateProjector(entity.Shape.SRID, Document.SRID, Mallas.MODELO_2009);
 						// Cloned before reprojection so the layer's stored shape keeps its
 						// original SRID.
-						entity.Shape = (IGeometryShape)entity.Shape.Clone();
+						entity.Shape = entity.Shape.Clone();
 						entity.Shape.ChangeSRID(trf);
 					}
 					// Entities are added layer by layer, and GetSnapPoint and GetModifiedEntities

@@ -295,7 +295,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
                     {
                         // Attributes are read as an object array indexed by field position; codes
                         // not listed are not counted, and TotalFS adds up only the listed ones.
-                        switch (((object[])geometry.Attributes)[idEspecie].ToString())
+                        switch (geometry.Attributes[idEspecie].ToString())
                         {
                             case "L":
                                 almendros++;
