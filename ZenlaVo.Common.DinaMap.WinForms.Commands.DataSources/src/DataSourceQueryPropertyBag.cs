@@ -34,12 +34,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources
         private static PropertySpec GetProperty(ILayer layer, DataSourceColumn column)
         {
             string category = GetCategory(layer, column);
-            var prop = new PropertySpec(column.QualifiedName, Helpers.GetType(column.TypeName))
+            return new PropertySpec(column.QualifiedName, Helpers.GetType(column.TypeName))
             {
                 DisplayName = column.Caption,
                 Category = category
             };
-            return prop;
         }
 
         private static string GetCategory(ILayer layer, DataSourceColumn column)

@@ -512,10 +512,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 
                         DoubleLine line = new DoubleLine(Trf.SRID, aux);
 
-                        DoubleMultiLine mline = new DoubleMultiLine(Trf.SRID) { line };
-
-
-                        return mline;
+                        return new DoubleMultiLine(Trf.SRID) { line };
                     }
                 case GeometryType.Polygon:
                     {
@@ -529,12 +526,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 
                         DoubleLine line = new DoubleLine(Trf.SRID, aux);
 
-                        DoublePolygon polygon = new DoublePolygon(Trf.SRID)
+                        return new DoublePolygon(Trf.SRID)
                                                     {
                                                         line
                                                     };
-
-                        return polygon;
                     }
                 case GeometryType.MultiPolygon:
                     {
@@ -549,9 +544,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                                                     {
                                                         line
                                                     };
-                        DoubleMultiPolygon mpolygon = new DoubleMultiPolygon(Trf.SRID) { polygon };
-
-                        return mpolygon;
+                        return new DoubleMultiPolygon(Trf.SRID) { polygon };
                     }
             }
             return null;

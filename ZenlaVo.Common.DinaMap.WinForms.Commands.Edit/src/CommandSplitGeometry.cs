@@ -95,11 +95,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             // stay a line.
             if (IsOverPoint && pointList.Count > 2)
             {
-                var polygon = new DoublePolygon(Trf.SRID) { line };
-                return polygon;
+                return new DoublePolygon(Trf.SRID) { line };
             }
-            var multiLine = new DoubleMultiLine(Trf.SRID) { line };
-            return multiLine;
+            return new DoubleMultiLine(Trf.SRID) { line };
         }
 
         /// <summary>

@@ -170,9 +170,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit {
 
 		private static LayerMetadata GetLayerMetadata(string headerSection) {
 			GeometryType geometryType = GetGeometryTypeFromOldFormat(headerSection);
-			var metadata = new LayerMetadata { EntityType = geometryType };
-
-			return metadata;
+			return new LayerMetadata { EntityType = geometryType };
 		}
 
 		private static GeometryType GetGeometryTypeFromOldFormat(string headerSection) {

@@ -716,8 +716,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
             Double newYMax = p.Y + pv.Height / 2d * scale;
             // The box is built around the fitted centre with the final scale, in the UTM SRID, not
             // the input SRID.
-            BoxEntity trfVectorBox = new BoxEntity(trf.SRID, newXMin, newYMax, newXMax, newYMin);
-            return trfVectorBox;
+            return new BoxEntity(trf.SRID, newXMin, newYMax, newXMax, newYMin);
         }
 
         /// <summary>
@@ -765,8 +764,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
             Double newXMax = p.X + pv.Width / 2d * scale;
             Double newYMin = p.Y - pv.Height / 2d * scale;
             Double newYMax = p.Y + pv.Height / 2d * scale;
-            BoxEntity trfVectorBox = new BoxEntity(trf.SRID, newXMin, newYMax, newXMax, newYMin);
-            return trfVectorBox;
+            return new BoxEntity(trf.SRID, newXMin, newYMax, newXMax, newYMin);
         }
     }
 }

@@ -98,15 +98,13 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 			}
 
 			contour = new DoubleLine(0, points);			
-			var polygon = new DoublePolygon { contour };
-			return polygon;
+			return new DoublePolygon { contour };
 		}
 
 		DoubleLine GetLine()
 		{
 			var points = GetPoints();		
-			var line = new DoubleLine(0, points);
-			return line;
+			return new DoubleLine(0, points);
 		}
 
 		protected void Finish()

@@ -133,8 +133,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
         private static List<string> GetRasterNames(List<ILayer> rasterLayers)
         {
             Converter<ILayer, string> getRastrNames = rasterLayer => rasterLayer.LayerName;
-            List<string> names = rasterLayers.ConvertAll(getRastrNames);
-            return names;
+            return rasterLayers.ConvertAll(getRastrNames);
         }
 
         private static WmsFeatureInfoBrowser GetWmsFeatureInfoBrowser()

@@ -88,9 +88,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
             var ext = GetExtension(featureInfo.Format);
             // GetRandomFileName gives a name such as "abc12def.xyz" plus the extension, e.g.
             // "abc12def.xyz.txt" in the temp folder.
-            var fileName = string.Format("{0}\\{1}.{2}", Path.GetTempPath(),
+            return string.Format("{0}\\{1}.{2}", Path.GetTempPath(),
                                          Path.GetRandomFileName(), ext);
-            return fileName;
         }
 
         /// <summary>
