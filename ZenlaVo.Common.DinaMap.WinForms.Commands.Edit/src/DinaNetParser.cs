@@ -190,7 +190,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit {
 
 			// Zones below 29 map to 32600 + zone (zone 28 gives 32628); 29 and above map to 23000
 			// + zone (zone 30 gives 23030).
-			return (zone < 29 ? 32600 : 23000) + zone;
+			return (zone < 29 ? SridInfo.WGS84_BaseUtm : SridInfo.ED50_BaseUtm) + zone;
 		}
 
 		#region "Get Entity" Methods

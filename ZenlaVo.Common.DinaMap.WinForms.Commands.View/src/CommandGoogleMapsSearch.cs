@@ -121,11 +121,11 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 				}
 
 				// Reproyección a la proyección actual
-				if (4326 != extension.SRID)
+				if (SridInfo.WGS84 != extension.SRID)
 				{
 					// Result coordinates are handled as SRID 4326 and reprojected into the view's
 					// system.
-					centerpoint = GeoTrfFactory.CreateProjector(4326, extension.SRID, Mallas._2009).Trf(centerpoint);
+					centerpoint = GeoTrfFactory.CreateProjector(SridInfo.WGS84, extension.SRID, Mallas._2009).Trf(centerpoint);
 				}
 
 				// Tamaño en metros de una pantalla
