@@ -147,8 +147,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         IGeometryEntity geometryEntity2 = entities[entities.Length - 1];
                         geometryEdit.AssignShapeToEntity(layer, geometryEntity2, geometryShape);
                         geometryEditOperations.Update(geometryEntity2);
-                        IGeometryEntity[] array = entities;
-                        foreach (IGeometryEntity geometryEntity3 in array)
+                        foreach (IGeometryEntity geometryEntity3 in entities)
                         {
                             // Entities are compared by ID rather than by reference when choosing
                             // which ones to delete.

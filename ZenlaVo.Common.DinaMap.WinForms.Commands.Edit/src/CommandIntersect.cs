@@ -244,8 +244,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                     Util.ErrorMsg(MSG_NoOverlappingGeometries);
                     return;
                 }
-                IGeometryEntity[] array2 = array;
-                foreach (IGeometryEntity geometryEntity2 in array2)
+                foreach (IGeometryEntity geometryEntity2 in array)
                 {
                     IGeometryShape geometryShape = geometryEdit.Intersection(geometryEntity2.Shape, shape);
                     // Intersections that come out empty or non-polygonal, such as a shared edge or

@@ -145,11 +145,10 @@ namespace ZenlaVo.Common.ReportSharpShooter
 
             Graphics g = args.Graphics;
             RectangleF clientRF = ClientRF(g);
-            RectangleF DisplayRectangle1 = DisplayRectangle;
             // Maps data coordinates to pixels inside the plot area. Y is flipped, so a larger
             // value is drawn higher.
             Interpolator2D trf = CalcuateInterpolation(clientRF);
-            g.Clip = new Region(DisplayRectangle1);
+            g.Clip = new Region(DisplayRectangle);
             // The data is drawn first so that the frame and axes are painted over the fill.
             DrawGraph(g, trf, clientRF);
             if (LineCoordinates != null)
