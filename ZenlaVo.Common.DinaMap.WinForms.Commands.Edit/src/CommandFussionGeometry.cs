@@ -144,16 +144,16 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                     {
                         // The last selected entity survives and keeps its identity and attributes;
                         // every other selected entity is deleted.
-                        IGeometryEntity geometryEntity2 = entities[entities.Length - 1];
-                        geometryEdit.AssignShapeToEntity(layer, geometryEntity2, geometryShape);
-                        geometryEditOperations.Update(geometryEntity2);
-                        foreach (IGeometryEntity geometryEntity3 in entities)
+                        IGeometryEntity survivingEntity = entities[entities.Length - 1];
+                        geometryEdit.AssignShapeToEntity(layer, survivingEntity, geometryShape);
+                        geometryEditOperations.Update(survivingEntity);
+                        foreach (IGeometryEntity entity in entities)
                         {
                             // Entities are compared by ID rather than by reference when choosing
                             // which ones to delete.
-                            if (geometryEntity3.ID != geometryEntity2.ID)
+                            if (entity.ID != survivingEntity.ID)
                             {
-                                geometryEditOperations.Delete(geometryEntity3);
+                                geometryEditOperations.Delete(entity);
                             }
                         }
                         if (!layer.PerformEditOperations(geometryEditOperations, notification))

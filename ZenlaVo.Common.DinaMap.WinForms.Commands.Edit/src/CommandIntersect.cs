@@ -231,22 +231,22 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
             IntersectionPrefs.SourceLayer = sourceLayer.LayerName;
             IntersectionPrefs.DestLayer = destLayer.LayerName;
             base.Framework.PreferencesManager.SavePreferences();
-            IGeometryEntity geometryEntity = selectedVectorLayer.Selection.GetEntities()[0];
-            IGeometryShape shape = geometryEntity.Shape;
+            IGeometryEntity selectedEntity = selectedVectorLayer.Selection.GetEntities()[0];
+            IGeometryShape shape = selectedEntity.Shape;
             GeometryEditOperations geometryEditOperations = new GeometryEditOperations();
             using (base.Framework.Notification.Begin(MSG_SearchingGeometries))
             {
                 // Only shapes that actually intersect the selected polygon are returned, using the
                 // current view transform.
-                IGeometryEntity[] array = geometrySelector.SearchGeometriesInPolygon(sourceLayer, base.Trf, shape, selectOverlapping: true);
-                if (array == null || array.Length == 0)
+                IGeometryEntity[] sourceEntities = geometrySelector.SearchGeometriesInPolygon(sourceLayer, base.Trf, shape, selectOverlapping: true);
+                if (sourceEntities == null || sourceEntities.Length == 0)
                 {
                     Util.ErrorMsg(MSG_NoOverlappingGeometries);
                     return;
                 }
-                foreach (IGeometryEntity geometryEntity2 in array)
+                foreach (IGeometryEntity sourceEntity in sourceEntities)
                 {
-                    IGeometryShape geometryShape = geometryEdit.Intersection(geometryEntity2.Shape, shape);
+                    IGeometryShape geometryShape = geometryEdit.Intersection(sourceEntity.Shape, shape);
                     // Intersections that come out empty or non-polygonal, such as a shared edge or
                     // touching point, are skipped.
                     if (geometryShape != null && !geometryShape.IsEmpty && geometryEdit.IsPolygonal(geometryShape.Type))
@@ -263,7 +263,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                         }
                         // Each new shape receives attributes from both the selected entity and the
                         // source entity it came from.
-                        geometryEdit.CreateGeometry(geometryEditOperations, destLayer, geometryShape, selectedVectorLayer, geometryEntity.Attributes, sourceLayer, geometryEntity2.Attributes);
+                        geometryEdit.CreateGeometry(geometryEditOperations, destLayer, geometryShape, selectedVectorLayer, selectedEntity.Attributes, sourceLayer, sourceEntity.Attributes);
                     }
                 }
                 // All edits are collected first, so no undo step is created when nothing would

@@ -45,30 +45,30 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         private IGeometryEntity[] ReverseSelection()
         {
             // Entities without a shape, or with an empty one, are left out and are not updated.
-            IGeometryEntity[] array = (from e in layer.Selection.GetEntities()
+            IGeometryEntity[] entities = (from e in layer.Selection.GetEntities()
                                        where e.HasNonEmptyShape()
                                        select e).ToArray();
             {
                 // Each part is reversed in place, so the entity's own shape changes before the
                 // edit is applied.
-                foreach (DoubleLine item in array.SelectMany((IGeometryEntity e) => (e.Shape.Type != GeometryType.Line) ? e.Shape.GetShapes() : new List<IGeometryShape> { e.Shape }).Cast<DoubleLine>())
+                foreach (DoubleLine item in entities.SelectMany((IGeometryEntity e) => (e.Shape.Type != GeometryType.Line) ? e.Shape.GetShapes() : new List<IGeometryShape> { e.Shape }).Cast<DoubleLine>())
                 {
                     ((List<DoublePoint>)item).Reverse();
                 }
-                return array;
+                return entities;
             }
         }
 
         private void Do()
         {
-            IGeometryEntity[] array = ReverseSelection();
+            IGeometryEntity[] entities = ReverseSelection();
             // With nothing left to reverse, no undo step is created.
-            if (!array.Any())
+            if (!entities.Any())
             {
                 return;
             }
             GeometryEditOperations geometryEditOperations = new GeometryEditOperations();
-            geometryEditOperations.Update(array);
+            geometryEditOperations.Update(entities);
             using (IEditStep editStep = undoRedoManager.NewEditStep(MSG_Description))
             {
                 try
