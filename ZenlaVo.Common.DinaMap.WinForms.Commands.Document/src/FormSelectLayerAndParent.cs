@@ -66,18 +66,18 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
                     vectorLayerCollection[vlayer.LayerName] = vlayer;
                 }
             }
-            List<VectorLayer> layerCollection1 = new List<VectorLayer>(vectorLayerCollection.Values);
+            List<VectorLayer> layers = new List<VectorLayer>(vectorLayerCollection.Values);
             comboBoxLayer.DisplayMember = "LayerName";
-            comboBoxLayer.DataSource = layerCollection1;
+            comboBoxLayer.DataSource = layers;
             // Binding the list selects its first item. Clearing it first keeps the index at -1
             // when layer is null or not listed, so the user must choose.
             comboBoxLayer.SelectedItem = null;
             comboBoxLayer.SelectedItem = layer;
             // Uses a separate list so each combo gets its own binding position. With one shared
             // list, choosing in one combo would move the other.
-            List<VectorLayer> layerCollection2 = new List<VectorLayer>(vectorLayerCollection.Values);
+            List<VectorLayer> parentLayers = new List<VectorLayer>(vectorLayerCollection.Values);
             comboBoxParentLayer.DisplayMember = "LayerName";
-            comboBoxParentLayer.DataSource = layerCollection2;
+            comboBoxParentLayer.DataSource = parentLayers;
             comboBoxParentLayer.SelectedItem = null;
             comboBoxParentLayer.SelectedItem = parentLayer;
             checkBoxShareEdges.Checked = shareEdges;
@@ -123,9 +123,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
                 errorProvider.SetError(comboBoxLayer, MSG_SelectALayer);
                 return true;
             }
-            VectorLayer vectorLayer1 = (VectorLayer)comboBoxLayer.SelectedItem;
-            VectorLayer vectorLayer2 = (VectorLayer)comboBoxParentLayer.SelectedItem;
-            if (ReferenceEquals(vectorLayer1, vectorLayer2))
+            VectorLayer selectedLayer = (VectorLayer)comboBoxLayer.SelectedItem;
+            VectorLayer selectedParentLayer = (VectorLayer)comboBoxParentLayer.SelectedItem;
+            if (ReferenceEquals(selectedLayer, selectedParentLayer))
             {
                 errorProvider.SetError(comboBoxLayer, MSG_SameLayers);
                 return true;
@@ -142,9 +142,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Document
                 errorProvider.SetError(comboBoxParentLayer, MSG_SelectAParentLayer);
                 return true;
             }
-            VectorLayer vectorLayer1 = (VectorLayer)comboBoxLayer.SelectedItem;
-            VectorLayer vectorLayer2 = (VectorLayer)comboBoxParentLayer.SelectedItem;
-            if (ReferenceEquals(vectorLayer1, vectorLayer2))
+            VectorLayer selectedLayer = (VectorLayer)comboBoxLayer.SelectedItem;
+            VectorLayer selectedParentLayer = (VectorLayer)comboBoxParentLayer.SelectedItem;
+            if (ReferenceEquals(selectedLayer, selectedParentLayer))
             {
                 errorProvider.SetError(comboBoxParentLayer, MSG_SameLayers);
                 return true;

@@ -125,26 +125,26 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
 				return;
 			}
 			IGeometryEntity entity = layer.Selection[0];
-			IGeometryShape shape2 = geometryEdit.Union(entity.Shape, shape);
-			shape2.SRID = Trf.SRID;
+			IGeometryShape newShape = geometryEdit.Union(entity.Shape, shape);
+			newShape.SRID = Trf.SRID;
 			// On layers without overlap, the parts of neighbouring shapes are removed from the
 			// union, excluding the edited entity by its ID.
 			if (!layer.Metadata.CanOverlap)
 			{
-				shape2 = geometryEdit.SubstractBrothers(layer, Trf, shape2, entity.ID);
+				newShape = geometryEdit.SubstractBrothers(layer, Trf, newShape, entity.ID);
 			}
-			if (shape2 == null || shape2.IsEmpty)
+			if (newShape == null || newShape.IsEmpty)
 			{
 				Util.ErrorMsg(MSG_GeometryEmpty);
 				return;
 			}
 			// A union can split into several parts, which only multi-shape layers can store.
-			if (shape2.ShapeCount > 1 && !geometryEdit.IsMultiShape(layer.Metadata.EntityType))
+			if (newShape.ShapeCount > 1 && !geometryEdit.IsMultiShape(layer.Metadata.EntityType))
 			{
-				Util.CriticalError(MSG_OperationInvalid, shape2.ShapeCount);
+				Util.CriticalError(MSG_OperationInvalid, newShape.ShapeCount);
 				return;
 			}
-			geometryEdit.AssignShapeToEntity(layer, entity, shape2);
+			geometryEdit.AssignShapeToEntity(layer, entity, newShape);
 			using (IEditStep editStep = undoRedoManager.NewEditStep(MSG_AddHole))
 			{
 				try

@@ -92,29 +92,29 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
         protected override void OnEnded()
         {
             base.OnEnded();
-            IGeometryShape shape2 = GetShape();
-            if (shape2 == null)
+            IGeometryShape shape = GetShape();
+            if (shape == null)
             {
                 return;
             }
             // A shape whose type does not match the layer, such as a line left unclosed on a
             // polygon layer, counts as incomplete.
-            if (!IsGeometryComplete(shape2))
+            if (!IsGeometryComplete(shape))
             {
                 Util.ErrorMsg(MSG_GeometryIncomplete);
                 return;
             }
-            if (!library.IsValid(shape2))
+            if (!library.IsValid(shape))
             {
                 Util.ErrorMsg(MSG_GeometryInvalid);
                 return;
             }
-            if (geometryEdit.IsPolygonal(shape2))
+            if (geometryEdit.IsPolygonal(shape))
             {
                 // Loops are removed first and validity is checked again, because the cleaned shape
                 // can itself be invalid.
-                shape2 = RemoveLoops(shape2);
-                if (!library.IsValid(shape2))
+                shape = RemoveLoops(shape);
+                if (!library.IsValid(shape))
                 {
                     Util.ErrorMsg(MSG_GeometryInvalid);
                     return;
@@ -123,16 +123,16 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Edit
                 {
                     // On a layer that cannot overlap, parts covered by existing shapes are
                     // removed; this can leave nothing, which the next check reports.
-                    shape2 = SubstractBrothers(shape2);
+                    shape = SubstractBrothers(shape);
                 }
-                if (shape2 == null || shape2.IsEmpty)
+                if (shape == null || shape.IsEmpty)
                 {
                     Util.ErrorMsg(MSG_GeometryEmpty);
                     return;
                 }
             }
             geo = new GeometryEditOperations();
-            CreateEntities(geo, shape2);
+            CreateEntities(geo, shape);
             // No undo step is opened when nothing was created.
             if (geo.Changes == 0)
             {

@@ -197,10 +197,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
 
                         if (layerEntity != null && parentLayerQuery != null)
                         {
-                            var rows2 = parentLayerQuery.GetValues(guideLayer.ParentLayer.Metadata, layerEntity);
-                            if (rows2 != null && rows2.Length > 0)
+                            var parentRows = parentLayerQuery.GetValues(guideLayer.ParentLayer.Metadata, layerEntity);
+                            if (parentRows != null && parentRows.Length > 0)
                             {
-                                data.AddRow(guideLayer.ParentLayer, parentLayerQuery, rows2[0]);
+                                data.AddRow(guideLayer.ParentLayer, parentLayerQuery, parentRows[0]);
                             }
                         }
 
