@@ -98,7 +98,7 @@ namespace Bratetia.DataModel
 				// Absent or null mask reads as 0, meaning no permission bits set.
 				if(c==null) return 0;
 				object o = Row[c];
-				if(o==DBNull.Value) return (int)0;
+				if(o==DBNull.Value) return 0;
 				return Convert.ToInt32(o);
 			}
 			set 

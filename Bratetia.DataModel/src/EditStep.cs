@@ -335,7 +335,7 @@ namespace Bratetia.DataModel
 							this.SnapToNodes(gac, new GArea(pointsBox));
 							// Only areas whose geometry really differs from their row are written
 							// back.
-							GAreaCollection toUpdate = new GAreaCollection(gac.ToList().FindAll(g => Changed((IGeometry)g)));
+							GAreaCollection toUpdate = new GAreaCollection(gac.ToList().FindAll(g => Changed(g)));
 
 							this.dataModel.Editor.UpdateGeometry(toUpdate);
 						}

@@ -55,7 +55,7 @@ namespace Bratetia.DataModel
 			{
 				// Every call makes a new wrapper, so the same row yields different wrapper
 				// objects.
-				return(new TOPOLOGIES_Item((DataRow)(Table.Rows[index])));
+				return(new TOPOLOGIES_Item(Table.Rows[index]));
 			} 
 		}
 		//**						**
@@ -115,7 +115,7 @@ namespace Bratetia.DataModel
 		{
 			// Rows.Find needs a primary key on the table. When no row matches, the wrapper holds a
 			// null row.
-			return (new TOPOLOGIES_Item((DataRow)(this.dt.Rows.Find(new object[]{dn_pk}))));
+			return (new TOPOLOGIES_Item(this.dt.Rows.Find(new object[]{dn_pk})));
 		}
 		//**						**
 		//=============================

@@ -38,7 +38,7 @@ namespace Bratetia.DataModel
                         {
                             //Comprobación de XBox. Si aparece como solapamiento algo que
                             //no está fehacientemente dentro de una parcela, lo eliminamos
-                            GRing gr = (GRing)ga[i];
+                            GRing gr = ga[i];
                             gr.Reverse();
                             GArea hole = new GArea(gr);
                             foreach (XBox xb in xbc)

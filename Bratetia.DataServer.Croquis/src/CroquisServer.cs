@@ -578,11 +578,11 @@ namespace Bratetia.DataServer.Croquis
             else outSrid = 32600 + huso;
 
             // The source SRID is taken from the first ring only. An empty collection throws here.
-            int sridIn = SRID.GetDinanetSridFromDinanetCoordinate(((GLine)croquis[0]).Centroid);
+            int sridIn = SRID.GetDinanetSridFromDinanetCoordinate(croquis[0].Centroid);
 
             for (int numObj = 0; numObj < numObjets; numObj++)
             {
-                XPoint[] xPoints = (XPoint[])Bratetia.Geometry.Transformations.Transformations.ChangeSRID((GLine)croquis[numObj], sridIn, outSrid);
+                XPoint[] xPoints = (XPoint[])Bratetia.Geometry.Transformations.Transformations.ChangeSRID(croquis[numObj], sridIn, outSrid);
                 for (int numPuntos = 0; numPuntos < xPoints.Length; numPuntos++)
                 {
                     // Coordinates are rounded to 4 decimals and scaled to integers. For example

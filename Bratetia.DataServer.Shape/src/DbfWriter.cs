@@ -303,7 +303,7 @@ namespace Bratetia.DataServer.Shape
                     decimales = Convert.ToUInt16(mapeos[i].Decimales);
 
                 definiciones.Add(mapeos[i].Origen, new DefinicionColumna(tipo, longitud, decimales));
-                longRecord += (ushort) longitud;
+                longRecord += longitud;
             }
 
             destino.WriteByte(0x03); //Versión 3 del DBASE III

@@ -725,7 +725,7 @@ namespace Bratetia.DataServer.WKT {
 
             for (int i = 0; i < nAnillos; ++i)
             {
-                XPoint[] pointsUTMcoords = utmProjector.GeoToUtm(((GLine)croquis[i]), huso);
+                XPoint[] pointsUTMcoords = utmProjector.GeoToUtm(croquis[i], huso);
                 for (int l = 0; l < pointsUTMcoords.Length; l++)
                 {
                     pointsUTMcoords[l].X = System.Math.Round(pointsUTMcoords[l].X, 4) * 10000;

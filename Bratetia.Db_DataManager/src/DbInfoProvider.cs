@@ -698,7 +698,7 @@ namespace Bratetia.Db_DataManager
         {
             System.Data.DataTable rol = new System.Data.DataTable("Roles");
 
-            rol.Columns.AddRange((System.Data.DataColumn[])DbRole.getRoleTableSquema());
+            rol.Columns.AddRange(DbRole.getRoleTableSquema());
 
             // Quotes in the role name are doubled so the DataTable.Select filter stays valid;
             // results are sorted by Object so equal objects are adjacent.

@@ -26,7 +26,7 @@ namespace Bratetia.Db_DataManager
         /// </summary>
         /// <param name="connectionstring"></param>
         public SQLiteDataManager(String connectionstring)
-            : this((IDbConnection)new SQLiteConnection(connectionstring))
+            : this(new SQLiteConnection(connectionstring))
         {
         }
         /// <summary>

@@ -281,7 +281,7 @@ namespace Bratetia
 			private IEnumerator baseEnumerator;
 			private IEnumerable temp;
 			public DrawingToolsEnumerator(DrawingToolsCollection mappings) {
-				this.temp = (IEnumerable) mappings;
+				this.temp = mappings;
 				this.baseEnumerator = temp.GetEnumerator();
 			}
 			public DrawingTools Current {

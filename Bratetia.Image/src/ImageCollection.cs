@@ -135,7 +135,7 @@ namespace Bratetia.Image
             #region Constructores
             public ImageEnumerator(ImageCollection mappings)
             {
-                this.temp = (IEnumerable)(mappings);
+                this.temp = mappings;
                 this.enumerator = temp.GetEnumerator();
             }
             #endregion

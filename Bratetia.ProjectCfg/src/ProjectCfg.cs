@@ -947,7 +947,7 @@ namespace Bratetia
             }
             for (int i = instance.queries.Count - 1; i >= 0; i--)
             {
-                Query qr = (Query)instance.queries[i];
+                Query qr = instance.queries[i];
                 if (qr.Type == QueryType.Labels)
                     instance.queries.RemoveAt(i);
             }

@@ -161,15 +161,15 @@ namespace Bratetia.Image.KML
                                 {
                                     // Doubles are parsed with en-US culture so that the decimal
                                     // point is read correctly whatever the machine's locale is.
-                                    case "Level": stTileInfoBox.Level = System.Convert.ToByte((String)elem.Value); break;
-                                    case "IMin": stTileInfoBox.IMin = System.Convert.ToInt32((String)elem.Value); break;
-                                    case "IMax": stTileInfoBox.IMax = System.Convert.ToInt32((String)elem.Value); break;
-                                    case "JMin": stTileInfoBox.JMin = System.Convert.ToInt32((String)elem.Value); break;
-                                    case "JMax": stTileInfoBox.JMax = System.Convert.ToInt32((String)elem.Value); break;
-                                    case "XMin": stTileInfoBox.XMin = System.Convert.ToDouble((String)elem.Value, Inv); break;
-                                    case "XMax": stTileInfoBox.XMax = System.Convert.ToDouble((String)elem.Value, Inv); break;
-                                    case "YMin": stTileInfoBox.YMin = System.Convert.ToDouble((String)elem.Value, Inv); break;
-                                    case "YMax": stTileInfoBox.YMax = System.Convert.ToDouble((String)elem.Value, Inv); break;
+                                    case "Level": stTileInfoBox.Level = System.Convert.ToByte(elem.Value); break;
+                                    case "IMin": stTileInfoBox.IMin = System.Convert.ToInt32(elem.Value); break;
+                                    case "IMax": stTileInfoBox.IMax = System.Convert.ToInt32(elem.Value); break;
+                                    case "JMin": stTileInfoBox.JMin = System.Convert.ToInt32(elem.Value); break;
+                                    case "JMax": stTileInfoBox.JMax = System.Convert.ToInt32(elem.Value); break;
+                                    case "XMin": stTileInfoBox.XMin = System.Convert.ToDouble(elem.Value, Inv); break;
+                                    case "XMax": stTileInfoBox.XMax = System.Convert.ToDouble(elem.Value, Inv); break;
+                                    case "YMin": stTileInfoBox.YMin = System.Convert.ToDouble(elem.Value, Inv); break;
+                                    case "YMax": stTileInfoBox.YMax = System.Convert.ToDouble(elem.Value, Inv); break;
                                 }
                             }
 
