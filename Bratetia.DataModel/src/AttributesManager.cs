@@ -141,8 +141,7 @@ namespace Bratetia.DataModel
 			    LoadWithAttributes(ig);	
 			
 			    DataTable dt = dataModel.CurrentEditStep.DataSet.Tables[attrTableId.ToString()];
-                DataRow [] drs = dt.Select("DN_OID=" + ig.Oid);
-                return drs;  // puede ser más de uno, por tanto no nos queda remedio que devolver el array
+                return dt.Select("DN_OID=" + ig.Oid);  // puede ser más de uno, por tanto no nos queda remedio que devolver el array
 		    }
 
 		    /// <summary>

@@ -1168,8 +1168,7 @@ namespace Bratetia.DataModel
       private GeometryCollection GetBrothersGArea(GArea ga, long parentLyrId)
       {
           GeometryCollection parents = dataModel.ParentGeometries(parentLyrId, ga.Centroid, DateTime.Today);
-          GeometryCollection brothers = dataModel.ChildrenGeometries(ga.LyrId, (GArea)parents[0], DateTime.Today);
-          return brothers;
+          return dataModel.ChildrenGeometries(ga.LyrId, (GArea)parents[0], DateTime.Today);
       }
 
       private void DeleteByPk(GAreaCollection minirecintos, long p)

@@ -651,8 +651,7 @@ namespace Bratetia.DataModel
         public Geometry.XBox GetClusterBox(Bratetia.Geometry.XBox gb)
         {
             Bratetia.Geometry.XPoint newCenter = gb.Center;
-            Bratetia.Geometry.XBox resultBox = GetClusterBox( newCenter );
-            return resultBox;
+            return GetClusterBox( newCenter );
         }
 
         /// <summary>

@@ -356,8 +356,7 @@ namespace Bratetia.DataServer.Shape
                 dt = getDbfTable();
             // numRecord is a zero-based row index. An index past the end throws from
             // DataRowCollection.
-            DataRow row = dt.Rows[numRecord];
-            return row;
+            return dt.Rows[numRecord];
         }
 
         /// <summary>

@@ -1553,8 +1553,7 @@ namespace Bratetia.DataServer.Shape{
         public static GLine GetLine(DataRow dr)
         {
             byte[] GeomPack = (byte[])dr["dn_geom"];
-            GLine Polyline = GLine.UnPack(GeomPack);
-            return Polyline;
+            return GLine.UnPack(GeomPack);
         }
 
         /// <summary>
@@ -1580,8 +1579,7 @@ namespace Bratetia.DataServer.Shape{
         public static GArea GetArea(DataRow dr)
         {
             byte[] GeomPack = (byte[])dr["dn_geom"];
-            GArea Poligono = GArea.UnPack(GeomPack);
-            return Poligono;
+            return GArea.UnPack(GeomPack);
         }
 
         /// <summary>

@@ -99,8 +99,7 @@ namespace Bratetia.Db_DataManager
         /// <returns>The current web, null if can not found it.</returns>
         internal static string GetWebDirectory()
         {
-            var value = AppDomain.CurrentDomain.RelativeSearchPath;
-            return value;
+            return AppDomain.CurrentDomain.RelativeSearchPath;
         }
 
         /// <summary>Gets the <see cref="DbProviderFactory" /> specified.</summary>

@@ -136,8 +136,7 @@ namespace Bratetia.Db_DataManager
         private static IDbConnection GetConnection(string providerName)
         {
             DbProviderFactory pf = AdoProviderFactories.GetFactory(providerName);
-            DbConnection c = pf.CreateConnection();
-            return c;
+            return pf.CreateConnection();
         }
 
         public abstract void Open();
@@ -228,8 +227,7 @@ namespace Bratetia.Db_DataManager
         {
             IDbCommand cmd = DameComandoConParametros(sql, parametersName, parametersValue, netType);
             cmd.Transaction = idbTransaction;
-            IDataReader reader = cmd.ExecuteReader();
-            return reader;
+            return cmd.ExecuteReader();
         }
         
         public Object SelectUniqueValue(string sql)

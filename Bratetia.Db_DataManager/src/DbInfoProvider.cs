@@ -171,8 +171,7 @@ namespace Bratetia.Db_DataManager
 
         public  string GetDropPKScript(DbPrimaryKey pk)
         {
-             string sql = "ALTER TABLE " + pk.Table.ToUpper() + " DROP CONSTRAINT "+getAdjustedName(pk.Name);
-             return sql; 
+             return "ALTER TABLE " + pk.Table.ToUpper() + " DROP CONSTRAINT "+getAdjustedName(pk.Name); 
         }
 
 
@@ -287,8 +286,7 @@ namespace Bratetia.Db_DataManager
 
         public string GetDropFKScript(DbForeingKey fk)
         {
-            string sql = "ALTER TABLE " + fk.Table.ToUpper() + " DROP CONSTRAINT " + this.getAdjustedName(fk.Name);
-            return sql;
+            return "ALTER TABLE " + fk.Table.ToUpper() + " DROP CONSTRAINT " + this.getAdjustedName(fk.Name);
         }
 
         /// <summary>
@@ -434,8 +432,7 @@ namespace Bratetia.Db_DataManager
 
         private string GetDropColumnQuery(DbColumn dc)
         {
-            string sql = "ALTER TABLE " + dc.ParentTable + " DROP COLUMN " + dc.Name;
-            return sql;
+            return "ALTER TABLE " + dc.ParentTable + " DROP COLUMN " + dc.Name;
         }
 
         private string GetAddColumnQuery(DbColumn dc)
@@ -583,8 +580,7 @@ namespace Bratetia.Db_DataManager
 
         public string GetDropTableScript(string tablename)
         {
-            string sql = " DROP TABLE " + tablename;
-            return sql;
+            return " DROP TABLE " + tablename;
         }
 
 

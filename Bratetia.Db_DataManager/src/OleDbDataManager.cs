@@ -160,8 +160,7 @@ namespace Bratetia.Db_DataManager
         {
             // Dates are written as a TO_DATE literal in day/month/year 24-hour form. Seconds are
             // kept and fractions of a second are dropped.
-            String result = "TO_DATE('" + dt.ToString("dd/MM/yyyy") + " " + dt.ToString("HH:mm:ss") + "','DD/MM/YYYY HH24:MI:SS') ";
-            return result;
+            return "TO_DATE('" + dt.ToString("dd/MM/yyyy") + " " + dt.ToString("HH:mm:ss") + "','DD/MM/YYYY HH24:MI:SS') ";
         }
 
         internal override void AddParameter(IDbCommand cmd, string netType, string paramName, Object val)

@@ -226,8 +226,7 @@ namespace Bratetia.Db_DataManager
 
         private DbIndex ConvertToDbIndex(string index_name,List<string>cols, string table, bool isClustered, bool isPK, bool isUnique)
         {
-            DbIndex ix = new DbIndex(index_name, table, cols.ToArray(), isUnique, isClustered, "", isPK);
-            return ix;
+            return new DbIndex(index_name, table, cols.ToArray(), isUnique, isClustered, "", isPK);
         }
         public override DbIndex[] GetTableIndexes(string table)
         {

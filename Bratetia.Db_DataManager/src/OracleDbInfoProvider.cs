@@ -163,8 +163,7 @@ namespace Bratetia.Db_DataManager
             for (int i = 0; i < cols.Length; i++)
                 cols[i] = dt.Rows[i]["column_name"].ToString();
 
-            DbIndex ix = new DbIndex(IndexName, table, cols, unique, false, "");
-            return ix;
+            return new DbIndex(IndexName, table, cols, unique, false, "");
         }
 
         public override DbIndex[] GetTableIndexes(string table)

@@ -583,8 +583,7 @@ namespace Bratetia.Network
             // The argument must be a DoubleKey, and both parts of each key must be non-null.
             // Otherwise the cast or the Equals call throws.
             DoubleKey b = (DoubleKey)obj;
-            bool result = (b.item1.Equals(item1) && b.item2.Equals(item2));
-            return result;
+            return (b.item1.Equals(item1) && b.item2.Equals(item2));
         }
         public override int GetHashCode()
         {
@@ -620,8 +619,7 @@ namespace Bratetia.Network
         {
             DoubleKey c = new DoubleKey(key1, key2);
             // The Hashtable indexer returns null for a missing pair.
-            Object value = items[c];
-            return value;
+            return items[c];
         }
 
         public Object Get(Object key1, Object key2, Object defaultValue)

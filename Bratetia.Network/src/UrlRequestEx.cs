@@ -649,8 +649,7 @@ namespace Bratetia.Network
         }
         public Stream GetRequestStream()
         {
-            Stream stream=wReq.GetRequestStream();
-            return stream;
+            return wReq.GetRequestStream();
         }
             
         /// <summary>
@@ -665,8 +664,7 @@ namespace Bratetia.Network
         {
             // The response is kept so that Dispose can close it before aborting the request.
             response=wReq.GetResponse();
-            Stream streamData = response.GetResponseStream();
-            return streamData;
+            return response.GetResponseStream();
         }
         #endregion
         #region Dispose

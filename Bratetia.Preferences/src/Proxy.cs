@@ -124,8 +124,7 @@ namespace Bratetia.Preferences
 
         string hostName = ObtenerServidor(url);
 
-        WebProxy webProxy = GetWebProxyByHostName(hostName);
-        return webProxy;
+        return GetWebProxyByHostName(hostName);
     }
     [Obsolete("Este método está obsoleto. Use GetIWebProxyByUri en su lugar")]
     public WebProxy GetWebProxyByUri(System.Uri uri)
@@ -198,8 +197,7 @@ namespace Bratetia.Preferences
 
         string hostName = ObtenerServidor(url);
 
-        IWebProxy webProxy = GetIWebProxyByHostName(hostName);
-        return webProxy;
+        return GetIWebProxyByHostName(hostName);
     }
     public IWebProxy GetIWebProxyByUri(System.Uri uri)
     {
@@ -313,8 +311,7 @@ namespace Bratetia.Preferences
       }
 
       Uri aUri = new Uri(url);
-      string hostName = aUri.Host;
-      return hostName;
+      return aUri.Host;
     }
     private bool EstaEnListaNoProxys(string hostAddress)
     {

@@ -367,8 +367,7 @@ namespace Bratetia
         /// <returns>Un array con los nombres de las imágenes</returns>
         public string[] GetImageNames()
         {
-            string[] ret = instance.imageCfg.ImageNames.ToArray();
-            return ret;
+            return instance.imageCfg.ImageNames.ToArray();
         }
 
         /// <summary>

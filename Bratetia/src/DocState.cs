@@ -63,8 +63,7 @@ namespace Bratetia
 			{
 				// Yes, No or Cancel from the user; OK means nothing changed and no prompt was
 				// shown.
-				DialogResult res = Utils.YesNoCancelMsg(Translator.T("¿ Salvar cambios ?"));
-				return res;
+				return Utils.YesNoCancelMsg(Translator.T("¿ Salvar cambios ?"));
 			}
 			else
 				return DialogResult.OK;

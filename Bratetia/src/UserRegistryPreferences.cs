@@ -28,8 +28,7 @@ namespace Bratetia
 		{
 			get
 			{
-				RegistryKey appKey =  Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CATEGORY, true) ?? Microsoft.Win32.Registry.CurrentUser.CreateSubKey(CATEGORY);
-				return appKey;
+				return Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CATEGORY, true) ?? Microsoft.Win32.Registry.CurrentUser.CreateSubKey(CATEGORY);
 			}
 		}
 		

@@ -1127,8 +1127,7 @@ namespace Bratetia
 
         public static object ReadObject(object o, Stream stm)
         {
-            object newObj = ReadObject(stm);
-            return newObj;
+            return ReadObject(stm);
         }
 
         public static object ReadObject(byte[] objectAsByteArray)

@@ -73,8 +73,7 @@ namespace Bratetia
 			// pixel count whatever the source format was.
 			MemoryStream stm=new MemoryStream();
 			bmp.Save(stm,ImageFormat.Bmp);
-			string ret=Convert.ToBase64String(stm.ToArray());
-			return ret;
+			return Convert.ToBase64String(stm.ToArray());
 		}
 		public static Bitmap BitmapFromString(string value)
 		{

@@ -459,8 +459,7 @@ namespace Bratetia.Db_DataManager.DBInfoProvider
             // The Columns collection takes four restrictions and the third one is the table name.
             // This query bypasses the schema cache, so it always reflects the current structure.
             DataTable dtCol = GetSchema("Columns",new string[4]{null, null, tableName, null});
-            DataRow[] columnInfoRows = dtCol.Select();
-            return columnInfoRows;
+            return dtCol.Select();
         }
 
         public override string[] GetAllUserTableNames()

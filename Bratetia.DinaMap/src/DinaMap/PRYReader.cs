@@ -227,32 +227,28 @@ namespace Bratetia.DinaMap
 		{
 			get
 			{
-				SortedList sl = new SortedList(this.featuresNameId);
-				return sl;
+				return new SortedList(this.featuresNameId);
 			}
 		}
 		public SortedList IdLayerIdFeature
 		{
 			get
 			{
-				SortedList sl = new SortedList(this.idLayerIdFeature);
-				return sl;
+				return new SortedList(this.idLayerIdFeature);
 			}
 		}
 		public SortedList LayerNameLayerId
 		{
 			get
 			{
-				SortedList sl = new SortedList(this.layerNameLayerId);
-				return sl;
+				return new SortedList(this.layerNameLayerId);
 			}
 		}
 		public SortedList FeaturesNameTopo
 		{
 			get
 			{
-				SortedList sl = new SortedList(this.featuresNameTopo);
-				return sl;
+				return new SortedList(this.featuresNameTopo);
 			}
 		}
 	}

@@ -241,7 +241,7 @@ namespace Bratetia.Image.KML
                     }
                     AppInfo.Log("[ FINAL ] KmlImageProvider ThreadPoolTilesImages.Paint " + cLayerName);
 
-                    var xxx = gOrig.Save();
+                    gOrig.Save();
 
                     // Nearest neighbour keeps tile pixels sharp when the mosaic is stretched to
                     // the destination bitmap size.

@@ -363,8 +363,7 @@ namespace Bratetia.Image.WMS
             {
                 serverUrl = serverUrl.Substring(0, serverUrl.IndexOf("?"));
             }
-            string resFormat = string.Format(request, serverUrl, getCapabilitiesService);
-            return resFormat;
+            return string.Format(request, serverUrl, getCapabilitiesService);
         }
 
         #endregion
@@ -407,8 +406,7 @@ namespace Bratetia.Image.WMS
             string sWidthHeight = string.Format(widthHeight, dataSourceSize.Width, dataSourceSize.Height);
             string sVersion = string.Format(versionFormat, Version);
             string sQuery = string.Format(getMapStr, sLayers, sStyles, sImageFormat, systemCoord, sBox, sWidthHeight, sVersion, sTransparent);
-            string resFormat = string.Format(request, ServerUrl, sQuery);
-            return resFormat;
+            return string.Format(request, ServerUrl, sQuery);
         }
 
         #endregion
@@ -548,8 +546,7 @@ namespace Bratetia.Image.WMS
         public static SRS GetSRS(UtmBox utmBox)
         {
             int base64 = ComputeSrsKey(utmBox.Datum, utmBox.Zone);
-            SRS srs = GetSrsByKey(base64);
-            return srs;
+            return GetSrsByKey(base64);
         }
 
         /// <summary>
@@ -558,8 +555,7 @@ namespace Bratetia.Image.WMS
         internal static int ComputeSrsKey(Datum datum, short fuseUTM)
         {
             ValidateZone(fuseUTM);
-            int base64 = GetDatumCode(datum) + fuseUTM;
-            return base64;
+            return GetDatumCode(datum) + fuseUTM;
         }
 
         internal static ushort GetDatumCode(Datum datum)
@@ -574,8 +570,7 @@ namespace Bratetia.Image.WMS
 
         internal static SRS GetSrsByKey(int integerID)
         {
-            SRS srs = SrsTable[integerID];
-            return srs;
+            return SrsTable[integerID];
         }
 
         private static Dictionary<string, ushort> DictionaryDatum

@@ -744,8 +744,7 @@ namespace Bratetia.Image.WMTS
                 // "svc/wmts?request=GetCapabilities&service=WMTS&version=1.0.0".
                 url = url.Substring(0, url.IndexOf("?"));
             }
-            string urlFinal = string.Format(URL_DESTINO, url, GETCAPABILITIES, OP_VERSION);
-            return urlFinal;
+            return string.Format(URL_DESTINO, url, GETCAPABILITIES, OP_VERSION);
         }
 
         /// <summary>
