@@ -12,7 +12,7 @@ namespace Bratetia.Pools {
         
         public object BorrowObject() {
             object result = null;
-            BorrowBjgectDelegate f = () => {
+            BorrowObjectDelegate f = () => {
                 // The stack is LIFO: the most recently returned object is handed out first.
                 lock (this.stack.SyncRoot) {
                     if (this.stack.Count>0) result= this.stack.Pop();
@@ -73,7 +73,7 @@ namespace Bratetia.Pools {
 
         #region Delegates
 
-        private delegate object BorrowBjgectDelegate();
+        private delegate object BorrowObjectDelegate();
 
         private delegate void ReleaseObjectDelegate(object o);
 
