@@ -560,8 +560,8 @@ namespace Bratetia.Db_DataManager
             sql = sql.Replace("@", s);
             cmd.CommandText = sql;
             this.lastNotifyTime = System.DateTime.Now;
-            int nnn = parametersValue.Length;
-            for (r = 0; r < nnn; r++)
+            int rowCount = parametersValue.Length;
+            for (r = 0; r < rowCount; r++)
             {
                 // Each element of parametersValue must itself be an object[] holding one row, with
                 // values in the same order as netType and parametersName.
@@ -589,10 +589,10 @@ namespace Bratetia.Db_DataManager
                 // NotificarProgresoSiTarda receives lastNotifyTime by reference.
                 if ((r % numRowsToNotify) == 0)
                 {
-                    NotificarProgresoSiTarda(r, nnn, ref lastNotifyTime);
+                    NotificarProgresoSiTarda(r, rowCount, ref lastNotifyTime);
                 }
             }
-            NotificarProgresoInsertArray(nnn, nnn);
+            NotificarProgresoInsertArray(rowCount, rowCount);
             // Always returns 1, whatever the number of rows inserted; a final progress notice
             // reports completion first.
             return 1;
@@ -637,8 +637,8 @@ namespace Bratetia.Db_DataManager
             sql = sql.Replace("@", s);
             cmd.CommandText = sql;
             this.lastNotifyTime = System.DateTime.Now;
-            int nnn = dt.Rows.Count;
-            for (r = 0; r < nnn; r++)
+            int rowCount = dt.Rows.Count;
+            for (r = 0; r < rowCount; r++)
             {
                 for (c = 0; c < parametersName.Length; c++)
                 {
@@ -659,10 +659,10 @@ namespace Bratetia.Db_DataManager
                 int afftedRow = cmd.ExecuteNonQuery();
                 if ((r % numRowsToNotify) == 0)
                 {
-                    this.NotificarProgresoSiTarda(r, nnn, ref this.lastNotifyTime);
+                    this.NotificarProgresoSiTarda(r, rowCount, ref this.lastNotifyTime);
                 }
             }
-            NotificarProgresoInsertArray(nnn, nnn);
+            NotificarProgresoInsertArray(rowCount, rowCount);
             return 1;
         }
         #endregion

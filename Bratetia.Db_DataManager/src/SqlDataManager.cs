@@ -199,8 +199,8 @@ namespace Bratetia.Db_DataManager
         public override int InsertArray(string sql, string[] parametersName, Object[] parametersValue, string[] netType)
         {
             SqlCommand cmd = NewInsertCommand(sql);
-            int nnn = parametersValue.Length;
-            for (int r = 0; r < nnn; r++)
+            int rowCount = parametersValue.Length;
+            for (int r = 0; r < rowCount; r++)
             {
                 object[] pars = (object[])parametersValue[r];
                 for (int c = 0; c < pars.Length; c++)
@@ -212,9 +212,9 @@ namespace Bratetia.Db_DataManager
                 }
                 cmd.ExecuteNonQuery();
                 if ((r % numRowsToNotify) == 0)
-                    NotificarProgresoSiTarda(r, nnn, ref lastNotifyTime);
+                    NotificarProgresoSiTarda(r, rowCount, ref lastNotifyTime);
             }
-            NotificarProgresoInsertArray(nnn, nnn);
+            NotificarProgresoInsertArray(rowCount, rowCount);
             return 1;
         }
 
@@ -229,8 +229,8 @@ namespace Bratetia.Db_DataManager
         public override int InsertArray(string sql, string[] parametersName, DataTable dt)
         {
             SqlCommand cmd = NewInsertCommand(sql);
-            int nnn = dt.Rows.Count;
-            for (int r = 0; r < nnn; r++)
+            int rowCount = dt.Rows.Count;
+            for (int r = 0; r < rowCount; r++)
             {
                 for (int c = 0; c < parametersName.Length; c++)
                 {
@@ -241,9 +241,9 @@ namespace Bratetia.Db_DataManager
                 }
                 cmd.ExecuteNonQuery();
                 if ((r % numRowsToNotify) == 0)
-                    NotificarProgresoSiTarda(r, nnn, ref lastNotifyTime);
+                    NotificarProgresoSiTarda(r, rowCount, ref lastNotifyTime);
             }
-            NotificarProgresoInsertArray(nnn, nnn);
+            NotificarProgresoInsertArray(rowCount, rowCount);
             return 1;
         }
 
