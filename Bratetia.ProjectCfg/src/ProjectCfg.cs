@@ -772,10 +772,10 @@ namespace Bratetia
             if (aQuery != null)
             {
                 long tableId = aQuery.Table;
-                foreach (Query qqq in instance.queries)
+                foreach (Query query in instance.queries)
                 {
-                    if (qqq.Table == tableId && qqq.Columns != null)
-                        foreach (QueryColumn qcB in qqq.Columns)
+                    if (query.Table == tableId && query.Columns != null)
+                        foreach (QueryColumn qcB in query.Columns)
                         {
                             if (qcA.Name == qcB.Name)
                                 qcB.GetCopy(qcA);
