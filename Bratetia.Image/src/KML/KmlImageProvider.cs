@@ -148,14 +148,14 @@ namespace Bratetia.Image.KML
 
                             System.IO.StringReader srProccess = new System.IO.StringReader(responseFromServer);
                             XmlReader vdataTable = new XmlTextReader(srProccess) { XmlResolver = null };
-                            var tia = from streetresults in XElement.Load(vdataTable).Elements()
+                            var tileInfoElements = from streetresults in XElement.Load(vdataTable).Elements()
                                       select streetresults;
 
                             TileInfoBox stTileInfoBox = new TileInfoBox();
 
                             // Unknown element names are ignored, and any field the server leaves
                             // out stays at zero.
-                            foreach (XElement elem in tia)
+                            foreach (XElement elem in tileInfoElements)
                             {
                                 switch (elem.Name.ToString())
                                 {
@@ -278,9 +278,9 @@ namespace Bratetia.Image.KML
             {
                 System.IO.StringReader configProccess = new System.IO.StringReader(responseFromServer);
                 XmlReader vdataConfig = new XmlTextReader(configProccess) { XmlResolver = null };
-                var tic = from configresults in XElement.Load(vdataConfig).Elements("ConfigCapabilities").Elements("Layer")
+                var layerElements = from configresults in XElement.Load(vdataConfig).Elements("ConfigCapabilities").Elements("Layer")
                           select configresults;
-                foreach (var e in tic)
+                foreach (var e in layerElements)
                 {
                     // Element() returns null when a child element is missing, so any Layer lacking
                     // Name, SourceName or Format ends the whole load with a
