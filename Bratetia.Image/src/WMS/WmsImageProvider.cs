@@ -545,8 +545,8 @@ namespace Bratetia.Image.WMS
         /// </summary>
         public static SRS GetSRS(UtmBox utmBox)
         {
-            int base64 = ComputeSrsKey(utmBox.Datum, utmBox.Zone);
-            return GetSrsByKey(base64);
+            int srsKey = ComputeSrsKey(utmBox.Datum, utmBox.Zone);
+            return GetSrsByKey(srsKey);
         }
 
         /// <summary>
@@ -560,12 +560,12 @@ namespace Bratetia.Image.WMS
 
         internal static ushort GetDatumCode(Datum datum)
         {
-            ushort base64;
+            ushort datumCode;
             // Lookup is by datum name; any name other than the three loaded ones throws.
-            if (!DictionaryDatum.TryGetValue(datum.Name, out base64))
+            if (!DictionaryDatum.TryGetValue(datum.Name, out datumCode))
                 throw new ArgumentOutOfRangeException("datum.Name", datum.Name,
                     "Datum no permitido, usar ED50, WGS84 o ETRS89.");
-            return base64;
+            return datumCode;
         }
 
         internal static SRS GetSrsByKey(int integerID)
