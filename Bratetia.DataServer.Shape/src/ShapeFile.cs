@@ -23,7 +23,7 @@ namespace Bratetia.DataServer.Shape{
         /// <summary>
         /// Tipos de elemento de un fichero shape
         /// </summary>
-        private enum EntidadipoCapa
+        private enum EntidadTipoCapa
         {
             Nulo = 0,
             Punto = 1,
@@ -263,7 +263,7 @@ namespace Bratetia.DataServer.Shape{
                     throw new Exception(string.Format("Existe un tipo de datos {0} no soportado en el fichero {1}. La cabecera del fichero indica que solo se esperaban elementos de tipo {2}", tipo, filename, ShapeType));
                 }
 
-                if (tipo == (int)EntidadipoCapa.Linea || tipo == (int)EntidadipoCapa.Area || tipo == (int)EntidadipoCapa.LineaM || tipo == (int)EntidadipoCapa.AreaM)
+                if (tipo == (int)EntidadTipoCapa.Linea || tipo == (int)EntidadTipoCapa.Area || tipo == (int)EntidadTipoCapa.LineaM || tipo == (int)EntidadTipoCapa.AreaM)
                 {
                     // The record header is 8 bytes and the type 4 more, so the bounding box of a
                     // line or polygon starts at offset + 12 and holds four doubles (Xmin, Ymin,
@@ -277,7 +277,7 @@ namespace Bratetia.DataServer.Shape{
                     fsShp.Seek(offset + 36, SeekOrigin.Begin);
                     Box[3] = brShp.ReadDouble();
                 }
-                else if ((tipo == (int)EntidadipoCapa.Punto) || (tipo == (int)EntidadipoCapa.PuntoM))
+                else if ((tipo == (int)EntidadTipoCapa.Punto) || (tipo == (int)EntidadTipoCapa.PuntoM))
                 {
                     //Sólo aplica a puntos
                     fsShp.Seek(offset + 12, SeekOrigin.Begin);
@@ -293,18 +293,18 @@ namespace Bratetia.DataServer.Shape{
                 {
                     switch (tipo)
                     {
-                        case (int)EntidadipoCapa.Nulo:
+                        case (int)EntidadTipoCapa.Nulo:
                             break;
 
-                        case (int)EntidadipoCapa.Punto:
-                        case (int)EntidadipoCapa.PuntoM:
+                        case (int)EntidadTipoCapa.Punto:
+                        case (int)EntidadTipoCapa.PuntoM:
                             //Añadimos el punto
                             //Sólo aplica a puntos
                             AnadeFilaPunto(dtDbf, Box, numElemto, filename, dbf, sridOrigen, sridDestino);
 
                             break;
-                        case (int)EntidadipoCapa.Linea:
-                        case (int)EntidadipoCapa.LineaM:
+                        case (int)EntidadTipoCapa.Linea:
+                        case (int)EntidadTipoCapa.LineaM:
                             GLineCollection aLinesReady = LeerPolilinea(brShp, fsShp, offset, sridOrigen, sridDestino);
                             for (int i = 0; i < aLinesReady.Count; i++)
                             {
@@ -312,8 +312,8 @@ namespace Bratetia.DataServer.Shape{
                                 AnadeFilaLinea(dtDbf, line, numElemto, filename, dbf);
                             }
                             break;
-                        case (int)EntidadipoCapa.Area:
-                        case (int)EntidadipoCapa.AreaM:
+                        case (int)EntidadTipoCapa.Area:
+                        case (int)EntidadTipoCapa.AreaM:
                             Bratetia.Geometry.GAreaCollection areaCol = LeerPoligono(brShp, fsShp, offset, sridOrigen, sridDestino);
 
                             if (areaCol != null && areaCol.Count > 0)
@@ -347,15 +347,15 @@ namespace Bratetia.DataServer.Shape{
             // The return value is the layer code (1 point, 2 line, 3 area), not the shape type
             // from the file header, which differs for lines (3) and areas (5).
             byte shapeType = Convert.ToByte(ShapeType);
-            if (ShapeType == (int)EntidadipoCapa.Area || ShapeType == (int)EntidadipoCapa.AreaM)
+            if (ShapeType == (int)EntidadTipoCapa.Area || ShapeType == (int)EntidadTipoCapa.AreaM)
             {
                 shapeType = (byte)TipoCapa.Area;
             }
-            if (ShapeType == (int)EntidadipoCapa.Linea || ShapeType == (int)EntidadipoCapa.LineaM)
+            if (ShapeType == (int)EntidadTipoCapa.Linea || ShapeType == (int)EntidadTipoCapa.LineaM)
             {
                 shapeType = (byte)TipoCapa.Linea;
             }
-            if (ShapeType == (int)EntidadipoCapa.Punto || ShapeType == (int)EntidadipoCapa.PuntoM)
+            if (ShapeType == (int)EntidadTipoCapa.Punto || ShapeType == (int)EntidadTipoCapa.PuntoM)
             {
                 shapeType = (byte)TipoCapa.Punto;
             }
@@ -462,7 +462,7 @@ namespace Bratetia.DataServer.Shape{
         /// <returns></returns>
         private static bool ShapeTypeIsInCorrect(int shapeType)
         {
-            return shapeType != (int)EntidadipoCapa.Punto && shapeType != (int)EntidadipoCapa.PuntoM && shapeType != (int)EntidadipoCapa.Linea && shapeType != (int)EntidadipoCapa.LineaM && shapeType != (int)EntidadipoCapa.Area && shapeType != (int)EntidadipoCapa.AreaM;
+            return shapeType != (int)EntidadTipoCapa.Punto && shapeType != (int)EntidadTipoCapa.PuntoM && shapeType != (int)EntidadTipoCapa.Linea && shapeType != (int)EntidadTipoCapa.LineaM && shapeType != (int)EntidadTipoCapa.Area && shapeType != (int)EntidadTipoCapa.AreaM;
         }
 
         private static void CloseFilesShpAndShx(FileStream fsShp, FileStream fsShx, BinaryReader brShp, BinaryReader brShx)
@@ -823,7 +823,7 @@ namespace Bratetia.DataServer.Shape{
 			dt.Columns.Add("DN_ENDDATE", System.Type.GetType("System.DateTime"));
 			// DN_IX holds the spatial index value computed from the point or from the box.
 			dt.Columns.Add("DN_IX", System.Type.GetType("System.Double"));
-			if (tipo == (int)EntidadipoCapa.Punto || tipo == (int)EntidadipoCapa.PuntoM){
+			if (tipo == (int)EntidadTipoCapa.Punto || tipo == (int)EntidadTipoCapa.PuntoM){
 				dt.Columns.Add("DN_X", System.Type.GetType("System.Int32"));
 				dt.Columns.Add("DN_Y", System.Type.GetType("System.Int32"));
 			}
@@ -839,7 +839,7 @@ namespace Bratetia.DataServer.Shape{
 				// DN_SURFACE is added only for area layers, because line tables have perimeter but
 				// no surface; tipo here is the raw shape type (5 or 15), not the 1-3 layer code.
 				dt.Columns.Add("DN_PERIMETER", System.Type.GetType("System.Double"));
-				if (tipo !=(int)EntidadipoCapa.Linea && tipo != (int)EntidadipoCapa.LineaM){
+				if (tipo !=(int)EntidadTipoCapa.Linea && tipo != (int)EntidadTipoCapa.LineaM){
 					dt.Columns.Add("DN_SURFACE", System.Type.GetType("System.Double"));
 				}				
 			}	
