@@ -26,7 +26,7 @@ namespace Bratetia.SimpleControls
 
             this.type = type;
 
-            this.Size = new Size(8, 8);
+            this.Size = new Size(L, L);
 
             this.MouseDown += new MouseEventHandler(OnMouseDown);
             this.MouseMove += new MouseEventHandler(OnMouseMove);
