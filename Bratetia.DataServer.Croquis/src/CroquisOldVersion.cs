@@ -195,7 +195,7 @@ namespace Bratetia.DataServer.Croquis
             for (int i = 0; i < num1 - 1; i++)//separar los poligonos en la linea del croquis
             { linea = linea + ";" + lin[k + i]; }
 
-            return linea = linea + ";";
+            return linea + ";";
         
         }
 

@@ -584,7 +584,7 @@ namespace Bratetia.Db_DataManager
                 // Each execution joins the manager's open transaction when one exists; with no
                 // transaction, every row commits on its own.
                 cmd.Transaction = (SQLiteTransaction)this.idbTransaction;
-                int afftedRow = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
                 // Progress is checked every numRowsToNotify rows, starting with row 0;
                 // NotificarProgresoSiTarda receives lastNotifyTime by reference.
                 if ((r % numRowsToNotify) == 0)
@@ -656,7 +656,7 @@ namespace Bratetia.Db_DataManager
                 }
 
                 cmd.Transaction = (SQLiteTransaction)this.idbTransaction;
-                int afftedRow = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
                 if ((r % numRowsToNotify) == 0)
                 {
                     this.NotificarProgresoSiTarda(r, rowCount, ref this.lastNotifyTime);

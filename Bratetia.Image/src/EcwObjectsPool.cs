@@ -188,7 +188,7 @@ namespace Bratetia.Image
             EcwObjectsPool.resizePool(EcwObjectsPool.maxImg - 1);
             if (EcwObjectsPool.pool.Count < EcwObjectsPool.maxImg)
             {
-                int index = EcwObjectsPool.pool.Add(img);
+                EcwObjectsPool.pool.Add(img);
                 return true;
             }
             else

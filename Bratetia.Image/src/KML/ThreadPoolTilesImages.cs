@@ -77,7 +77,6 @@ namespace Bratetia.Image.KML
         public void Load()
         {
             var tmpLst = new List<string>();
-            DateTime tInit = DateTime.Now;
 
             try
             {
@@ -171,7 +170,6 @@ namespace Bratetia.Image.KML
         /// </summary>
         public void Paint(Graphics gOrig, Bitmap bmp )
         {
-            DateTime tInit = DateTime.Now;
 
             try
             {

@@ -113,7 +113,7 @@ namespace Bratetia.Image.WMTS
         {
             foreach (T item in list)
             {
-                var res = pListBox.Items.Add(item);
+                pListBox.Items.Add(item);
             }
             pListBox.SelectionMode = System.Windows.Forms.SelectionMode.One;
         }

@@ -351,7 +351,7 @@ namespace Bratetia.Image.WMS
             }
             catch (Exception e)
             {
-                var res = MessageBox.Show(e.Message + Environment.NewLine + "Serivicio no válido");
+                MessageBox.Show(e.Message + Environment.NewLine + "Serivicio no válido");
             }
 
             return document;

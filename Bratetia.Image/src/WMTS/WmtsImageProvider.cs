@@ -559,7 +559,7 @@ namespace Bratetia.Image.WMTS
             {
                 // Decrementing in finally releases the wait loop in Data even when the download or
                 // decoding throws.
-                int res=Interlocked.Decrement(ref count);
+                Interlocked.Decrement(ref count);
             }
         }
 
@@ -949,7 +949,7 @@ namespace Bratetia.Image.WMTS
                             // Style and format are taken from the current selection without
                             // defaults, and the first advertised info format is always the one
                             // sent.
-                            return key = string.Format(key, this.ServerUrl, nameImage, vmi.StyleSelected, vmi.FormatImageSelected, vmi.InfoLayer.TileMatrixSetList[srs.ID].Identifier, tm.Identifier, j, i, puntoi, ptoj, vmi.InfoLayer.FormatFeatureInfoItems[0]);
+                            return string.Format(key, this.ServerUrl, nameImage, vmi.StyleSelected, vmi.FormatImageSelected, vmi.InfoLayer.TileMatrixSetList[srs.ID].Identifier, tm.Identifier, j, i, puntoi, ptoj, vmi.InfoLayer.FormatFeatureInfoItems[0]);
                         }
                     }
                 }

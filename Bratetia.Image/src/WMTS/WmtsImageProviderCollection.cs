@@ -59,14 +59,14 @@ namespace Bratetia.Image.WMTS
         {
             for (int i = 0; i < value.Length; i++)
             {
-                int result = this.Add(value[i]);
+                this.Add(value[i]);
             }
         }
         public void AddRange(WmtsImageProviderCollection value)
         {
             for (int i = 0; i < value.Count; i++)
             {
-                int result = this.Add(value[i]);
+                this.Add(value[i]);
             }
         }
         public bool Contains(WmtsImageProvider value)
