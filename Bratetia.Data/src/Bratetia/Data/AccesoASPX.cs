@@ -353,7 +353,7 @@ namespace Bratetia.Data
         public AccesoASPX.AspxCompressionType tipoCompresionEnvio {
             get { return (AccesoASPX.AspxCompressionType)byteTypeCompressionEnviada; }
             // Any value other than Compress is stored as NoCompress.
-            set { byteTypeCompressionEnviada = ((AccesoASPX.AspxCompressionType)value == AccesoASPX.AspxCompressionType.Compress ? (byte)AspxCompressionType.Compress : (byte)AspxCompressionType.NoCompress); }
+            set { byteTypeCompressionEnviada = (value == AccesoASPX.AspxCompressionType.Compress ? (byte)AspxCompressionType.Compress : (byte)AspxCompressionType.NoCompress); }
         }
 
         /// <summary>
@@ -1338,7 +1338,7 @@ namespace Bratetia.Data
                 try
                 {
                     ReceiveCommand rc = new ReceiveCommand(urlPeticion.GetResponseStream(), serverCommServerVersion);
-                    lResult = (long)rc.ReadLong(SecurityUtilities.getCatalogHashCode());
+                    lResult = rc.ReadLong(SecurityUtilities.getCatalogHashCode());
                 }
                 catch
                 {

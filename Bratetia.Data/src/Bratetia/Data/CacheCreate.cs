@@ -233,7 +233,7 @@ namespace Bratetia.Data
 			{
 				cmd.CommandText = Internal.StringTable.di(2963);
 				cmd.CommandTimeout = 3600000;
-				oraDR = (IDataReader) cmd.ExecuteReader();
+				oraDR = cmd.ExecuteReader();
 			}
 			catch(Exception er)
 			{
@@ -967,7 +967,7 @@ namespace Bratetia.Data
         {
             eArr = new ElemDat[dsEx.Tables[Internal.StringTable.di(5901)].Rows.Count + b + 1];
 
-            foreach (DataRow dr in ((DataTable)dsEx.Tables[Internal.StringTable.di(5901)]).Rows)
+            foreach (DataRow dr in dsEx.Tables[Internal.StringTable.di(5901)].Rows)
             {
                 eArr[b] = new ElemDat(4096000, null);
 
@@ -1021,7 +1021,7 @@ namespace Bratetia.Data
 					ed.composebaja(oraDR);
 				else
 				{
-                    ed.compose(oraDR, null, hashTable != null ? (uint)hashTable.maxHat : 0, tipo, iReg++);
+                    ed.compose(oraDR, null, hashTable != null ? hashTable.maxHat : 0, tipo, iReg++);
 				}
 
 				tt4 = DateTime.Now.Ticks;

@@ -56,7 +56,7 @@ namespace Bratetia.Data
             CacheCreate.setConex(con,ref cmd,ref da, ref itypeC);
             cmd.Connection = con;
             da.SelectCommand.CommandText = lang.tag0033 + nameLayer + lang.tag0034 + oid.ToString(); 
-            int nr = (int)da.Fill(ds);
+            int nr = da.Fill(ds);
 
             string namefile = ds.Tables[0].Rows[0][geomCol].ToString();
             // Values shorter than 2 characters get a prefix, so a one-character code still yields
@@ -102,7 +102,7 @@ namespace Bratetia.Data
             cmd.Connection = con;
         
             da.SelectCommand.CommandText = lang.tag0037;
-            int nr = (int)da.Fill(ds);
+            int nr = da.Fill(ds);
             return (string)(ds.Tables[0].Rows[0].ItemArray[0]);
 		}
 
@@ -894,7 +894,7 @@ namespace Bratetia.Data
 
 
                     // The time the callback takes is added, in ticks, to the disk's TotalLength.
-                    pageStream.Disk.TotalLength = pageStream.Disk.TotalLength + (long)(System.DateTime.Now.Ticks - t1);
+                    pageStream.Disk.TotalLength = pageStream.Disk.TotalLength + (System.DateTime.Now.Ticks - t1);
 				}
 				else if (eDatM.add == 1)
 				{

@@ -285,7 +285,7 @@ namespace Bratetia.Data
                 dr[Internal.StringTable.di(24244)] = d[Internal.StringTable.di(715)];
                 // The type code goes through text and byte.Parse, so a null cell or a value
                 // outside 0 to 255 throws; values over 3 fall into the default label.
-                switch (((Byte)byte.Parse(d[Internal.StringTable.di(11550)].ToString())))
+                switch (byte.Parse(d[Internal.StringTable.di(11550)].ToString()))
                 {
                     case (0):
                         dr[Internal.StringTable.di(24235)] = Internal.StringTable.di(24271);

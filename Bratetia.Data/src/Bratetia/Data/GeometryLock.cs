@@ -681,7 +681,7 @@ namespace Bratetia.Data
                 double y1 = ((object)xt != null) ? xt.Y1 : Double.MaxValue;
                 double x2 = ((object)xt != null) ? xt.X2 : Double.MinValue;
                 double y2 = ((object)xt != null) ? xt.Y2 : Double.MinValue; 
-                Dictionary<long,LockCandidate> dt=(Dictionary<long, LockCandidate>)dtsInsert[l];
+                Dictionary<long,LockCandidate> dt=dtsInsert[l];
                 foreach(LockCandidate dr in dt.Values)
                 {
                     DataRowVersion drversion = (dr.Row.RowState == DataRowState.Deleted) ? DataRowVersion.Original : DataRowVersion.Current;

@@ -2488,7 +2488,7 @@ namespace Bratetia.Data
                     resultado.Add(idfuente, cu.head.version);
                 }
 
-                object oversionActual = (object)resultado[idfuente];
+                object oversionActual = resultado[idfuente];
                 int iversionActual = (int)oversionActual;
 
                 if (iversionActual > cu.head.version)

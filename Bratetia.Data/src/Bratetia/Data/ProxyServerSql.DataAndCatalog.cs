@@ -351,7 +351,7 @@ namespace Bratetia.Data
         public override long GetCatalogHashCode()
         {
             long h = this.IdUbicacion;
-            int hours_day_1 = (int) h.GetHashCode() + GetIdSourceNumber().GetHashCode() +
+            int hours_day_1 = h.GetHashCode() + GetIdSourceNumber().GetHashCode() +
                      GetDbCatalogVersion().GetHashCode();
             return hours_day_1;
         }

@@ -987,7 +987,7 @@ namespace Bratetia.Data
                 row[ProxyServerXML._UtilDocument.__n459b4e4c9dcd22cede4602c3] = idOperacion;
                 row[ProxyServerXML._UtilDocument.__n3d9826b8d61ac5b70f99ec00] = ProxyServerXML._UtilDocument.__ne607f05cf57d64ee23be7aa2;
                 row[ProxyServerXML._UtilDocument.__n0d92cb18364bb7e50f2e7f6e] = tipoCapa;
-                row[ProxyServerXML._UtilDocument.__nd4e7de0add894b2af325d4c9] = (int)-1;
+                row[ProxyServerXML._UtilDocument.__nd4e7de0add894b2af325d4c9] = -1;
                 if (sMuniValor != "")
                 {
                     row[ProxyServerXML._UtilDocument.__nafb81db3063cb019132e0d14] = int.Parse(sMuniValor);
@@ -1008,7 +1008,7 @@ namespace Bratetia.Data
                 row[ProxyServerXML._UtilDocument.__n86320feead03cbf42e6846fd] = (int)TipoUsuario.SERVER;
                 row[ProxyServerXML._UtilDocument.__n72fb3deb64026d9f405ef1c2] = CurrentUserName();
                 row[ProxyServerXML._UtilDocument.__nd6a5180d91238fbc9e7c30e9] = System.DateTime.Now;
-                row[ProxyServerXML._UtilDocument.__nb16e1e115e3464a69a54fe29] = (int)-1;
+                row[ProxyServerXML._UtilDocument.__nb16e1e115e3464a69a54fe29] = -1;
                 operacion.Tables[ProxyServerXML._UtilDocument.__n7d03af5d98692c45e44a84dd].Rows.Add(row);
 			}
             int rec = operacion.Tables[ProxyServerXML._UtilDocument.__n7d03af5d98692c45e44a84dd].Rows.Count;

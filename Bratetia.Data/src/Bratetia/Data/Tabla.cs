@@ -25,10 +25,10 @@ public class ValuesDat
         ValuesDat1(tC1,(string)v);
         break;
     case TipoDef.INT32:
-        ValuesDat1(tC1,(int)Convert.ToInt32(v));
+        ValuesDat1(tC1,Convert.ToInt32(v));
         break;
     case TipoDef.INT16:
-        ValuesDat1(tC1,(short)Convert.ToInt16(v));
+        ValuesDat1(tC1,Convert.ToInt16(v));
         break;
     case TipoDef.INT64:
         ValuesDat1(tC1,Convert.ToInt64(v));

@@ -48,7 +48,7 @@ namespace Bratetia.Data.DataUtils
 			// Se escribe un -1 en el número de registros: 
 			//    así al escribir o leer callback, o no tener acceso a este valor hasta su conclusión sigue
 			//    funcionando
-			this.bwGlobal.Write((int)-1);
+			this.bwGlobal.Write(-1);
 			this.oldDataRow = new object[ncolsGlobal];
 			for (int i = 0; i < ncolsGlobal; i++)
 				oldDataRow[i] = null;

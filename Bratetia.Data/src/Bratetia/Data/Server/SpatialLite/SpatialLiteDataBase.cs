@@ -511,7 +511,7 @@ namespace Bratetia.Data.Server.SpatialLite
                         // change below then moves the geometry into the application SRID chosen
                         // from its first point.
                         XPoint oPoint = PolyBoolOp.SpatialLiteToXPoint(geoField, ToGeographycal);
-                        oPoint = (XPoint)Transformations.ChangeSRID(oPoint, extraSrid, GetSRID(oPoint, extraSrid));
+                        oPoint = Transformations.ChangeSRID(oPoint, extraSrid, GetSRID(oPoint, extraSrid));
                         // Points store only the spatial index code and X/Y. They are not packed
                         // back into DNGEO.
                         dr["DNZCODE"] = spatialIndex.ZCode(oPoint.Box);
@@ -522,7 +522,7 @@ namespace Bratetia.Data.Server.SpatialLite
                 case 2:
                     {
                         GLine oLine = PolyBoolOp.SpatialLiteToGLine(geoField, ToGeographycal);
-                        oLine = (GLine)Transformations.ChangeSRID(oLine, extraSrid, GetSRID(oLine.Box.P1, extraSrid));
+                        oLine = Transformations.ChangeSRID(oLine, extraSrid, GetSRID(oLine.Box.P1, extraSrid));
                         // Lines and areas are repacked into DNGEO after reprojection, so the box,
                         // z-code and perimeter all refer to the same coordinates.
                         dr["DNGEO"] = oLine.Pack();
@@ -537,7 +537,7 @@ namespace Bratetia.Data.Server.SpatialLite
                 case 3:
                     {
                         GArea oArea = PolyBoolOp.SpatialLiteToGArea(geoField, ToGeographycal);
-                        oArea = (GArea)Transformations.ChangeSRID(oArea, extraSrid, GetSRID(oArea.Box.P1, extraSrid));
+                        oArea = Transformations.ChangeSRID(oArea, extraSrid, GetSRID(oArea.Box.P1, extraSrid));
                         dr["DNGEO"] = oArea.Pack();
                         dr["DNZCODE"] = spatialIndex.ZCode(oArea.Box);
                         dr["DNXMIN"] = oArea.X1;
@@ -1323,8 +1323,8 @@ namespace Bratetia.Data.Server.SpatialLite
             // with that same pair of SRIDs.
             int SorceSrid = SRID.GetDinanetSridFromDinanetCoordinate(P1);
             int DestinySrid = destinySrid;
-            P1 = (XPoint)Transformations.ChangeSRID(P1, SorceSrid, DestinySrid);
-            P2 = (XPoint)Transformations.ChangeSRID(P2, SorceSrid, DestinySrid);
+            P1 = Transformations.ChangeSRID(P1, SorceSrid, DestinySrid);
+            P2 = Transformations.ChangeSRID(P2, SorceSrid, DestinySrid);
             double[] bx = new double[4];
             bx[0] = P1.X1;
             bx[1] = P1.Y1;
@@ -1341,8 +1341,8 @@ namespace Bratetia.Data.Server.SpatialLite
             // The destination SRID is chosen from the first corner in the layer's SRID. Both
             // corners are converted with it, mirroring Transform in the opposite direction.
             int DestinySrid = SRID.GetDinanetSrid(P1, SourceSrid);
-            P1 = (XPoint)Transformations.ChangeSRID(P1, SourceSrid, DestinySrid);
-            P2 = (XPoint)Transformations.ChangeSRID(P2, SourceSrid, DestinySrid);
+            P1 = Transformations.ChangeSRID(P1, SourceSrid, DestinySrid);
+            P2 = Transformations.ChangeSRID(P2, SourceSrid, DestinySrid);
             int[] returnbox = new int[4];
             // Minimums are floored and maximums are ceiled, so the integer box always contains the
             // double box. For example, x 10.2..20.1 becomes 10..21.
