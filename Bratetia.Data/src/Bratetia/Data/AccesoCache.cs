@@ -570,8 +570,7 @@ namespace Bratetia.Data
 
         internal override System.Data.DataSet GetDataByVersions(long[] idLayers, int[] discards, int[] syncFrom, long[] oids, int[] syncTo)
         {
-            DataSet result = new DataSet();
-            return result;
+            return new DataSet();
         }
 
         public override System.Data.DataSet GetCatalog()

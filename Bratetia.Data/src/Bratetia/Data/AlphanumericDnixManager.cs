@@ -94,9 +94,7 @@ namespace Bratetia.Data
         {
             XBox abox = new XBox(Convert.ToDouble(X1), Convert.ToDouble(Y1), Convert.ToDouble(X2), Convert.ToDouble(Y2));
             Bratetia.Spatial.Index oIndex = Bratetia.Spatial.Index.GetInstance();
-            double zzzIndice = oIndex.ZCode(abox);
-
-            return zzzIndice;
+            return oIndex.ZCode(abox);
         }
 
 

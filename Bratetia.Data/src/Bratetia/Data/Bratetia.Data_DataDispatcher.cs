@@ -350,8 +350,7 @@ namespace Bratetia.Data
             // Uses the first server from GetServersForLayer. This fails if the layer has no
             // server, because that call returns null.
             ProxyServer[] servers = GetServersForLayer(nCapa);
-            long result = servers[0].GetRelationId(count, type, nCapa);
-            return result;
+            return servers[0].GetRelationId(count, type, nCapa);
         }
 
         public DataTable Consulta(string clave, long idSource, string consulta)
@@ -385,14 +384,12 @@ namespace Bratetia.Data
 
         public DataSet Get_Range()
         {
-            DataSet result = new DataSet();
-            return result;
+            return new DataSet();
         }
 
         public DataSet Get_Changes()
         {
-            DataSet result = new DataSet();
-            return result;
+            return new DataSet();
         }
 
         public void Send_Modif(DataSet dsModif)
@@ -703,8 +700,7 @@ namespace Bratetia.Data
 
         internal Hashtable GroupServers(ArrayList layers)
         {
-            Hashtable result = GroupServersWithOptions(layers, false);
-            return result;
+            return GroupServersWithOptions(layers, false);
         }
 
         internal Hashtable GroupServersWithOptions(ArrayList layers, bool preferOnline)
@@ -1079,22 +1075,19 @@ namespace Bratetia.Data
             int[] bounds = ToIntBounds(box);
             // The reader comes from the highest-priority server after the reordering in
             // GetServersForLayer. The caller owns the reader.
-            IDataReader reader = servers[0].OpenVersionReader(idLayer, bounds, date, condition);
-            return reader;
+            return servers[0].OpenVersionReader(idLayer, bounds, date, condition);
         }
 
         public DataSet DataForEdit(long[] numCapas, XBox box, DateTime date)
         {
             int[] bounds = ToIntBounds(box);
-            DataSet result = Data(numCapas, bounds, date, (DataCallBack)null, null);
-            return result;
+            return Data(numCapas, bounds, date, (DataCallBack)null, null);
         }
 
         public SortedList Data(ArrayList idLayers, XBox box)
         {
             DateTime now = DateTime.Now;
-            SortedList result = Data(idLayers, box, now);
-            return result;
+            return Data(idLayers, box, now);
         }
 
         public SortedList Data(ArrayList idLayers, XBox box, DateTime date)
@@ -1104,8 +1097,7 @@ namespace Bratetia.Data
             {
                 ids[e] = (long)idLayers[e];
             }
-            SortedList result = Data(ids, box, date);
-            return result;
+            return Data(ids, box, date);
         }
 
         public SortedList Data(long[] idLayers, XBox box, DateTime date)

@@ -136,15 +136,13 @@ namespace Bratetia.Data
         public DataTable GetCodelist(Int64 idLayer)
         {
             DataSet cache = GetCodelist(new Int64[] { idLayer });
-            DataTable spinCodelist = cache.Tables[0];
-            return spinCodelist;
+            return cache.Tables[0];
         }
 
         public DataTable GetCodelist(Int64 idLayer, DateTime dt)
         {
             DataSet cache = GetCodelistAsOf(new Int64[] { idLayer }, dt);
-            DataTable spinCodelist = cache.Tables[0];
-            return spinCodelist;
+            return cache.Tables[0];
         }
 
         /// <summary>Returns a set of codelists, specified for its ids.</summary>
@@ -337,9 +335,7 @@ namespace Bratetia.Data
             byte[] bData = (byte[])SettingsUsr.PreferencesTable[Settings.Scope.GLOBAL, Internal.StringTable.di(10272) + idLayer];
             if (bData == null) return null;
 
-            DataSet ds = DataTableStream.ReadDataSet(bData);
-
-            return ds;
+            return DataTableStream.ReadDataSet(bData);
         }
         void RemoveOldRows(DataTable t, DateTime dt)
         {

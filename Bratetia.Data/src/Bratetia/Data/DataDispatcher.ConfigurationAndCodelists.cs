@@ -126,8 +126,7 @@ namespace Bratetia.Data
         /// </summary>
         public DataDispatcher Clone()
         {
-            DataDispatcher dd = new DataDispatcher(configuration);
-            return dd;
+            return new DataDispatcher(configuration);
         }
 
         //----------------------------------------------------------------------------------------

@@ -466,8 +466,7 @@ namespace Bratetia.Data {
 			}
 		}
 		private DataSet CreateEmptyDataSet(bool flag,long[] Layer,int[] firstValues,int[] secondValues,long[] ids,byte[] types) {
-			DataSet Result=new DataSet();
-			return Result;
+			return new DataSet();
 		}
 		public static event AspCommErrorRecoveryHandler OnAspCommErrorRecovery {
 			add {

@@ -400,9 +400,7 @@ namespace Bratetia.Data
 
 		public DataTable Data(long idLayer, XBox box) {
             DateTime time = DateTime.Now;
-            DataTable dt = Data(idLayer, box, time);
-
-            return dt;
+            return Data(idLayer, box, time);
         }
 
 		public DataTable Data(long idLayer, XBox box, DateTime date) {
@@ -781,15 +779,12 @@ namespace Bratetia.Data
 			if (pss == null || pss.Length == 0)
 				throw new Exception(Translator.T(String.Format("La capa {0} no existe o no tiene permisos de acceso", idLayer.ToString())));
 
-			IDataReader v = pss[0].OpenDataReader(idLayer, keys, values, date, columns, condition);
-			return v;
+			return pss[0].OpenDataReader(idLayer, keys, values, date, columns, condition);
 		}
 
 		public SortedList DataByAttributes(long idLayer, SortedList valueskey) {
 			DateTime date = DateTime.Now;
-			SortedList sl =  DataByAttributes(idLayer, valueskey, date);
-
-			return sl;
+			return DataByAttributes(idLayer, valueskey, date);
 		}
 
 		public SortedList DataByAttributes(long idlayer, SortedList valueskey, DateTime date) {

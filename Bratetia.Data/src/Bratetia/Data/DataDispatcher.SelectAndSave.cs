@@ -180,8 +180,7 @@ namespace Bratetia.Data
 			long[] layers = new long[1];
 			layers[0]=idlayer;
 			DataSet ds =  DataByOid(layers,oids, date);
-			DataTable dt = ds.Tables[0];
-			return dt;
+			return ds.Tables[0];
 		}
 
 		public DataTable DataByOid(long layer, DataTable dtOids, DateTime date)
@@ -444,8 +443,7 @@ namespace Bratetia.Data
             }
             if (idCodelist == -1 || ds.Tables[idCodelist.ToString()] == null)
             {
-                DataSet dsRes = this.SaveChangesCore(ds, DateTime.Now, false, false, actionType, actionKey, true, false);
-                return dsRes;
+                return this.SaveChangesCore(ds, DateTime.Now, false, false, actionType, actionKey, true, false);
             }
             else
             {

@@ -394,8 +394,7 @@ namespace Bratetia.Data
             DataSet result = DataByDnrelatedoid(IDslayer, oids, date);
             // Only the first table is returned. This depends on the call above producing at least
             // one table for the layer.
-            DataTable dtResult = result.Tables[0];
-            return dtResult;
+            return result.Tables[0];
         }
 
         /// <summary>
@@ -929,8 +928,7 @@ namespace Bratetia.Data
         public XBox Box(long idlayer, SortedList values)
         {
             DateTime d = DateTime.Now;
-            XBox result = Box(idlayer, values, d);
-            return result;
+            return Box(idlayer, values, d);
         }
 
         /// <summary>

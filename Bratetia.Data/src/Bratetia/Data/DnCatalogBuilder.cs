@@ -633,8 +633,7 @@ namespace Bratetia.Data
                 return -1;
             }
 
-            long colNum = Convert.ToInt64(colNamObj);
-            return colNum;
+            return Convert.ToInt64(colNamObj);
         }
 
         private bool ExistGeometryTable(string tableName)

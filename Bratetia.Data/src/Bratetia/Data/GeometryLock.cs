@@ -893,9 +893,7 @@ namespace Bratetia.Data
 
 
 
-            XPoint xp = XPoint.ReadPoint(bytes, ref iOffset);
-
-            return xp;
+            return XPoint.ReadPoint(bytes, ref iOffset);
         }
 
         /// <summary>

@@ -42,8 +42,7 @@ namespace Bratetia.Data
         internal override System.DateTime GetServerDate()
         {
             DateTime Today = System.DateTime.Now;
-            DateTime itm = new DateTime(Today.Year, Today.Month, Today.Day);
-            return itm;
+            return new DateTime(Today.Year, Today.Month, Today.Day);
         }
         /// <summary>
         /// Success only means the catalog could be read; any failure surfaces as an exception from

@@ -711,8 +711,7 @@ namespace Bratetia.Data
 
             try
             {
-				int affectedRows = sqlCommand.ExecuteNonQuery();
-                return affectedRows;
+				return sqlCommand.ExecuteNonQuery();
             }
             catch (Exception ex)
             {

@@ -351,9 +351,8 @@ namespace Bratetia.Data
         public override long GetCatalogHashCode()
         {
             long h = this.IdUbicacion;
-            int hours_day_1 = h.GetHashCode() + GetIdSourceNumber().GetHashCode() +
+            return h.GetHashCode() + GetIdSourceNumber().GetHashCode() +
                      GetDbCatalogVersion().GetHashCode();
-            return hours_day_1;
         }
         /// <summary>
         /// Obtener la estructura de tablas que componen el catálogo.

@@ -885,8 +885,7 @@ namespace Bratetia.Data
                             // caso en el que se ha encontrado conflicto
                             if (!eliminarCambiosPequennos)
                             {
-                                DataTable dt = VerifyConflict(ds, true);
-                                return dt;
+                                return VerifyConflict(ds, true);
                             }
                             else
                             {

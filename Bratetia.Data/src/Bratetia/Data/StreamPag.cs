@@ -210,8 +210,7 @@ namespace Bratetia.Data {
         ms.Position = 0;
         ms.SetLength (lon);
       }
-      int b = Disk.ReadW (0, nfile, pos, (reg != null) ? reg : ms.GetBuffer (), (uint) lon, this);
-      return b;
+      return Disk.ReadW (0, nfile, pos, (reg != null) ? reg : ms.GetBuffer (), (uint) lon, this);
     }
 
     public int readD (ulong pos) {
@@ -227,34 +226,29 @@ namespace Bratetia.Data {
     }
 
     public int writeD (ulong pos, byte[] reg, int lon) {
-      int i = Disk.ReadW (1, nfile, pos, (reg != null) ? reg : Buffer.GetBuffer (), (uint) lon, this);
-      return i;
+      return Disk.ReadW (1, nfile, pos, (reg != null) ? reg : Buffer.GetBuffer (), (uint) lon, this);
     }
 
     public int writeD (ulong pos, int aInt) {
       intScratch[0] = aInt;
       System.Buffer.BlockCopy (intScratch, 0, ScratchBytes, 0, 4);
-      int i = Disk.ReadW (1, nfile, pos, ScratchBytes, 4, this);
-      return i;
+      return Disk.ReadW (1, nfile, pos, ScratchBytes, 4, this);
     }
 
     public int writeD (ulong pos, ulong ul) {
       ulongScratch[0] = ul;
       System.Buffer.BlockCopy (ulongScratch, 0, ScratchBytes, 0, 8);
-      int i = Disk.ReadW (1, nfile, pos, ScratchBytes, 8, this);
-      return i;
+      return Disk.ReadW (1, nfile, pos, ScratchBytes, 8, this);
     }
 
     public int writeD (ulong pos, long ul) {
       longScratch[0] = ul;
       System.Buffer.BlockCopy (longScratch, 0, ScratchBytes, 0, 8);
-      int i = Disk.ReadW (1, nfile, pos, ScratchBytes, 8, this);
-      return i;
+      return Disk.ReadW (1, nfile, pos, ScratchBytes, 8, this);
     }
 
     public int writeD (ulong pos, uint aInt) {
-      int i = writeD (pos, (int) aInt);
-      return i;
+      return writeD (pos, (int) aInt);
     }
 
     /// <summary>

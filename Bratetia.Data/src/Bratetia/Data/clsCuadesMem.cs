@@ -625,8 +625,7 @@ namespace Bratetia.Data {
 			return 0;
 		}
 		public CellCuad getCuadAdd(Rangee ran) {
-			CellCuad c = new CellCuad();
-			return c;
+			return new CellCuad();
 		}
 	}
 }

@@ -773,9 +773,7 @@ namespace Bratetia.Data.DataUtils
 			dt2 = this.Read(f2);
 			f2.Close();
 
-			bool areEqual = AreDataTablesEqual(dt, dt2, ref mensajeComparacion);
-
-			return areEqual;
+			return AreDataTablesEqual(dt, dt2, ref mensajeComparacion);
 		}
 
 		/// <summary>
