@@ -17,7 +17,7 @@ namespace Internals
         }
 
         /// <summary>Takes the contents of another block, to be written back to this block's file.</summary>
-        internal void gu(CacheBlock source)
+        internal void CopyFrom(CacheBlock source)
         {
             System.Buffer.BlockCopy(source.Data, 0, Data, 0, System.Math.Min(Data.Length, source.Data.Length));
             Dirty = true;

@@ -17,13 +17,13 @@ namespace Internals
         private readonly List<ulong> lastPositions = new List<ulong>();
 
         /// <summary>Size of the header at the start of the file.</summary>
-        internal static int sd()
+        internal static int HeaderSize()
         {
             return 2 + 4 + SlotCount * (8 + 8 + 1 + 1);
         }
 
         /// <summary>Starts a page for each unit holding the table with an index; returns how many.</summary>
-        internal int sd(long table, CacheUnit[] units, short nunit, int maxElem, StreamPag sp)
+        internal int StartPages(long table, CacheUnit[] units, short nunit, int maxElem, StreamPag sp)
         {
             for (short i = 0; i < nunit && Depth < SlotCount; i++)
             {
@@ -43,7 +43,7 @@ namespace Internals
         }
 
         /// <summary>Adds the row just read, under the values of the index, to the page of the unit it came from.</summary>
-        internal void sd(object parameters, DataRow row)
+        internal void AddRow(object parameters, DataRow row)
         {
             for (int i = 0; i < sources.Count; i++)
             {
@@ -68,7 +68,7 @@ namespace Internals
         }
 
         /// <summary>Writes the pages, then the header at pos.</summary>
-        internal int sd(StreamPag sp, int pos)
+        internal int Write(StreamPag sp, int pos)
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
@@ -86,9 +86,9 @@ namespace Internals
         }
 
         /// <summary>Reads the header and the pages of an index file.</summary>
-        internal void sd(StreamPag sp)
+        internal void Read(StreamPag sp)
         {
-            byte[] header = new byte[sd()];
+            byte[] header = new byte[HeaderSize()];
             sp.readD(0, header, header.Length, null);
             BinaryReader br = new BinaryReader(new MemoryStream(header));
             Depth = br.ReadInt16();
@@ -106,7 +106,7 @@ namespace Internals
         }
 
         /// <summary>Hands each page to the index of the table in the unit it was made for.</summary>
-        internal void sd(CacheUnit[] units, short nunit)
+        internal void AttachPages(CacheUnit[] units, short nunit)
         {
             for (int i = 0; i < Depth; i++)
             {

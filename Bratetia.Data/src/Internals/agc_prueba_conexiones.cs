@@ -11,7 +11,7 @@ namespace Internals {
     /// table name, so TableNameForIndex equals Name here.
     /// </summary>
     public SpatialIndexInfo(System.Data.DataRow row)
-      : this(row[EmbeddedDataLoader.di(77585)].ToString(), row[EmbeddedDataLoader.di(77585)].ToString(), row[EmbeddedDataLoader.di(78689)].ToString(), System.Convert.ToInt32(row[EmbeddedDataLoader.di(78724)]), System.Convert.ToByte(row[EmbeddedDataLoader.di(78733)]), azh(row[EmbeddedDataLoader.di(65984)].ToString())) {
+      : this(row[EmbeddedDataLoader.di(77585)].ToString(), row[EmbeddedDataLoader.di(77585)].ToString(), row[EmbeddedDataLoader.di(78689)].ToString(), System.Convert.ToInt32(row[EmbeddedDataLoader.di(78724)]), System.Convert.ToByte(row[EmbeddedDataLoader.di(78733)]), ParseKind(row[EmbeddedDataLoader.di(65984)].ToString())) {
     }
     public SpatialIndexInfo(string name, string tableNameForIndex, string geoField, int srid, byte spatialIndexType, OperationKind type) {
       Name = name;

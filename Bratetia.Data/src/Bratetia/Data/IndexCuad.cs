@@ -24,7 +24,7 @@ namespace Bratetia.Data
         /// Hands to the cache unit every element whose range meets ran (all of them when ran is
         /// null); returns how many.
         /// </summary>
-        internal int eg(Rangee ran, CacheUnit man)
+        internal int CollectInRange(Rangee ran, CacheUnit man)
         {
             if (rootPosition == 0)
                 return 0;

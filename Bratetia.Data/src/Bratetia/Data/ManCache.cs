@@ -1173,7 +1173,7 @@ namespace Bratetia.Data
                                 selected[0] = new ValuesDat(keyValue.Column, (string)oid, 1);
                                 selected[0].Column.keyGetChar((string)oid, maxHat);
                                 e.SetKeyFromString(oid.ToString(), rangeIndex, keyValue.Column, maxHat);
-                                short ret = rangeIndex.IndexRef.OwnerPage.HashIndex.ge(selected[0].Column.key, selected[0].Column.KeyBytes, e, man, typeIndex, pos, rangeIndex.IndexRef.OwnerPage);
+                                short ret = rangeIndex.IndexRef.OwnerPage.HashIndex.ReadMatches(selected[0].Column.key, selected[0].Column.KeyBytes, e, man, typeIndex, pos, rangeIndex.IndexRef.OwnerPage);
                             }
                         }
                         rangeIndex.IndexRef.OwnerPage.IsDirty = true;
@@ -1190,9 +1190,9 @@ namespace Bratetia.Data
                             selected[0].Column.keyGet(Convert.ToInt64(oid), man.mHash.maxHat);
                             short ret;
                             if (typeIndex == 3)
-                                ret = man.mHash.ge(selected[0].Column.key, selected[0].Column.KeyBytes, e, man, typeIndex, pos, null);
+                                ret = man.mHash.ReadMatches(selected[0].Column.key, selected[0].Column.KeyBytes, e, man, typeIndex, pos, null);
                             else
-                                ret = man.mHash.ge(selected[0].Column.key, selected[0].bytesDat, e, man, typeIndex, pos, null);
+                                ret = man.mHash.ReadMatches(selected[0].Column.key, selected[0].bytesDat, e, man, typeIndex, pos, null);
                         }
                     }
                 }
@@ -1271,22 +1271,22 @@ namespace Bratetia.Data
                             {
                                 if (!rangeIndex.IndexRef.OwnerPage.IsDirty)
                                 {
-                                    ret = rangeIndex.IndexRef.OwnerPage.HashIndex.ge(keyValue.Column.key, keyValue.Column.KeyBytes, e, man, typeIndex, pos, rangeIndex.IndexRef.OwnerPage);
+                                    ret = rangeIndex.IndexRef.OwnerPage.HashIndex.ReadMatches(keyValue.Column.key, keyValue.Column.KeyBytes, e, man, typeIndex, pos, rangeIndex.IndexRef.OwnerPage);
                                     rangeIndex.IndexRef.OwnerPage.IsDirty = true;
                                 }
                             }
                             else if (typeIndex == 3)
                             {
-                                ret = man.mHash.ge(keyValue.Column.key, keyValue.Column.KeyBytes, e, man, typeIndex, pos, null);
+                                ret = man.mHash.ReadMatches(keyValue.Column.key, keyValue.Column.KeyBytes, e, man, typeIndex, pos, null);
                             }
                             else
                             {
-                                ret = man.mHash.ge(keyValue.Column.key, keyValue.bytesDat, e, man, typeIndex, pos, null);
+                                ret = man.mHash.ReadMatches(keyValue.Column.key, keyValue.bytesDat, e, man, typeIndex, pos, null);
                             }
                         }
                         else if (e.isGraf != 0 && man.head.incremental == 0)
                         {
-                            int npos = man.iCuad.eg(null, man);
+                            int npos = man.iCuad.CollectInRange(null, man);
                         }
                         else
                         {
@@ -1732,7 +1732,7 @@ namespace Bratetia.Data
                     if (matCache[i].head.TotalRange.MinX == matCache[i].head.TotalRange.MaxY ||
 					    ran.Intersec(matCache[i].head.TotalRange))
                     {
-                        int npos = matCache[i].iCuad.eg(ran, matCache[i]);
+                        int npos = matCache[i].iCuad.CollectInRange(ran, matCache[i]);
                     }
                 }
             }
@@ -1876,7 +1876,7 @@ namespace Bratetia.Data
                         if (matCache[i].head.TotalRange.MinX == matCache[i].head.TotalRange.MaxY ||
 						r1.Intersec(matCache[i].head.TotalRange))
                         {
-                            int npos = matCache[i].iCuad.eg(r1, matCache[i]);
+                            int npos = matCache[i].iCuad.CollectInRange(r1, matCache[i]);
                         }
                     }
                 }
@@ -2686,12 +2686,12 @@ namespace Bratetia.Data
                     int npos = lb.Items.Add("table=" + val.ToString());
                 }
 
-                DataCallBack ss = new DataCallBack (y.sd);
+                DataCallBack ss = new DataCallBack (y.AddRow);
 
-                ulong pini = sp.reserve((uint) EntryBatch.sd(), 0);
+                ulong pini = sp.reserve((uint) EntryBatch.HeaderSize(), 0);
 
                 y.Generation = 0;
-                int n = y.sd(val, this.matCache, (short)nunit, maxElem, sp);
+                int n = y.StartPages(val, this.matCache, (short)nunit, maxElem, sp);
                 
                 if (n != 0)
                 {
@@ -2706,7 +2706,7 @@ namespace Bratetia.Data
                     lb.Items.Add("Total=" + y.Generation.ToString());
                     lb.Refresh();
                 }
-                int ps = y.sd(sp, 0);
+                int ps = y.Write(sp, 0);
                 int nx = sp.close(1);
             }
         }
@@ -2760,12 +2760,12 @@ namespace Bratetia.Data
             }
 
             // A count is written at offset 0, and the fixed-size entries follow from offset 2.
-            RangeEntry.jz(sp, (short) ar.Count);
+            RangeEntry.WriteCount(sp, (short) ar.Count);
             uint nn = 2;
             foreach (RangeEntry entry in ar)
             {
-                entry.ka(nn, sp);
-                nn += (uint) RangeEntry.jz();
+                entry.Write(nn, sp);
+                nn += (uint) RangeEntry.RecordSize();
             }
             int nxx = sp.close(1);
         }
@@ -2789,8 +2789,8 @@ namespace Bratetia.Data
                             return;
                         }
                         EntryBatch cc = new EntryBatch(this, sp);
-                        cc.sd (sp);
-                        cc.sd(matCache, (short)nunit);
+                        cc.Read (sp);
+                        cc.AttachPages(matCache, (short)nunit);
                     }
                 }
             }
@@ -2812,12 +2812,12 @@ namespace Bratetia.Data
                             return;
                         }
                         RangeEntry r1 = new RangeEntry();
-                        short cantCache = r1.jz(sp);
+                        short cantCache = r1.ReadCount(sp);
                         uint pini = 2;
                         for (short k = 0; k < cantCache; k++)
                         {
-                            r1.jz(pini, sp);
-                            pini += (uint) RangeEntry.jz();
+                            r1.Read(pini, sp);
+                            pini += (uint) RangeEntry.RecordSize();
                             
                             for (short j = 0; j < nunit; j++)
                             {

@@ -143,7 +143,7 @@ namespace Bratetia.Data
         /// Reads into e every element of its table found under the key by its index number, whose
         /// stored bytes match keyBytes, and hands each to the cache unit.
         /// </summary>
-        internal short ge(uint key, byte[] keyBytes, ElemDat e, CacheUnit man, short typeIndex, byte index, CachePage page)
+        internal short ReadMatches(uint key, byte[] keyBytes, ElemDat e, CacheUnit man, short typeIndex, byte index, CachePage page)
         {
             List<Entry> bucket;
             if (maxHat == 0 || !buckets.TryGetValue(key % maxHat, out bucket))

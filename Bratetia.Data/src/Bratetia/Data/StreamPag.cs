@@ -109,7 +109,7 @@ namespace Bratetia.Data {
         foreach (DictionaryEntry dictionaryentry1 in pagTransaction) {
           Internals.WideBitmask value = (Internals.WideBitmask) (dictionaryentry1.Value);
           Internals.CacheBlock primera2 = Disk.GetBlock (nfile, value.LowBits, MainStream, 0), primera3 = Disk.GetBlock (TransactionHandle, value.HighBits, fsTransac, 1);
-          primera2.gu (primera3);
+          primera2.CopyFrom (primera3);
         }
         Disk.flush (TransactionHandle, 0, 0);
 
@@ -135,7 +135,7 @@ namespace Bratetia.Data {
       m1.HighBits = NextTransactionOffset;
       NextTransactionOffset += Disk.BlockSize;
       Internals.CacheBlock primera1 = Disk.GetBlock (TransactionHandle, m1.HighBits, fsTransac, 0);
-      primera1.gu (primera);
+      primera1.CopyFrom (primera);
 
       if (pagTransaction[m1.LowBits] != null)
         return;
