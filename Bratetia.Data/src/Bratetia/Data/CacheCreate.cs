@@ -963,26 +963,26 @@ namespace Bratetia.Data
 		}
 
 
-        private void buildElements(ref byte b, long[] c, long e)
+        private void buildElements(ref byte elementCount, long[] layerIds, long idOffset)
         {
-            eArr = new ElemDat[dsEx.Tables[Internal.StringTable.di(5901)].Rows.Count + b + 1];
+            eArr = new ElemDat[dsEx.Tables[Internal.StringTable.di(5901)].Rows.Count + elementCount + 1];
 
             foreach (DataRow dr in dsEx.Tables[Internal.StringTable.di(5901)].Rows)
             {
-                eArr[b] = new ElemDat(4096000, null);
+                eArr[elementCount] = new ElemDat(4096000, null);
 
-                eArr[b].tableName = dr[Internal.StringTable.di(5969)].ToString();
+                eArr[elementCount].tableName = dr[Internal.StringTable.di(5969)].ToString();
 
-                if (e != 0)
+                if (idOffset != 0)
                 {
-                    dr[Internal.StringTable.di(5960)] = Convert.ToString(Convert.ToInt64(dr[Internal.StringTable.di(5960)]) + e);
+                    dr[Internal.StringTable.di(5960)] = Convert.ToString(Convert.ToInt64(dr[Internal.StringTable.di(5960)]) + idOffset);
                 }
 
-                if (c != null)
-                    c[b] = Convert.ToInt64(dr[Internal.StringTable.di(5960)]);
-                dr[Internal.StringTable.di(6241)] = eArr[b].nTable = b;
-                short rv2 = eArr[b].addDesc(dr, dsEx.Relations[Internal.StringTable.di(6205)], dsEx.Relations[Internal.StringTable.di(6522)], dsEx.Relations[Internal.StringTable.di(6727)]);
-                b++;
+                if (layerIds != null)
+                    layerIds[elementCount] = Convert.ToInt64(dr[Internal.StringTable.di(5960)]);
+                dr[Internal.StringTable.di(6241)] = eArr[elementCount].nTable = elementCount;
+                short rv2 = eArr[elementCount].addDesc(dr, dsEx.Relations[Internal.StringTable.di(6205)], dsEx.Relations[Internal.StringTable.di(6522)], dsEx.Relations[Internal.StringTable.di(6727)]);
+                elementCount++;
             }
         }
 

@@ -407,16 +407,16 @@ namespace Bratetia.Data
 		/// <summary>
 		/// Función que genera el fichero con todos los ficheros de IS-DATOS existentens
 		/// </summary>
-		/// <param name="b">Directorio en el que se generará el fichero.</param>
-		private static void  genManifiest(string b) 
+		/// <param name="directory">Directorio en el que se generará el fichero.</param>
+		private static void  genManifiest(string directory) 
 		{
 			ManCache mc = null;
 			CacheUnit.instances.Clear();
             try
             {
-                mc = new ManCache(b, lang.tag007);
+                mc = new ManCache(directory, lang.tag007);
 
-				mc.genManifiest(b + lang.tag0051);
+				mc.genManifiest(directory + lang.tag0051);
 				
 				mc.close();
 			} 

@@ -85,14 +85,14 @@ namespace Bratetia.Data
 
     /// <summary>
     /// Returns false when any modified or deleted row falls in a reserved range. Each such row is
-    /// also appended to ajy as (layer, id, 1, text). Added rows are never checked, and the rowid
+    /// also appended to dtVersiones as (layer, id, 1, text). Added rows are never checked, and the rowid
     /// and id come from the original values so later edits can't move a row out of a range.
     /// </summary>
     private bool CheckProxyConflicts(System.Collections.ArrayList lstLayerChanges, System.Data.DataTable dtVersiones)
     {
-      // Once the range table has failed to load, ajw stays false and later calls skip the query
+      // Once the range table has failed to load, proxyRangesAvailable stays false and later calls skip the query
       // entirely.
-      if (!ajw)
+      if (!proxyRangesAvailable)
         return true;
       bool existConflicto = false;
       string sSQL = Internal.StringTable.di(53144);
@@ -106,7 +106,7 @@ namespace Bratetia.Data
       {
         // A failed query is taken to mean the range table does not exist, so it is treated as no
         // conflicts.
-        ajw = false;
+        proxyRangesAvailable = false;
         return true; // no existe el table de proxys
       }
       if (dtProxys.Rows.Count == 0)
@@ -557,7 +557,7 @@ namespace Bratetia.Data
     }
 
     /// <summary>
-    /// If any changed table's rowid is linked, the hook is skipped for the whole save. When akl is
+    /// If any changed table's rowid is linked, the hook is skipped for the whole save. When saveHookRequired is
     /// set, a missing hook is an error.
     /// </summary>
     private void RunPreSaveHook(System.Collections.ArrayList lstLayerChanges)
@@ -571,7 +571,7 @@ namespace Bratetia.Data
       }
 
       LoadSaveHook();
-      if (akl && SaveHook == null)
+      if (saveHookRequired && SaveHook == null)
       {
         throw new System.Exception(Internal.StringTable.di(54548));
       }
@@ -595,12 +595,12 @@ namespace Bratetia.Data
       SaveChanges(lstLayersChanges, date, ref dsRespuesta, upload, masiveImport, romperTemporalidadEnUpdate, false, romperTemporalidadEnMasiveImport);
     }
 
-    private void ResolveSmallChanges(System.Collections.ArrayList b, bool c)
+    private void ResolveSmallChanges(System.Collections.ArrayList tables, bool upload)
     {
-      for (int i = 0; i < b.Count; i++)
+      for (int i = 0; i < tables.Count; i++)
       {
-        System.Data.DataTable t = (System.Data.DataTable)b[i];
-        ResolveSmallChanges(t, c);
+        System.Data.DataTable t = (System.Data.DataTable)tables[i];
+        ResolveSmallChanges(t, upload);
       }
     }
 

@@ -5,8 +5,8 @@ namespace Bratetia.Data
         /// <summary>Application name and version of the last compatibility check ("NAME:VERSION").</summary>
         private string akj, akk;
         /// <summary>False once the table of proxy ranges has failed to load.</summary>
-        private bool ajw = true;
+        private bool proxyRangesAvailable = true;
         /// <summary>When set, a save needs its pre-save hook.</summary>
-        private bool akl = false;
+        private bool saveHookRequired = false;
     }
 }

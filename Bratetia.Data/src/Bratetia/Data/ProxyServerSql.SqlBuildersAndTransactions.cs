@@ -338,39 +338,39 @@ namespace Bratetia.Data
 			return sql;
 		}
 
-		internal string[] MapKeyValues(string[] b, string[] c, long e)
+		internal string[] MapKeyValues(string[] keys, string[] values, long idLayer)
 		{
-			if ((b == null) || (c == null))
+			if ((keys == null) || (values == null))
             {
-                return c;
+                return values;
             }
-			DataTable table = GetTableStructure(e);
+			DataTable table = GetTableStructure(idLayer);
 
-			for (int i = 0; i <  b.Length; i++)
+			for (int i = 0; i <  keys.Length; i++)
 			{
-				if (table.Columns.Contains(b[i]))
+				if (table.Columns.Contains(keys[i]))
 				{
-					if (table.Columns[b[i]].DataType.ToString() == "System.String")
+					if (table.Columns[keys[i]].DataType.ToString() == "System.String")
 					{
 						// Quito las comillas se donde esten
-						if (c[i].StartsWith("'"))
+						if (values[i].StartsWith("'"))
 						{
-							c[i] = c[i].Remove(0, 1);
+							values[i] = values[i].Remove(0, 1);
 						}
-						if (c[i].EndsWith("'"))
+						if (values[i].EndsWith("'"))
 						{
-							c[i] = c[i].Remove(c[i].Length - 1, 1);
+							values[i] = values[i].Remove(values[i].Length - 1, 1);
 						}
 						// Ahora proceso las comillas simples que tenga dentro
 						// Poniendo la secuencia de escape docs-oracle_db_10g/text.102/b14218/sqlaaa.htm
-						c[i] = c[i].Replace("'", "''");
+						values[i] = values[i].Replace("'", "''");
 						// Le pongo comillas simples al principio y al final que son las que me va a pedir para 
 						// construir el string entre comillas
-						c[i] = "'" + c[i] + "'";
+						values[i] = "'" + values[i] + "'";
 					}
 				}
 			}
-			return c;
+			return values;
 
 		}
 
@@ -600,13 +600,13 @@ namespace Bratetia.Data
 			}
 		}
 
-		private bool IsLayerVisible(long b)
+		private bool IsLayerVisible(long idLayer)
 		{
 			if (Upload && !includeDeleted)
 			{
 				return false;
 			}
-			string sTipo = GetAttributeLayer(b, ProxyServerXML._UtilDocument.__n8b4bc0eee05298e58c558bd6, b, 
+			string sTipo = GetAttributeLayer(idLayer, ProxyServerXML._UtilDocument.__n8b4bc0eee05298e58c558bd6, idLayer, 
 				ProxyServerXML._UtilDocument.__n2d5cc046c97ec7e5d779e7c8).ToString();
 			if (sTipo == ProxyServerXML._UtilDocument.__n94e416082fd014cf43867ece || 
 				sTipo.ToUpper() == ProxyServerXML._UtilDocument.__n357575b0baa53f5f204ec9c1)
@@ -648,7 +648,7 @@ namespace Bratetia.Data
         /// <summary>
         /// Ajusta y pide los numeros en la base de datos para cada capa modificada incluida en el dmod actual
         /// </summary>
-        private void CountPendingRows(ArrayList b)
+        private void CountPendingRows(ArrayList tables)
 		{
 			int c,e,iActualizaciones = 0;
 			DataTable t;
@@ -656,10 +656,10 @@ namespace Bratetia.Data
 			long i = -1;
 			long n = -1;
 			tableCounts = new Hashtable();
-			for (c = 0; c < b.Count; c++)
+			for (c = 0; c < tables.Count; c++)
 			{
 				iActualizaciones = 0;
-				t = (DataTable)b[c];
+				t = (DataTable)tables[c];
 				i = long.Parse(t.TableName);
 				for (e = 0; e < t.Rows.Count; e++)
 				{
@@ -690,18 +690,18 @@ namespace Bratetia.Data
 		/// Nuevo codigo de obtencion de versiones, pide un numero por interaccion y no masivamente antes haber creado
 		/// el hashmap con todos los numeros pedidos antes.
 		/// </summary>
-		private long NextRowNumber(string b)
+		private long NextRowNumber(string tableName)
 		{
-			b = b.ToUpper();
+			tableName = tableName.ToUpper();
 			long res;
-			if (tableCounts.ContainsKey(b))
+			if (tableCounts.ContainsKey(tableName))
 			{
-				res = long.Parse(tableCounts[b].ToString());
-				tableCounts[b] = res + 1;
+				res = long.Parse(tableCounts[tableName].ToString());
+				tableCounts[tableName] = res + 1;
 			}
 			else
 			{
-				throw new Exception(string.Format(Translator.T("No se puede determinar la version para capa {0}"), b));
+				throw new Exception(string.Format(Translator.T("No se puede determinar la version para capa {0}"), tableName));
 			}
 			return res;
 		}
@@ -753,10 +753,10 @@ namespace Bratetia.Data
 		/// <summary>
 		/// Indica si la capa figura en la tabla correspondiente del catalogo
 		/// </summary>
-		private bool LayerExists(long b)
+		private bool LayerExists(long idLayer)
 		{
 			DataSet ds = GetCatalog();
-			DataRow[] rs = ds.Tables[ProxyServerXML._UtilDocument.__nfc534a1e09fa61f1a7da21ab].Select(ProxyServerXML._UtilDocument.__nf9c03fcaf0a83d033d39b5fb + b.ToString());
+			DataRow[] rs = ds.Tables[ProxyServerXML._UtilDocument.__nfc534a1e09fa61f1a7da21ab].Select(ProxyServerXML._UtilDocument.__nf9c03fcaf0a83d033d39b5fb + idLayer.ToString());
 			if ((rs == null) || (rs.Length == 0))
 			{
 				return false;
@@ -767,19 +767,19 @@ namespace Bratetia.Data
 		/// <summary>
 		/// Indica si la tabla es hija en alguna relacion de su DataSet
 		/// </summary>
-		private bool HasChildRelation(DataTable b)
+		private bool HasChildRelation(DataTable table)
 		{
-			if (b.DataSet == null)
+			if (table.DataSet == null)
 			{
 				return false;
 			}
-			if (b.DataSet.Relations.Count == 0)
+			if (table.DataSet.Relations.Count == 0)
 			{
 				return false;
 			}
-			foreach (DataRelation rel in b.DataSet.Relations)
+			foreach (DataRelation rel in table.DataSet.Relations)
 			{
-				if (rel.ChildTable == b)
+				if (rel.ChildTable == table)
 				{
 					return true;
 				}
@@ -825,38 +825,38 @@ namespace Bratetia.Data
 			string s = "select count(1) from V_DMOD_ERROR";
 			ValidateQuery(s);
 		}
-		private void ValidateLayers(long[] e)
+		private void ValidateLayers(long[] layers)
 		{
-			if (e==null || e.Length==0)
+			if (layers==null || layers.Length==0)
 			{
 				return;
 			}
 			StringBuilder sb = new StringBuilder("SELECT count(*) from V_DMOD_ERROR where ID_CAPA in(");
-			for(int i=0;i<e.Length;i++)
+			for(int i=0;i<layers.Length;i++)
 			{
 				if (i>0)
 				{
 					sb.Append(",");
 				}
-				sb.Append(e[i]);
+				sb.Append(layers[i]);
 			}
 			sb.Append(")");
 			ValidateQuery(sb.ToString());
 		}
-		private void BuildTableNameList(ArrayList e)
+		private void BuildTableNameList(ArrayList tables)
 		{
-			if (e==null || e.Count==0)
+			if (tables==null || tables.Count==0)
 			{
 				return;
 			}
 			StringBuilder sb = new StringBuilder("SELECT count(*) from V_DMOD_ERROR where ID_CAPA in(");
-			for(int i=0;i<e.Count;i++)
+			for(int i=0;i<tables.Count;i++)
 			{
 				if (i>0)
 				{
 					sb.Append(",");
 				}
-				sb.Append(((DataTable)e[i]).TableName);
+				sb.Append(((DataTable)tables[i]).TableName);
 			}
 			sb.Append(")");
 			ValidateQuery(sb.ToString());
