@@ -61,7 +61,7 @@ namespace Bratetia.Data
                 saveDate = this.GetServerDate();
                 if (upload)
                 {
-                    this.BuildTableNameList(tables);
+                    this.ValidateTables(tables);
                 }
                 this.CheckVersionCompatibility();
                 if (this.saveMonitor == null)

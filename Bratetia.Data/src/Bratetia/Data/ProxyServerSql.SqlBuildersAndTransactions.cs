@@ -843,7 +843,7 @@ namespace Bratetia.Data
 			sb.Append(")");
 			ValidateQuery(sb.ToString());
 		}
-		private void BuildTableNameList(ArrayList tables)
+		private void ValidateTables(ArrayList tables)
 		{
 			if (tables==null || tables.Count==0)
 			{
