@@ -385,13 +385,13 @@ namespace Bratetia.Data
                         long ID_Multivalor = Convert.ToInt64(catalogoDistribuido.Rows[i]["ID Multivalor"]);
                         // Ids already at or above 10^16 are taken as prefixed and left alone, so
                         // running this twice over the same table does not stack the prefix.
-                        if (ID_Multivalor < 10000000000000000)
-                            catalogoDistribuido.Rows[i]["ID Multivalor"] = 10000000000000000 * idGrupoBd + ID_Multivalor;
+                        if (ID_Multivalor < idOffset)
+                            catalogoDistribuido.Rows[i]["ID Multivalor"] = idOffset * idGrupoBd + ID_Multivalor;
                         if (catalogoDistribuido.Columns.Contains("ID Multivalor_2"))
                         {
                             long ID_Multivalor_2 = Convert.ToInt64(catalogoDistribuido.Rows[i]["ID Multivalor_2"]);
-                            if (ID_Multivalor_2 < 10000000000000000)
-                                catalogoDistribuido.Rows[i]["ID Multivalor_2"] = 10000000000000000 * idGrupoBd + ID_Multivalor_2;
+                            if (ID_Multivalor_2 < idOffset)
+                                catalogoDistribuido.Rows[i]["ID Multivalor_2"] = idOffset * idGrupoBd + ID_Multivalor_2;
                         }
                     }
                 }
@@ -424,14 +424,14 @@ namespace Bratetia.Data
 
                 // Reverses the prefix: 30000000000000042 % 10^16 gives 42. When no distribution
                 // parameters are loaded the id is returned unchanged.
-                return Convert.ToInt64(idMultivalore % 10000000000000000);
+                return Convert.ToInt64(idMultivalore % idOffset);
             }
 
             internal int GetIdPrefix(long idMultivalore)
             {
                 // Gives the group number from a prefixed id: 30000000000000042 / 10^16 gives 3.
                 // Any id below 10^16 gives 0.
-                return Convert.ToInt32(idMultivalore / 10000000000000000);
+                return Convert.ToInt32(idMultivalore / idOffset);
             }
 
             internal int GetTableCode(long id)
@@ -460,13 +460,13 @@ namespace Bratetia.Data
                 {
                     int idGrupoBd = Convert.ToInt32(kk1[0]["ID_Grupo_BD"]);
                     long ID_Multivalor = Convert.ToInt64(catalogoDistribuidoFila["ID Multivalor"]);
-                    if (ID_Multivalor < 10000000000000000)
-                        catalogoDistribuidoFila["ID Multivalor"] = 10000000000000000 * idGrupoBd + ID_Multivalor;
+                    if (ID_Multivalor < idOffset)
+                        catalogoDistribuidoFila["ID Multivalor"] = idOffset * idGrupoBd + ID_Multivalor;
                     if (catalogoDistribuidoFila.Table.Columns.Contains("ID Multivalor_2"))
                     {
                         long ID_Multivalor_2 = Convert.ToInt64(catalogoDistribuidoFila["ID Multivalor_2"]);
-                        if (ID_Multivalor_2 < 10000000000000000)
-                            catalogoDistribuidoFila["ID Multivalor_2"] = 10000000000000000 * idGrupoBd + ID_Multivalor_2;
+                        if (ID_Multivalor_2 < idOffset)
+                            catalogoDistribuidoFila["ID Multivalor_2"] = idOffset * idGrupoBd + ID_Multivalor_2;
                     }
                 }
                 // Runs even when no prefix was applied, so any pending edits on the row are

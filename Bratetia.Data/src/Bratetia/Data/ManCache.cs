@@ -71,7 +71,7 @@ namespace Bratetia.Data
         /// <param name="dirFiles"> Directorios de cache de catálogo </param>
         public ManCache(string[] dirFiles, bool mode64) 
         {
-            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), 1024);
+            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), MaxCacheFiles);
                 
             out64 = mode64;
             ManCacheGen(dirFiles, io, 1, null);
@@ -88,7 +88,7 @@ namespace Bratetia.Data
         /// </param>
         public ManCache(string[] dirFiles, string exten)
         {
-            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), 1024);
+            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), MaxCacheFiles);
             ManCacheGen(dirFiles, io, 1, exten);
         }
 
@@ -104,26 +104,26 @@ namespace Bratetia.Data
         /// </param>
         public ManCache(string dirFiles, string ext)
         {
-            IOdisk io = new IOdisk(1048576 * sizeCache, (uint)(blockSizeMb * 1024), 1024);
+            IOdisk io = new IOdisk(1048576 * sizeCache, (uint)(blockSizeMb * 1024), MaxCacheFiles);
             ManCacheGen(dirFiles, io, 1, ext);
         }
 
         public ManCache(string[] dirFiles) 
         {
-            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), 1024);
+            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), MaxCacheFiles);
             out64 = true;
             ManCacheGen(dirFiles, io, 1, null);
         }
 
         public ManCache(string[] dirFiles, short onlyRead) 
         {
-            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), 1024);
+            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), MaxCacheFiles);
             ManCacheGen(dirFiles, io, onlyRead, null);
         }
         
         public ManCache(short opModo, string nameFile) 
         {
-            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), 1024);
+            IOdisk io = new IOdisk (1048576 * sizeCache, (uint) (blockSizeMb * 1024), MaxCacheFiles);
             matCache = new CacheUnit[1];
             baseUnit = matCache[0] = new CacheUnit(nameFile, io, cacheGlob, this, opModo);
             nunit = 1;
@@ -131,7 +131,7 @@ namespace Bratetia.Data
 
         public ManCache (string nameFile, short option) 
         {
-            IOdisk io = new IOdisk (1048576 * sizeCache, (uint)(blockSizeMb * 1024), 1024);
+            IOdisk io = new IOdisk (1048576 * sizeCache, (uint)(blockSizeMb * 1024), MaxCacheFiles);
             matCache = new CacheUnit[1];
             nunit = 1;
             baseUnit = matCache[0]= new CacheUnit (nameFile, io, cacheGlob, this, 1);
@@ -144,7 +144,7 @@ namespace Bratetia.Data
         /// </summary>
         public ManCache(string dirFiles) 
         {
-            IOdisk io = new IOdisk (1048576 * sizeCache, (uint)(1024 * blockSizeMb), 1024);
+            IOdisk io = new IOdisk (1048576 * sizeCache, (uint)(1024 * blockSizeMb), MaxCacheFiles);
             ManCacheGen(dirFiles, io, 1, null);
             posRan = 0;
             instanceId = instanceCount++;
