@@ -46,7 +46,7 @@ namespace Bratetia.Data
             long[] oids;
             // A single Int32 or Int64 oid becomes a one-element array. Any other type must already
             // be a long[]. Otherwise the 'as' cast yields null, and that null is handed to
-            // PrefixIds.
+            // GetLocalIds.
             TypeCode typeCode = Type.GetTypeCode(codelistOid.GetType());
             if (typeCode == TypeCode.Int32 || typeCode == TypeCode.Int64)
             {
@@ -57,9 +57,9 @@ namespace Bratetia.Data
                 oids = codelistOid as long[];
             }
 
-            // A null result from PrefixIds is reported as an error. This includes the case where
+            // A null result from GetLocalIds is reported as an error. This includes the case where
             // the input oid type was not accepted.
-            oids = catalog.PrefixIds(oids);
+            oids = catalog.GetLocalIds(oids);
             if (oids == null)
             {
                 throw new Exception(Translator.T(StringTable.GetString(15419)));

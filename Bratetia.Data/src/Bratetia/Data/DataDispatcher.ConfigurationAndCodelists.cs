@@ -804,7 +804,7 @@ namespace Bratetia.Data
             else
                 arrOids = codelistOid as long[];
 
-            arrOids = catalog.PrefixIds(arrOids);
+            arrOids = catalog.GetLocalIds(arrOids);
 
             if (arrOids == null)
                 throw new Exception(Translator.T("USR_DATA_DISPATCHER_ERROR_NO_LAYER_FOUND_IN_CATALOG"));

@@ -127,7 +127,7 @@ namespace Bratetia.Data
                     catalog.MergeTablesByGroup(dsOut);
                     return (dsOut);
                 }
-                oids = catalog.PrefixIds(oids);
+                oids = catalog.GetLocalIds(oids);
 
                 //Caso de extracción de varios layeralias y varios oids
                 DataSet dsRes = new DataSet();

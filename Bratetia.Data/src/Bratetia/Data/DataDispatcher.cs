@@ -310,7 +310,7 @@ namespace Bratetia.Data
 
                 // ----------------------------
                 // Caso 3: capas normales
-                dnrelatedoids = catalog.PrefixIds(dnrelatedoids);
+                dnrelatedoids = catalog.GetLocalIds(dnrelatedoids);
                 DataSet dsResultado = new DataSet();
 
                 for (int i = 0 ; i < layerAliasForExtracting.Length ; i++)

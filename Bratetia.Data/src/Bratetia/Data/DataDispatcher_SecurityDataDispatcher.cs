@@ -401,7 +401,7 @@ namespace Bratetia.Data
                 catalogoDistribuido.AcceptChanges();
             }
 
-            internal long[] PrefixIds(long[] ids)
+            internal long[] GetLocalIds(long[] ids)
             {
                 if (this.distributedCatalog == null || this.distributedCatalog.Tables["Parametros_BBDD_Distribuida"] == null || this.distributedCatalog.Tables["Parametros_BBDD_Distribuida"].Rows.Count == 0)
                     return ids;
@@ -410,8 +410,7 @@ namespace Bratetia.Data
 
                 for (int i = 0; i < ids.Length; i++)
                 {
-                    // Despite the name, this strips the group prefix from each id rather than
-                    // adding one.
+                    // Strips the group prefix from each id.
                     retorno[i] = GetLocalId(ids[i]);
                 }
                 return retorno;
