@@ -206,9 +206,8 @@ namespace Bratetia.Data
             ///descartamos capas de acceso cache, asi traemos al proxy para su comprobación. P.ej: capa catastro
             foreach (long l in capas)
             {
-                // Despite the name, this returns true for local, non-cache proxies, and only those
-                // layers are collected.
-                if (IsLayerCacheOnline(l))
+                // Only the layers of local, non-cache proxies are collected.
+                if (IsLayerLocalAndNotCache(l))
                 {
 
                     DataTable tlocal = dsTrabajo.Tables[l.ToString()];
@@ -320,7 +319,7 @@ namespace Bratetia.Data
         /// </summary>
         /// <param name="idLayer"></param>
         /// <returns></returns>
-        private bool IsLayerCacheOnline(long idLayer)
+        private bool IsLayerLocalAndNotCache(long idLayer)
         {
             ProxyServer ps = _dd.GetOnLineIfpossibleProxyServerFromIdLayer(idLayer);
             return (ps.IsLocal && !ps.isCache);
