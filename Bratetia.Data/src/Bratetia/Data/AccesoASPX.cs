@@ -969,10 +969,10 @@ namespace Bratetia.Data
         }
 
         /// <summary>
-        /// Fetches the next page of a paged read. Despite its name, layerId is sent as the
+        /// Fetches the next page of a paged read. The queryHandle is sent as the
         /// transaction number of the open query. Timeouts are retried 5 times with 5 s waits.
         /// </summary>
-        internal DataTable FetchTable(long layerId, int fromPk, int numMaxRows)
+        internal DataTable FetchTable(long queryHandle, int fromPk, int numMaxRows)
         { 
             int nIntentosTotales = 5; 
             DataTable dt = null;
@@ -985,7 +985,7 @@ namespace Bratetia.Data
                     VerifyConnection();
                     urlPeticion = new UrlRequestEx(_url, SecurityUtilities.DameCabeceraBase(), _TimeOut, CredentialsProvider);
                     SendCommand sc = new SendCommand(urlPeticion.GetRequestStream(), SecurityUtilities.DameCabeceraGetDataReaderStageFinalDataTableFromPks(), 1, byteTypeCompressionEnviada, serverCommServerVersion);
-                    sc.Send(SecurityUtilities.getCampoNConexion(), layerId);
+                    sc.Send(SecurityUtilities.getCampoNConexion(), queryHandle);
                     sc.Send(SecurityUtilities.getPk(), fromPk);
                     sc.Send(SecurityUtilities.getNumMaxRows(), numMaxRows);
                     sc.Close();
