@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.BratetiaGeometry
 {
-    public class GeometryJobsTests
+    public class GeometryTests
     {
         private const short Zone = 33;
 

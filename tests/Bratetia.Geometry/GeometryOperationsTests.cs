@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.BratetiaGeometry
 {
-    public class GeometryMendsBTests
+    public class GeometryOperationsTests
     {
         private static GRing Square(double x1, double y1, double x2, double y2)
         {
