@@ -891,7 +891,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 				where += " AND ";
 			}
 			
-			// Nuevo método de Temporalidad basado en interfaz IDateTimeService; ref #20400
+			// Nuevo método de Temporalidad basado en interfaz IDateTimeService
 			
 			if (dateTimeService != null)
 			{
@@ -933,7 +933,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 		}
 
 		// Añade un where de validez de datos para un único filterValue
-		// Ref. Nuevo método de Temporalidad basado en interfaz IDateTimeService; ref #20400
+		// Nuevo método de Temporalidad basado en interfaz IDateTimeService
 		// Necesario para la sintaxis "OR" de la clausula Where;
 
 		private string AddDateConditionForValue(LayerMetadata metadata, string columnName, string filterValue)
@@ -960,7 +960,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 		}
 		
 		// Añade una sentecnia "where" por omisión; 
-		// Ref. Nuevo método de Temporalidad basado en interfaz IDateTimeService; ref #20400
+		// Nuevo método de Temporalidad basado en interfaz IDateTimeService
 		// Necesario para la sintaxis "and" de la clausula Where.
 		private string AddDateConditionForValues(LayerMetadata metadata, string columnName, IEnumerable<string> filterValues)
 		{
