@@ -18,21 +18,18 @@ namespace DinanetData.WcfService
         {
             GArea poly = new GArea(box);
             
-            string wkt = ToWKT(poly);
-            return wkt;
+            return ToWKT(poly);
         }
 
         private int SRID(XPoint point)
         {
             short zone = UtmProjector.GetInstance().GetUtmZone(point);
-            int srid = SRID(zone);
-            return srid;
+            return SRID(zone);
         }
 
         private int SRID(short zone)
         {
-            int srid = zone >= 29 ? PeninsulaSrid : 4326;
-            return srid;
+            return zone >= 29 ? PeninsulaSrid : 4326;
         }
 
         private static string Attributes(IGeometry geometry)

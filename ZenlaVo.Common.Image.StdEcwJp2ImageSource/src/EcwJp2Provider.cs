@@ -414,8 +414,7 @@ namespace ZenlaVo.Common.Image.StdEcwJp2ImageSource
             // one.
             try
             {
-                var logger = IoC.Resolve<ILogger>();
-                return logger;
+                return IoC.Resolve<ILogger>();
             }
             catch (Exception)
             {

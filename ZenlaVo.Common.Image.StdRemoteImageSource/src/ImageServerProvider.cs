@@ -195,8 +195,7 @@ namespace ZenlaVo.Common.Image.StdRemoteImageSource
         private RasterData GetRasterData(string layerName, DoubleBox extension, int srid, int viewWidth, int viewHeight, object userData)
         {
             byte[] request = Request(layerName, extension, srid, viewWidth, viewHeight);
-            var imageData = new RasterData(Url.OriginalString, userData, request, null);
-            return imageData;
+            return new RasterData(Url.OriginalString, userData, request, null);
         }
 
         //No tiled so no urls

@@ -159,8 +159,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
         private static bool GetUseLatLon(string version)
         {
             // Ordinal string comparison, so "1.10.0" sorts before "1.3.0".
-            bool dual = version.CompareTo("1.3.0") >= 0;
-            return dual;
+            return version.CompareTo("1.3.0") >= 0;
         }
 
         private static int GetMaxDimension(XmlNode capabilities, string dimensionElement)
@@ -299,8 +298,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
         {
             // Only named layers are listed; group layers with a title but no name cannot be
             // requested.
-            List<string> imageNames = layers.Values.Where(layer => !String.IsNullOrEmpty(layer.Name)).Select(layer => layer.Title).ToList();
-            return imageNames;
+            return layers.Values.Where(layer => !String.IsNullOrEmpty(layer.Name)).Select(layer => layer.Title).ToList();
         }
 
         private List<Srid> GetSrids(XmlNode xmlNode)
@@ -735,8 +733,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
 
         private static string GetFullCrs(int srid)
         {
-            string crs = String.Format(@"EPSG:{0}", srid);
-            return crs;
+            return String.Format(@"EPSG:{0}", srid);
         }
 
         private void GetTile(string url, object userData, DoubleBox box, Action<RasterData> callback)
@@ -808,8 +805,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
                         }
 
                         byte[] data = ReadBytesFromStream(stream);
-                        var tile = new RasterData(url, userData, data, box);
-                        return tile;
+                        return new RasterData(url, userData, data, box);
                     }
                 }
             }

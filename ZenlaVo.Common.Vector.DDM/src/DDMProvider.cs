@@ -662,14 +662,12 @@ namespace ZenlaVo.Common.Vector.DDM
         {
             // The extent is already in srid, and GetTransformedGeometries transforms it back
             // before searching.
-            var retorno = GetTransformedGeometries(layerName, srid, GetExtension(layerName, srid), date);
-            return retorno;
+            return GetTransformedGeometries(layerName, srid, GetExtension(layerName, srid), date);
         }
 
         public IList<IGeometryEntity> GetAllGeometries(string layerName, DateTime? date)
         {
-            var retorno = GetTransformedGeometries(layerName, (int)ddmSrid, GetExtension(layerName, (int)ddmSrid), date);
-            return retorno;
+            return GetTransformedGeometries(layerName, (int)ddmSrid, GetExtension(layerName, (int)ddmSrid), date);
         }
 
         public IGeometryEntity GetGeometry(string layerName, long geometryID, int srid, DateTime? date)

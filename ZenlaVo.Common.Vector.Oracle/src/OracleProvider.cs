@@ -330,11 +330,9 @@ namespace ZenlaVo.Common.Vector.Oracle
 				.AsParallel()
 				.Select(table =>
 				        	{
-				        		DoubleBox extension = GetExtension(table.Metadata.InternalName, srid);
-				        		return extension;
+				        		return GetExtension(table.Metadata.InternalName, srid);
 				        	}).ToArray();
-			DoubleBox totalExtension = DoubleBox.Union(extensions);
-			return totalExtension;
+			return DoubleBox.Union(extensions);
 		}
 
 		public DoubleBox GetExtension(string layerName, int srid)
@@ -555,9 +553,7 @@ namespace ZenlaVo.Common.Vector.Oracle
 
 			TableInfo tableInfo = GetTableInfo( layerName );
 			string condition = AddDateCondition( tableInfo.Metadata, string.Empty );
-			IList<IGeometryEntity> geometries = RetrieveGeometries( tableInfo, condition, maxGeometries, null, date );
-
-			return geometries;
+			return RetrieveGeometries( tableInfo, condition, maxGeometries, null, date );
 		}
 
 		/// <summary>

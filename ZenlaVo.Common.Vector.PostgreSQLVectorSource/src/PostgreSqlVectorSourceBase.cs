@@ -735,8 +735,7 @@ namespace ZenlaVo.Common.Vector.PostgreSQLVectorSource
 
 		protected virtual IEnumerable<string> GetTableNames(IEnumerable<DataRow> rows)
 		{
-			var names = rows.Select(r => r["name"].ToString()).Where(name => !ReservedPostGisObjects.Contains(name, StringComparer.InvariantCultureIgnoreCase));
-			return names;
+			return rows.Select(r => r["name"].ToString()).Where(name => !ReservedPostGisObjects.Contains(name, StringComparer.InvariantCultureIgnoreCase));
 		}
 
 		protected virtual DataTable GetSchema(ISqlConnection con, string collectionName)

@@ -194,8 +194,7 @@ namespace ZenlaVo.Common.Vector.Sources
                        where NeedsProjection(entity, toSrid)
                        select entity.Shape.SRID).Distinct().Select(fromSrid => geoTrfFactory.CreateProjector(fromSrid, toSrid, Mallas.W84)).ToDictionary(trf => trf.FromSRID);
 
-            var result = entities.Select(entity => GetEntity(entity, toSrid, dic)).ToList();
-            return result;
+            return entities.Select(entity => GetEntity(entity, toSrid, dic)).ToList();
         }
 
         private static bool NeedsProjection(Types.Geometry.IGeometryEntity entity, int toSrid)

@@ -663,8 +663,7 @@ namespace ZenlaVo.Common.Vector.SpatiaLiteVectorSource
                 else
                     attributes[index++] = reader.GetValue(i);
             }
-            GeometryEntity entity = new GeometryEntity(geometryShape) { Attributes = attributes, ID = GetId(reader, tableInfo) };
-            return entity;
+            return new GeometryEntity(geometryShape) { Attributes = attributes, ID = GetId(reader, tableInfo) };
         }
         private static long GetId(IDataReader reader, TableInfo tableInfo)
         {

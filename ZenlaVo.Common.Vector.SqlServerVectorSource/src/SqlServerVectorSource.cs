@@ -1662,8 +1662,7 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
                     attributes[j++] = reader.GetValue(i);
                 }
             }
-            var entity = new GeometryEntity(geomShape) { Attributes = attributes, ID = GetId(reader, tableInfo) };
-            return entity;
+            return new GeometryEntity(geomShape) { Attributes = attributes, ID = GetId(reader, tableInfo) };
         }
 
         /// <summary>

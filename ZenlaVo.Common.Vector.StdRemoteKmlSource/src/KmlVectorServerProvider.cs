@@ -931,9 +931,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
                                   layerCatalog.Extension.XMax, layerCatalog.Extension.YMax);
       }
 
-      var doubleBoxSrid = new DoubleBoxSRID(boxEntity);
-
-      return doubleBoxSrid;
+      return new DoubleBoxSRID(boxEntity);
     }
 
     private static bool TolerableChangesInMetadata(LayerMetadata metadata1, LayerMetadata metadata2)

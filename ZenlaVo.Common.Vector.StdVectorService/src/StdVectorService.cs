@@ -220,9 +220,7 @@ namespace ZenlaVo.Common.Vector.StdVectorService
 
             var sourceMalla = SridInfo.GetMalla(sourceSrid, useMalla2005);
             var projector = this.geoTrfFactory.CreateProjector(sourceSrid, SRID, sourceMalla);
-            var boundBox = projector.Trf((Types.Geometry.DoubleBox)entity);
-
-            return boundBox;
+            return projector.Trf((Types.Geometry.DoubleBox)entity);
         }
 
         private Types.Sources.IVectorSource GetVectorSource(GeoDataSourceInfo geoDataSourceInfo)

@@ -110,8 +110,7 @@ namespace AddOnInstaller.Utils
             string cfgFilePath = XmlSerialization.GetDefaultCfgFilePath(typeof(T));
             // Throws if the file is missing, though the directory is still created as a side
             // effect.
-            string txt = System.IO.File.ReadAllText(cfgFilePath);
-            return txt;
+            return System.IO.File.ReadAllText(cfgFilePath);
         }
 
         public T DeserializeFromDefaultFile<T>()
@@ -135,9 +134,7 @@ namespace AddOnInstaller.Utils
             // Uses the type's short name, so AppConfig becomes config\AppConfig.config; same-named
             // types in other namespaces share a file.
             string cfgFileName = string.Format("{0}.config", type.Name);
-            string cfgFilePath = Path.Combine(cfgDirectory, cfgFileName);
-
-            return cfgFilePath;
+            return Path.Combine(cfgDirectory, cfgFileName);
         }
     }
 }
