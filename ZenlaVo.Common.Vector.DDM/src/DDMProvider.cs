@@ -367,7 +367,7 @@ namespace ZenlaVo.Common.Vector.DDM
                                        EntityType = type,
                                        ReadOnly = true,
                                        CanOverlap = true,
-                                       SRID = (int)ddmSrid,
+                                       SRID = ddmSrid,
                                        CanConfigureLayer = false,
                                        CanSave = false,
                                        CanSaveAs = false,
@@ -460,7 +460,7 @@ namespace ZenlaVo.Common.Vector.DDM
                                        EntityType = type,
                                        ReadOnly = true,
                                        CanOverlap = true,
-                                       SRID = (int)ddmSrid,
+                                       SRID = ddmSrid,
                                        CanConfigureLayer = false,
                                        CanSave = false,
                                        CanSaveAs = false,
@@ -667,7 +667,7 @@ namespace ZenlaVo.Common.Vector.DDM
 
         public IList<IGeometryEntity> GetAllGeometries(string layerName, DateTime? date)
         {
-            return GetTransformedGeometries(layerName, (int)ddmSrid, GetExtension(layerName, (int)ddmSrid), date);
+            return GetTransformedGeometries(layerName, ddmSrid, GetExtension(layerName, ddmSrid), date);
         }
 
         public IGeometryEntity GetGeometry(string layerName, long geometryID, int srid, DateTime? date)
@@ -993,7 +993,7 @@ namespace ZenlaVo.Common.Vector.DDM
 
             // The islands go in first and the outer ring is added last; the polygon is built in
             // the DDM SRID.
-            var polygon = new DoublePolygon((int) ddmSrid, islets);
+            var polygon = new DoublePolygon(ddmSrid, islets);
 
             polygon.Add(GetLine(recin));
             var metadata = tableInfo.Metadata;
@@ -1038,7 +1038,7 @@ namespace ZenlaVo.Common.Vector.DDM
             // so that FindGeometry can find the map and the arc again.
             long geometryID = ((long)arco.Mapa.IDMapa << 32) + arco.ID;
             var points = arco.Points.Select(p => new DoublePoint(p.X, p.Y));
-            var line = new DoubleLine((int)ddmSrid, points);
+            var line = new DoubleLine(ddmSrid, points);
             var metadata = tableInfo.Metadata;
             var entity = new GeometryEntity(line)
                              {
@@ -1063,7 +1063,7 @@ namespace ZenlaVo.Common.Vector.DDM
             // This uses the same high/low 32-bit ID layout as the other entity builders; a text
             // with ID 5 in the map with IDMapa 1 gets ID 4294967301.
             long id = ((long)texto.Mapa.IDMapa << 32) + texto.ID;
-            var point = new DoublePoint((int)ddmSrid, texto.Punto.X, texto.Punto.Y);
+            var point = new DoublePoint(ddmSrid, texto.Punto.X, texto.Punto.Y);
             var metadata = tableInfo.Metadata;
             var entity = new GeometryEntity(point)
                              {

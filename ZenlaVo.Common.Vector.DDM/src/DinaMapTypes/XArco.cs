@@ -114,8 +114,8 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
             XPunto q = null;
             foreach (XPunto p in ListPoints) {
                 if (q == null) {
-                    X1 = X2 = (double)p.X;
-                    Y1 = Y2 = (double)p.Y;
+                    X1 = X2 = p.X;
+                    Y1 = Y2 = p.Y;
                 } else {
                     Extiende(p);
                     XPunto d = p - q;

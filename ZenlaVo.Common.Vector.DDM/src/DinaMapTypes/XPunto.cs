@@ -17,7 +17,7 @@ namespace ZenlaVo.Common.Vector.DDM.DinaMapTypes
         { }
 
         public XPunto(XPunto p)
-            : base((XPt)p)
+            : base(p)
         { }
 
         /// <summary>
