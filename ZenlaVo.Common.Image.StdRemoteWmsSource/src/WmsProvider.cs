@@ -148,7 +148,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
             XmlNode layersNode = capabilities.SelectSingleNode("//*[local-name()='Capability']");
             List<WmsLayer> layers = WmsLayer.GetWmsLayers(null, layersNode, Version);
             WmsLayers = GetWmsLayers(layers);
-            Layers = GetLayerTitles2(WmsLayers).ToArray();
+            Layers = GetLayerTitles(WmsLayers).ToArray();
             logger.Log("Capas cargadas: {0}", Layers.Count());
 
             Initialized = true;
@@ -294,7 +294,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
             return infoFormats[0];
         }
 
-        private static List<string> GetLayerTitles2(Dictionary<string, WmsLayer> layers)
+        private static List<string> GetLayerTitles(Dictionary<string, WmsLayer> layers)
         {
             // Only named layers are listed; group layers with a title but no name cannot be
             // requested.
