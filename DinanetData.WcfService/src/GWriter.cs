@@ -50,7 +50,7 @@ namespace DinanetData.WcfService
         
         private static int GetSrid(double longitude, int peninsulaSrid)
         {
-            return SridInfo.GetUtmZone(longitude) >= 29 ? peninsulaSrid : 4326;
+            return SridInfo.GetUtmZone(longitude) >= 29 ? peninsulaSrid : SridInfo.WGS84;
         }
 
         private static DoubleLine GetGeometry(GLine gLine, int peninsulaSrid)

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Linq;
 using Bratetia;
 using Bratetia.Geometry;
+using ZenlaVo.Common.Types.Geometry;
 
 namespace DinanetData.WcfService
 {
@@ -29,7 +30,7 @@ namespace DinanetData.WcfService
 
         private int SRID(short zone)
         {
-            return zone >= 29 ? PeninsulaSrid : 4326;
+            return zone >= 29 ? PeninsulaSrid : SridInfo.WGS84;
         }
 
         private static string Attributes(IGeometry geometry)

@@ -155,9 +155,9 @@ namespace ZenlaVo.Common.Image.StdImageService
             // The area is converted to WGS84 only to pick the subdivision level from its size in
             // degrees and to query the source SRID at the centre; the request itself stays in
             // srid.
-            if (srid != 4326) // transformo els punts a WGS84
+            if (srid != SridInfo.WGS84) // transformo els punts a WGS84
             {
-                IGeoTrf p = geoTrfFactory.CreateProjector(srid, 4326, Mallas.GGRS87);
+                IGeoTrf p = geoTrfFactory.CreateProjector(srid, SridInfo.WGS84, Mallas.GGRS87);
                 center = p.Trf(center);
                 groundBoxLongLat = p.Trf(groundBox);
             }

@@ -26,7 +26,7 @@ namespace ZenlaVo.Common.Image.StdRemoteImageSource
         public const string IMAGE_REQUEST_FORMAT = "imageserver.aspx?{0}";
         public const string OLD_IMAGE_REQUEST_FORMAT = "aspimagedispatcher.aspx?function=GETUTMBITMAP&tpc=0&{0}";
         public const string REQUESTURL_FORMAT = "{0}/{1}";
-        public const int COORDINATES_SRID = 4326;
+        public const int COORDINATES_SRID = SridInfo.WGS84;
         public const HttpStatusCode UNKNOWN_HTTPSTATUSCODE = ((HttpStatusCode)999);
 
         [ThreadStatic]

@@ -637,7 +637,7 @@ namespace ZenlaVo.Common.Vector.DinanetWCF
 			if (layerMetadata.EntityType != GeometryType.None)
 			{
 				layerMetadata.SRIDList.Add(peninsulaSrid);
-				layerMetadata.SRIDList.Add(4326);
+				layerMetadata.SRIDList.Add(SridInfo.WGS84);
 			}
 
 			foreach (var a in layerInfo.AttributeInfos)

@@ -288,8 +288,8 @@ namespace ZenlaVo.Common.Vector.KML
         private KMLFile GetKmlFile(string name, string path, Folder folder = null)
         {
             var file = folder == null
-                ? new KMLFile(name, path, this.geoTrfFactory, this.notification, this.geometryLibrary, 4326)
-                : new KMLFile(name, path, folder, this.geoTrfFactory, this.notification, this.geometryLibrary, 4326);
+                ? new KMLFile(name, path, this.geoTrfFactory, this.notification, this.geometryLibrary, SridInfo.WGS84)
+                : new KMLFile(name, path, folder, this.geoTrfFactory, this.notification, this.geometryLibrary, SridInfo.WGS84);
 
             file.Metadata.CanSave = false;
             file.Metadata.CanSaveAs = false;

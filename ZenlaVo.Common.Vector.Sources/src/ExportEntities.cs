@@ -77,7 +77,7 @@ namespace ZenlaVo.Common.Vector.Sources
         public void ExportToKML(VectorLayer layer, IList<Types.Geometry.IGeometryEntity> entities)
         {
             // KML is always written in 4326, so no SRID is asked of the user.
-            const int SRID = 4326;
+            const int SRID = Types.Geometry.SridInfo.WGS84;
             string kmlFile = layerIO.GetKMLFileName();
             if (string.IsNullOrEmpty(kmlFile))
                 return;

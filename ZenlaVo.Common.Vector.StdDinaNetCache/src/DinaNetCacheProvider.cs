@@ -292,9 +292,9 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCache
 
             //Proyectamos la extensión de consulta a ETRS89
             var extETRS89 = extension;
-            if (srid != 4326)
+            if (srid != SridInfo.WGS84)
             {
-                extETRS89 = geoTrfFactory.CreateProjector(srid, 4326, Mallas.ETRS89).Trf(extension);
+                extETRS89 = geoTrfFactory.CreateProjector(srid, SridInfo.WGS84, Mallas.ETRS89).Trf(extension);
             }
 
             //Calculamos la proyección del caché que se debe utilizar

@@ -621,7 +621,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
 
         private int GetPeninsulaSrid()
         {
-            var srid = 4230; //Proyección por defecto
+            var srid = SridInfo.ED50; //Proyección por defecto
             if (catalog != null && catalog.Tables.Count > 0)
             {
                 // This assumes the DN_PARAMETER table exists whenever the catalog has any tables,
@@ -631,7 +631,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
                 if (rowsParams.Length > 0 && int.TryParse(rowsParams[0]["DP_VALUE"].ToString(), out srid_temp)
                     && srid_temp == 994258)
                 {
-                    srid = 4258;
+                    srid = SridInfo.ETRS89;
                 }
             }
             return srid;
@@ -646,7 +646,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
                     	// the peninsula SRID from -12 to 12. Selection is by SRID, not by
                     	// position.
                     	LatLonBox = new DoubleBox(-30.0, 0.0, -12.0, 90.0),
-                    	SRID = 4326,
+                    	SRID = SridInfo.WGS84,
                     },
                 new DoubleBoxSRID
                 {

@@ -63,7 +63,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
             // Longitude -12 is the split: at or east of it the point is taken as mainland and gets
             // the cache projection, west of it plain latitude/longitude (4326).
             bool isPeninsula = !(wgs84LonLatPoint.X < -12);
-            return isPeninsula ? PeninsulaSrid : 4326;
+            return isPeninsula ? PeninsulaSrid : SridInfo.WGS84;
         }
 
         /// <summary>
@@ -253,17 +253,17 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
                 return new BoxEntity(PeninsulaSrid, box);
             bool itsCanary = box.XMax < -12;
             if (itsCanary)
-                return new BoxEntity(4326, box);
+                return new BoxEntity(SridInfo.WGS84, box);
             // Mixed box: the east edge is in the cache projection, so its two corners are
             // projected to latitude/longitude and the wider X is kept. The rest of the box is used
             // as it stands.
-            var toLatLon = GetCacheProjector(4326);
+            var toLatLon = GetCacheProjector(SridInfo.WGS84);
             //mixted
             DoublePoint point = new DoublePoint(box.XMax, box.YMin);
             DoublePoint point2 = new DoublePoint(box.XMax, box.YMax);
             point = toLatLon.Trf(point);
             point2 = toLatLon.Trf(point2);
-            return new BoxEntity(4326, box.XMin, box.YMin, Math.Max(point2.X, point.X), point2.Y);
+            return new BoxEntity(SridInfo.WGS84, box.XMin, box.YMin, Math.Max(point2.X, point.X), point2.Y);
         }
 
         private DoubleBox GetBox(DataRow row)

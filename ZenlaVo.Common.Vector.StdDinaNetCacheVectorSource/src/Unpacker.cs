@@ -79,7 +79,7 @@ namespace ZenlaVo.Common.Vector.StdDinaNetCacheVectorSource
             // latitude/longitude.
             return SridInfo.GetUtmZone(longitude) >= 29
                        ? PeninsulaSrid
-                       : 4326;
+                       : SridInfo.WGS84;
         }
 
         public static DoublePoint GetDoublePoint(double x, double y)

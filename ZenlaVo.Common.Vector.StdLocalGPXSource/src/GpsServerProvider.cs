@@ -124,7 +124,7 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
 					// Metadata with a known geometry type but no SRID is assumed to be in WGS84
 					// (4326), the same system the GPX coordinates are read in.
 					if (metadata.EntityType != GeometryType.None && metadata.SRID == 0)
-						metadata.SRID = 4326;
+						metadata.SRID = SridInfo.WGS84;
 					// Indexer assignment, so a repeated LayerName keeps the last entry instead of
 					// throwing.
 					metadatas[metadata.LayerName] = metadata;
@@ -272,7 +272,7 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
 	            {
 	                // Copies the first layer's box into a new entity so that widening the union
 	                // does not change that layer's cached Extension.
-	                union = new BoxEntity(4326,layer.Extension);
+	                union = new BoxEntity(SridInfo.WGS84,layer.Extension);
 	                first = false;
 	            }
 	            else

@@ -167,7 +167,7 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
             var geoTrf = new StdGeoTrf();
             // GPX lon/lat (4326) become web mercator (3857) for display; Extension stays in
             // degrees.
-            geoTrf.CreateProjector(4326, 3857, Mallas.EPSG_2009);
+            geoTrf.CreateProjector(SridInfo.WGS84, SridInfo.GOOGLE_MERCATOR, Mallas.EPSG_2009);
 
             var geometries = new List<IGeometryEntity>();
             var dbLine = new DoubleLine();

@@ -124,9 +124,9 @@ namespace ZenlaVo.Common.Vector.StdVectorService
             // The source is asked for its SRID at the centre of the map area, and that lookup
             // expects a box in 4326, so a box in any other SRID is projected there first with the
             // 2009 grid.
-            if (SRID != 4326)
+            if (SRID != SridInfo.WGS84)
             {
-                var projector = this.geoTrfFactory.CreateProjector(SRID, 4326, Mallas.Malla2009);
+                var projector = this.geoTrfFactory.CreateProjector(SRID, SridInfo.WGS84, Mallas.Malla2009);
                 bounds = projector.Trf(extension);
             }
 

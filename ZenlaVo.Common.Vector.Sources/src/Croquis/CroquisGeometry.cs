@@ -27,7 +27,7 @@ namespace ZenlaVo.Common.Vector.Sources.Croquis
 			{
 				// The result is always in SRID 4326, because the reader projects every decoded
 				// point from UTM into 4326.
-				DoubleMultiPolygon doubleMulitPolygon = new DoubleMultiPolygon(4326);
+				DoubleMultiPolygon doubleMulitPolygon = new DoubleMultiPolygon(SridInfo.WGS84);
 				ReadGeometryFromText(doubleMulitPolygon, row);
 				IGeometryEntity geometry = new GeometryEntity(doubleMulitPolygon);
                 
@@ -154,14 +154,14 @@ namespace ZenlaVo.Common.Vector.Sources.Croquis
                 short zone = Convert.ToInt16(sourceArray[1]);
                 // Zones below 29 use 4326 as the datum and the rest use 4230; this must match the
                 // choice made in SaveGeometryToText.
-                int sourceSRID = 4230;
+                int sourceSRID = SridInfo.ED50;
                 if (zone < 29)
-                    sourceSRID = 4326;
+                    sourceSRID = SridInfo.WGS84;
                 Mallas mallasOrigen = SridInfo.GetMalla(sourceSRID, true); 
                
                 int utmSRID = SridInfo.GetSRIDProjectedToUtm(sourceSRID, zone);
                 StdGeoTrf geoTrf = new StdGeoTrf();
-                geoTrf.CreateProjector(utmSRID, 4326, mallasOrigen);
+                geoTrf.CreateProjector(utmSRID, SridInfo.WGS84, mallasOrigen);
                 
                 // Type 2 carries a single polygon with no polygon count, so a count of 1 is
                 // prefixed to share the parsing below.
@@ -230,10 +230,10 @@ namespace ZenlaVo.Common.Vector.Sources.Croquis
 			//Transformamos la coordenada a la proyección UTM más adecuada y forzamos el tipo a 3 (polygon)
 			IGeoTrfFactory GeoTrfFactory = IoC.Resolve<IGeoTrfFactory>();
 			int zone = SridInfo.GetUtmZone(shape.SRID, shape.Box.Center, GeoTrfFactory, true);
-            int sourceSRID = 4230;
+            int sourceSRID = SridInfo.ED50;
             if (zone < 29)
             {
-                sourceSRID = 4326;    
+                sourceSRID = SridInfo.WGS84;    
             }
             int utmSRID = SridInfo.GetSRIDProjectedToUtm(sourceSRID, zone);
 

@@ -32,7 +32,7 @@ namespace ZenlaVo.Common.Vector.Sources.Croquis
     {
         private const string GeometryColumn = "DN_GEOM";
         private const string SurfaceAttribute = "DN_SURFACE";
-        private const int CroquisSrid = 4326;
+        private const int CroquisSrid = SridInfo.WGS84;
 
         private static string MSG_SelectXmlFile = "Seleccionar archivo XML";
         private static string MSG_XmlFiles = "Archivos CROQUIS";

@@ -45,7 +45,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             : base(fileName, notification)
         {
             int storeID = Int32Generator.Generate("ShapeFiles");
-            int project = 4326;
+            int project = SridInfo.WGS84;
             // The store is created with 4326 from the start because the shapes are reprojected
             // before they are added.
             this.store = new GeometryStore(storeID, this.Metadata, project, geoTrfFactory, notification, geometryLibrary);
@@ -62,7 +62,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             {
                 // A new projector is created for each shape, though the arguments are the same on
                 // every pass.
-                IGeoTrf geotrfSource = geoTrfFactory.CreateProjector(wkt, 4326, Mallas.GRS80);
+                IGeoTrf geotrfSource = geoTrfFactory.CreateProjector(wkt, SridInfo.WGS84, Mallas.GRS80);
                 item.Shape.ChangeSRID(geotrfSource);
             }
             // Both the layer SRID and the metadata SRID are set, so a later SaveSRID writes the

@@ -96,7 +96,7 @@ namespace ZenlaVo.Common.Vector.Sources.Shape
             this.Name = System.IO.Path.GetFileNameWithoutExtension(fileName).ToUpper();
             this.notification = notification;
             // A fallback SRID used when neither the .prj nor the SRID settings give one.
-            this.SRID = SridInfo.GetSRIDProjectedToUtm(4230, 30);
+            this.SRID = SridInfo.GetSRIDProjectedToUtm(SridInfo.ED50, 30);
             this.ReadSRID();
 
             // Without a .dbf only the geometry reader is opened, and no attribute columns are set
