@@ -35,7 +35,7 @@ namespace NineRays.Reporting.Designer
 
     public class ReportDesigner : UserControl
     {
-        private const int Margin0 = 20;
+        private const int PageMargin = 20;
         private Document document;
         private int pageNumber;
         private float zoom = 1f;
@@ -161,7 +161,7 @@ namespace NineRays.Reporting.Designer
         private void DocumentChanged()
         {
             Page page = CurrentPage;
-            AutoScrollMinSize = page == null ? Size.Empty : new Size((int)(page.Size.Width * zoom) + 2 * Margin0, (int)(page.Size.Height * zoom) + 2 * Margin0);
+            AutoScrollMinSize = page == null ? Size.Empty : new Size((int)(page.Size.Width * zoom) + 2 * PageMargin, (int)(page.Size.Height * zoom) + 2 * PageMargin);
             UpdateTools();
         }
 
@@ -251,7 +251,7 @@ namespace NineRays.Reporting.Designer
 
         private PointF ToPage(Point p)
         {
-            return new PointF((p.X - AutoScrollPosition.X - Margin0) / zoom, (p.Y - AutoScrollPosition.Y - Margin0) / zoom);
+            return new PointF((p.X - AutoScrollPosition.X - PageMargin) / zoom, (p.Y - AutoScrollPosition.Y - PageMargin) / zoom);
         }
 
         private static ReportControl HitTest(IContainerControl container, PointF p)
@@ -326,7 +326,7 @@ namespace NineRays.Reporting.Designer
             Page page = CurrentPage;
             if (page == null) return;
             Graphics g = e.Graphics;
-            g.TranslateTransform(AutoScrollPosition.X + Margin0, AutoScrollPosition.Y + Margin0);
+            g.TranslateTransform(AutoScrollPosition.X + PageMargin, AutoScrollPosition.Y + PageMargin);
             g.ScaleTransform(zoom, zoom);
             page.Paint(new PaintArguments(g, new VectorRect(0, 0, 0, 0), true));
             var control = selected as ReportControl;
