@@ -207,11 +207,11 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
 
         private XmlDocument GetCapabilitiesXml(Uri wmsServerUri)
         {
-            XmlDocument xmlDoc1 = new XmlDocument { XmlResolver = null };
+            XmlDocument xmlDoc = new XmlDocument { XmlResolver = null };
             string uri = GetCapabilitiesUri(wmsServerUri);
             try
             {
-                LoadCapabilities(uri, xmlDoc1);
+                LoadCapabilities(uri, xmlDoc);
             }
             catch(Exception ex)
             {
@@ -222,7 +222,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
                 uri = uri.Replace(version, String.Empty);
                 try
                 {
-                    LoadCapabilities(uri, xmlDoc1);
+                    LoadCapabilities(uri, xmlDoc);
                 }
                 catch(Exception ex1)
                 {
@@ -230,7 +230,7 @@ namespace ZenlaVo.Common.Image.StdRemoteWmsSource
                     throw new ApplicationException(errorMessage, ex1);
                 }
             }
-            return xmlDoc1;
+            return xmlDoc;
         }
 
         private void LoadCapabilities(string capabilitiesUri, XmlDocument xmlDoc)

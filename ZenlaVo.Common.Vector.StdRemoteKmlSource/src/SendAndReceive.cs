@@ -46,7 +46,7 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
             return features;
         }
 
-        public void GetRequest(string url, Dictionary<long, IGeometryEntity> arg2)
+        public void GetRequest(string url, Dictionary<long, IGeometryEntity> features)
         {
             IWebRequest wrq;
             try
@@ -97,8 +97,8 @@ namespace ZenlaVo.Common.Vector.StdRemoteKmlSource
                             {
                                 // When tiles overlap, the first reply holding a feature id wins
                                 // and later copies are dropped.
-                                if (!arg2.ContainsKey(geometry.ID))
-                                    arg2.Add(geometry.ID, geometry);
+                                if (!features.ContainsKey(geometry.ID))
+                                    features.Add(geometry.ID, geometry);
                             }
                         }
                     }
