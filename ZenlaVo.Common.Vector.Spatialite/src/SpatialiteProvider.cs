@@ -378,7 +378,7 @@ namespace ZenlaVo.Common.Vector.Spatialite
             var stop = Environment.TickCount - start;
             // TickCount gives milliseconds and a TimeSpan tick is 100 ns, so 1 ms is 10000 ticks;
             // for example 250 ms gives 2500000 ticks.
-            var ts = new TimeSpan(stop * 10000L);
+            var ts = new TimeSpan(stop * TimeSpan.TicksPerMillisecond);
             ExceptionHandler.Logger.Log("SpatialiteProvider.GetTotalExtension {0}: {1} hh:mm:ss", srid, ts);
             return result;
         }
