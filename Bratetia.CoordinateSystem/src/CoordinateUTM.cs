@@ -229,21 +229,20 @@ namespace Bratetia.CoordinateSystem
             double yv2 = yP2 - yT1;
             double direction = xv1 * yv2 - xv2 * yv1;
             double divider = Math.Sqrt(Math.Pow(xv1, 2) + Math.Pow(yv1, 2)) * Math.Sqrt(Math.Pow(xv2, 2) + Math.Pow(yv2, 2));
-            // Despite its name, this holds the cosine of the angle, not an angle.
-            double AngleR_rad = (xv1 * xv2 + yv1 * yv2) / divider;
+            double cosAngleR = (xv1 * xv2 + yv1 * yv2) / divider;
             double AngleR;
 
-            if (AngleR_rad != 1)
+            if (cosAngleR != 1)
             {
                 // atan(-x / sqrt(1 - x^2)) + pi/2 equals acos(x).
-                AngleR = (Math.Atan(-AngleR_rad / Math.Sqrt(-AngleR_rad * AngleR_rad + 1)) + 2 * Math.Atan(1));
+                AngleR = (Math.Atan(-cosAngleR / Math.Sqrt(-cosAngleR * cosAngleR + 1)) + 2 * Math.Atan(1));
             }
             else
             {
                 // A cosine of exactly 1 would divide by zero in the sqrt, so it is nudged just
                 // below 1. The angle then comes out near 0.26 degrees instead of 0.
-                AngleR_rad = 0.99999;
-                AngleR = (Math.Atan(-AngleR_rad / Math.Sqrt(-AngleR_rad * AngleR_rad + 1)) + 2 * Math.Atan(1));
+                cosAngleR = 0.99999;
+                AngleR = (Math.Atan(-cosAngleR / Math.Sqrt(-cosAngleR * cosAngleR + 1)) + 2 * Math.Atan(1));
             }
             // A negative cross product means a clockwise turn, so the angle is negated.
             if (direction < 0)

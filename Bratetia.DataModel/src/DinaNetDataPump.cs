@@ -972,7 +972,7 @@ namespace Bratetia.DataModel
 			    // that day so that edits made during that day are included. Example: 2010-03-05
 			    // 10:15 in the past becomes 2010-03-05 23:59. A zero date (Ticks == 0) is passed
 			    // through unchanged.
-			    date = (IsToday(date)) ? DateTime.Today.AddYears(10) : date.Date.AddHours(23).AddMinutes(59);
+			    date = (IsTodayOrLater(date)) ? DateTime.Today.AddYears(10) : date.Date.AddHours(23).AddMinutes(59);
 			}
 			return date;
 		}
@@ -1034,9 +1034,7 @@ namespace Bratetia.DataModel
         /// <summary>
         /// Devuelve true si la fecha que se le pasa como parametro es posterior o igual a hoy
         /// </summary>
-        internal static bool IsToday(DateTime d) {
-            // Despite its name, this is also true for any later date, because it compares against
-            // the start of today.
+        internal static bool IsTodayOrLater(DateTime d) {
             return d.CompareTo(DateTime.Now.Date) >= 0;
         }
 		#endregion

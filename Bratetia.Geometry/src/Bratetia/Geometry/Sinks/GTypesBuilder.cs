@@ -44,7 +44,7 @@ namespace Bratetia.Geometry.Sinks
 
         private double _beginfigX;
         private double _beginfigY;
-        private bool _sameFirst;
+        private bool _ringOpen;
 
         private GRing _ring;
 
@@ -75,9 +75,7 @@ namespace Bratetia.Geometry.Sinks
                     break;
 
                 case BuilderState.Area:
-                    // Despite the name, the flag is true when the last point differs from the
-                    // first, which means the ring still has to be closed.
-                    _sameFirst = !(x == _beginfigX && y == _beginfigY);
+                    _ringOpen = !(x == _beginfigX && y == _beginfigY);
                     _ring.Add(new XPoint(x, y));
                     break;
 
@@ -186,7 +184,7 @@ namespace Bratetia.Geometry.Sinks
                         throw new Exception("El número de puntos del anillo es inferior a tres, esto es imposible que ocurra en un SQLServer valido!");
 
                     // Close the ring explicitly if its last point did not repeat the first.
-                    if (_sameFirst)
+                    if (_ringOpen)
                         _ring.Add(new XPoint(_ring[0].X, _ring[0].Y));
 
                     ((GArea)_obj).Add(_ring);
