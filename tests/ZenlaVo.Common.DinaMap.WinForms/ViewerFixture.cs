@@ -96,7 +96,7 @@ namespace Tests.DinaMapWinForms
     }
 
     /// <summary>
-    /// A data source manager with no data sources, in place of the program's (part 019).
+    /// A data source manager with no data sources, in place of the program's (ZenlaVo.Common.DinaMap.WinForms.Commands.DataSources).
     /// </summary>
     public class NoDataSources : IDataSourceManager
     {
