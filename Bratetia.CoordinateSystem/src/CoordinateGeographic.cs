@@ -148,6 +148,7 @@ namespace Bratetia.CoordinateSystem
                 LongitudeType = coordGeo.LongitudeType;
                 Elevation = coordGeo.Elevation;
                 Datum = coordGeo.Datum;
+                unitOfMeasure = coordGeo.UnitOfMeasure;
             }
         }
 
@@ -225,7 +226,7 @@ namespace Bratetia.CoordinateSystem
             Longitude = lon2;
             Elevation = h2;
             Datum = newDatum;
-            // Set directly because ToRadians never changes unitOfMeasure.
+            // The values above are back in degrees.
             unitOfMeasure = Unidades.Degrees;
 
         }
@@ -251,12 +252,13 @@ namespace Bratetia.CoordinateSystem
         /// </summary>
         public void ToGrados()
         {
-            // unitOfMeasure is never changed here, so a second call multiplies the values again.
+            // unitOfMeasure is updated here, so a second call leaves the values as they are.
             if (unitOfMeasure == Unidades.Radians)
             {
                 double g = Projection.F_GRADOS;
                 Latitude = latitude * g;
                 Longitude = longitude * g;
+                unitOfMeasure = Unidades.Degrees;
             }
         }
 
@@ -265,13 +267,14 @@ namespace Bratetia.CoordinateSystem
         /// </summary>
         public void ToRadians()
         {
-            // unitOfMeasure stays Degrees after the conversion, so each call scales the angles
-            // down again.
+            // unitOfMeasure becomes Radians after the conversion, so a second call leaves the
+            // angles as they are.
             if (unitOfMeasure == Unidades.Degrees)
             {
                 double r = 1 / Projection.F_GRADOS;
                 Latitude = latitude * r;
                 Longitude = longitude * r;
+                unitOfMeasure = Unidades.Radians;
             }
         }
 

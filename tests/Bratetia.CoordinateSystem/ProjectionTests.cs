@@ -1,3 +1,4 @@
+using System;
 using Bratetia.CoordinateSystem;
 using Xunit;
 
@@ -19,6 +20,20 @@ namespace Tests.CoordinateSystem
             Projection.UtmToGeo(wgs84, x, y, 30, out lat, out lon);
             Assert.Equal(40.4168, lat, 6);
             Assert.Equal(-3.7038, lon, 6);
+        }
+
+        [Fact]
+        public void RadiansAndDegreesConvertOnceAndBack()
+        {
+            CoordinateGeographic geo = new CoordinateGeographic(40.4168, -3.7038, new DatumWGS84());
+
+            geo.ToRadians();
+            geo.ToRadians();
+            Assert.Equal(40.4168 * Math.PI / 180, geo.Latitude, 12);
+
+            geo.ToGrados();
+            Assert.Equal(40.4168, geo.Latitude, 9);
+            Assert.Equal(-3.7038, geo.Longitude, 9);
         }
     }
 }
