@@ -69,11 +69,11 @@ namespace Bratetia.CoordinateSystem
         /// <remarks>The utm zone de end coordinate end lon projecto in the same zone as the ORIGIN coordinate utm zone</remarks>
         public double Distancia(CoordinateUTM destino)
         {
-            // Only the argument's zone number is overwritten with this zone. Its X and Y are left
-            // as they are, and the argument object is changed for the caller.
+            // The argument is reprojected into this zone as a new coordinate, so the caller's
+            // object is left as it is.
             if (this.Huso != destino.Huso)
             {
-                destino.Huso = this.Huso;
+                destino = Projection.GeoToUtm(Projection.UtmToGeo(destino), this.Huso);
             }
 
             double incX = this.X - destino.X;

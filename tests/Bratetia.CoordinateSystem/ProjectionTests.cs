@@ -35,5 +35,19 @@ namespace Tests.CoordinateSystem
             Assert.Equal(40.4168, geo.Latitude, 9);
             Assert.Equal(-3.7038, geo.Longitude, 9);
         }
+
+        [Fact]
+        public void DistanceToPointInAnotherZoneReprojectsItWithoutChangingIt()
+        {
+            Datum wgs84 = new DatumWGS84();
+            CoordinateGeographic east = new CoordinateGeographic(40.4168, 0.5, wgs84);
+            CoordinateUTM origin = Projection.GeoToUtm(new CoordinateGeographic(40.4168, -0.5, wgs84), 30);
+            CoordinateUTM inZone31 = Projection.GeoToUtm(east, 31);
+            double x = inZone31.X;
+
+            Assert.Equal(origin.Distancia(Projection.GeoToUtm(east, 30)), origin.Distancia(inZone31), 2);
+            Assert.Equal(31, inZone31.Huso);
+            Assert.Equal(x, inZone31.X);
+        }
     }
 }
