@@ -27,11 +27,7 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
 
         #region IProvider<IVectorProvider> Members
 
-		public Uri Url
-		{
-			get { throw new NotImplementedException(); }
-			set { throw new NotImplementedException(); }
-		}
+		public Uri Url { get; set; }
 
 
 		public int ID { get; set; }
@@ -113,8 +109,7 @@ namespace ZenlaVo.Common.Vector.StdLocalGPXSource
 			if (settings == null)
 				return;
 
-			// Url's setter throws NotImplementedException, so any settings with a non-empty Url
-			// throw here before the metadata loop runs.
+			// The metadata is only read when the settings hold a server address.
 			if (!String.IsNullOrEmpty(settings.Settings.Url))
 			{
 				Url = new Uri(settings.Settings.Url, UriKind.RelativeOrAbsolute);

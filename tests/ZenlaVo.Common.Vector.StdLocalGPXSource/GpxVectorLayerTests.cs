@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using Xunit;
 using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.Types.Providers;
 using ZenlaVo.Common.Vector.StdLocalGPXSource;
 
 namespace Tests.StdLocalGPXSource
@@ -56,6 +58,21 @@ namespace Tests.StdLocalGPXSource
             Assert.Equal(2, entities.Count);
             Assert.Equal(-400750.2, ((DoublePoint)entities[0].Shape).X, 1);
             Assert.StartsWith("Nombre: Collado", (string)entities[1].Attributes[0]);
+        }
+
+        [Fact]
+        public void SettingsWithAServerAddressAreLoaded()
+        {
+            var settings = new GpsServerProviderSettings();
+            settings.Settings.Url = "http://gps.example/servidor";
+            settings.Settings.Metadatas.Add(new LayerMetadata { LayerName = "rutas", EntityType = GeometryType.Line });
+            var provider = new GpsServerProvider(null);
+
+            provider.LoadSettings("proyecto", new VectorProviderProperties { Settings = settings });
+
+            Assert.Equal(new Uri("http://gps.example/servidor"), provider.Url);
+            // Metadata of a known type with no SRID is taken as WGS84.
+            Assert.Equal(SridInfo.WGS84, settings.Settings.Metadatas[0].SRID);
         }
     }
 }
