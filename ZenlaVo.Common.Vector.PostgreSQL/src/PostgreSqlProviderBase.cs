@@ -625,19 +625,18 @@ namespace ZenlaVo.Common.Vector.PostgreSQL
 
             var geometry = VectorSource.GetGeometry(layerName, geometryID, date);
 
-            // This reprojects the database copy before merging. An entity that comes from the
-            // store in the next step keeps whatever SRID the store holds.
-            if (srid > 0 && tableInfo.SRID != srid)
-            {
-                var trf = this.VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.M2009);
-                // Throws if the source returns null for an unknown geometry id.
-                geometry.Shape.ChangeSRID(trf);
-            }
-
             if (tableInfo.Store != null)
             {
-                // Unlike the list reads, this runs after reprojection.
+                // As in the list reads, this runs before reprojection, so a pending edit (held in
+                // the layer SRID) is reprojected too.
                 geometry = tableInfo.Store.Merge(geometry);
+            }
+
+            // A geometry with a pending delete comes back null and is returned as such.
+            if (geometry != null && srid > 0 && tableInfo.SRID != srid)
+            {
+                var trf = this.VectorSource.GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.M2009);
+                geometry.Shape.ChangeSRID(trf);
             }
 
             return geometry;
