@@ -601,20 +601,20 @@ namespace ZenlaVo.Common.Vector.SqlServer
 			var tableInfo = this.GetTableInfo(layerName);
 			var geometry = base.GetGeometry(layerName, geometryID, date);
 
+			if (tableInfo.Store != null)
+			{
+				// The store merge runs before the reprojection, so a pending edit (held in the
+				// table's SRID) is reprojected too.
+				geometry = tableInfo.Store.Merge(geometry);
+			}
+
 			// Reprojection happens only when a positive target SRID is asked for and it differs
 			// from the table's SRID. A target of zero or less returns the shapes in the table's
-			// own reference system.
-			if (srid > 0 && tableInfo.SRID != srid)
+			// own reference system. A geometry with a pending delete comes back null.
+			if (geometry != null && srid > 0 && tableInfo.SRID != srid)
 			{
 				var trf = this.geoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.Mallas2009);
 				geometry.Shape.ChangeSRID(trf);
-			}
-
-			if (tableInfo.Store != null)
-			{
-				// The store merge runs after the reprojection, so the merged entity is whatever
-				// the store returns for the already reprojected geometry.
-				geometry = tableInfo.Store.Merge(geometry);
 			}
 			return geometry;
 		}
