@@ -384,17 +384,16 @@ namespace ZenlaVo.Common.Vector.Oracle
 		{
 			TableInfo tableInfo = GetTableInfo(layerName);
 
-			// Unlike the extent overload, this criteria query does not reproject, so ChangeSrid
-			// has to run before the merge.
+			// The store holds its edits in the table's SRID, so ChangeSrid runs after the merge
+			// and reprojects them with the rows.
 			IList<IGeometryEntity> list = GetGeometries(layerName, criteria, date);
-			ChangeSrid(srid, tableInfo, list);
 
 			if (tableInfo.Store != null)
 			{
-				//Hay que hacer el merge en las coordenadas nuevas (transformadas)...
 				list = tableInfo.Store.Merge(list, false);
 			}
 
+			ChangeSrid(srid, tableInfo, list);
 			return list;
 		}
 
@@ -426,16 +425,17 @@ namespace ZenlaVo.Common.Vector.Oracle
 			TableInfo tableInfo = GetTableInfo(layerName);
 
 			IGeometryEntity entity = GetGeometry(layerName, geometryID, date);
-			if (entity != null)
-			{
-				ChangeSrid(srid, tableInfo, new[] {entity});
-			}
 
 			// Runs even when the database returned null, so an entity held only in the store can
-			// still come back.
+			// still come back. It runs before the reprojection, so a pending edit is reprojected too.
 			if (tableInfo.Store != null)
 			{
 				entity = tableInfo.Store.Merge(entity);
+			}
+
+			if (entity != null)
+			{
+				ChangeSrid(srid, tableInfo, new[] {entity});
 			}
 
 			return entity;

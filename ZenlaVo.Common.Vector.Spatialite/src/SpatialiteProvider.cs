@@ -488,18 +488,18 @@ namespace ZenlaVo.Common.Vector.Spatialite
             var tableInfo = GetTableInfo(layerName);
             var geometry = base.GetGeometry(layerName, geometryId, date);
 
-            // The row read from the file is reprojected before the merge, so the merged entity
-            // from the store is not reprojected here.
-            if (srid > 0 && tableInfo.SRID != srid)
-            {
-                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.ETRS89);
-                geometry.Shape.ChangeSRID(projector);
-            }
-
             // A store only exists for writable geometry tables; otherwise the file's row is
             // returned as read.
             if (null != tableInfo.Store)
                 geometry = tableInfo.Store.Merge(geometry);
+
+            // The merge runs first, so a pending edit from the store is reprojected as well; a
+            // geometry with a pending delete comes back null.
+            if (geometry != null && srid > 0 && tableInfo.SRID != srid)
+            {
+                var projector = GeoTrfFactory.CreateProjector(tableInfo.SRID, srid, Mallas.ETRS89);
+                geometry.Shape.ChangeSRID(projector);
+            }
 
             return geometry;
         }

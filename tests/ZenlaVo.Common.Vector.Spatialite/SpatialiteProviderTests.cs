@@ -108,5 +108,24 @@ namespace Tests.VectorSpatialite
 
             Assert.Equal(4, provider.GetAllGeometries("parcela", null).Count);
         }
+
+        [Fact]
+        public void EditedFeatureAskedInAnotherSridComesBackInThatSrid()
+        {
+            var provider = OpenProvider();
+            IEditableVectorProvider editable = provider;
+            var undoRedo = new UndoRedoManager();
+            undoRedo.Register(provider);
+            var entity = provider.GetGeometry("parcela", 2, 25830, null);
+            entity.Shape = new DoublePolygon(25830, new DoubleBox(600000, 4500000, 600100, 4500100));
+            using (undoRedo.NewEditStep("mover"))
+                Assert.True(editable.UpdateGeometry("parcela", entity));
+
+            // The pending edit is given in longitude and latitude, as the file's rows are.
+            var edited = provider.GetGeometry("parcela", 2, SridInfo.WGS84, null);
+            Assert.Equal(SridInfo.WGS84, edited.Shape.SRID);
+            Assert.InRange(edited.Shape.Box.XMin, -2, -1);
+            Assert.InRange(edited.Shape.Box.YMin, 40, 41);
+        }
     }
 }
