@@ -134,9 +134,8 @@ namespace Bratetia.Data
 						double y1;
 						double x2;
 						double y2;
-						// A table with the point column is boxed from its four min and max
-						// columns, despite the name of the flag.
-						if (hasPointGeometry)
+						// A table with the four min and max columns is boxed from them.
+						if (hasXMIN)
 						{
 							x1 = Convert.ToDouble(dt.Rows[i][DataUtils.Constantes.Columnnames.Nombre_Campo_XMIN]);
 							y1 = Convert.ToDouble(dt.Rows[i][DataUtils.Constantes.Columnnames.Nombre_Campo_YMIN]);
@@ -147,7 +146,7 @@ namespace Bratetia.Data
 						{
 							// Tables with neither column set are left out of the index, so box
 							// queries find nothing in them.
-							if (!hasXMIN)
+							if (!hasPointGeometry)
 								continue;
 							x1 = Convert.ToDouble(dt.Rows[i][Constantes.BlockNames64.Nombre_Campo_X]);
 							y1 = Convert.ToDouble(dt.Rows[i][Constantes.BlockNames64.Nombre_Campo_Y]);
