@@ -1,5 +1,7 @@
 using System.Data;
+using System.Reflection;
 using Bratetia.Data;
+using Bratetia.DataServer.Shape;
 using Xunit;
 
 namespace Tests.BratetiaData
@@ -20,6 +22,23 @@ namespace Tests.BratetiaData
             dfi.ReIndex();
 
             Assert.Equal(1, dfi.GetDataRowsByBox(7, new[] { 439990, 4469990, 440010, 4470010 }, dt).Rows.Count);
+        }
+
+        [Fact]
+        public void ADeletedRowGoesToTheFileThatHoldsIt()
+        {
+            string file = "borrados.shp";
+            DataTable dt = new DataSet().Tables.Add("7");
+            dt.Columns.Add("DN_OID", typeof(long));
+            dt.Rows.Add(GenericDataProvider.dnOidManager.GetNext(file, 1));
+            dt.AcceptChanges();
+            dt.Rows[0].Delete();
+            ShapeServer server = new ShapeServer();
+
+            Assert.Equal(new[] { file }, server.GetFilesChanged(dt.DataSet));
+            MethodInfo changesForFile = typeof(GenericDataProvider).GetMethod("GetChangesForFile", BindingFlags.NonPublic | BindingFlags.Instance);
+            DataSet dsFile = (DataSet)changesForFile.Invoke(server, new object[] { file, dt.DataSet });
+            Assert.Equal(DataRowState.Deleted, dsFile.Tables["7"].Rows[0].RowState);
         }
     }
 }

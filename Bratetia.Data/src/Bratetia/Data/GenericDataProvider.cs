@@ -468,9 +468,8 @@ namespace Bratetia.Data
 					continue;
 				for (int i = 0; i < dt.Rows.Count; i++)
 				{
-					// Deleted rows only have an Original version, so reading their dn_oid through
-					// the default indexer would throw.
-					long dnOid = Convert.ToInt64(dt.Rows[i][DataUtils.Constantes.ColumnNames.DN_OID]);
+					// Deleted rows only have an Original version, so their dn_oid is read from it.
+					long dnOid = Convert.ToInt64(dt.Rows[i][DataUtils.Constantes.ColumnNames.DN_OID, dt.Rows[i].RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default]);
 					string filename = GetFileFromDnoid(dnOid);
 					if (files[filename] == null)
 						files.Add(filename, filename);
@@ -504,7 +503,7 @@ namespace Bratetia.Data
 					if (row.RowState == DataRowState.Unchanged)
 						continue;
 
-					long dnOid = Convert.ToInt64(row[DataUtils.Constantes.ColumnNames.DN_OID]);
+					long dnOid = Convert.ToInt64(row[DataUtils.Constantes.ColumnNames.DN_OID, row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default]);
 					if (GetFileFromDnoid(dnOid).ToUpper() != filename)
 						continue;
 
