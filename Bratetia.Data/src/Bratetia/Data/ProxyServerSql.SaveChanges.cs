@@ -332,7 +332,7 @@ namespace Bratetia.Data
             {
                 DataDispatcher.ErrorLogin(exception);
                 this.RollbackTransaction();
-                DataRow exceptionRow = this.errorTable.Rows.Add(new object[] { -1, -1, 2, exception.Message });
+                DataRow exceptionRow = result.Tables[Internal.StringTable.di(17584)].Rows.Add(new object[] { -1, -1, 2, exception.Message });
             }
             finally
             {
