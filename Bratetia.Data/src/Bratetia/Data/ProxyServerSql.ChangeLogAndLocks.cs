@@ -624,7 +624,10 @@ namespace Bratetia.Data
 
 			if (areaCaract == 0) {
 				areaGralNIX = 0;
-				SQL = "SELECT "+idPolNIX+" FROM (";
+				SQL = "SELECT "+idPolNIX+", "+Constants.FIELD_GEOM_MIN1+", "+Constants.FIELD_GEOM_MIN2+", "+Constants.FIELD_GEOM_MAX1+", "+Constants.FIELD_GEOM_MAX2+", "+atriPol.string1;
+				if (atriPol.string2 != "")
+					SQL += ", "+atriPol.string2;
+				SQL += " FROM "+GetAttributeLayer(lyrLev, Internal.StringTable.di(715), lyrLev, Internal.StringTable.di(379)).ToString()+" WHERE (";
 
 				bool uno = true;
 				foreach (ArrayString2 val in ht.Keys) {
@@ -638,6 +641,7 @@ namespace Bratetia.Data
                     SQL += ")";
                     uno = false;
 				}
+				SQL += ")";
 
 				DataTable dtAreaTr = new DataTable();
 
