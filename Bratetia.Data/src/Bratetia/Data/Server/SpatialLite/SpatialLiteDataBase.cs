@@ -212,7 +212,7 @@ namespace Bratetia.Data.Server.SpatialLite
             {
                 if (string.IsNullOrEmpty(Path))
                     return string.Empty;
-                string connectionString = string.Format("Data Source={0};New=True;Compress=False;Password={0}", Path);
+                string connectionString = string.Format("Data Source={0};New=True;Compress=False;Password={1}", Path, string.IsNullOrEmpty(password) ? password : CryptographyUtils.DecryptString(password, DataDispatcher.GetDefaultLabel()));
                 return connectionString;
             }
         }
