@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
 using ZenlaVo.Common.DinaMap.DocumentModel.Settings;
+using ZenlaVo.Common.Geography;
+using ZenlaVo.Common.Image.StdRemoteWmsSource;
+using ZenlaVo.Common.Net;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Xml;
 using Xunit;
@@ -85,6 +88,22 @@ namespace Tests.DinaMap
                 map.Document.AsyncLoadSettings(null, settings);
                 Assert.Equal(2, loaded);
                 Assert.False(map.Document.LoadingSettings);
+            }
+        }
+
+        [Fact]
+        public void AViewRemovesItsRasterLayerAndTheDocumentDropsIt()
+        {
+            using (var map = new MapFixture())
+            {
+                var provider = new WmsProvider(null, new StdHttpWebRequestFactory(null), new GeoTrfFactory(), map.Logger, map.Container);
+                var raster = map.Document.CreateRasterLayer(provider, "Ortofoto", "");
+                var view = map.CreateView(new DoubleBox(0, 0, 100, 100));
+                Assert.NotNull(view.SearchRasterLayer(raster));
+
+                Assert.True(view.RemoveRasterLayer(raster));
+                Assert.Null(view.SearchRasterLayer(raster));
+                Assert.Empty(map.Document.RasterLayers);
             }
         }
     }

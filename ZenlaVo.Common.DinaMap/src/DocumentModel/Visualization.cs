@@ -428,7 +428,7 @@ namespace ZenlaVo.Common.DinaMap.DocumentModel
         /// <summary>
         /// Looks up raster views through the data layer passed in; false when none matches.
         /// </summary>
-        public bool RemoveRasterLayer(VectorLayer layer)
+        public bool RemoveRasterLayer(RasterLayer layer)
         {
             VisualRasterLayer visualLayer = this.SearchRasterLayer(layer);
             if (visualLayer != null)
