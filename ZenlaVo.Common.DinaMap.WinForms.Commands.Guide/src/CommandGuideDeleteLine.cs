@@ -108,15 +108,21 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Guide
             {
                 try
                 {
-                    // The step is cancelled only when the layer refuses the edit; either way the
-                    // method returns after the attempt.
+                    // The step is cancelled only when the layer refuses the edit, and the method
+                    // then returns.
                     if (!layer.PerformEditOperations(operations, notification))
+                    {
                         step.Cancel();
-                    return;
+                        return;
+                    }
                 }
                 catch { step.Cancel(); throw; }
             }
             #endregion
+
+            CommandManager.RedrawCurrentBitmap();
+            guideLayerManager.DataViewer.SelectEntities(guideLayerManager.GetSelectedEntities());
+            CommandManager.RefreshAllCommands();
         }
     }
 }

@@ -167,6 +167,50 @@ namespace Tests.Commands
         }
 
         [Fact]
+        public void ADeletedGuideLineIsGoneFromTheSelectionAndTheCommands()
+        {
+            string file = Path.Combine(dir, "declaracion.xml");
+            File.WriteAllText(Path.Combine(dir, "Declaracion.xsd"), Schema);
+            File.WriteAllText(file, TwoLines);
+
+            CommandOpenVectorFile open;
+            using (var f = Session(out open))
+            {
+                f.Map.Document.SaveDocument(Path.Combine(dir, "proyecto.dmp"));
+                var configure = f.Command<CommandGuideConfigure>();
+                var delete = f.Command<CommandGuideDeleteLine>();
+                var selectParent = f.Command<CommandGuideSelectParent>();
+                Recintos(f.Map);
+                f.Viewer.ShowView(new DoubleBox(-50, -50, 300, 150));
+                var manager = f.Map.Resolve<IGuideLayerManager>();
+                open.AddGuideLayer(file);
+                f.Run(configure);
+                var guide = f.Map.Document.GuideLayer;
+                var line = guide.GetAllGeometries(MapFixture.Srid).Single(l => Convert.ToInt32(guide.Metadata.GetValue(l, "NUM_PARCELA")) == 2);
+                manager.DataViewer.SelectEntities(new[] { line });
+                Assert.True(delete.Enabled);
+                Assert.True(selectParent.Enabled);
+
+                // The user confirms the deletion with OK.
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += delegate
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "MessageBoxForm");
+                    if (box != null)
+                        box.AcceptButton.PerformClick();
+                };
+                timer.Start();
+                f.Run(delete);
+                timer.Dispose();
+
+                Assert.Equal(1, guide.GetAllGeometries(MapFixture.Srid).Count);
+                Assert.Equal(1, manager.LineCount);
+                Assert.False(delete.Enabled);
+                Assert.False(selectParent.Enabled);
+            }
+        }
+
+        [Fact]
         public void AGuideLineAndItsPolygonAreAddedSavedAndOpenedAgain()
         {
             string file = Path.Combine(dir, "declaracion.xml");
