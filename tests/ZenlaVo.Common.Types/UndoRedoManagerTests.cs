@@ -50,6 +50,28 @@ namespace Tests.ZenlaVoCommonTypes
         }
 
         [Fact]
+        public void AfterACancelAndAClearAllTheLayersGetTheStepsIds()
+        {
+            var manager = new UndoRedoManager();
+            var layer = new Layer();
+            manager.Register(layer);
+
+            IEditStep mover = manager.NewEditStep("mover");
+            mover.Cancel();
+            IEditStep borrar = manager.NewEditStep("borrar");
+            borrar.Commit();
+            manager.ClearAll();
+            IEditStep initial = manager.CurrentEditStep;
+            IEditStep cortar = manager.NewEditStep("cortar");
+            cortar.Commit();
+            manager.Undo();
+            manager.Redo();
+
+            Assert.Equal(new[] { "new " + mover.ID, "new " + borrar.ID, "new " + cortar.ID, "undo " + initial.ID, "redo " + cortar.ID },
+                layer.Calls.FindAll(c => c.StartsWith("new") || c.StartsWith("undo") || c.StartsWith("redo")));
+        }
+
+        [Fact]
         public void NewStepAfterUndoDropsRedoAndCancelRemovesTheStep()
         {
             var manager = new UndoRedoManager();

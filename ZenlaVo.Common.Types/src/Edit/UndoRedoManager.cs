@@ -100,8 +100,8 @@ namespace ZenlaVo.Common.Types.Edit
             inCommand = true;
             foreach (var editStepCapable in list)
             {
-                // Participants receive the new step's history index, not its ID.
-                editStepCapable.NewEditStep(indexHistory);
+                // Participants receive the new step's ID.
+                editStepCapable.NewEditStep(step.ID);
             }
             return step;
         }
@@ -176,13 +176,13 @@ namespace ZenlaVo.Common.Types.Edit
             {
                 return;
             }
-            // The index moves first, so participants get the index of the step that becomes
+            // The index moves first, so participants get the ID of the step that becomes
             // current.
             indexHistory--;
             var cmds = new EditStepChanges();
             foreach (var capable in list)
             {
-                capable.Undo(indexHistory, cmds);
+                capable.Undo(history[indexHistory].ID, cmds);
             }
             EditStepCommited(UndoRedoManagerAction.Undo, cmds);
         }
@@ -197,12 +197,12 @@ namespace ZenlaVo.Common.Types.Edit
             {
                 return;
             }
-            // As in Undo, participants get the index after the move.
+            // As in Undo, participants get the ID of the step at the index after the move.
             indexHistory++;
             var cmd = new EditStepChanges();
             foreach (var capable in list)
             {
-                capable.Redo(indexHistory, cmd);
+                capable.Redo(history[indexHistory].ID, cmd);
             }
             EditStepCommited(UndoRedoManagerAction.Redo, cmd);
         }
