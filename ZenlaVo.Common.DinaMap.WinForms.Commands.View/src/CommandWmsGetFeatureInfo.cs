@@ -51,8 +51,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.View
 
         public override void OnMouseUp(MouseEventArgs e)
         {
-            this.Asking = true;
             if (e.Button != MouseButtons.Left) return;
+            this.Asking = true;
 
             RasterLayer rasterLayer = this.Document.SelectedRasterLayer;
             this.LayerNames = GetRasterNames(new List<ILayer> { rasterLayer });

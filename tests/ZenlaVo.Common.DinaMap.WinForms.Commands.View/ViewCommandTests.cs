@@ -1,9 +1,16 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Tests.DinaMap;
+using Tests.RasterSources;
+using ZenlaVo.Common.AsyncHelper;
 using ZenlaVo.Common.DinaMap.WinForms.Commands.View;
+using ZenlaVo.Common.Geography;
+using ZenlaVo.Common.Image.StdRemoteWmsSource;
+using ZenlaVo.Common.Net;
 using ZenlaVo.Common.Types.Geometry;
+using ZenlaVo.Common.Types.Providers;
 using Xunit;
 
 namespace Tests.Commands
@@ -88,6 +95,38 @@ namespace Tests.Commands
                 typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(f.Viewer.Canvas, new object[] { new MouseEventArgs(MouseButtons.Middle, 1, 100, 100, 0) });
                 Assert.Equal(Cursors.NoMove2D, f.Viewer.Canvas.Cursor);
+            }
+        }
+
+        [Fact]
+        public void ARightClickLeavesTheWmsInfoToolReadyForTheQueryableLayer()
+        {
+            const string capabilities =
+                "<WMS_Capabilities version=\"1.3.0\" xmlns=\"http://www.opengis.net/wms\"><Service><Name>WMS</Name></Service>" +
+                "<Capability><Request><GetMap><Format>image/png</Format></GetMap></Request><Layer><Title>Raiz</Title><CRS>EPSG:25830</CRS>" +
+                "<Layer queryable=\"1\"><Name>orto</Name><Title>Ortofoto</Title></Layer></Layer></Capability></WMS_Capabilities>";
+            using (var server = new LocalHttpServer(uri => LocalHttpServer.Text("text/xml", capabilities)))
+            using (var f = new CommandFixture())
+            {
+                var info = new CommandWmsGetFeatureInfo(f.Viewer.Framework, new AsyncCaller<IWmsFeatureInfo, WmsGetFeatureInfoArgs>());
+                var provider = new WmsProvider(null, new StdHttpWebRequestFactory(null), new GeoTrfFactory(), f.Map.Logger, f.Map.Container);
+                provider.Url = new Uri(server.BaseUrl + "wms");
+                Assert.True(provider.Open());
+                var raster = f.Map.Document.CreateRasterLayer(provider, "Ortofoto", "");
+                f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50));
+                var view = f.Map.Document.SelectedVisualization;
+                view.SelectedVisualElement = view.SearchRasterLayer(raster);
+                Assert.True(info.Enabled);
+
+                f.Run(info);
+                var rightClick = new MouseEventArgs(MouseButtons.Right, 1, 100, 100, 0);
+                foreach (string method in new[] { "OnMouseDown", "OnMouseUp" })
+                    typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f.Viewer.Canvas, new object[] { rightClick });
+
+                // The layer chosen again in the legend: the tool still asks the server on a left click.
+                view.SelectedVisualElement = null;
+                view.SelectedVisualElement = view.SearchRasterLayer(raster);
+                Assert.True(info.Enabled);
             }
         }
     }
