@@ -289,7 +289,6 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                     var regionPath = GetGraphicsPath(ClipVectorLayers, vis.Trf);
                     gr.Clip = new Region(regionPath);
                 }
-                gr.DrawRectangle(new Pen(Color.Blue, 3), new Rectangle(10, 10, 50, 50));
                 DrawVectorLayers(gr, vis, layer);
                 // The clip is released before highlights and external shapes, so those draw across
                 // the whole image.
