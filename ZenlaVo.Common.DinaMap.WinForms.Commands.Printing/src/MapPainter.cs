@@ -441,8 +441,8 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                                 else
                                 {
                                     // With transparency the whole source width and height are
-                                    // scaled into rect. With an image box this source size is the
-                                    // output size, not the tile image's own size.
+                                    // scaled into rect. With an image box the source is the tile
+                                    // image's own size.
                                     gr.DrawImage(image, rect, 0, 0, width, height, GraphicsUnit.Pixel, ia);
                                 }
                             }
@@ -452,7 +452,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                                     gr.DrawImage(image, rect);
                                 else
                                 {
-                                    gr.DrawImage(image, rect, 0, 0, width, height, GraphicsUnit.Pixel, ia);
+                                    gr.DrawImage(image, rect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, ia);
                                 }
                             }
                         }
@@ -521,7 +521,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                                     gr.DrawImage(image, rect);
                                 else
                                 {
-                                    gr.DrawImage(image, rect, 0, 0, width, height, GraphicsUnit.Pixel, ia);
+                                    gr.DrawImage(image, rect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, ia);
                                 }
                             }
                         }

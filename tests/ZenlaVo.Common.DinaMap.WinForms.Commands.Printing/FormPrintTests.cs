@@ -9,6 +9,7 @@ using NineRays.Reporting.Encoding;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Tests.DinaMap;
+using Tests.RasterSources;
 using Xunit;
 using ZenlaVo.Common.DinaMap.CommandSupport;
 using ZenlaVo.Common.DinaMap.Data;
@@ -19,6 +20,7 @@ using ZenlaVo.Common.DinaMap.WinForms.Commands.Printing;
 using ZenlaVo.Common.ReportSharpShooter;
 using ZenlaVo.Common.Types.Geometry;
 using ZenlaVo.Common.Types.Interfaces;
+using ZenlaVo.Common.Types.Providers;
 using ReportTextBox = NineRays.Reporting.DOM.TextBox;
 
 namespace Tests.Printing
@@ -34,6 +36,34 @@ namespace Tests.Printing
         private class Status : IStatusMessage
         {
             public void SendMessage(string msg) { }
+        }
+
+        /// <summary>A raster source of one red tile of 10 x 10 pixels covering the whole box asked for.</summary>
+        private class OneTile : IRasterProvider
+        {
+            public Uri Url { get; set; }
+            public int ID { get; set; }
+            public string[] Layers { get { return new[] { "Teselas" }; } }
+            public string Name { get { return "OneTile"; } }
+            public string DisplayName { get { return Name; } }
+            public bool Tiled { get { return false; } }
+            public bool Open() { return true; }
+            public void OpenAsync(object userData, OpenAsyncCallback callback) { }
+            public void CancelRequest() { }
+            public void UnloadProvider() { }
+            public RasterProviderInfo GetProviderInfo() { return null; }
+            public void StoreSettings(RasterProviderProperties providerProperties) { }
+            public void LoadSettings(RasterProviderProperties providerProperties) { }
+            public bool ConfigureOpen() { return true; }
+            public void RequestImage(string layerName, object userData, DoubleBox extension, int srid, int viewWidth, int viewHeight, Action<RasterData> callback) { }
+            public RasterData[] RequestImage(string layerName, object userData, DoubleBox extension, int srid, int viewWidth, int viewHeight)
+            {
+                return new[] { new RasterData(layerName, userData, LocalHttpServer.Png(10, 10, Color.Red).Item2, extension) };
+            }
+            public TileData[] GetUrlTiles(string layerName, DoubleBox extension, int srid, int viewWidth, int viewHeight) { return new TileData[0]; }
+            public RasterData RequestTile(TileData tileData, object userData) { return null; }
+            public object RequestTile(TileData tileData, object userData, Action<RasterData> callback) { return null; }
+            public DoubleBox GetExtension(string layerName, int srid) { return new DoubleBox(0, 0, 800, 600); }
         }
 
         /// <summary>An A4 template: a title, a map canvas with a 4 x 4 coordinate grid and its scale.</summary>
@@ -73,6 +103,27 @@ namespace Tests.Printing
                 // A 170 x 200 mm canvas for 300 x 200 m at steps of 1:5000 needs 1:5000: 850 x 1000 m.
                 BoxEntity area = painter.CalculateArea(0, new BoxEntity(MapFixture.Srid, 100, 100, 400, 300), new IntBox(0, 0, 170, 200), 0, 5000, 0);
                 Assert.Equal(new BoxEntity(MapFixture.Srid, -175, -300, 675, 700), area);
+            }
+        }
+
+        [Fact]
+        public void A_half_transparent_tile_is_printed_over_its_whole_box()
+        {
+            using (var map = new MapFixture())
+            {
+                var raster = map.Document.CreateRasterLayer(new OneTile(), "Teselas", "");
+                var view = map.CreateView(new DoubleBox(0, 0, 800, 600));
+                VisualRasterLayer visual = view.SearchRasterLayer(raster);
+                visual.Opacity = 50;
+                var painter = new MapPainter(map.Resolve<IFramework>());
+                painter.SetVisualization(null);
+
+                using (var image = (Bitmap)painter.GetImage(80, 60, new BoxEntity(MapFixture.Srid, 0, 0, 800, 600), visual))
+                {
+                    Color corner = image.GetPixel(70, 50);
+                    // Red at half opacity, far from the tile's top left corner.
+                    Assert.True(corner.R > 200 && corner.G == 0 && corner.B == 0 && corner.A > 100 && corner.A < 155, corner.ToString());
+                }
             }
         }
 
