@@ -72,7 +72,8 @@ namespace Tests.Commands
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm");
+                // Only the dialog's form once it shows and runs modal: one answered before that is lost.
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm" && x.Visible && x.Modal);
                 if (form == null)
                     return;
                 timer.Dispose();
