@@ -23,8 +23,11 @@ namespace Tests.Commands
                     f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
                     f.Viewer.ShowView(new DoubleBox(-10, -10, 90, 50)).Visualization.Name = "Norte";
 
-                    CommandFixture.AnswerFileDialog(project);
-                    f.Run(saveAs);
+                    using (var answer = CommandFixture.AnswerFileDialog(project))
+                    {
+                        f.Run(saveAs);
+                        Assert.True(answer.Others.Count == 0, string.Join(Environment.NewLine, answer.Others));
+                    }
                     Assert.True(File.Exists(project));
                 }
                 using (var f = new CommandFixture())
@@ -34,8 +37,11 @@ namespace Tests.Commands
                     // The blank document a program starts with: nothing to ask about saving.
                     f.Map.Document.Modified = false;
 
-                    CommandFixture.AnswerFileDialog(project);
-                    f.Run(load);
+                    using (var answer = CommandFixture.AnswerFileDialog(project))
+                    {
+                        f.Run(load);
+                        Assert.True(answer.Others.Count == 0, string.Join(Environment.NewLine, answer.Others));
+                    }
 
                     Assert.Equal(project, f.Map.Document.ProjectFileName);
                     Assert.Equal("Parcelas", f.Map.Document.VectorLayers.Single().LayerName);

@@ -64,24 +64,50 @@ namespace Tests.Commands
         }
 
         /// <summary>
-        /// Answers the next open or save file dialog with the file name, as the user types it and
-        /// presses the dialog's button (Mono's dialog: its form's owner holds the controls).
+        /// Answers each open or save file dialog that shows until it is disposed with the file name,
+        /// as the user types it and presses the dialog's button (Mono's dialog: its form's owner
+        /// holds the controls). Any other modal form that shows meanwhile, a message box or an
+        /// error, is closed and its texts kept in <see cref="FileDialogAnswer.Others"/>, so that a
+        /// run reports it instead of waiting for a user.
         /// </summary>
-        public static void AnswerFileDialog(string fileName)
+        public static FileDialogAnswer AnswerFileDialog(string fileName)
         {
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
+            var answer = new FileDialogAnswer();
+            answer.Timer.Tick += (s, e) =>
             {
-                // Only the dialog's form once it shows and runs modal: one answered before that is lost.
-                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "DialogForm" && x.Visible && x.Modal);
-                if (form == null)
+                var modal = Application.OpenForms.Cast<Form>().Where(x => x.Visible && x.Modal).ToList();
+                Form fileDialog = modal.FirstOrDefault(x => x.GetType().Name == "DialogForm");
+                foreach (Form form in modal.Where(x => x != fileDialog))
+                {
+                    answer.Others.Add(string.Join(" | ", new[] { form.Text, Field(form, "msgbox_text") as string }.Concat(Descendants(form).Select(c => c.Text)).Where(t => !string.IsNullOrEmpty(t))));
+                    form.Close();
+                }
+                if (fileDialog == null)
                     return;
-                timer.Dispose();
-                object dialog = Field(form, "owner");
+                // After any other form the dialog is cancelled; else it is answered again on each
+                // tick while it stays open, as one answered before it runs is lost.
+                if (answer.Others.Count > 0)
+                {
+                    fileDialog.Close();
+                    return;
+                }
+                object dialog = Field(fileDialog, "owner");
                 ((ComboBox)Field(dialog, "fileNameComboBox")).Text = fileName;
                 ((Button)Field(dialog, "openSaveButton")).PerformClick();
             };
-            timer.Start();
+            answer.Timer.Start();
+            return answer;
+        }
+
+        public sealed class FileDialogAnswer : IDisposable
+        {
+            public readonly Timer Timer = new Timer { Interval = 100 };
+            public readonly System.Collections.Generic.List<string> Others = new System.Collections.Generic.List<string>();
+
+            public void Dispose()
+            {
+                Timer.Dispose();
+            }
         }
 
         private static object Field(object target, string name)
