@@ -52,10 +52,11 @@ namespace Bratetia.CoordinateSystem
                     TransformInfo.SetTransformParameters(this);
                 }
 
-                // Any target other than DatumED50 or DatumWGS84 keeps the all-zero array, so scale
-                // index 5 is zero and X, Y and Z all collapse to zero.
+                // There are parameters only for DatumED50 and DatumWGS84; for any other target the
+                // coordinate is left unchanged, as ChangeDatumMolodensky does.
                 if (newDatum is DatumED50) parametrosTransf = TransformInfo.TransformParametersWGS84;
                 else if (newDatum is DatumWGS84) parametrosTransf = TransformInfo.TransformParametersED50;
+                else return;
 
                 // Indices 6 to 8 are rotations in arc seconds; dividing by 3600 gives degrees,
                 // then the next lines give radians.

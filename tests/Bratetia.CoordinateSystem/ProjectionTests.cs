@@ -49,5 +49,16 @@ namespace Tests.CoordinateSystem
             Assert.Equal(31, inZone31.Huso);
             Assert.Equal(x, inZone31.X);
         }
+
+        [Fact]
+        public void HelmertToADatumWithoutParametersKeepsThePoint()
+        {
+            CoordinateCartographic carto = new CoordinateGeographic(40.4168, -3.7038, new DatumWGS84()).ToCarto();
+            double x = carto.X;
+
+            carto.ChangeDatumHelmert(new DatumETRS89());
+
+            Assert.Equal(x, carto.X);
+        }
     }
 }
