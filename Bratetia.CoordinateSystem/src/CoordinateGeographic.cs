@@ -355,18 +355,14 @@ namespace Bratetia.CoordinateSystem
         /// <returns>Devuelve las coordenadas de la posición en el sistema de referencia cartográfico</returns>
         public CoordinateCartographic ToCarto()
         {
-            // Converts this object in place, so its Latitude and Longitude are in radians after
-            // the call.
-            if (UnitOfMeasure == Unidades.Degrees)
-            {
-                ToRadians();
-            }
+            // Works on radian copies of the angles, so this object keeps its values and unit.
+            double r = UnitOfMeasure == Unidades.Degrees ? 1 / Projection.F_GRADOS : 1;
 
             double a = this.Datum.Semimajoraxis;
             double b = this.Datum.Semiminoraxis;
             
-            double lat = Latitude;
-            double lon = Longitude;
+            double lat = Latitude * r;
+            double lon = Longitude * r;
 
             // This is the first eccentricity squared, worked out again from a and b.
             double e = (a * a - b * b) / (a * a);

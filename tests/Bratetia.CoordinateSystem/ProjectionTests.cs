@@ -60,5 +60,15 @@ namespace Tests.CoordinateSystem
 
             Assert.Equal(x, carto.X);
         }
+
+        [Fact]
+        public void ToCartoLeavesTheGeographicCoordinateInDegrees()
+        {
+            CoordinateGeographic geo = new CoordinateGeographic(40.4168, -3.7038, new DatumWGS84());
+
+            geo.ToCarto();
+
+            Assert.StartsWith("40º 25' ", geo.ToStringlat());
+        }
     }
 }
