@@ -40,5 +40,24 @@ namespace Tests.BratetiaData
             DataSet dsFile = (DataSet)changesForFile.Invoke(server, new object[] { file, dt.DataSet });
             Assert.Equal(DataRowState.Deleted, dsFile.Tables["7"].Rows[0].RowState);
         }
+
+        [Fact]
+        public void ABoxQueryLeavesThePermissionColumnForLaterLookups()
+        {
+            DataTable dt = new DataSet().Tables.Add("7");
+            dt.Columns.Add("DN_PK", typeof(long));
+            dt.Columns.Add("DNX", typeof(double));
+            dt.Columns.Add("DNY", typeof(double));
+            dt.Columns.Add("DERPERM", typeof(int));
+            dt.Rows.Add(1L, 440000.0, 4470000.0, 63);
+            DataTable schema = dt.Clone();
+            GenericDataProvider.DataFileInfo dfi = new GenericDataProvider.DataFileInfo("permisos.dat");
+            dfi.DatosFichero = dt.DataSet;
+            dfi.ReIndex();
+
+            dfi.GetDataRowsByBox(7, new[] { 439990, 4469990, 440010, 4470010 }, schema);
+
+            Assert.Equal(63, dfi.GetDataRowsByOids(7, new[] { 1L }, schema).Rows[0]["DERPERM"]);
+        }
     }
 }

@@ -214,14 +214,12 @@ namespace Bratetia.Data
 
 					ISItem isi = (ISItem)res[i];
 					DataRow row = isi.DataRow;
-					// Removing the column changes the shared cached table, not only the copy. No
-					// row returned from then on carries it.
-					if (row.Table.Columns.Contains(DataUtils.Constantes.ColumnNames.DERPERM))
-						row.Table.Columns.Remove(DataUtils.Constantes.ColumnNames.DERPERM);
+					// The permission column is left out of the copy only; the shared cached table
+					// keeps it for later lookups.
 					foreach (DataColumn dc in dr.Table.Columns)
 					{
 						DataColumn dcToLook = row.Table.Columns[dc.ColumnName];
-						if (dcToLook != null)
+						if (dcToLook != null && !string.Equals(dc.ColumnName, DataUtils.Constantes.ColumnNames.DERPERM, StringComparison.OrdinalIgnoreCase))
 							dr[dc] = row[dcToLook];
 					}
 
