@@ -123,7 +123,7 @@ namespace Bratetia.Data
 				if(catalog.Tables["Layer_Field"] != null)
 				templateTable = catalog.Tables["Layer_Field"].Copy();
 			}
-			if(templateTable != null)
+			if(templateTable != null && dd != null)
 				linkChildRows(templateTable,dd);
 
 			int speTam =0;
@@ -146,7 +146,7 @@ namespace Bratetia.Data
 			bReader = new BinaryReader(buffer);
 			bWriter = new BinaryWriter(buffer);
 
-			LongPair cm = new LongPair(dd.configuration.DataConfigurationId, dd.GetCatalogHashCode());
+			LongPair cm = dd != null ? new LongPair(dd.configuration.DataConfigurationId, dd.GetCatalogHashCode()) : new LongPair();
 
 			if(pagedStream.OpenMode == 1)
 			{
