@@ -1208,8 +1208,9 @@ namespace Bratetia.Data
 
                     // When the incoming status was 1, no pattern list is passed. Status 1 on
                     // return means the write failed, and the servers for these layers are
-                    // disabled.
-                    if (!personalCache.putDatCellsWithTables(idOfsistemas, allOfType, restOfParam == 1 ? null : patt, (arrayVersion)patNull.GetByIndex(0), patWrite, visionOption, this))
+                    // disabled. With no missing cells the rewritten ones keep the first layer's
+                    // cached version.
+                    if (!personalCache.putDatCellsWithTables(idOfsistemas, allOfType, restOfParam == 1 ? null : patt, patNull.Count != 0 ? (arrayVersion)patNull.GetByIndex(0) : vInfo[0], patWrite, visionOption, this))
                     {
                         status = 1;
                         DisableServersForLayers(idLayers, idOfsistemas);
