@@ -256,14 +256,16 @@ namespace Bratetia.Data
                                     throw new Exception(Internal.StringTable.di(55037) + table.TableName + Internal.StringTable.di(55162) + rowOid.ToString());
                                 }
                                 modifiedOids.Add(rowOid, null);
+                                // An original end date turns history off for this row only.
+                                bool rowBreakTemporality = breakTemporality;
                                 if (table.Columns[Internal.StringTable.di(1806)] != null)
                                 {
                                     if (table.Rows[rowIndex][Internal.StringTable.di(1806), DataRowVersion.Original] != DBNull.Value)
                                     {
-                                        breakTemporality = false;
+                                        rowBreakTemporality = false;
                                     }
                                 }
-                                if (breakTemporality)
+                                if (rowBreakTemporality)
                                 {
                                     this.RouteModifiedRow(row, historyTable, layerId, transactionId, userName, layerCode, isRetry, originalVersion);
                                 }
