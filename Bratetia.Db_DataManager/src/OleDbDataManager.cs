@@ -30,7 +30,7 @@ namespace Bratetia.Db_DataManager
 
         private static string ConnectionStringBuilder(string server, string user, string password)
         {
-            return "data source=" + server + ";User Id=" + user + ";password=" + password;
+            return "Provider=Microsoft.Jet.OLEDB.4.0;data source=" + server + ";User Id=" + user + ";password=" + password;
         }
 
         public override DbInfoProvider GetNewDbInfoProvider()
