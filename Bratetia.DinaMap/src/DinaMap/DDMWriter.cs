@@ -197,6 +197,12 @@ namespace Bratetia.DinaMap
 			{
                 FillPointDataSet(orgTema, ds);
 			}
+            // The map's polylines are not read, so a polyline theme is refused; the caller rolls
+            // back the deletion of the map's rows instead of committing it with nothing inserted.
+            if (topoType == GType.Pline)
+			{
+				throw new ArgumentException("WRONG_FEATURE_TOPO:\nEl Tema " + orgTema + " es de lineas y no se puede importar");
+			}
 		}
 
 		private void FillPointDataSet(string orgTema, DataSet ds)
