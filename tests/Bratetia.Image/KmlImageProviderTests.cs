@@ -27,5 +27,17 @@ namespace Tests.BratetiaImage
                 Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(35, 10).ToArgb());
             }
         }
+
+        [Fact]
+        public void LayerConfigurationIsLoadedFromTheServer()
+        {
+            const string cfg = "<r><ConfigCapabilities><Layer><Name>Capa</Name><SourceName>fuente</SourceName><Format>png</Format><crs>25830</crs></Layer></ConfigCapabilities></r>";
+            using (var server = new LocalHttpServer(u => LocalHttpServer.Text("text/xml", cfg)))
+            {
+                var kml = new KmlImageProvider { ServerUrl = server.BaseUrl.TrimEnd('/') };
+                kml.getConfigLayers();
+                Assert.Equal("fuente", kml.DiRasterCfg["capa"]["25830"].SourceLayerName);
+            }
+        }
     }
 }

@@ -231,9 +231,9 @@ namespace Bratetia.Image.KML
             // Inicializar appends to a static list on every call, so repeated calls add duplicate
             // entries.
             KmlImageProvider.Inicializar();
-            // BBOX_REQUEST_FORMAT expects ten arguments but only three are supplied here, so
-            // String.Format would throw FormatException at this point.
-            String ConfigURL = String.Format(BBOX_REQUEST_FORMAT, this.ServerUrl, "getConfigCapabilities", "WMS");
+            // The configuration is asked for as a request to the server, with the service, as the
+            // WMS capabilities are.
+            String ConfigURL = String.Format("{0}?request={1}&service={2}", this.ServerUrl, "getConfigCapabilities", "WMS");
             DiRasterCfg = null;
              try
             {
