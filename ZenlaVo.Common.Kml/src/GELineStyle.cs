@@ -1,10 +1,12 @@
+using System.Globalization;
+
 namespace ZenlaVo.Common.Kml
 {
     public class GELineStyle : IKmlSerializable
     {
         /// <summary>
-        /// Color is an aabbggrr hex string. Width is formatted with the current culture, so a
-        /// fractional width may come out with a comma.
+        /// Color is an aabbggrr hex string. Width is formatted with the invariant culture, so a
+        /// fractional width keeps the decimal point KML reads.
         /// </summary>
         private const string fmt = @"<LineStyle><color>{0}</color><width>{1}</width></LineStyle>";
 
@@ -21,7 +23,7 @@ namespace ZenlaVo.Common.Kml
 
         public string ToKml()
         {
-            return string.Format(fmt, Color, Width);
+            return string.Format(CultureInfo.InvariantCulture, fmt, Color, Width);
         }
 
         #endregion

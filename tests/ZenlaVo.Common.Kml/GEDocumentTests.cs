@@ -33,5 +33,20 @@ namespace Tests.Kml
             Assert.Equal(polygon.Box.XMin, read.Box.XMin);
             Assert.Equal(polygon.Box.YMax, read.Box.YMax);
         }
+
+        [Fact]
+        public void LineWidthKeepsItsDecimalPointInACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");
+            try
+            {
+                Assert.Equal("<LineStyle><color>ff0000ff</color><width>1.5</width></LineStyle>", new GELineStyle("ff0000ff", 1.5f).ToKml());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }
