@@ -1,8 +1,10 @@
+using System.Data.SqlTypes;
 using System.IO;
 using Bratetia;
 using Bratetia.Geometry;
 using Bratetia.Geometry.Sinks;
 using Bratetia.Geometry.Sinks.WellKnownBinary;
+using Microsoft.SqlServer.Types;
 using Xunit;
 
 namespace Tests.BratetiaGeometry
@@ -130,6 +132,17 @@ namespace Tests.BratetiaGeometry
             Assert.Equal(4474257.382, utm.Y, 2);
             Assert.Equal(geo.X, back.X, 1);
             Assert.Equal(geo.Y, back.Y, 1);
+        }
+
+        [Fact]
+        public void SridOf4258GoesToItsOwnScaledCodeAndBack()
+        {
+            SqlGeometry geo = SqlGeometry.STGeomFromText(new SqlChars("POINT(-3.7038 40.4168)"), 4258);
+
+            SqlGeometry scaled = Bratetia.Geometry.Transformations.Transformations.ChangeSRID(geo, 994258);
+
+            Assert.Equal(994258, scaled.STSrid.Value);
+            Assert.Equal(4258, Bratetia.Geometry.Transformations.Transformations.ChangeSRID(scaled, 4258).STSrid.Value);
         }
 
         [Fact]

@@ -51,8 +51,8 @@ namespace Bratetia.Geometry.Sinks
                     _targetSink.SetSrid(994230);
                     break;
                 case 4258:
-                // 4258 and 4326 both map to 994326, so a round trip through FacGeoDivSink returns
-                // 4326 for either one.
+                    _targetSink.SetSrid(994258);
+                    break;
                 case 4326:
                     _targetSink.SetSrid(994326);
                     break;
