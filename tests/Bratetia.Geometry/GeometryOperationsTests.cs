@@ -70,6 +70,18 @@ namespace Tests.BratetiaGeometry
         }
 
         [Fact]
+        public void CombinedBoxLeavesTheFirstGeometrysBoxAlone()
+        {
+            SqlGeometryDinanet a = SqlGeometryDinanet.FromSqlGeometry(SqlGeometry.STGeomFromText(new SqlChars("POLYGON((0 0,0 1,1 1,1 0,0 0))"), 25830), 1, 1, 0, null, 1);
+            SqlGeometryDinanet b = SqlGeometryDinanet.FromSqlGeometry(SqlGeometry.STGeomFromText(new SqlChars("POLYGON((5 5,5 6,6 6,6 5,5 5))"), 25830), 2, 2, 0, null, 1);
+
+            XBox box = SqlGeometryDinanet.GetXBox(new System.Collections.Generic.List<SqlGeometryDinanet> { a, b });
+
+            Assert.Equal(6, box.X2);
+            Assert.Equal(1, a.Box.X2);
+        }
+
+        [Fact]
         public void ClipKeepsTheLastVertexAndLeavesTheInputAlone()
         {
             XBox box = new XBox(0, 0, 10, 10);

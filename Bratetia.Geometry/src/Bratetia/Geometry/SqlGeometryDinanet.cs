@@ -290,9 +290,9 @@ namespace Bratetia.Geometry {
 			if (lstGeom == null || lstGeom.Count == 0) {
 				return null;
 			}
-			// The first element's box is the accumulator, so Union modifies lstGeom[0].Box in
-			// place unless XBox is a value type.
-			XBox geoBox = lstGeom[0].Box;
+			// A copy of the first element's box is the accumulator, so Union leaves
+			// lstGeom[0].Box as it was.
+			XBox geoBox = new XBox(lstGeom[0].Box);
 			for (int i = 1; i < lstGeom.Count; i++) {
 				geoBox.Union(lstGeom[i].Box);
 			}
