@@ -82,6 +82,15 @@ namespace Tests.BratetiaGeometry
         }
 
         [Fact]
+        public void WideAreaResolvesLoopsWithTheGivenTolerance()
+        {
+            GArea small = new GArea(Square(20, 0, 21, 1));
+
+            Assert.Single(new WideAreaOperations(small, 100, true, 0.5).WideArea);
+            Assert.Single(new WideAreaOperations(new GAreaCollection(new[] { small }), true, 0.5).WideArea);
+        }
+
+        [Fact]
         public void ClipKeepsTheLastVertexAndLeavesTheInputAlone()
         {
             XBox box = new XBox(0, 0, 10, 10);

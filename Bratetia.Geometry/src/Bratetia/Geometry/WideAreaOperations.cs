@@ -120,7 +120,7 @@ namespace Bratetia.Geometry
             _minBoxSide = NetBoxSide;
             _distanciaSnapper = snapperTol;
             if (resolverBucles)
-                this.WideArea = PolyBoolOp.ResolverBucles(area, 2.0);
+                this.WideArea = PolyBoolOp.ResolverBucles(area, snapperTol);
             else
                 this.WideArea = new GAreaCollection(area);
         }
@@ -155,7 +155,7 @@ namespace Bratetia.Geometry
         {
             _distanciaSnapper = snapperTol;
             if (resolverBucles)
-                this.WideArea = PolyBoolOp.ResolverBucles(gac, 2.0);
+                this.WideArea = PolyBoolOp.ResolverBucles(gac, snapperTol);
             else
                 this.WideArea = gac;
         }
@@ -195,7 +195,7 @@ namespace Bratetia.Geometry
             _distanciaSnapper = snapperTol;
             _minBoxSide = NetBoxSide;
             if (resolverBucles)
-                this.WideArea = PolyBoolOp.ResolverBucles(gac, 2.0);
+                this.WideArea = PolyBoolOp.ResolverBucles(gac, snapperTol);
             else
                 this.WideArea = gac;
         }
