@@ -146,6 +146,21 @@ namespace Tests.BratetiaGeometry
         }
 
         [Fact]
+        public void ContourVertexWithinToleranceInMetresMovesBackToTheOriginal()
+        {
+            UtmProjector up = UtmProjector.GetInstance();
+            GRing original = GeoRing(300000, 4640000, 301000, 4641000, true);
+            GRing moved = new GRing(original);
+            moved[2] = up.UtmToGeo(new XPoint(301000.3, 4641000), Zone);
+
+            GAreaCollectionUtilities.AdjustContourToOriginalShape(new GAreaCollection(new[] { new GArea(original) }),
+                new GAreaCollection(new[] { new GArea(moved) }), new GAreaCollection(), 1, 1, ToleranceUnits.UtmMeters);
+
+            Assert.Equal(original.Count, moved.Count);
+            Assert.Equal(original[2], moved[2]);
+        }
+
+        [Fact]
         public void AreaWrittenToWkbReadsBackTheSame()
         {
             GArea ga = SquareWithHole();

@@ -183,8 +183,9 @@ namespace Bratetia.Geometry
                     //Se pasa ese punto a UTM sobre el huso al que pertenece, y se suma y resta la tolerance en UTM
                     XPoint xptUtm = u.GeoToUtm(xptToOrder, huso);
                     XBox xboxNew = new XBox(xptUtm, tolForSearchingOldNodes);
-                    // In UTM mode the box is built in projected coordinates.
-                    return new XBox(xboxNew.P1, xboxNew.P2);
+                    // In UTM mode the box is built in projected coordinates and its corners are
+                    // taken back to geographic units, those of the quadtree it is queried against.
+                    return new XBox(u.UtmToGeo(xboxNew.P1, huso), u.UtmToGeo(xboxNew.P2, huso));
             }
         }
 
