@@ -210,8 +210,8 @@ namespace Bratetia.Geometry
 
             int srid;
 
-            // Zones above 28 use 23000 + huso and the others use 32600 + huso. Example: zone 30
-            // gives 23030 and zone 29 gives 32629.
+            // Zones above 28 use 23000 + huso and the others use 32600 + huso. Example: zone 29
+            // gives 23029 and zone 28 gives 32628, as the sketch writer and XPoint use.
             if (huso > 28)
             {
                 //versión corta es 23001 a 23030
