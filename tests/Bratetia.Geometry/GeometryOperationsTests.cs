@@ -91,6 +91,17 @@ namespace Tests.BratetiaGeometry
         }
 
         [Fact]
+        public void WideAreaDifferenceOfAWideAreaClearOfItIsTheWholeArea()
+        {
+            WideAreaOperations wide = new WideAreaOperations(new GAreaCollection(new[] { new GArea(Square(0, 0, 10, 10)) }), 10, false);
+
+            GAreaCollection difference = wide.Difference(new GArea(Square(100, 0, 140, 10)));
+
+            Assert.Single(difference);
+            Assert.Equal(400, System.Math.Abs(difference[0].SurfaceGeometryNoUtmTransform), 6);
+        }
+
+        [Fact]
         public void ClipKeepsTheLastVertexAndLeavesTheInputAlone()
         {
             XBox box = new XBox(0, 0, 10, 10);

@@ -649,10 +649,10 @@ namespace Bratetia.Geometry
 
                         indexables = ci.FindGeometriesThatOverlap(area);
 
-                        // In this branch no overlapping pieces returns an empty result, not the
-                        // area itself.
+                        // As in the branch above, no overlapping pieces leave the whole area as
+                        // the difference.
                         if (indexables.Count == 0)
-                            return _interseccion;
+                            return new GAreaCollection(area);
 
                         for (int k2 = 0; k2 < indexables.Count; k2++)
                         {
