@@ -35,6 +35,21 @@ namespace Tests.VectorSources
         }
 
         [Fact]
+        public void ADefaultValueFillsOnlyAnAttributeLeftEmpty()
+        {
+            var metadata = Metadata();
+            metadata.AttributeInfos[0].DefaultValue = "SIN NOMBRE";
+            var store = new GeometryStore(1, metadata, 25830, new GeoTrfFactory(), new DefaultNotificationComponent(), null);
+            store.NewEditStep(1);
+
+            var named = store.CreateGeometry(new GeometryEntity(new DoublePoint(25830, 1, 2)) { Attributes = new object[] { "P1" } });
+            var unnamed = store.CreateGeometry(new GeometryEntity(new DoublePoint(25830, 3, 4)) { Attributes = new object[] { null } });
+
+            Assert.Equal("P1", store.GetGeometry(named.ID, false).Attributes[0]);
+            Assert.Equal("SIN NOMBRE", unnamed.Attributes[0]);
+        }
+
+        [Fact]
         public void AnEntityDeletedInALaterStepIsNotFoundById()
         {
             var store = new GeometryStore(1, Metadata(), 25830, new GeoTrfFactory(), new DefaultNotificationComponent(), null);

@@ -704,13 +704,18 @@ namespace ZenlaVo.Common.Vector.Sources.Store
                     }
 
                     // Defaults and auto-increment apply only on create. The default takes
-                    // precedence, and the seed moves on only when it is used.
+                    // precedence, fills only an attribute the caller left without a value, and
+                    // the seed moves on only when it is used.
                     if (creating)
                     {
                         if (info.DefaultValue != null && info.DefaultValue != DBNull.Value)
                         {
-                            Metadata.SetValue(entity, info.Name, info.DefaultValue);
-                            cloneModifiedEntity = true;
+                            object value = Metadata.GetValue(entity, info.Name);
+                            if (value == null || value == DBNull.Value)
+                            {
+                                Metadata.SetValue(entity, info.Name, info.DefaultValue);
+                                cloneModifiedEntity = true;
+                            }
                         }
                         else if (info.AutoIncrement)
                         {
