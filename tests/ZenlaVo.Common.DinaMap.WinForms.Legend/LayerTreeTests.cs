@@ -29,10 +29,16 @@ namespace Tests.Legend
             public void UnloadElement() { }
         }
 
-        private static FormDockedLayerConfigurator ShowLegend(ViewerFixture f)
+        /// <summary>The date dialog, closed with Cancel.</summary>
+        private class CancelledDate : ISelectDate
+        {
+            public DateTime? SelectDate(DateTime? date) { return null; }
+        }
+
+        private static FormDockedLayerConfigurator ShowLegend(ViewerFixture f, ISelectDate selectDate = null)
         {
             var legend = new FormDockedLayerConfigurator(f.Map.Document, null, null, null, null, null, null,
-                new Editor(), null, null, null, null, null, f.Map.Resolve<GeometryEdit>(), null, f.Framework);
+                new Editor(), null, null, null, null, null, f.Map.Resolve<GeometryEdit>(), selectDate, f.Framework);
             legend.Show();
             Application.DoEvents();
             return legend;
@@ -92,6 +98,31 @@ namespace Tests.Legend
                     Assert.False(parcelas.Visible);
                     Assert.Equal(CheckState.Unchecked, ((LayerTreeNode)tree.FindNodeByTag(parcelas.Tag).Tag).VisibleState);
                     Assert.True(f.WaitForColor(leftSide, Color.White));
+                }
+            }
+        }
+
+        [Fact]
+        public void CancellingTheDateDialogOfALinkKeepsItsDate()
+        {
+            using (var f = new ViewerFixture())
+            {
+                var layer = f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                layer.Metadata.SupportsTemporality = true;
+                f.ShowView(new DoubleBox(-10, -10, 20, 20));
+                using (var legend = ShowLegend(f, new CancelledDate()))
+                {
+                    var link = f.Map.Document.AddLinkToLayer(layer, new DateTime(2020, 5, 1));
+                    Application.DoEvents();
+                    var control = legend.Controls.OfType<ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda.ControlLayerConfigurator>().Single();
+                    control.TreeView.SelectedNode = Nodes(control.TreeView.Root).First(n => (((LayerTreeNode)n.Tag).Element as VisualVectorLayer)?.Layer == link);
+
+                    // As the menu item "change the date" of the link does.
+                    typeof(ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple.ControlLayerConfigurator)
+                        .GetMethod("OnChangeDateVectorLayer", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(control, new object[] { null, EventArgs.Empty });
+
+                    Assert.Equal(new DateTime(2020, 5, 1), link.Date);
                 }
             }
         }

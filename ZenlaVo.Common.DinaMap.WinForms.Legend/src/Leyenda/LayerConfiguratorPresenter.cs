@@ -1635,10 +1635,15 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.Leyenda
             {
                 VectorLayer layer = visualVectorLayer.Layer;
                 // Only dated links can change their date. The date is set both in the element
-                // settings and on the layer.
+                // settings and on the layer; a cancelled dialog leaves both as they were.
                 if (layer.SupportsTemporality && layer.IsLink)
                 {
                     DateTime? date = this.selectDate.SelectDate(layer.Date);
+                    if (!date.HasValue)
+                    {
+                        return;
+                    }
+
                     visualVectorLayer.Settings.SetDate(date);
                     layer.Date = date;
                 }

@@ -905,8 +905,10 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Legend.LeyendaSimple
                     // group.
                     DateTime? date = selectDate.SelectDate(layer.Date);
                     // The date is written to both the visual settings and the layer, so the saved
-                    // configuration and the shown data stay the same. A cancelled dialog stores
-                    // null in both.
+                    // configuration and the shown data stay the same. A cancelled dialog leaves
+                    // both as they were.
+                    if (date == null)
+                        return;
                     visualLayer.Settings.SetDate(date);
                     layer.Date = date;
                 }
