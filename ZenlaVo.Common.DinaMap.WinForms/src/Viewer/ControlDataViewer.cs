@@ -997,8 +997,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			if (colInfo.SourceColumn.ReadOnly)
 				return;
 
-			// The bulk-edit menu is shown only on editable bound columns of a writable query.
-			e.ContextMenuStrip = dataSourceQuery.ReadOnly ? null : menu;
+			// The bulk-edit menu is shown only on editable bound columns of a writable grid, which
+			// a read-only query or read-only layer metadata makes read-only.
+			e.ContextMenuStrip = dataGridView.ReadOnly ? null : menu;
 		}
 
 		private void CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)

@@ -1,0 +1,36 @@
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ZenlaVo.Common.DinaMap.Data;
+using ZenlaVo.Common.DinaMap.WinForms.Viewer;
+using ZenlaVo.Common.Types.Geometry;
+using Xunit;
+
+namespace Tests.DinaMapWinForms
+{
+    public class DataViewerTests
+    {
+        [Fact]
+        public void AReadOnlyLayerGetsNoBulkEditMenuFromAWritableQuery()
+        {
+            using (var f = new ViewerFixture())
+            {
+                var layer = f.Map.CreateSquaresLayer("Parcelas", new DoublePoint(0, 0));
+                layer.Metadata.ReadOnly = true;
+                var query = new DataSourceTable { ReadOnly = false };
+                query.AddColumn("NOMBRE");
+                var viewer = new ControlDataViewer { Document = f.Map.Document, Framework = f.Framework };
+                f.Form.Controls.Add(viewer);
+                viewer.ConfigureLayer(query, layer);
+
+                // As the grid asks for a cell's menu when the user right-clicks it.
+                var grid = viewer.Controls.OfType<DataGridView>().Single();
+                var e = new DataGridViewCellContextMenuStripNeededEventArgs(grid.Columns.Count - 1, 0);
+                typeof(DataGridView).GetMethod("OnCellContextMenuStripNeeded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { e });
+
+                Assert.True(grid.ReadOnly);
+                Assert.Null(e.ContextMenuStrip);
+            }
+        }
+    }
+}
