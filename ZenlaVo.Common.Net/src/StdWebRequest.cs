@@ -40,7 +40,8 @@ namespace ZenlaVo.Common.Net
                         if (!proxyAuthenticated && ((HttpWebResponse)ex.Response).StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
                         {
                             proxyAuthenticated = true;
-                            webRequest = (Factory.Create(Request.RequestUri) as StdWebRequest).Request;
+                            // Made from the address text, so the factory sets its timeout, credentials and gzip header.
+                            webRequest = (Factory.Create(Request.RequestUri.AbsoluteUri) as StdWebRequest).Request;
                             Authenticate(ex.Response, webRequest);
                         }
                         else
