@@ -440,10 +440,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                                     gr.DrawImage(image, 0, 0);
                                 else
                                 {
-                                    // With transparency the whole source width and height are
-                                    // scaled into rect. With an image box the source is the tile
-                                    // image's own size.
-                                    gr.DrawImage(image, rect, 0, 0, width, height, GraphicsUnit.Pixel, ia);
+                                    // With transparency the whole tile image, at its own size,
+                                    // is scaled into rect, with or without an image box.
+                                    gr.DrawImage(image, rect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, ia);
                                 }
                             }
                             else
@@ -512,7 +511,7 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Commands.Printing
                                     gr.DrawImage(image, 0, 0);
                                 else
                                 {
-                                    gr.DrawImage(image, rect, 0, 0, width, height, GraphicsUnit.Pixel, ia);
+                                    gr.DrawImage(image, rect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, ia);
                                 }
                             }
                             else

@@ -38,9 +38,11 @@ namespace Tests.Printing
             public void SendMessage(string msg) { }
         }
 
-        /// <summary>A raster source of one red tile of 10 x 10 pixels covering the whole box asked for.</summary>
+        /// <summary>A raster source of one red tile of 10 x 10 pixels covering the whole box asked for,
+        /// given as the tile's box or, with no box, as the whole view.</summary>
         private class OneTile : IRasterProvider
         {
+            public bool NoBox { get; set; }
             public Uri Url { get; set; }
             public int ID { get; set; }
             public string[] Layers { get { return new[] { "Teselas" }; } }
@@ -58,7 +60,7 @@ namespace Tests.Printing
             public void RequestImage(string layerName, object userData, DoubleBox extension, int srid, int viewWidth, int viewHeight, Action<RasterData> callback) { }
             public RasterData[] RequestImage(string layerName, object userData, DoubleBox extension, int srid, int viewWidth, int viewHeight)
             {
-                return new[] { new RasterData(layerName, userData, LocalHttpServer.Png(10, 10, Color.Red).Item2, extension) };
+                return new[] { new RasterData(layerName, userData, LocalHttpServer.Png(10, 10, Color.Red).Item2, NoBox ? null : extension) };
             }
             public TileData[] GetUrlTiles(string layerName, DoubleBox extension, int srid, int viewWidth, int viewHeight) { return new TileData[0]; }
             public RasterData RequestTile(TileData tileData, object userData) { return null; }
@@ -106,12 +108,14 @@ namespace Tests.Printing
             }
         }
 
-        [Fact]
-        public void A_half_transparent_tile_is_printed_over_its_whole_box()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void A_half_transparent_tile_is_printed_over_its_whole_box(bool noBox)
         {
             using (var map = new MapFixture())
             {
-                var raster = map.Document.CreateRasterLayer(new OneTile(), "Teselas", "");
+                var raster = map.Document.CreateRasterLayer(new OneTile { NoBox = noBox }, "Teselas", "");
                 var view = map.CreateView(new DoubleBox(0, 0, 800, 600));
                 VisualRasterLayer visual = view.SearchRasterLayer(raster);
                 visual.Opacity = 50;
