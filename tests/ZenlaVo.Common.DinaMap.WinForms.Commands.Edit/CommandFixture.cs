@@ -72,6 +72,10 @@ namespace Tests.Commands
         /// </summary>
         public static FileDialogAnswer AnswerFileDialog(string fileName)
         {
+            // Mono's dialog opens in the folder it kept from an earlier run (~/.mono/mwf_config) and
+            // spins without end when that folder is gone: it starts in the current folder instead.
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig")?.GetMethod("SetValue")
+                .Invoke(null, new object[] { "FileDialog", "LastFolder", Environment.CurrentDirectory });
             var answer = new FileDialogAnswer();
             answer.Timer.Tick += (s, e) =>
             {
