@@ -1460,7 +1460,9 @@ namespace ZenlaVo.Common.DinaMap.WinForms.Viewer
 			foreach (DataGridViewCell cell in cells)
 			{
 				var colInfo = dataGridView.Columns[cell.ColumnIndex].Tag as ColumnInfo;
-				if (colInfo == null || colInfo.ColumnType != ColumnType.Bounded || colInfo.SourceColumn.ReadOnly)
+				// A column with no attribute in the layer metadata (-1) is skipped, as in
+				// UpdateLayerEntity, so its grid cell is left as it is.
+				if (colInfo == null || colInfo.ColumnType != ColumnType.Bounded || colInfo.SourceColumn.ReadOnly || colInfo.AttributeIndex == -1)
 					continue;
 				var row = GetDataRow(dataGridView.Rows[cell.RowIndex]);
 				if (row == null)
