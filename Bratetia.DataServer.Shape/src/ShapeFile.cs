@@ -1296,9 +1296,9 @@ namespace Bratetia.DataServer.Shape{
             Hashtable hs = new Hashtable();
             for (int n = 0; n < dt.Columns.Count; n++)
             {
-                // Geometry and point coordinates are not dbf fields: DN_GEOM goes into the shp,
-                // and DN_X/DN_Y are the point's position.
-                if (dt.Columns[n].ColumnName != "DN_GEOM")
+                // Geometry, its label and point coordinates are not dbf fields: DN_GEOM goes into
+                // the shp, DN_LBL is the packed label point, and DN_X/DN_Y are the point's position.
+                if (dt.Columns[n].ColumnName != "DN_GEOM" && dt.Columns[n].ColumnName != "DN_LBL")
                 {
                     if (dt.Columns[n].ColumnName != "DN_X" && dt.Columns[n].ColumnName != "DN_Y")
                     {

@@ -56,6 +56,24 @@ namespace Tests.BratetiaDataServerShape
         }
 
         [Fact]
+        public void ALineTableWithItsLabelColumnIsSaved()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "Lineas.shp");
+            DataTable dt = new DataSet().Tables.Add("7");
+            dt.Columns.Add("DN_GEOM", typeof(byte[]));
+            dt.Columns.Add("DN_LBL", typeof(byte[]));
+            dt.Columns.Add("NOMBRE", typeof(string));
+            byte[] line = new Bratetia.Geometry.GLine(new[] { new Bratetia.Geometry.XPoint(440000, 4470000), new Bratetia.Geometry.XPoint(440100, 4470100) }).Pack();
+            dt.Rows.Add(line, null, "Norte");
+            GenericDataProvider.DataFileInfo dfi = new GenericDataProvider.DataFileInfo(file);
+            dfi.OptionalFileInfo = new GenericDataProvider.TableSchemasItem { Tipo = 2 };
+
+            ShapeFile.SaveShapeFromDinanetDataset(file, dt.DataSet, dfi);
+
+            Assert.Equal("Norte", new Dbf(Path.ChangeExtension(file, "dbf")).getDbfTable().Rows[0]["NOMBRE"]);
+        }
+
+        [Fact]
         public void NamesCutToTheSamePrefixStayDistinct()
         {
             Hashtable names = new Hashtable();
