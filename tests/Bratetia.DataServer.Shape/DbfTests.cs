@@ -38,6 +38,23 @@ namespace Tests.BratetiaDataServerShape
         }
 
         [Fact]
+        public void ReadShapeReturnsEveryFieldOfEveryRecord()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "Leidos.shp");
+            using (EsriDbfWriter writer = new EsriDbfWriter(Path.ChangeExtension(file, "dbf"), new DbfField[] { new DbfCharacterField("Nombre", 20), new DbfNumericInt32Field("CODIGO") }))
+                foreach (object[] record in new[] { new object[] { "Norte", 7 }, new object[] { "Sur", 9 } })
+                {
+                    writer.Fields[0].Value = record[0];
+                    writer.Fields[1].Value = record[1];
+                    writer.Write();
+                }
+
+            DataTable dt = new ShapeFileReader().ReadShape(file);
+
+            Assert.Equal(new[] { "Norte", "7", "Sur", "9" }, new[] { dt.Rows[0][0], dt.Rows[0][1], dt.Rows[1][0], dt.Rows[1][1] });
+        }
+
+        [Fact]
         public void ALargeNumberLeavesTheNextFieldInPlace()
         {
             string file = Path.Combine(Path.GetTempPath(), "Puntos.shp");
