@@ -102,6 +102,18 @@ namespace Tests.BratetiaGeometry
         }
 
         [Fact]
+        public void WideAreaPointTestForgetsThePieceOfTheWideAreaItReplaced()
+        {
+            WideAreaOperations wide = new WideAreaOperations(new GArea(Square(0, 0, 10, 10)), false);
+            Assert.True(wide.IsInterior(new XPoint(5, 5)));
+
+            wide.WideArea = new GAreaCollection(new[] { new GArea(Square(100, 0, 110, 10)) });
+
+            Assert.False(wide.IsInterior(new XPoint(5, 5)));
+            Assert.True(wide.IsInterior(new XPoint(105, 5)));
+        }
+
+        [Fact]
         public void ClipKeepsTheLastVertexAndLeavesTheInputAlone()
         {
             XBox box = new XBox(0, 0, 10, 10);

@@ -26,7 +26,8 @@ namespace Bratetia.Geometry
         private GArea _areaInteresect;
 
         /// <summary>
-        /// Replacing this through the WideArea setter rebuilds the index and the cached box.
+        /// Replacing this through the WideArea setter rebuilds the index and the cached box, and
+        /// forgets the piece cached by IsInterior(XPoint).
         /// </summary>
         private GAreaCollection _wideArea;
 
@@ -241,6 +242,7 @@ namespace Bratetia.Geometry
             set
             {
                 this._wideArea = value;
+                this._areaInteresect = null;    // la pieza cacheada era de la geometria anterior
                 // The index must be rebuilt before the box is cached; both follow the new
                 // collection.
                 RecalculateIndexerManager();
