@@ -114,6 +114,23 @@ namespace Tests.BratetiaGeometry
         }
 
         [Fact]
+        public void NtsQuadtreeReindexMovesTheItemToItsNewBounds()
+        {
+            XBox item = new XBox(0, 0, 1, 1);
+            QuadTreeIndexerNts index = new QuadTreeIndexerNts();
+            index.Add(item);
+            Indexer nodes = new Indexer();
+            nodes.Add(item);
+            nodes.Start();
+
+            item.Translate(1000, 1000);
+            index.ReIndex(nodes.Next());
+
+            Assert.Equal(1, index.Count);
+            Assert.Same(item, Assert.Single(index.Overlapping(new XBox(999, 999, 1002, 1002))));
+        }
+
+        [Fact]
         public void ClipKeepsTheLastVertexAndLeavesTheInputAlone()
         {
             XBox box = new XBox(0, 0, 10, 10);

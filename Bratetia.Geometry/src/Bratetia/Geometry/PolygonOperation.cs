@@ -1522,10 +1522,10 @@ namespace Bratetia.Geometry
         public void ReIndex(IndexNode node)
         {
             GisSharpBlog.NetTopologySuite.Geometries.Envelope e = new GisSharpBlog.NetTopologySuite.Geometries.Envelope(node.Indexable.X1, node.Indexable.X2, node.Indexable.Y1, node.Indexable.Y2);
-            // Removal matches both the envelope and the item. The envelope is rebuilt from the
-            // current bounds, so it has to match the one used when the item was inserted.
-            this.treeIndexer.Remove(e, node);
-            this.treeIndexer.Insert(e, node);
+            // The item was stored under its old bounds, which are no longer known, so it is looked
+            // for in the whole tree and put back under its current bounds.
+            this.treeIndexer.Remove(new GisSharpBlog.NetTopologySuite.Geometries.Envelope(double.MinValue, double.MaxValue, double.MinValue, double.MaxValue), node.Indexable);
+            this.treeIndexer.Insert(e, node.Indexable);
         }
 
         public void Disconnect(IndexNode node)
