@@ -154,5 +154,19 @@ namespace Tests.BratetiaGeometry
 
             Assert.Equal(12, index.GetAllItems().Count);
         }
+
+        [Fact]
+        public void QuadtreeKeepsItemsWithoutAnIdOfTheirOwnWhenTheWorldGrows()
+        {
+            QuadTreeIndexerEx2<GArea> index = new QuadTreeIndexerEx2<GArea>(new XBox(0, 0, 100, 100), 100);
+            index.Insert(new GArea(Square(10, 10, 20, 20)), null);
+            index.Insert(new GArea(Square(30, 30, 40, 40)), 1);
+            index.Insert(new GArea(Square(50, 50, 60, 60)), 1);
+
+            index.Insert(new GArea(Square(1000, 1000, 1010, 1010)), 2);
+
+            Assert.Equal(4, index.GetAllItems().Count);
+            Assert.Single(index.Overlapping(new XPoint(15, 15)));
+        }
     }
 }

@@ -39,6 +39,11 @@ namespace Bratetia.Geometry
     /// it.
     /// </summary>
     protected Hashtable hshIdGeom;
+    /// <summary>
+    /// Items in the tree with no entry of their own in hshIdGeom (a null or repeated id), kept so
+    /// Resize can insert them again.
+    /// </summary>
+    List<Indexing.BoundedItem<T>> itemsSinId = new List<Indexing.BoundedItem<T>>();
     bool loadTest;
     /// <summary>
     /// Not used by the shown code.
@@ -356,14 +361,15 @@ namespace Bratetia.Geometry
 
       // Link is the node that finally kept the item, even after redistribution.
       LastNode = qItem.Link;
-      if (idGeom != null)
+      // A null id is indexed but cannot be found by id later; a repeated id keeps the first item
+      // in the table.
+      if (idGeom != null && hshIdGeom[idGeom] == null)
       {
-        // A null id is indexed but cannot be found by id later; a repeated id keeps the first item
-        // in the table.
-        if (hshIdGeom[idGeom] == null)
-        {
-          hshIdGeom.Add(idGeom, qItem);
-        }
+        hshIdGeom.Add(idGeom, qItem);
+      }
+      else
+      {
+        itemsSinId.Add(qItem);
       }
     }
 
@@ -452,6 +458,8 @@ namespace Bratetia.Geometry
         tablaAux.Add(idGeom, qItem);
       }
       hshIdGeom = new Hashtable(tablaAux.Count);
+      List<Indexing.BoundedItem<T>> sinIdAux = itemsSinId;
+      itemsSinId = new List<Indexing.BoundedItem<T>>();
       Root.Clear();
       Root = null;
 
@@ -463,9 +471,12 @@ namespace Bratetia.Geometry
       foreach (object idGeom in tablaAux.Keys)
       {
         Indexing.BoundedItem<T> qItem = (Indexing.BoundedItem<T>)tablaAux[idGeom];
-        // Items without an id were never in the id table, so they are lost when the tree is
-        // rebuilt.
         Insert(qItem.Value, qItem.Box, idGeom);
+      }
+      // Items without an entry in the id table go back in as well, still without one.
+      foreach (Indexing.BoundedItem<T> qItem in sinIdAux)
+      {
+        Insert(qItem.Value, qItem.Box, null);
       }
 
     }
