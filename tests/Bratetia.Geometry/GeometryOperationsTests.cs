@@ -168,5 +168,16 @@ namespace Tests.BratetiaGeometry
             Assert.Equal(4, index.GetAllItems().Count);
             Assert.Single(index.Overlapping(new XPoint(15, 15)));
         }
+
+        [Fact]
+        public void QuadtreeResizedByItsCallerKeepsItsItems()
+        {
+            QuadTreeIndexerEx2<GArea> index = new QuadTreeIndexerEx2<GArea>(new XBox(0, 0, 100, 100), 100);
+            index.Insert(new GArea(Square(10, 10, 20, 20)), 1);
+
+            index.Resize(new XBox(-1000, -1000, 1000, 1000));
+
+            Assert.Single(index.Overlapping(new XPoint(15, 15)));
+        }
     }
 }

@@ -462,6 +462,8 @@ namespace Bratetia.Geometry
       itemsSinId = new List<Indexing.BoundedItem<T>>();
       Root.Clear();
       Root = null;
+      // LastNode belongs to the discarded tree; the items below must go into the new one.
+      this.LastNode = null;
 
       // Uses a divisor of 64 here, while InitializeIndex uses 32, so resized trees split to finer
       // nodes.
