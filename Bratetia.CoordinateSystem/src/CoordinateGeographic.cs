@@ -244,7 +244,7 @@ namespace Bratetia.CoordinateSystem
             if (Longitude < -180 || Longitude > 180)
                 throw new ArgumentOutOfRangeException();
             else
-                return (short)Math.Ceiling((Longitude + 180) / 6);
+                return (short)Math.Min(60, Math.Floor((Longitude + 180) / 6) + 1);
         }
 
         /// <summary>

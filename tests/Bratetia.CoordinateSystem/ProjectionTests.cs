@@ -70,5 +70,16 @@ namespace Tests.CoordinateSystem
 
             Assert.StartsWith("40º 25' ", geo.ToStringlat());
         }
+
+        [Fact]
+        public void ALongitudeOnAZoneBoundaryFallsInTheZoneToItsEast()
+        {
+            Datum wgs84 = new DatumWGS84();
+
+            Assert.Equal(31, new CoordinateGeographic(40.4168, 0, wgs84).GetUtmZone());
+            Assert.Equal(1, new CoordinateGeographic(40.4168, -180, wgs84).GetUtmZone());
+            Assert.Equal(30, new CoordinateGeographic(40.4168, -3.7038, wgs84).GetUtmZone());
+            Assert.Equal(60, new CoordinateGeographic(40.4168, 180, wgs84).GetUtmZone());
+        }
     }
 }
