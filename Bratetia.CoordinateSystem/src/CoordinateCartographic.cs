@@ -130,9 +130,8 @@ namespace Bratetia.CoordinateSystem
             double n = Math.Sqrt(n1 + n2);
 
             double n3 = Math.Pow(a, 2) / n;
-            // Atan(Y / X) only covers plus or minus 90 degrees, so points with negative X land in
-            // the wrong half of the globe.
-            double l1 = Math.Atan(Y / X);
+            // Atan2 keeps the quadrant, so points with negative X keep their half of the globe.
+            double l1 = Math.Atan2(Y, X);
             double l2 = l1 * 180 / Math.PI;
 
             double h = r / Math.Cos(z) - n3;

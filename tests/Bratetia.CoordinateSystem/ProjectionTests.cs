@@ -81,5 +81,16 @@ namespace Tests.CoordinateSystem
             Assert.Equal(30, new CoordinateGeographic(40.4168, -3.7038, wgs84).GetUtmZone());
             Assert.Equal(60, new CoordinateGeographic(40.4168, 180, wgs84).GetUtmZone());
         }
+
+        [Fact]
+        public void ACartesianPointWithNegativeXKeepsItsLongitude()
+        {
+            CoordinateCartographic carto = new CoordinateGeographic(35.6762, 139.6503, new DatumWGS84()).ToCarto();
+
+            CoordinateGeographic geo = carto.ToGeo();
+
+            Assert.Equal(139.6503, geo.Longitude, 6);
+            Assert.Equal(35.6762, geo.Latitude, 6);
+        }
     }
 }
