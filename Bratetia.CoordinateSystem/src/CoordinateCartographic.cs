@@ -92,12 +92,21 @@ namespace Bratetia.CoordinateSystem
         }
 
         /// <summary>
-        /// Works on a geographic copy, so this cartesian coordinate keeps its values and datum.
+        /// Works on a geographic copy and takes its changed values and datum back; a pair of
+        /// datums the copy does not handle leaves this coordinate unchanged.
         /// </summary>
         public void ChangeDatumMolodensky(Datum newDatum)
         {
             CoordinateGeographic coordGeo = this.ToGeo();
             coordGeo.ChangeDatumMolodensky(newDatum);
+            if (coordGeo.Datum != Datum)
+            {
+                CoordinateCartographic coordC = coordGeo.ToCarto();
+                X = coordC.X;
+                Y = coordC.Y;
+                Z = coordC.Z;
+                Datum = coordC.Datum;
+            }
         }
 
         public CoordinateGeographic ToGeo()

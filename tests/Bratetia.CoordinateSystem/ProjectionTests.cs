@@ -92,5 +92,22 @@ namespace Tests.CoordinateSystem
             Assert.Equal(139.6503, geo.Longitude, 6);
             Assert.Equal(35.6762, geo.Latitude, 6);
         }
+
+        [Fact]
+        public void MolodenskyMovesTheCartesianPointToTheNewDatum()
+        {
+            Datum ed50 = new DatumED50();
+            CoordinateGeographic geo = new CoordinateGeographic(40.4168, -3.7038, new DatumWGS84());
+            CoordinateCartographic carto = geo.ToCarto();
+            geo.ChangeDatumMolodensky(ed50);
+            CoordinateCartographic expected = geo.ToCarto();
+
+            carto.ChangeDatumMolodensky(ed50);
+
+            Assert.Same(ed50, carto.Datum);
+            Assert.Equal(expected.X, carto.X, 3);
+            Assert.Equal(expected.Y, carto.Y, 3);
+            Assert.Equal(expected.Z, carto.Z, 3);
+        }
     }
 }
