@@ -144,8 +144,9 @@ namespace Bratetia.CoordinateSystem
             double l2 = l1 * 180 / Math.PI;
 
             double h = r / Math.Cos(z) - n3;
-            // The sign letters are always "N" and "W", whatever the signs of the computed angles.
-            return new CoordinateGeographic(longitudetita, "N", l2, "W", h, Datum);
+            // The sign letters follow the signs of the computed angles, as in the constructor that
+            // takes only the angles.
+            return new CoordinateGeographic(longitudetita, longitudetita > 0 ? "N" : "S", l2, l2 > 0 ? "E" : "W", h, Datum);
         }
 
         public CoordinateUTM ToUtm()

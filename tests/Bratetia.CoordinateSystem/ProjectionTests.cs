@@ -109,5 +109,13 @@ namespace Tests.CoordinateSystem
             Assert.Equal(expected.Y, carto.Y, 3);
             Assert.Equal(expected.Z, carto.Z, 3);
         }
+
+        [Fact]
+        public void ACartesianPointEastOfGreenwichIsWrittenAsEast()
+        {
+            CoordinateCartographic carto = new CoordinateGeographic(41.3851, 2.1734, new DatumWGS84()).ToCarto();
+
+            Assert.Contains(" E ", carto.ToGeo().ToStringPNO());
+        }
     }
 }
