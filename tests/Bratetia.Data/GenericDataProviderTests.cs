@@ -59,5 +59,18 @@ namespace Tests.BratetiaData
 
             Assert.Equal(63, dfi.GetDataRowsByOids(7, new[] { 1L }, schema).Rows[0]["DERPERM"]);
         }
+
+        [Fact]
+        public void AnOidLookupForALayerNotInTheFileGivesAnEmptyTable()
+        {
+            DataTable dt = new DataSet().Tables.Add("7");
+            dt.Columns.Add("DN_PK", typeof(long));
+            dt.Rows.Add(1L);
+            GenericDataProvider.DataFileInfo dfi = new GenericDataProvider.DataFileInfo("otra.dat");
+            dfi.DatosFichero = dt.DataSet;
+            dfi.ReIndex();
+
+            Assert.Empty(dfi.GetDataRowsByOids(8, new[] { 1L }, dt).Rows);
+        }
     }
 }

@@ -240,9 +240,9 @@ namespace Bratetia.Data
 
 				Hashtable ht = (Hashtable)_PkIndexHash[idCapa.ToString()];
 
-				// The table is looked up before the null check. A layer that is not in this file
-				// leaves ht null, and Contains then throws.
-				if (oids==null)
+				// A layer that is not in this file leaves ht null and gives an empty table, as
+				// GetDataRowsByBox does.
+				if (oids==null || ht==null)
 					return dtdata;
 
 				for (int k = 0; k < oids.Length; k++)
