@@ -285,8 +285,8 @@ namespace Bratetia.Data
 				for (int i = 0; i < filenames.Length; i++)
 				{
 					DataTable dt = GetDataTable(idLayer, filenames[i]);
-					// This quotes the values in place for each file. Quoting is meant to strip the
-					// quotes already there first, so a second pass leaves the values unchanged.
+					// This quotes the values in place for each file. Quoting strips the quotes
+					// already there first, so a second pass leaves the values unchanged.
 					valores = QuoteStringValues(campos, valores, idLayer);
 					DataTable selected = buscarCampos(dt, campos, valores);
 					dataSet.Merge(selected);
@@ -944,8 +944,8 @@ namespace Bratetia.Data
 
 		/// <summary>
 		/// Only columns of the type read below are changed. The quote sign is stripped from both
-		/// ends, doubled inside, and then added around the value, which keeps a second pass from
-		/// changing the result.
+		/// ends, doubled inside (a pair already doubled is first taken back to one), and then added
+		/// around the value, which keeps a second pass from changing the result.
 		/// </summary>
 		private string[] QuoteStringValues(string[] campos, string[] valores, long idLayer)
 		{
@@ -963,7 +963,7 @@ namespace Bratetia.Data
 							valores[n] = valores[n].Remove(0, 1);
 						if (valores[n].EndsWith(Internal.StringTable.di(2729)))
 							valores[n] = valores[n].Remove(valores[n].Length - 1, 1);
-						valores[n] = valores[n].Replace(Internal.StringTable.di(2729), Internal.StringTable.di(37725));
+						valores[n] = valores[n].Replace(Internal.StringTable.di(37725), Internal.StringTable.di(2729)).Replace(Internal.StringTable.di(2729), Internal.StringTable.di(37725));
 						valores[n] = Internal.StringTable.di(2729) + valores[n] + Internal.StringTable.di(2729);
 					}
 				}
