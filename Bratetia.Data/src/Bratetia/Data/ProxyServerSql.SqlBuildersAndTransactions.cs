@@ -363,7 +363,8 @@ namespace Bratetia.Data
 						}
 						// Ahora proceso las comillas simples que tenga dentro
 						// Poniendo la secuencia de escape docs-oracle_db_10g/text.102/b14218/sqlaaa.htm
-						values[i] = values[i].Replace("'", "''");
+						// Quotes that an earlier pass already doubled go back to one first
+						values[i] = values[i].Replace("''", "'").Replace("'", "''");
 						// Le pongo comillas simples al principio y al final que son las que me va a pedir para 
 						// construir el string entre comillas
 						values[i] = "'" + values[i] + "'";
