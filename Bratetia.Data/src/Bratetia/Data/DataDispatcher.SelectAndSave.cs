@@ -630,7 +630,7 @@ namespace Bratetia.Data
 		/// cases: when they are distributed codelists without the administrative layer key, and
 		/// when they lack the active catalog label column.
 		/// </summary>
-		private DataSet SaveSplitByLayer(DataSet dsOrigen, DateTime date, bool useDataTableCrashedAsLog, bool bulkInsertMode, short actionType, string actionKey)
+		private DataSet SaveSplitByLayer(DataSet dsOrigen, DateTime date, bool useDataTableCrashedAsLog, bool bulkInsertMode, short actionType, string actionKey, bool romperTemporalidadEnUpdate, bool dejarEditarRegAntiguos)
 		{
             int iDsOrigen;
             for (iDsOrigen = 0; iDsOrigen < dsOrigen.Tables.Count; iDsOrigen++)
@@ -689,8 +689,8 @@ namespace Bratetia.Data
                 }
                 nTablaPrincipal++;
             }
-            // Temporality is always broken on update here, whatever the caller passed in.
-            return SaveChangesCore(dsDestino, date, useDataTableCrashedAsLog, bulkInsertMode, actionType, actionKey, true, false);
+            // The caller's temporality and old-record flags go on to the save of the split tables.
+            return SaveChangesCore(dsDestino, date, useDataTableCrashedAsLog, bulkInsertMode, actionType, actionKey, romperTemporalidadEnUpdate, dejarEditarRegAntiguos);
 		}
 
 		/// <summary>
@@ -728,7 +728,7 @@ namespace Bratetia.Data
                 // this method, so this flag is set only on the non-distributed pass.
                 if (catalog.ContainsDistributedTable(dsOrigin))
                 {
-                    return this.SaveSplitByLayer(dsOrigin, date, useDataTableCrashedAsLog, bulkInsertMode, actionType, actionKey);
+                    return this.SaveSplitByLayer(dsOrigin, date, useDataTableCrashedAsLog, bulkInsertMode, actionType, actionKey, romperTemporalidadEnUpdate, dejarEditarRegAntiguos);
                 }
                 this.catalogLoaded = true;
 
