@@ -776,6 +776,12 @@ namespace Bratetia.Data
                             this.GetColumnNum(Convert.ToInt64(rowOrigin["LAY_NUM"]), rowOrigin["VALUE_COL_NUM"].ToString());
                     }
 
+                    if (rowOrigin["DESC_COL_NUM"] != DBNull.Value)
+                    {
+                        row["DESC_COL_NUM"] =
+                            this.GetColumnNum(Convert.ToInt64(rowOrigin["LAY_NUM"]), rowOrigin["DESC_COL_NUM"].ToString());
+                    }
+
                     if (rowOrigin["IS_VECTOR"] != DBNull.Value)
                     {
                         row["IS_VECTOR"] = rowOrigin["IS_VECTOR"];
