@@ -2516,7 +2516,7 @@ namespace Bratetia.Data
             {
                 string name = Path.GetFileName(man.pageStream.MainStream.Name);
                 long ident = Convert.ToInt64(man.dsDat.Tables[StringTable.di(195)].Rows[0][StringTable.di(9911)]);
-                DataRow drnew = dtmain.Rows.Add(name, man.head.lastChange, man.head.version, ident);
+                DataRow drnew = dtmain.Rows.Add(name, man.head.version, man.head.lastChange, ident);
             }
             DataSet dsmain = new DataSet("MANIFESTO");
             dsmain.Tables.Add(dtmain);
