@@ -331,7 +331,11 @@ namespace Bratetia.Network
                                 // The range asks for the remaining bytes only. For example, with a
                                 // 10,000 byte file and 4,096 bytes written, it requests bytes 4096
                                 // through 9999. These are appended to the same open writer.
-                                request.AddRange(start, (int)iFileSize - 1);
+                                // With no Content-Length the range is left open to the end.
+                                if (iFileSize < 0)
+                                    request.AddRange(start);
+                                else
+                                    request.AddRange(start, (int)iFileSize - 1);
                                 response = request.GetResponse();
 
                             }
@@ -360,6 +364,10 @@ namespace Bratetia.Network
                                 iBytesRead = rStream.Read(mbuffer, 0, ibufferSize);
 
                             }
+                            // A server that sends no Content-Length gives the size only by ending
+                            // the stream, so what arrived is the whole file.
+                            if (iFileSize < 0)
+                                iFileSize = lTotalDownload;
                         }
                         catch (Exception ex)
                         {
@@ -376,7 +384,7 @@ namespace Bratetia.Network
                     finally
                     {
                         // The download counts as complete only when the bytes written equal the
-                        // reported ContentLength.
+                        // reported ContentLength, or all the stream held when none was reported.
                         if (response != null && lTotalDownload == iFileSize)
                         {
                             endDownload = true;

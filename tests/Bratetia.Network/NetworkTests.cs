@@ -10,18 +10,20 @@ using Xunit;
 
 namespace Tests.NetworkTests
 {
-    /// <summary>A small HTTP server on 127.0.0.1 that answers GET with a fixed body.</summary>
+    /// <summary>A small HTTP server on 127.0.0.1 that answers GET with a fixed body, with its length or chunked.</summary>
     internal sealed class LocalServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly byte[] body;
         private readonly string basicAuth;
+        private readonly bool sendLength;
         public readonly string Url;
 
-        public LocalServer(byte[] body, string basicAuth = null)
+        public LocalServer(byte[] body, string basicAuth = null, bool sendLength = true)
         {
             this.body = body;
             this.basicAuth = basicAuth;
+            this.sendLength = sendLength;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -48,7 +50,10 @@ namespace Tests.NetworkTests
                 }
                 else
                 {
-                    ctx.Response.ContentLength64 = body.Length;
+                    if (sendLength)
+                        ctx.Response.ContentLength64 = body.Length;
+                    else
+                        ctx.Response.SendChunked = true;
                     ctx.Response.OutputStream.Write(body, 0, body.Length);
                 }
                 ctx.Response.Close();
@@ -89,6 +94,29 @@ namespace Tests.NetworkTests
                 finally
                 {
                     File.Delete(file);
+                }
+            }
+        }
+
+        [Fact]
+        public void ResumableDownloadKeepsAFileSentWithoutLength()
+        {
+            byte[] body = new byte[5000];
+            new Random(11).NextBytes(body);
+            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
+            using (LocalServer server = new LocalServer(body, sendLength: false))
+            {
+                Download download = new Download(server.Url + "capas/mapa.bin", file);
+                try
+                {
+                    Assert.True(download.ResumableDownload());
+                    Assert.Equal(body, File.ReadAllBytes(file));
+                    Assert.False(File.Exists(file + "_tmp"));
+                }
+                finally
+                {
+                    File.Delete(file);
+                    File.Delete(file + "_tmp");
                 }
             }
         }
