@@ -114,6 +114,7 @@ namespace Bratetia.Network
 
             while (!bOnTime)
             {
+                WebResponse response = null;
                 try
                 {
                     try
@@ -127,7 +128,7 @@ namespace Bratetia.Network
                         request.Method = method;
 
 
-                        WebResponse response = request.GetResponse();
+                        response = request.GetResponse();
                         string l_URI = null;
                         l_URI = response.ResponseUri.AbsolutePath;
                         int pos = l_URI.LastIndexOf("/");
@@ -200,9 +201,11 @@ namespace Bratetia.Network
                 finally
                 {
                     CloseWriter();
+                    if (response != null)
+                        response.Close();
                     // The outer loop runs exactly once, whether the body succeeds or throws. If it
-                    // throws, the exception leaves the method after the writer is closed, so
-                    // endFileProcess and the End event are skipped.
+                    // throws, the exception leaves the method after the writer and the response are
+                    // closed, so endFileProcess and the End event are skipped.
                     bOnTime = true;
                 }
             }

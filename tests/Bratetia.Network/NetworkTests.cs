@@ -99,6 +99,32 @@ namespace Tests.NetworkTests
         }
 
         [Fact]
+        public void FailedDownloadsLeaveTheServerFreeForTheNextOne()
+        {
+            byte[] body = new byte[5000];
+            new Random(5).NextBytes(body);
+            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
+            using (LocalServer server = new LocalServer(body))
+            {
+                // A target folder that doesn't exist makes the download fail once the server has answered.
+                for (int i = 0; i < 2; i++)
+                {
+                    string missing = Path.Combine(Path.GetTempPath(), "no-existe-" + Guid.NewGuid().ToString("N"), "mapa.bin");
+                    Assert.Throws<DirectoryNotFoundException>(() => new Download(server.Url + "capas/mapa.bin", missing).DownloadFile());
+                }
+                try
+                {
+                    Assert.True(new Download(server.Url + "capas/mapa.bin", file).DownloadFile());
+                    Assert.Equal(body, File.ReadAllBytes(file));
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+            }
+        }
+
+        [Fact]
         public void ResumableDownloadKeepsAFileSentWithoutLength()
         {
             byte[] body = new byte[5000];
