@@ -395,6 +395,8 @@ namespace Bratetia.Network
                         }
                         else
                             endDownload = false;
+                        if (response != null)
+                            response.Close();
 
                         iRetry++;
                         if (!endDownload)

@@ -125,6 +125,32 @@ namespace Tests.NetworkTests
         }
 
         [Fact]
+        public void FailedResumableDownloadsLeaveTheServerFreeForTheNextOne()
+        {
+            byte[] body = new byte[5000];
+            new Random(9).NextBytes(body);
+            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
+            using (LocalServer server = new LocalServer(body))
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    string missing = Path.Combine(Path.GetTempPath(), "no-existe-" + Guid.NewGuid().ToString("N"), "mapa.bin");
+                    Assert.Throws<DirectoryNotFoundException>(() => new Download(server.Url + "capas/mapa.bin", missing).ResumableDownload(1));
+                }
+                try
+                {
+                    Assert.True(new Download(server.Url + "capas/mapa.bin", file).ResumableDownload(1));
+                    Assert.Equal(body, File.ReadAllBytes(file));
+                }
+                finally
+                {
+                    File.Delete(file);
+                    File.Delete(file + "_tmp");
+                }
+            }
+        }
+
+        [Fact]
         public void ResumableDownloadKeepsAFileSentWithoutLength()
         {
             byte[] body = new byte[5000];
