@@ -290,10 +290,8 @@ namespace Bratetia.Network
                                 if (pos > 0)
                                 {
                                     filename = l_URI.Substring(pos + 1);
-                                    // sFile is reset from nameOndisk only when the path has a
-                                    // segment. Otherwise the previous value of sFile is used.
-                                    sFile = nameOndisk;
                                 }
+                                sFile = nameOndisk;
 
                                 if (File.Exists(sFile))
                                     File.Delete(sFile);

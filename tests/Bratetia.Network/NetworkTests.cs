@@ -151,6 +151,30 @@ namespace Tests.NetworkTests
         }
 
         [Fact]
+        public void ResumableDownloadOfAFileUnderTheRootReplacesTheTarget()
+        {
+            byte[] body = new byte[5000];
+            new Random(13).NextBytes(body);
+            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
+            File.WriteAllText(file, "version anterior");
+            using (LocalServer server = new LocalServer(body))
+            {
+                Download download = new Download(server.Url + "mapa.bin", file);
+                try
+                {
+                    Assert.True(download.ResumableDownload());
+                    Assert.Equal(body, File.ReadAllBytes(file));
+                    Assert.False(File.Exists(file + "_tmp"));
+                }
+                finally
+                {
+                    File.Delete(file);
+                    File.Delete(file + "_tmp");
+                }
+            }
+        }
+
+        [Fact]
         public void ResumableDownloadKeepsAFileSentWithoutLength()
         {
             byte[] body = new byte[5000];
