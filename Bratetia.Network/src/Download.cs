@@ -284,6 +284,8 @@ namespace Bratetia.Network
 
                             if (newDownload)
                             {
+                                // A request that has been sent once gives no new answer.
+                                request = getRequest();
                                 response = request.GetResponse();
                                 l_URI = response.ResponseUri.AbsolutePath;
                                 int pos = l_URI.LastIndexOf("/");

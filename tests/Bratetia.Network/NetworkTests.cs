@@ -10,20 +10,23 @@ using Xunit;
 
 namespace Tests.NetworkTests
 {
-    /// <summary>A small HTTP server on 127.0.0.1 that answers GET with a fixed body, with its length or chunked.</summary>
+    /// <summary>A small HTTP server on 127.0.0.1 that answers GET with a fixed body, with its length or chunked,
+    /// after answering the first requests it is told with 503.</summary>
     internal sealed class LocalServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly byte[] body;
         private readonly string basicAuth;
         private readonly bool sendLength;
+        private int unavailable;
         public readonly string Url;
 
-        public LocalServer(byte[] body, string basicAuth = null, bool sendLength = true)
+        public LocalServer(byte[] body, string basicAuth = null, bool sendLength = true, int unavailable = 0)
         {
             this.body = body;
             this.basicAuth = basicAuth;
             this.sendLength = sendLength;
+            this.unavailable = unavailable;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -43,6 +46,8 @@ namespace Tests.NetworkTests
                 catch (Exception) { return; }
                 if (ctx.Request.HttpMethod != "GET")
                     ctx.Response.StatusCode = 405;
+                else if (unavailable-- > 0)
+                    ctx.Response.StatusCode = 503;
                 else if (basicAuth != null && ctx.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(basicAuth)))
                 {
                     ctx.Response.StatusCode = 401;
@@ -165,6 +170,28 @@ namespace Tests.NetworkTests
                     Assert.True(download.ResumableDownload());
                     Assert.Equal(body, File.ReadAllBytes(file));
                     Assert.False(File.Exists(file + "_tmp"));
+                }
+                finally
+                {
+                    File.Delete(file);
+                    File.Delete(file + "_tmp");
+                }
+            }
+        }
+
+        [Fact]
+        public void ResumableDownloadAsksAgainAfterTheServerFailedTheFirstAttempt()
+        {
+            byte[] body = new byte[5000];
+            new Random(17).NextBytes(body);
+            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
+            using (LocalServer server = new LocalServer(body, unavailable: 1))
+            {
+                Download download = new Download(server.Url + "capas/mapa.bin", file);
+                try
+                {
+                    Assert.True(download.ResumableDownload());
+                    Assert.Equal(body, File.ReadAllBytes(file));
                 }
                 finally
                 {
