@@ -46,5 +46,18 @@ namespace Tests.Net
             lock (messages)
                 Assert.Equal(new[] { "uno", "dos" }, messages);
         }
+
+        [Fact]
+        public void ServerOfAPortIsOpenedAgainAfterItWasClosed()
+        {
+            int port = FreePort();
+            AsyncSocketsFactory.GetServer(port).Close();
+            IServer server = AsyncSocketsFactory.GetServer(port);
+            var connected = new ManualResetEvent(false);
+            server.ClientConnected += (s, e) => connected.Set();
+            using (var client = new TcpClient("127.0.0.1", port))
+                Assert.True(connected.WaitOne(5000));
+            server.Close();
+        }
     }
 }

@@ -45,8 +45,8 @@ namespace ZenlaVo.Common.Net.AsyncSockets
             // Lock so no other threads race and use the same server
             lock (locker)
             {
-                // Create the server if not exists
-                if (!servers.TryGetValue(port, out server))
+                // Create the server if not exists or was closed
+                if (!servers.TryGetValue(port, out server) || ((Server)server).Closed)
                 {
                     server = Server.Create(port);
                     servers[port] = server;

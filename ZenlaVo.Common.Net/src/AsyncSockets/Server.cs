@@ -32,6 +32,11 @@ namespace ZenlaVo.Common.Net.AsyncSockets
         private readonly object locker = new object();
         #endregion
 
+        #region Internal properties
+
+        internal bool Closed { get; private set; }
+        #endregion
+
         #region Events
         
         public event ClientConnectedEventHandler ClientConnected = delegate { };
@@ -108,6 +113,7 @@ namespace ZenlaVo.Common.Net.AsyncSockets
                 {
                     this.asyncSocket.Close();
                 }
+                this.Closed = true;
             }
         }
 
