@@ -41,6 +41,8 @@ namespace ZenlaVo.Common.GeoDataServices {
 		private static readonly Dictionary<string, string> contentEncoding = new Dictionary<string, string> { 
 			{"gz", "gzip"},
 			{"gzip", "gzip"},
+			{"gj.gz", "gzip"},
+			{"gj.gzip", "gzip"},
 		};
 
 		#endregion
