@@ -89,11 +89,12 @@ namespace ZenlaVo.Common.GeoDataServices {
 		}
 
 		/// <summary>
-		/// dataType is the part after "image/", for example "png" gives "image/png". Returns null
-		/// when no installed encoder matches.
+		/// dataType is the part after "image/", for example "png" gives "image/png", or a format of
+		/// the table above, for example "jpg" gives "image/jpeg". Returns null when no installed
+		/// encoder matches.
 		/// </summary>
 		public static ImageCodecInfo GetImageCodecInfo(string dataType) {
-			string mimeType = "image/" + dataType;
+			string mimeType = GetMimeType(dataType) ?? "image/" + dataType;
 			foreach (ImageCodecInfo encoder in ImageCodecInfo.GetImageEncoders()) {
 				if (encoder.MimeType == mimeType) {
 					return encoder;
