@@ -103,9 +103,12 @@ namespace Tests.NetworkTests
             }
         }
 
-        [Fact]
-        public void FailedDownloadsLeaveTheServerFreeForTheNextOne()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FailedDownloadsLeaveTheServerFreeForTheNextOne(bool resumable)
         {
+            Func<Download, bool> run = d => resumable ? d.ResumableDownload(1) : d.DownloadFile();
             byte[] body = new byte[5000];
             new Random(5).NextBytes(body);
             string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
@@ -115,36 +118,11 @@ namespace Tests.NetworkTests
                 for (int i = 0; i < 2; i++)
                 {
                     string missing = Path.Combine(Path.GetTempPath(), "no-existe-" + Guid.NewGuid().ToString("N"), "mapa.bin");
-                    Assert.Throws<DirectoryNotFoundException>(() => new Download(server.Url + "capas/mapa.bin", missing).DownloadFile());
+                    Assert.Throws<DirectoryNotFoundException>(() => run(new Download(server.Url + "capas/mapa.bin", missing)));
                 }
                 try
                 {
-                    Assert.True(new Download(server.Url + "capas/mapa.bin", file).DownloadFile());
-                    Assert.Equal(body, File.ReadAllBytes(file));
-                }
-                finally
-                {
-                    File.Delete(file);
-                }
-            }
-        }
-
-        [Fact]
-        public void FailedResumableDownloadsLeaveTheServerFreeForTheNextOne()
-        {
-            byte[] body = new byte[5000];
-            new Random(9).NextBytes(body);
-            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
-            using (LocalServer server = new LocalServer(body))
-            {
-                for (int i = 0; i < 2; i++)
-                {
-                    string missing = Path.Combine(Path.GetTempPath(), "no-existe-" + Guid.NewGuid().ToString("N"), "mapa.bin");
-                    Assert.Throws<DirectoryNotFoundException>(() => new Download(server.Url + "capas/mapa.bin", missing).ResumableDownload(1));
-                }
-                try
-                {
-                    Assert.True(new Download(server.Url + "capas/mapa.bin", file).ResumableDownload(1));
+                    Assert.True(run(new Download(server.Url + "capas/mapa.bin", file)));
                     Assert.Equal(body, File.ReadAllBytes(file));
                 }
                 finally
@@ -155,61 +133,20 @@ namespace Tests.NetworkTests
             }
         }
 
-        [Fact]
-        public void ResumableDownloadOfAFileUnderTheRootReplacesTheTarget()
+        // A file under the root; a server that fails the first attempt; a file sent without its length.
+        [Theory]
+        [InlineData("mapa.bin", 0, true)]
+        [InlineData("capas/mapa.bin", 1, true)]
+        [InlineData("capas/mapa.bin", 0, false)]
+        public void ResumableDownloadReplacesTheTargetWithTheWholeFile(string path, int unavailable, bool sendLength)
         {
             byte[] body = new byte[5000];
             new Random(13).NextBytes(body);
             string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
             File.WriteAllText(file, "version anterior");
-            using (LocalServer server = new LocalServer(body))
+            using (LocalServer server = new LocalServer(body, sendLength: sendLength, unavailable: unavailable))
             {
-                Download download = new Download(server.Url + "mapa.bin", file);
-                try
-                {
-                    Assert.True(download.ResumableDownload());
-                    Assert.Equal(body, File.ReadAllBytes(file));
-                    Assert.False(File.Exists(file + "_tmp"));
-                }
-                finally
-                {
-                    File.Delete(file);
-                    File.Delete(file + "_tmp");
-                }
-            }
-        }
-
-        [Fact]
-        public void ResumableDownloadAsksAgainAfterTheServerFailedTheFirstAttempt()
-        {
-            byte[] body = new byte[5000];
-            new Random(17).NextBytes(body);
-            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
-            using (LocalServer server = new LocalServer(body, unavailable: 1))
-            {
-                Download download = new Download(server.Url + "capas/mapa.bin", file);
-                try
-                {
-                    Assert.True(download.ResumableDownload());
-                    Assert.Equal(body, File.ReadAllBytes(file));
-                }
-                finally
-                {
-                    File.Delete(file);
-                    File.Delete(file + "_tmp");
-                }
-            }
-        }
-
-        [Fact]
-        public void ResumableDownloadKeepsAFileSentWithoutLength()
-        {
-            byte[] body = new byte[5000];
-            new Random(11).NextBytes(body);
-            string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
-            using (LocalServer server = new LocalServer(body, sendLength: false))
-            {
-                Download download = new Download(server.Url + "capas/mapa.bin", file);
+                Download download = new Download(server.Url + path, file);
                 try
                 {
                     Assert.True(download.ResumableDownload());
