@@ -459,14 +459,16 @@ namespace ZenlaVo.Common.Vector.SqlServerVectorSource
         }
 
         /// <summary>
-        /// The database object is rebuilt only when the connection string changes. The new one is
-        /// created without the authentication given to the constructor.
+        /// The database object is made only when there is none; otherwise it takes the new
+        /// connection string and keeps the authentication given to the constructor.
         /// </summary>
         private void CreateDataBase()
         {
             if (Database == null || Database.ConnectionString != databaseConnectionCfg.ConnectionString)
             {
-                Database = new SqlServerDatabase { ConnectionString = databaseConnectionCfg.ConnectionString };
+                if (Database == null)
+                    Database = new SqlServerDatabase();
+                Database.ConnectionString = databaseConnectionCfg.ConnectionString;
             }
         }
 
