@@ -17,25 +17,32 @@ namespace Bratetia.DataServer.Shape
 
             shapeFile.OpenShape(nombreFichero, ShapeFiles.eNew.Attach, ShapeFiles.eShapeType.Polygon);
 
-            // The array holds one slot per field, so field j goes into slot j - 1.
-            object[] valores= new object[shapeFile.ShapeFields.Count];
-
-            for (j = 1; j <= shapeFile.ShapeFields.Count; j++)
+            try
             {
-                dt.Columns.Add();
-            }
+                // The array holds one slot per field, so field j goes into slot j - 1.
+                object[] valores= new object[shapeFile.ShapeFields.Count];
 
-            for (i = 1; i <= shapeFile.RecordCount; i++)
-            {
-                shapeFile.LoadDBFData();
                 for (j = 1; j <= shapeFile.ShapeFields.Count; j++)
                 {
-                    valores[j - 1] = shapeFile.ShapeFields[j].Value.ToString();
-                } 
-                dt.Rows.Add(valores);
-                shapeFile.MoveNext();
+                    dt.Columns.Add();
+                }
+
+                for (i = 1; i <= shapeFile.RecordCount; i++)
+                {
+                    shapeFile.LoadDBFData();
+                    for (j = 1; j <= shapeFile.ShapeFields.Count; j++)
+                    {
+                        valores[j - 1] = shapeFile.ShapeFields[j].Value.ToString();
+                    } 
+                    dt.Rows.Add(valores);
+                    shapeFile.MoveNext();
+                }
+                return dt;
             }
-            return dt;
+            finally
+            {
+                shapeFile.CloseDbf();
+            }
         }
     }
     

@@ -52,6 +52,7 @@ namespace Tests.BratetiaDataServerShape
             DataTable dt = new ShapeFileReader().ReadShape(file);
 
             Assert.Equal(new[] { "Norte", "7", "Sur", "9" }, new[] { dt.Rows[0][0], dt.Rows[0][1], dt.Rows[1][0], dt.Rows[1][1] });
+            new FileStream(Path.ChangeExtension(file, "dbf"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]
