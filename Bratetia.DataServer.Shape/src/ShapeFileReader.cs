@@ -32,7 +32,7 @@ namespace Bratetia.DataServer.Shape
                     shapeFile.LoadDBFData();
                     for (j = 1; j <= shapeFile.ShapeFields.Count; j++)
                     {
-                        valores[j - 1] = shapeFile.ShapeFields[j].Value.ToString();
+                        valores[j - 1] = shapeFile.ShapeFields[j].Value?.ToString();
                     } 
                     dt.Rows.Add(valores);
                     shapeFile.MoveNext();

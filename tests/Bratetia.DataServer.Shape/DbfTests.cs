@@ -42,7 +42,7 @@ namespace Tests.BratetiaDataServerShape
         {
             string file = Path.Combine(Path.GetTempPath(), "Leidos.shp");
             using (EsriDbfWriter writer = new EsriDbfWriter(Path.ChangeExtension(file, "dbf"), new DbfField[] { new DbfCharacterField("Nombre", 20), new DbfNumericInt32Field("CODIGO") }))
-                foreach (object[] record in new[] { new object[] { "Norte", 7 }, new object[] { "Sur", 9 } })
+                foreach (object[] record in new[] { new object[] { "Norte", 7 }, new object[] { "Sur", 9 }, new object[] { "Este", null } })
                 {
                     writer.Fields[0].Value = record[0];
                     writer.Fields[1].Value = record[1];
@@ -52,6 +52,7 @@ namespace Tests.BratetiaDataServerShape
             DataTable dt = new ShapeFileReader().ReadShape(file);
 
             Assert.Equal(new[] { "Norte", "7", "Sur", "9" }, new[] { dt.Rows[0][0], dt.Rows[0][1], dt.Rows[1][0], dt.Rows[1][1] });
+            Assert.IsType<System.DBNull>(dt.Rows[2][1]);
             new FileStream(Path.ChangeExtension(file, "dbf"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
