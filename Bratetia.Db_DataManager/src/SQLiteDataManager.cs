@@ -399,8 +399,8 @@ namespace Bratetia.Db_DataManager
         {
             String fecha;
             // Date and time are formatted with the invariant culture, giving for example
-            // date('2020-01-31 13:05:09'). Wrapping them in date() keeps only the date part.
-            fecha = "date('" + dt.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + " " + dt.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')";
+            // datetime('2020-01-31 13:05:09'), which keeps the time of day.
+            fecha = "datetime('" + dt.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + " " + dt.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')";
             return fecha;
         }
         /// <summary>

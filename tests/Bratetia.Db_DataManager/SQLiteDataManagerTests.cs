@@ -92,6 +92,14 @@ namespace Tests.DbDataManagerTests
             mem.Close();
         }
 
+        [Fact]
+        public void DateTimeLiteralKeepsTheTimeOfDay()
+        {
+            db.ExecuteSql("CREATE TABLE E(T DATETIME)");
+            db.ExecuteSql("INSERT INTO E VALUES (" + db.ConvertDateTimeToString(new DateTime(2020, 1, 31, 13, 5, 9)) + ")");
+            Assert.Equal(1L, db.SelectUniqueValue("SELECT COUNT(*) FROM E WHERE T > " + db.ConvertDateTimeToString(new DateTime(2020, 1, 31, 12, 0, 0))));
+        }
+
         private static object Normalize(object o)
         {
             return o is long || o is short ? Convert.ToInt32(o) : o;
