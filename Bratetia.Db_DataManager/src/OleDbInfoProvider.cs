@@ -401,10 +401,9 @@ namespace Bratetia.Db_DataManager
 
         public override int CreateOrReplaceView(string name, string viewScript)
         {
-            String sql;
-            sql = "CREATE VIEW dbo.NombreVista AS " +viewScript;
-            sql = sql.Replace("NombreVista", name);
-            return(data.ExecuteSql(sql));
+            // An existing view is dropped first; CREATE VIEW must start its own batch.
+            data.ExecuteSql("IF OBJECT_ID(?, 'V') IS NOT NULL DROP VIEW dbo." + name, new object[] { "dbo." + name }, new string[] { "System.String" });
+            return(data.ExecuteSql("CREATE VIEW dbo." + name + " AS " + viewScript));
         }
 
         public override string[] GetAllViewsNames()
