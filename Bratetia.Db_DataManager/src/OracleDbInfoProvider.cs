@@ -104,8 +104,8 @@ namespace Bratetia.Db_DataManager
         public override int CreateOrReplaceView(string name, string viewScript)
         {
             String sql;
-            sql = "CREATE OR REPLACE VIEW NombreVista AS " + viewScript;
-            sql = sql.Replace("NombreVista", name);
+            sql = "CREATE OR REPLACE VIEW NombreVista AS ";
+            sql = sql.Replace("NombreVista", name) + viewScript;
             return (data.ExecuteSql(sql));
         }
 

@@ -100,6 +100,14 @@ namespace Tests.DbDataManagerTests
             Assert.Equal(1L, db.SelectUniqueValue("SELECT COUNT(*) FROM E WHERE T > " + db.ConvertDateTimeToString(new DateTime(2020, 1, 31, 12, 0, 0))));
         }
 
+        [Fact]
+        public void AViewIsReplacedAndKeepsItsScriptsText()
+        {
+            db.GetInfoProvider().CreateOrReplaceView("V", "SELECT 1 AS NombreVista");
+            db.GetInfoProvider().CreateOrReplaceView("V", "SELECT 2 AS NombreVista");
+            Assert.Equal(2L, db.SelectUniqueValue("SELECT NombreVista FROM V"));
+        }
+
         private static object Normalize(object o)
         {
             return o is long || o is short ? Convert.ToInt32(o) : o;

@@ -529,10 +529,9 @@ namespace Bratetia.Db_DataManager.DBInfoProvider
             string sql = "DROP VIEW IF EXISTS NombreVista";
             sql = sql.Replace("NombreVista", name);
             data.ExecuteSql(sql);
-            sql = "CREATE VIEW NombreVista AS " +  viewScript;
-            // The placeholder is replaced across the whole statement, including any occurrence
-            // inside viewScript.
-            sql = sql.Replace("NombreVista", name);
+            sql = "CREATE VIEW NombreVista AS ";
+            // The placeholder is replaced before viewScript is added, so the script keeps its text.
+            sql = sql.Replace("NombreVista", name) + viewScript;
             return data.ExecuteSql(sql);
         }
 
