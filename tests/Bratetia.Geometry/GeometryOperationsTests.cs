@@ -102,6 +102,19 @@ namespace Tests.BratetiaGeometry
         }
 
         [Fact]
+        public void WideAreaOperationsWithToleranceLeaveTheCallersAreaUnsnapped()
+        {
+            GAreaCollection pieces = new GAreaCollection(new[] { new GArea(Square(0, 0, 10, 10)), new GArea(Square(20, 0, 30, 10)) });
+            WideAreaOperations wide = new WideAreaOperations(pieces, 100, false, 1.0);
+            GArea area = new GArea(new GRing(new[] { new XPoint(5, 5), new XPoint(10.3, 10.2), new XPoint(25, 5), new XPoint(5, 5) }));
+
+            wide.Intersection(area);
+            wide.Difference(area);
+
+            Assert.Equal(new XPoint(10.3, 10.2), area[0][1]);
+        }
+
+        [Fact]
         public void WideAreaPointTestForgetsThePieceOfTheWideAreaItReplaced()
         {
             WideAreaOperations wide = new WideAreaOperations(new GArea(Square(0, 0, 10, 10)), false);

@@ -523,8 +523,9 @@ namespace Bratetia.Geometry
                             GArea gAreaAux = (GArea)indexables[k2];
                             gCollection.Add(gAreaAux.Clone());
                         }
-                        // Unlike the single-piece path, the caller's area itself is snapped here
-                        // because it is passed by ref; only the index pieces are cloned.
+                        // A copy of the caller's area is snapped with the cloned index pieces, so
+                        // neither the caller's area nor the index is changed.
+                        area = (GArea)area.Clone();
                         SnapperGeom(ref gCollection, ref area);
                         _interseccion = PolyBoolOp.Intersection(area, gCollection, redondeo);
                         return _interseccion;
@@ -546,6 +547,7 @@ namespace Bratetia.Geometry
                             GArea gAreaAux = (GArea)indexables[k2];
                             gCollection.Add(gAreaAux.Clone());
                         }
+                        area = (GArea)area.Clone();
                         SnapperGeom(ref gCollection, ref area);
                         _interseccion = PolyBoolOp.Intersection(area, gCollection, redondeo);
                         return _interseccion;
@@ -636,6 +638,7 @@ namespace Bratetia.Geometry
                             GArea gAreaAux = (GArea)indexables[k2];
                             gCollection.Add(gAreaAux.Clone());
                         }
+                        area = (GArea)area.Clone();
                         SnapperGeom(ref gCollection, ref area);
                         _interseccion = PolyBoolOp.Difference(area, gCollection, redondeo);
                         return _interseccion;
@@ -661,6 +664,7 @@ namespace Bratetia.Geometry
                             GArea gAreaAux = (GArea)indexables[k2];
                             gCollection.Add(gAreaAux.Clone());
                         }
+                        area = (GArea)area.Clone();
                         SnapperGeom(ref gCollection, ref area);
                         _interseccion = PolyBoolOp.Difference(area, gCollection, redondeo);
                         return _interseccion;
