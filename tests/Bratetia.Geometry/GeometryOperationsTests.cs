@@ -101,10 +101,12 @@ namespace Tests.BratetiaGeometry
             Assert.Equal(400, System.Math.Abs(difference[0].SurfaceGeometryNoUtmTransform), 6);
         }
 
-        [Fact]
-        public void WideAreaOperationsWithToleranceLeaveTheCallersAreaUnsnapped()
+        [Theory]
+        [InlineData(20)]    // the area overlaps both pieces
+        [InlineData(100)]   // the area overlaps one piece
+        public void WideAreaOperationsWithToleranceLeaveTheCallersAreaUnsnapped(double secondPieceX)
         {
-            GAreaCollection pieces = new GAreaCollection(new[] { new GArea(Square(0, 0, 10, 10)), new GArea(Square(20, 0, 30, 10)) });
+            GAreaCollection pieces = new GAreaCollection(new[] { new GArea(Square(0, 0, 10, 10)), new GArea(Square(secondPieceX, 0, secondPieceX + 10, 10)) });
             WideAreaOperations wide = new WideAreaOperations(pieces, 100, false, 1.0);
             GArea area = new GArea(new GRing(new[] { new XPoint(5, 5), new XPoint(10.3, 10.2), new XPoint(25, 5), new XPoint(5, 5) }));
 

@@ -491,8 +491,8 @@ namespace Bratetia.Geometry
 
                             // Snapping moves vertices, so copies are snapped to keep the indexed
                             // pieces and the caller's area unchanged.
-                            GArea g1 = new GArea((GArea)indexables[0]);   // usamos los clones para no tocar las originales
-                            GArea g2 = new GArea(area);
+                            GArea g1 = (GArea)((GArea)indexables[0]).Clone();   // usamos los clones para no tocar las originales
+                            GArea g2 = (GArea)area.Clone();
                             SnapperGeom(ref g1, ref g2);
                             // The snapped result is used only if snapping created no loops in
                             // either copy; otherwise the unsnapped originals are intersected.
@@ -609,8 +609,8 @@ namespace Bratetia.Geometry
                         // Debido al problema de los nodos con aristas si que hay que realizar esto previamente
                         if (_distanciaSnapper != 0d)
                         {
-                            GArea g1 = new GArea((GArea)indexables[0]);   // usamos los clones para no tocar las originales
-                            GArea g2 = new GArea(area);
+                            GArea g1 = (GArea)((GArea)indexables[0]).Clone();   // usamos los clones para no tocar las originales
+                            GArea g2 = (GArea)area.Clone();
                             SnapperGeom(ref g1, ref g2);
                             // Only the snapped area copy is checked for loops here, unlike
                             // Intersection which checks both.
