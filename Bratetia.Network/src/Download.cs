@@ -284,6 +284,9 @@ namespace Bratetia.Network
 
                             if (newDownload)
                             {
+                                // A writer left open by an earlier attempt that received nothing is
+                                // closed, as its temp file is made again below.
+                                CloseWriter();
                                 // A request that has been sent once gives no new answer.
                                 request = getRequest();
                                 response = request.GetResponse();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Bratetia.Network;
@@ -11,7 +12,7 @@ using Xunit;
 namespace Tests.NetworkTests
 {
     /// <summary>A small HTTP server on 127.0.0.1 that answers GET with a fixed body, with its length or chunked,
-    /// after answering the first requests it is told with 503.</summary>
+    /// after answering the first requests it is told with 503 and dropping the next ones it is told after the headers.</summary>
     internal sealed class LocalServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
@@ -19,14 +20,16 @@ namespace Tests.NetworkTests
         private readonly string basicAuth;
         private readonly bool sendLength;
         private int unavailable;
+        private int dropped;
         public readonly string Url;
 
-        public LocalServer(byte[] body, string basicAuth = null, bool sendLength = true, int unavailable = 0)
+        public LocalServer(byte[] body, string basicAuth = null, bool sendLength = true, int unavailable = 0, int dropped = 0)
         {
             this.body = body;
             this.basicAuth = basicAuth;
             this.sendLength = sendLength;
             this.unavailable = unavailable;
+            this.dropped = dropped;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -59,6 +62,11 @@ namespace Tests.NetworkTests
                         ctx.Response.ContentLength64 = body.Length;
                     else
                         ctx.Response.SendChunked = true;
+                    if (dropped-- > 0)
+                    {
+                        ctx.Response.Abort();
+                        continue;
+                    }
                     ctx.Response.OutputStream.Write(body, 0, body.Length);
                 }
                 ctx.Response.Close();
@@ -73,6 +81,9 @@ namespace Tests.NetworkTests
 
     public class NetworkTests
     {
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buf, int size);
+
         [Fact]
         public void FileIsDownloadedFromLocalServer()
         {
@@ -133,25 +144,36 @@ namespace Tests.NetworkTests
             }
         }
 
-        // A file under the root; a server that fails the first attempt; a file sent without its length.
+        // A file under the root; a server that fails the first attempt; a file sent without its length;
+        // a server that drops the first answer before its body.
         [Theory]
         [InlineData("mapa.bin", 0, true)]
         [InlineData("capas/mapa.bin", 1, true)]
         [InlineData("capas/mapa.bin", 0, false)]
-        public void ResumableDownloadReplacesTheTargetWithTheWholeFile(string path, int unavailable, bool sendLength)
+        [InlineData("capas/mapa.bin", 0, true, 1)]
+        public void ResumableDownloadReplacesTheTargetWithTheWholeFile(string path, int unavailable, bool sendLength, int dropped = 0)
         {
             byte[] body = new byte[5000];
             new Random(13).NextBytes(body);
             string file = Path.Combine(Path.GetTempPath(), "descarga-" + Guid.NewGuid().ToString("N") + ".bin");
             File.WriteAllText(file, "version anterior");
-            using (LocalServer server = new LocalServer(body, sendLength: sendLength, unavailable: unavailable))
+            using (LocalServer server = new LocalServer(body, sendLength: sendLength, unavailable: unavailable, dropped: dropped))
             {
                 Download download = new Download(server.Url + path, file);
+                // Each attempt starts with no writer of an earlier attempt left open on the temp file.
+                bool leftOpen = false;
+                byte[] link = new byte[4096];
+                download.OnDownloadProgress += (s, e) =>
+                {
+                    foreach (string fd in Directory.GetFileSystemEntries("/proc/self/fd"))
+                        leftOpen |= e.Status == DownloadStatus.Initialize && Encoding.UTF8.GetString(link, 0, Math.Max(0, readlink(fd, link, link.Length))).StartsWith(file + "_tmp");
+                };
                 try
                 {
                     Assert.True(download.ResumableDownload());
                     Assert.Equal(body, File.ReadAllBytes(file));
                     Assert.False(File.Exists(file + "_tmp"));
+                    Assert.False(leftOpen);
                 }
                 finally
                 {
